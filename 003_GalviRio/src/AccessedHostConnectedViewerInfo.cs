@@ -1,0 +1,8 @@
+namespace GalviRio
+{
+    public class AccessedHostConnectedViewerInfo
+    {
+        public string MachineName { get; set; }
+        public string MachineID { get; set; }
+    }
+}

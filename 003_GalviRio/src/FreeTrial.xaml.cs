@@ -1,0 +1,78 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Web;
+
+namespace GalviRio
+{
+    /// <summary>
+    /// Interaction logic for FreeTrial.xaml
+    /// </summary>
+    public partial class FreeTrial : UserControl, IDisposable
+    {
+        #region IDisposable Support
+        private bool disposedValue = false;
+
+        protected virtual void Dispose(bool disposing)
+        {
+
+            if (!disposedValue)
+            {
+                disposedValue = true;
+            }
+        }
+        ~FreeTrial()
+        {
+            Dispose(false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        #endregion
+        public FreeTrial(string dynamicData)
+        {
+            RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
+            InitializeComponent();
+            txtFreeTrailDays.Text = dynamicData + Properties.strings.String_Days;
+        }
+
+
+        private void btnUpgradeNow_Click(object sender, RoutedEventArgs e)
+        {
+            //click url server+AccountPage.aspx?op=upgrade&token= viewerat
+            if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow()) return;
+
+            try
+            {
+                if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
+                {
+                    //if logged in online login, click ok login
+                    string getViwerAT = ConfigurationIniFile.GetInstance.Read("ViewerAT", "AT");
+                    string gerUsername = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+                    string cnt = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick").Trim();
+                    string getTopic = ConfigurationIniFile.GetInstance.Read(cnt, "AT");
+                    string postData = string.Empty;
+                    postData += HttpUtility.UrlEncode("token") + "=" + HttpUtility.UrlEncode(getViwerAT) + "&" +
+                                HttpUtility.UrlEncode("topic") + "=" + HttpUtility.UrlEncode(getTopic) + "&" +
+                                HttpUtility.UrlEncode("op") + "=" + HttpUtility.UrlEncode("upgrade") + SetupProductTypeMapping.GetInstance.AppendProductCode();
+                    System.Diagnostics.Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.AccountUpgradePage) + postData);
+
+                    Log.WriteLogFile("Url [" + SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.AccountUpgradePage) + "]");
+                }
+                else
+                    //if not logged in online login, click open web wogin page
+                    System.Diagnostics.Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.WebLoginPage));
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.WebLoginPage));
+                Log.WriteLogFile("E @ upgradebutton click [" + ex.ToString() + "]");
+            }
+        }
+
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Shell32 {
+    /// <summary>
+    /// Type-embedded COM interop view of the Shell folder items collection; GUID and DispIds must
+    /// match the Shell type library.
+    /// </summary>
+    [ComImport, Guid("744129E0-CBE5-11CE-8350-444553540000"), TypeIdentifier]
+    public interface FolderItems : System.Collections.IEnumerable {
+        /// <summary>
+        /// Index is passed as a VARIANT, so either a position or a name can be given.
+        /// </summary>
+        [DispId(0x60020003)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        FolderItem Item([In, MarshalAs(UnmanagedType.Struct), Optional] object index);
+    }
+
+    /// <summary>
+    /// Reading the default member (Name) through late binding resolves to DispId 0.
+    /// </summary>
+    [ComImport, DefaultMember("Name"), Guid("FAC32C80-CBE4-11CE-8350-444553540000"), TypeIdentifier]
+    public interface FolderItem {
+        [DispId(0x00000000)]
+        string Name {
+            [DispId(0x00000000), MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [DispId(0x00000000)]
+            [param: In, MarshalAs(UnmanagedType.BStr)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            set;
+        }
+
+        /// <summary>
+        /// Returns an IDispatch object, only meaningful when IsLink is true.
+        /// </summary>
+        [DispId(0x60020005)]
+        object GetLink {
+            [DispId(0x60020005), MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.IDispatch)]
+            get;
+        }
+
+        [DispId(0x60020007)]
+        bool IsLink {
+            [DispId(0x60020007), MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+    }
+
+    /// <summary>
+    /// Only the members this program calls are declared; each DispId must still match the Shell
+    /// type library.
+    /// </summary>
+    [ComImport, Guid("BBCBDE60-C3FF-11CE-8350-444553540000"), TypeIdentifier, DefaultMember("Title")]
+    public interface Folder {
+        [DispId(0x00000000)]
+        string Title {
+            [DispId(0x00000000), MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+
+        /// <summary>
+        /// Items returns the folder's contents as a FolderItems collection.
+        /// </summary>
+        [DispId(0x60020004), MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        FolderItems Items();
+    }
+}

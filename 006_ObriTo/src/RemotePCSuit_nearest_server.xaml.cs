@@ -1,0 +1,20 @@
+using ObriTo.Common;
+using RemotePCSuite.SocketRelated;
+using RemotePCSuite.Utilities;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Lifetime;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using WebSocketClient;
+
+namespace ObriTo
+{
+    public partial class RemotePCSuit
+    {
+        public void StartPingForProxies()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,377 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Text;
+using System.Threading;
+using WebSocketSharp;
+using WebSocketSharp.Net;
+
+namespace WebSocketClient
+{
+    public class RPCWebSocketClient
+    {
+        private WebSocket ws;
+        private object _handle;
+
+        private Queue<byte[]> _binaryMessageQueue;
+        private Queue<String> _textMessageQueue;
+
+        public event EventHandler onDisconnected;
+
+        public bool isConnected;
+        public bool isTokenInvalid;
+
+        public bool isPingRevd;
+        public int pingNotRevdCounter;
+        /// <summary>
+        /// Accepts a clean certificate, or chain errors where every failing status is an untrusted
+        /// root on a self-signed certificate; any other error type is rejected.
+        /// </summary>
+        static bool CertificateValidationCallBack( object sender,System.Security.Cryptography.X509Certificates.X509Certificate certificate,System.Security.Cryptography.X509Certificates.X509Chain chain,System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        {
+            // If the certificate is a valid, signed certificate, return true.
+            if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
+            {
+                return true;
+            }
+
+            // If there are errors in the certificate chain, look at each error to determine the cause.
+            if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+            {
+                if (chain != null && chain.ChainStatus != null)
+                {
+                    foreach (System.Security.Cryptography.X509Certificates.X509ChainStatus status in chain.ChainStatus)
+                    {
+                        if ((certificate.Subject == certificate.Issuer) && (status.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot))
+                        {
+                            // Self-signed certificates with an untrusted root are valid. 
+                            CalvaBexSuite.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS: Self-signed certificates with an untrusted root are valid. ");
+                        }
+                        else
+                        {
+                            if (status.Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.NoError)
+                            {
+                                CalvaBexSuite.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS:  the certificate is invalid ");
+                                return false;
+                            }
+                        }
+                    }
+                }
+                // Reached when no chain status failed, including when the chain or its status list
+                // is null.
+                return true;
+            }
+            else
+            {
+                // In all other cases, return false.
+                CalvaBexSuite.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS : If there are errors in the certificate chain, look at each error to determine the cause. ");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// This is the callback installed by the constructor: any policy error rejects the
+        /// certificate, marks the app as failed and signals a machine-wide named event so other
+        /// listeners can react.
+        /// </summary>
+        public static bool ValidateServerCertificate(
+              object sender,
+              System.Security.Cryptography.X509Certificates.X509Certificate certificate,
+              System.Security.Cryptography.X509Certificates.X509Chain chain,
+              System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        {
+            try
+            {
+                if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
+                    return true;
+
+                CalvaBexSuite.App.bCertfailed = true;
+
+                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Certificate validation error - RPCWebC");
+
+                System.Threading.EventWaitHandle e1;
+                // The Global prefix makes the named event visible across sessions; ManualReset
+                // keeps it signalled until something resets it.
+                e1 = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset, "Global\\LogoutforcertError");
+
+                e1.Set();
+
+                return false;
+            }
+            catch (Exception ex)
+            {
+            }
+            return false;
+        }
+        public RPCWebSocketClient(string url,string urlProxy, string username, string password)
+        {
+            // Only TLS 1.2 is enabled for the socket.
+            SslProtocols sslProtocal = SslProtocols.Tls12;
+
+            // This sets the process-wide callback, so it applies to every ServicePointManager
+            // connection, not just this socket.
+            System.Net.ServicePointManager.ServerCertificateValidationCallback
+     = new System.Net.Security.RemoteCertificateValidationCallback(RPCWebSocketClient.ValidateServerCertificate);
+            
+            ws = new WebSocket(url);
+            
+            if (ws != null)
+            {
+                _handle = new object();
+                ws.OnOpen += ws_OnOpen;
+                ws.OnMessage += ws_OnMessage;
+                ws.OnError += ws_OnError;
+                ws.OnClose += ws_OnClose;
+                // EmitOnPing is needed so pings reach ws_OnMessage and refresh isPingRevd.
+                ws.EmitOnPing = true; 
+
+                _binaryMessageQueue = new Queue<byte[]>();
+                _textMessageQueue = new Queue<string>();
+
+               
+                ws.SslConfiguration.EnabledSslProtocols = sslProtocal;
+
+                if ((urlProxy != null))
+                {
+                    ws.SetProxy(urlProxy, username, password);
+                }
+
+                // Connect blocks until the handshake ends; the short sleep below leaves time for
+                // OnOpen to set isConnected.
+                ws.Connect();
+
+                Thread.Sleep(50);
+            }
+            else
+            {
+                isConnected = false;
+            }
+        }
+
+        private void ws_OnClose(object sender, CloseEventArgs e)
+        {
+            isConnected = false;
+        }
+
+        private void ws_OnError(object sender, ErrorEventArgs e)
+        {
+
+            isConnected = false;
+        }
+
+        /// <summary>
+        /// Copies in 4096-byte blocks until Read returns 0.
+        /// </summary>
+        public static void CopyTo(System.IO.Stream src, System.IO.Stream dest)
+        {
+            byte[] bytes = new byte[4096];
+
+            int cnt;
+
+            while ((cnt = src.Read(bytes, 0, bytes.Length)) != 0)
+            {
+                dest.Write(bytes, 0, cnt);
+            }
+        }
+
+        /// <summary>
+        /// Gzip-decompresses the bytes and decodes them as UTF-8; corrupt input throws.
+        /// </summary>
+        public static string Unzip(byte[] bytes)
+        {
+
+            using (var msi = new System.IO.MemoryStream(bytes))
+            using (var mso = new System.IO.MemoryStream())
+            {
+                // The gzip stream must be disposed before reading mso so all output is flushed.
+                using (var gs = new System.IO.Compression.GZipStream(msi, System.IO.Compression.CompressionMode.Decompress))
+                {
+                    CopyTo(gs, mso);
+                }
+                return System.Text.Encoding.UTF8.GetString(mso.ToArray());
+            }
+        }
+
+        private void ws_OnMessage(object sender, MessageEventArgs e)
+        {
+            // Binary frames are gzip text and, once unzipped, go to the text queue, not the binary
+            // queue.
+            if (e.Type == Opcode.Binary)
+            {
+                lock (_handle)
+                {
+                    try
+                    {
+                        if (e.RawData != null)
+                        {
+                            string resp = string.Empty;
+                            resp = Unzip(e.RawData);
+
+                            if (!string.IsNullOrEmpty(resp))
+                            {
+                                this._textMessageQueue.Enqueue(resp);
+                                resp = null;
+                            }
+                        }
+                        else
+                        {
+                            CalvaBexSuite.RPCSuiteLog.WriteLogFile("e.Rawdata is null");
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        CalvaBexSuite.RPCSuiteLog.WriteLogFile("exception: " + ex.ToString());
+                    }
+                }
+            }
+            else if (e.Type == Opcode.Text)
+            {
+                // Control replies are recognised by substring: 202 marks connected, 404
+                // disconnects, and invalid token flags the token; only other text is queued.
+                if (e.Data.Contains("\"success_code\":\"202\""))
+                    this.isConnected = true;
+                else if (e.Data.Contains("\"error_code\":\"404\""))
+                {
+                    this.isConnected = false;
+                    try
+                    {
+                        // Throws if nothing is subscribed to onDisconnected; the catch logs that
+                        // case.
+                        onDisconnected(null, null);
+                    }
+                    catch(Exception exc)
+                    {
+                        CalvaBexSuite.RPCSuiteLog.WriteLogFile("Exception in ws_OnMessage.... "+exc.ToString());
+                    }
+                }
+                else if (e.Data.Contains("invalid token"))
+                {
+                    CalvaBexSuite.RPCSuiteLog.WriteLogFile("Websocket client connection failed: " + e.Data.ToString());
+                    
+                    this.isTokenInvalid = true;
+                    this.isConnected = false;
+                }
+                else
+                    _textMessageQueue.Enqueue(e.Data);
+            }
+            else if(e.Type == Opcode.Ping)
+            {
+                this.isPingRevd = true;
+            }
+        }
+
+        private void ws_OnOpen(object sender, EventArgs e)
+        {
+            this.isConnected = true;
+        }
+
+        /// <summary>
+        /// Blocks until a binary message is queued, checking every 200 ms with no timeout.
+        /// </summary>
+        public byte[] RecieveDataAsBinary()
+        {
+            while (!(_binaryMessageQueue.Count > 0))
+            {
+                Thread.Sleep(200);
+            }
+
+            return _binaryMessageQueue.Dequeue();
+        }
+
+        /// <summary>
+        /// Blocks until a text message arrives, returning a marker string if the connection drops
+        /// or no ping is seen for over 1200 polls of 100 ms, about two minutes.
+        /// </summary>
+        public string RecieveDataAsString()
+        {
+
+            while (!(_textMessageQueue.Count > 0))
+            {
+                if (this.isConnected == false)
+                    return "ConnectionClosed";
+
+                // Each seen ping clears the flag and restarts the count.
+                if (this.isPingRevd)
+                {
+                    this.isPingRevd = false;
+                    this.pingNotRevdCounter = 0;
+                }
+                else
+                {
+                    this.pingNotRevdCounter += 1;
+
+                    if(this.pingNotRevdCounter > (1200))
+                    {
+                        return "Ping Failed...";
+                    }
+                }
+                
+                Thread.Sleep(100);
+            }
+
+            if (_textMessageQueue != null)
+            {
+                return _textMessageQueue.Dequeue();
+            }
+            else
+            {
+                return "Reconnect....";
+            }
+        }
+
+        public bool SendData(string strData)
+        {
+            if (strData == null)
+            {
+                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send: strData is null");
+                return false;
+            }
+
+            try
+            {
+                ws.Send(strData);
+            }
+            catch (Exception ex)
+            {
+                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send Failed... readyState of socket is "+ws.ReadyState.ToString());
+                // The original exception is dropped; callers only get a generic SocketException.
+                throw new SocketException();
+            }
+
+            return true;
+        }
+
+        public bool SendData(byte[] byteData)
+        {
+            if (byteData == null)
+            {
+                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send: byteData is null");
+                return false;
+            }
+            try
+            {
+                ws.Send(byteData);
+            }
+            catch (Exception ex)
+            {
+                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState.ToString());
+                throw new SocketException();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// isConnected is cleared here as well in case OnClose does not fire.
+        /// </summary>
+        public void CloseConnection()
+        {
+            ws.Close();
+            isConnected = false;
+        }
+
+    }
+}
