@@ -148,7 +148,7 @@ namespace GalviRio
               out IntPtr pBytesReturned);
 
         /// <summary>
-        /// Returns the new process id, or 0 on failure. sessionId, Exename and applicationPath are
+        /// Returns the new process id, or 0 on failure. sessionId and Exename are
         /// not used; the session comes from the token.
         /// </summary>
         private static int LaunchProcessAsUser(string cmdLine, IntPtr token, IntPtr envBlock, int sessionId, string Exename, string strExePath)
@@ -166,7 +166,6 @@ namespace GalviRio
             // Passes the wShowWindow value and shows the busy cursor during startup.
             si.dwFlags = STARTF_USESHOWWINDOW | STARTF_FORCEONFEEDBACK;
             si.wShowWindow = SW_SHOW;
-            string applicationPath = RemotePCMainUI.GetInstance.GetApplicationPath();
             // CREATE_UNICODE_ENVIRONMENT is required because CreateEnvironmentBlock produces a
             // Unicode block. The process and thread handles in pi are not closed here.
             if (!CreateProcessAsUser(token, strExePath, cmdLine,
@@ -225,6 +224,12 @@ namespace GalviRio
                 Log.WriteLogFile("CreateEnvironmentBlock failed[" + Marshal.GetLastWin32Error() + "]");
             }
             return envBlock;
+        }
+
+        /// <summary>Launches ExeName from this program's folder with cmdLine as the user's process.</summary>
+        public static int LaunchAsCurrentUser(string cmdLine, string ExeName)
+        {
+            return LaunchAsCurrentUser(cmdLine, ExeName, AppDomain.CurrentDomain.BaseDirectory + ExeName);
         }
 
         /// <summary>
