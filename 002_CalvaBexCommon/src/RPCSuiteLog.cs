@@ -7,7 +7,7 @@ using System.ServiceProcess;
 namespace ObriTo
 {
     /// <summary>
-    /// Writes per-user log files under App.dataPath, named with Environment.UserName. Every failure
+    /// Writes per-user log files under IniFile.DataPath, named with Environment.UserName. Every failure
     /// is swallowed, so logging never throws into the caller.
     /// </summary>
     public class RPCSuiteLog
@@ -19,7 +19,7 @@ namespace ObriTo
                 StreamWriter log = null;
                 try
                 {
-                    String LogFilePath = App.dataPath + "RPCSuite_" + System.Environment.UserName + ".log";
+                    String LogFilePath = IniFile.DataPath + "RPCSuite_" + System.Environment.UserName + ".log";
 
                     if (!File.Exists(LogFilePath))
                     {
@@ -94,7 +94,7 @@ namespace ObriTo
                 try
                 {
 
-                    String LogFilePath = App.dataPath + "RPCSuite_" + Environment.UserName + "_Inc.log";
+                    String LogFilePath = IniFile.DataPath + "RPCSuite_" + Environment.UserName + "_Inc.log";
 
                     if (!File.Exists(LogFilePath))
                     {
