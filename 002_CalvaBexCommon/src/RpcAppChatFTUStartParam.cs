@@ -1,3 +1,4 @@
+using GalviRio;
 using System.Diagnostics;
 
 namespace CalvaBex.Common

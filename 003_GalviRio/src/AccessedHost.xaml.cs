@@ -26,7 +26,7 @@ namespace GalviRio
                 Instance = this;
                 ConnectedMachineInfoList = allConnectedViewerInfo.Select(x => new AccessedHostConnectedViewerInfo { MachineName = x.viewerName, MachineID = x.viewerMachineID }).ToList();
                 lstboxMachinesList.ItemsSource = ConnectedMachineInfoList;
-                ThreadFunctions.CreateThread(() => WaitForConnectedHostEvent(), ref CalvaBexMainUI.GetInstance.objListOfThreads.WaitForConnectedHostEventAtAccessedHostThread);
+                ThreadFunctions.CreateThread(() => WaitForConnectedHostEvent(), ref RemotePCMainUI.GetInstance.objListOfThreads.WaitForConnectedHostEventAtAccessedHostThread);
                 FromToastPopUp = fromToastPopUp;
             }
             catch (Exception ex)
@@ -58,7 +58,7 @@ namespace GalviRio
                 var selectedItem = item as AccessedHostConnectedViewerInfo;
                 if (selectedItem != null)
                 {
-                    CalvaBexMainUI.GetInstance.CloseConnectedViewer(selectedItem.MachineID);
+                    RemotePCMainUI.GetInstance.CloseConnectedViewer(selectedItem.MachineID);
                     var selectResult = ConnectedMachineInfoList?.FirstOrDefault(x => x.MachineID == selectedItem.MachineID);
                     if (selectResult != null)
                     {
@@ -87,7 +87,7 @@ namespace GalviRio
             {
                 KillRunningThread();
                 ConnectedMachineInfoList.Clear();
-                CalvaBexMainUI.GetInstance.CloseAllConnectedSessionHosts();
+                RemotePCMainUI.GetInstance.CloseAllConnectedSessionHosts();
                 CloseDialogWindow();
             }
             catch (Exception ex)
@@ -116,7 +116,7 @@ namespace GalviRio
                             Log.WriteLogFile("WaitForConnectedHostEvent Received : " + PredefinedGlobalEvents.GetInstance.EVENT_REFRESH_ACCESSED_HOST_UI);
                             objectEvent.Reset();
 
-                            var allConnectedhosts = CalvaBexMainUI.GetInstance.GetAllConnctedViewersInfo(); 
+                            var allConnectedhosts = RemotePCMainUI.GetInstance.GetAllConnctedViewersInfo(); 
                             ConnectedMachineInfoList = allConnectedhosts.Select(x => new AccessedHostConnectedViewerInfo { MachineName = x.viewerName, MachineID = x.viewerMachineID }).ToList();
 
                             System.Windows.Application.Current?.Dispatcher.Invoke(delegate
@@ -174,7 +174,7 @@ namespace GalviRio
         {
             try
             {
-                ThreadFunctions.AbortThread(ref CalvaBexMainUI.GetInstance.objListOfThreads.WaitForConnectedHostEventAtAccessedHostThread);
+                ThreadFunctions.AbortThread(ref RemotePCMainUI.GetInstance.objListOfThreads.WaitForConnectedHostEventAtAccessedHostThread);
             }
             catch (Exception ex)
             {

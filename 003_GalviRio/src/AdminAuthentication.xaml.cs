@@ -111,7 +111,7 @@ namespace GalviRio
                             wsForAdminAuthByTechnician.SendData(msgAdminCredential);
                             Log.WriteLogFile("MessageTo success: msg SendAdminAuth ByTechinicain");
                             this.Hide();
-                            ThreadFunctions.CreateThread(() => WaitForAdminAuthenticationCredResponse(), ref CalvaBexMainUI.GetInstance.objListOfThreads.AdminAuthCredenResponseThread);
+                            ThreadFunctions.CreateThread(() => WaitForAdminAuthenticationCredResponse(), ref RemotePCMainUI.GetInstance.objListOfThreads.AdminAuthCredenResponseThread);
                             return;
                         }
                         else
@@ -175,9 +175,9 @@ namespace GalviRio
             {
                 try
                 {
-                    if (CalvaBexMainUI.GetInstance.AdminAuthenticationobjectsDict.ContainsKey(ConnectionID))
+                    if (RemotePCMainUI.GetInstance.AdminAuthenticationobjectsDict.ContainsKey(ConnectionID))
                     {
-                        CalvaBexMainUI.GetInstance.AdminAuthenticationobjectsDict.Remove(ConnectionID);
+                        RemotePCMainUI.GetInstance.AdminAuthenticationobjectsDict.Remove(ConnectionID);
                     }
 
                 }

@@ -35,9 +35,9 @@ using System.Diagnostics.Eventing.Reader;
 namespace GalviRio
 {
     /// <summary>
-    /// Interaction logic for CalvaBexMainUI.xaml
+    /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         #region ActiveConnectionDetailsList
 

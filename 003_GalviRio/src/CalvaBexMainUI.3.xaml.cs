@@ -35,9 +35,9 @@ using System.Xml.Linq;
 namespace GalviRio
 {
     /// <summary>
-    /// Interaction logic for CalvaBexMainUI.xaml
+    /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
-    public partial class CalvaBexMainUI : Window , INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window , INotifyPropertyChanged
     {
         #region Description Code
         private void ReadHostDescriptionsXML(out Dictionary<string, string> HostDic)

@@ -52,7 +52,7 @@ using GalviRio.UC.MenuDetails;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         #region Public Methods
         public void UpdateLoginResultToINI(LoginAPIMessageClass loginMsg)

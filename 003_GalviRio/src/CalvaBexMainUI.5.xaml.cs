@@ -26,7 +26,7 @@ namespace GalviRio
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-	public partial class CalvaBexMainUI : System.Windows.Window, INotifyPropertyChanged
+	public partial class RemotePCMainUI : System.Windows.Window, INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Asks the video chat API for a meeting and, when the reply is good, opens the host link
@@ -396,16 +396,16 @@ namespace GalviRio
 				Log.WriteLogFile("Launch WebSocket Thread");
 				if (IsEnableSuiteWebsocket || bUIWebSocketFailed)
 				{
-					ThreadFunctions.CreateThread(new Action(CreateWebsocket), ref CalvaBexMainUI.GetInstance.objListOfThreads.SuiteWebsocketForRefreshThread);
+					ThreadFunctions.CreateThread(new Action(CreateWebsocket), ref RemotePCMainUI.GetInstance.objListOfThreads.SuiteWebsocketForRefreshThread);
 
 				}
 				else if (!IsMachineConfigured())
 				{
-					ThreadFunctions.CreateThread(new Action(CreateWebsocket), ref CalvaBexMainUI.GetInstance.objListOfThreads.SuiteWebsocketForRefreshThread);
+					ThreadFunctions.CreateThread(new Action(CreateWebsocket), ref RemotePCMainUI.GetInstance.objListOfThreads.SuiteWebsocketForRefreshThread);
 				}
 				else
 				{
-					ThreadFunctions.CreateThread(new Action(CreateOneTimeWebSocket), ref CalvaBexMainUI.GetInstance.objListOfThreads.RestartWebSocketThread);
+					ThreadFunctions.CreateThread(new Action(CreateOneTimeWebSocket), ref RemotePCMainUI.GetInstance.objListOfThreads.RestartWebSocketThread);
 				}
 			}
 			catch (Exception ex)

@@ -24,7 +24,7 @@ using GalviRio.Tracking;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         #region  #################### Chat ##################################
 

@@ -23,9 +23,9 @@ using Ookii.Dialogs.Wpf;
 namespace GalviRio
 {
     /// <summary>
-    /// Interaction logic for CalvaBexMainUI.xaml
+    /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// This method show free trail banner for calvabex free user through config file.

@@ -19,9 +19,9 @@ using System.Windows.Threading;
 namespace GalviRio
 {
     /// <summary>
-    /// Interaction logic for CalvaBexMainUI.xaml
+    /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
-    public partial class CalvaBexMainUI : Window
+    public partial class RemotePCMainUI : Window
     {
         /// <summary>
         /// Builds the viewer command line as space-separated, Base64-encoded tokens. The viewer

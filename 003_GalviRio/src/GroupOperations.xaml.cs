@@ -149,7 +149,7 @@ namespace GalviRio
                     return;
                 // The flag is cleared before each attempt. Only a successful create sets it back
                 // to true, in UpdateNotificationForGroupOperation.
-                CalvaBexMainUI.GetInstance.isCreatedByCurrentMachine = false;
+                RemotePCMainUI.GetInstance.isCreatedByCurrentMachine = false;
                 Mouse.OverrideCursor = Cursors.Wait;
                 btnGroupOK.IsEnabled = false;
                 btnGroupCancel.IsEnabled = false;
@@ -315,7 +315,7 @@ namespace GalviRio
             bool isExists = false;
             // The duplicate check ignores case, so "Home" clashes with "home". The rename branch
             // below relaxes this when the match is the group being renamed.
-            GroupModel foundGroup = CalvaBexMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamName.ToLower() == groupName.ToLower());
+            GroupModel foundGroup = RemotePCMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamName.ToLower() == groupName.ToLower());
 
             if(foundGroup != null)
             {
@@ -327,7 +327,7 @@ namespace GalviRio
                 {
                     // The group being renamed is looked up by exact, case-sensitive name. If it is
                     // not found, isExists stays false and the server decides about the duplicate.
-                    GroupModel renameGroup = CalvaBexMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamName.Equals(OldGroupName));
+                    GroupModel renameGroup = RemotePCMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamName.Equals(OldGroupName));
                     if(renameGroup != null)
                     {
                         // Renaming a group to itself with only a change in case (for example
@@ -395,7 +395,7 @@ namespace GalviRio
                                           Mouse.OverrideCursor = null;
                                           // A missing token ends the session. The dialog closes
                                           // without setting DialogResult.
-                                          CalvaBexMainUI.GetInstance.LogoutApplicationIncaseOfInvalidTokenValidation(false, ""); //Log out from application.
+                                          RemotePCMainUI.GetInstance.LogoutApplicationIncaseOfInvalidTokenValidation(false, ""); //Log out from application.
                                           Dispatcher.Invoke(() => { this.Close(); });
                                       }
                                       else
@@ -572,7 +572,7 @@ namespace GalviRio
                 string displayMsg = "";
                 if (OperationType == ContextMenuGroupOperation.CreateGroup)
                 {
-                    CalvaBexMainUI.GetInstance.isCreatedByCurrentMachine = true;
+                    RemotePCMainUI.GetInstance.isCreatedByCurrentMachine = true;
                     displayMsg = GalviRio.Properties.strings.Strings_Group + " " + groupName + " " + GalviRio.Properties.strings.Strings_GroupCreate;
                 }
                 else if (OperationType == ContextMenuGroupOperation.RenameGroup)

@@ -70,7 +70,7 @@ namespace GalviRio
             {
                 // Set flag
                 IsHide = true;
-                CalvaBexMainUI.GetInstance.HostToastPopUPObj.Show();
+                RemotePCMainUI.GetInstance.HostToastPopUPObj.Show();
                 this.Hide();
             }
             catch (Exception ex)

@@ -50,7 +50,7 @@ using CalvaBex.Helpers.ToastNotifications;
 
 namespace GalviRio
 {
-    public partial class CalvaBexMainUI : System.Windows.Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : System.Windows.Window, INotifyPropertyChanged
     {
         #region Private Data Members
 
@@ -231,7 +231,7 @@ namespace GalviRio
         /// a window. Whichever thread reaches this first constructs a WPF Window, so the first call
         /// has to come from a thread that can own UI.
         /// </summary>
-        public static CalvaBexMainUI GetInstance
+        public static RemotePCMainUI GetInstance
         {
             get
             {
@@ -241,7 +241,7 @@ namespace GalviRio
                     {
                         if (instance == null)
                         {
-                            instance = new CalvaBexMainUI();
+                            instance = new RemotePCMainUI();
                         }
                     }
                 }
@@ -253,7 +253,7 @@ namespace GalviRio
         /// Private constructor so the only way to get the window is GetInstance, which keeps one
         /// main window per process.
         /// </summary>
-        private CalvaBexMainUI()
+        private RemotePCMainUI()
         {
             // Turns off hardware rendering for the whole process, not just this window, so every
             // WPF window drawn afterwards is software-rendered too.

@@ -39,9 +39,9 @@ using Hardcodet.Wpf.TaskbarNotification;
 namespace GalviRio
 {
     /// <summary>
-    /// Interaction logic for CalvaBexMainUI.xaml
+    /// Interaction logic for RemotePCMainUI.xaml
     /// </summary>
-    public partial class CalvaBexMainUI : Window, INotifyPropertyChanged
+    public partial class RemotePCMainUI : Window, INotifyPropertyChanged
     {
         public bool IsSuiteRestartAfterSignIn = false;
         #region Delaring Win32 Structures 

@@ -185,7 +185,7 @@ namespace GalviRio
                 return;
             }
 
-            if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true)) return;
+            if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true)) return;
 
             // Text left in the search box must match a known user; that user is added first. If it
             // does not match, sharing stops so that no unmatched entry is skipped without a word.
@@ -261,7 +261,7 @@ namespace GalviRio
         private void btnRemoveAll_Click(object sender, RoutedEventArgs e)
         {
             lblErrorMsg.Content = string.Empty;
-            if (CommonMethods.GetInstance.ShowMessageBoxDialogWindow(CalvaBexMainUI.GetInstance.GetProductName(),
+            if (CommonMethods.GetInstance.ShowMessageBoxDialogWindow(RemotePCMainUI.GetInstance.GetProductName(),
                 Properties.strings.String_ShareComputerMessage, RPCMessageBoxOperation.Default))
             {
                 var user = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
@@ -371,7 +371,7 @@ namespace GalviRio
                     // Each request uses a new client with a 30000 (30 s) timeout.
                     using (WEBAPI webapi = new WEBAPI(30000))
                     {
-                        isAPISucess = webapi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ShareHost), postData, ref responseCode, ref WebErrorMessage, false, CalvaBexMainUI.SubscribeBy.Deafult);
+                        isAPISucess = webapi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ShareHost), postData, ref responseCode, ref WebErrorMessage, false, RemotePCMainUI.SubscribeBy.Deafult);
                     }
                     Log.WriteLogFile("After ShareComputertoUsers ExecuteURL");
                     Log.WriteLogFile(string.Format(" isAPISucess -  {0}", isAPISucess));
@@ -460,7 +460,7 @@ namespace GalviRio
                     string WebErrorMessage = string.Empty;
                     using (WEBAPI webapi = new WEBAPI(30000))
                     {
-                        isAPISucess = webapi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.UnShareHost), postData, ref responseCode, ref WebErrorMessage, false, CalvaBexMainUI.SubscribeBy.Deafult);
+                        isAPISucess = webapi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.UnShareHost), postData, ref responseCode, ref WebErrorMessage, false, RemotePCMainUI.SubscribeBy.Deafult);
                     }
                     Log.WriteLogFile("After UnSharedUsers ExecuteURL");
                     Log.WriteLogFile(string.Format(" isAPISucess -  {0}", isAPISucess));
@@ -501,7 +501,7 @@ namespace GalviRio
                 string WebErrorMessage = string.Empty;
                 using (WEBAPI webapi = new WEBAPI(30000))
                 {
-                    isAPISucess = webapi.ExecutePostURL(sharedandunsharedURL, postData, ref responseCode, ref WebErrorMessage, false, CalvaBexMainUI.SubscribeBy.Deafult);
+                    isAPISucess = webapi.ExecutePostURL(sharedandunsharedURL, postData, ref responseCode, ref WebErrorMessage, false, RemotePCMainUI.SubscribeBy.Deafult);
                 }
                 Log.WriteLogFile("After GetSharedUnSharedUsersList ExecuteURL");
                 Log.WriteLogFile(string.Format(" isAPISucess -  {0}", isAPISucess));

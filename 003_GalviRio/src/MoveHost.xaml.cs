@@ -10,7 +10,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static GalviRio.CalvaBexMainUI;
+using static GalviRio.RemotePCMainUI;
 
 namespace GalviRio
 {
@@ -60,7 +60,7 @@ namespace GalviRio
             {
                 // Entries read "Host (Group)". For recently accessed entries the original group
                 // name is shown instead. Duplicate strings are removed.
-                sSectedItems = string.Join(", ", selectedItems.Select(x => x.CurrentGroupName == Properties.strings.RECENTLY_ACCESSED ? x.HostName + " (" + CalvaBexMainUI.GetInstance.GetOrginalGroupNameFromRA(x) + ")" : x.HostName + " (" + x.CurrentGroupName + ")").Distinct());
+                sSectedItems = string.Join(", ", selectedItems.Select(x => x.CurrentGroupName == Properties.strings.RECENTLY_ACCESSED ? x.HostName + " (" + RemotePCMainUI.GetInstance.GetOrginalGroupNameFromRA(x) + ")" : x.HostName + " (" + x.CurrentGroupName + ")").Distinct());
                 SelectedComputers = new List<string>();
                 // Splitting on ", " recovers the entries, but a host or group name that contains
                 // ", " would split into extra items.
@@ -222,11 +222,11 @@ namespace GalviRio
 
                 // Groups whose TeamId is "-1" are never offered as targets. A null GroupsList
                 // gives an empty list.
-                GroupsToDisplay = CalvaBexMainUI.GetInstance.GroupsList?.Where(x => x.TeamId != "-1").Select(y => y.TeamName)?.ToList() ?? new List<string>();
+                GroupsToDisplay = RemotePCMainUI.GetInstance.GroupsList?.Where(x => x.TeamId != "-1").Select(y => y.TeamName)?.ToList() ?? new List<string>();
 
                 // The Default group is offered only to non-group users and always goes first, so
                 // it becomes the initial selection.
-                if (!CalvaBexMainUI.GetInstance.ObjUt.GroupUser)
+                if (!RemotePCMainUI.GetInstance.ObjUt.GroupUser)
                 {
                     GroupsToDisplay.Insert(0, Properties.strings.DEFAULT);
                 }
@@ -234,7 +234,7 @@ namespace GalviRio
                 // This is use to remove the group name from the MoveGroup, If all computer GroupNmae is same
                 // If Selected computer GroupName is All are Same and when we click move, We have to remove the Same Group name from the MoveGroupList
                 List<string> lstSelectedItemsCurrentGrpNames = selectedItems.Where(x => x.CurrentGroupName != Properties.strings.RECENTLY_ACCESSED).Select(x => x.CurrentGroupName).ToList();
-                List<string> lstOriginalGrpNames = selectedItems.Where(x => x.CurrentGroupName == Properties.strings.RECENTLY_ACCESSED).Select(y => CalvaBexMainUI.GetInstance.GetOrginalGroupNameFromRA(y)).ToList();
+                List<string> lstOriginalGrpNames = selectedItems.Where(x => x.CurrentGroupName == Properties.strings.RECENTLY_ACCESSED).Select(y => RemotePCMainUI.GetInstance.GetOrginalGroupNameFromRA(y)).ToList();
                 lstSelectedItemsCurrentGrpNames.AddRange(lstOriginalGrpNames);
 
                 lstSelectedItemsCurrentGrpNames = lstSelectedItemsCurrentGrpNames.Distinct().Where(x => !string.IsNullOrEmpty(x)).ToList();
@@ -343,7 +343,7 @@ namespace GalviRio
 
                 if (MoveOperationPostRequest(groupName, machineIDs, ref errorMsg))
                 {
-                    var groupToExpand = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupName == groupName);
+                    var groupToExpand = RemotePCMainUI.GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupName == groupName);
                     var customMessage = Properties.strings.String_ComputerMoved + " " + groupName;
 
                     CommonMethods.GetInstance.DisplayNotification(customMessage, true, 5);
@@ -409,7 +409,7 @@ namespace GalviRio
 
                         // The logout call runs on this worker thread between two dispatcher calls.
                         // The cursor is reset first and the dialog closes afterwards.
-                        CalvaBexMainUI.GetInstance.LogoutApplicationIncaseOfInvalidTokenValidation(false, "");                        
+                        RemotePCMainUI.GetInstance.LogoutApplicationIncaseOfInvalidTokenValidation(false, "");                        
 
                         System.Windows.Application.Current?.Dispatcher.Invoke(delegate
                         {
@@ -462,7 +462,7 @@ namespace GalviRio
                     // in WEBAPI.
                     using (WEBAPI objWebApi = new WEBAPI(12000))
                     {
-                        result = objWebApi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.MoveComputer), strPostdata, ref responseString, ref sErrorMsg, true, CalvaBexMainUI.SubscribeBy.MoveOperation);
+                        result = objWebApi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.MoveComputer), strPostdata, ref responseString, ref sErrorMsg, true, RemotePCMainUI.SubscribeBy.MoveOperation);
                     }
 
                     if (result)
@@ -501,7 +501,7 @@ namespace GalviRio
                                     // missing from CompleteHostList or with empty names are
                                     // dropped, so the list may be shorter than machineIDs or
                                     // empty.
-                                    string hostNames = string.Join(",", machineIDs.Select(y => CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == y)?.HostName).Where(name => !string.IsNullOrEmpty(name)) ?? Enumerable.Empty<string>());
+                                    string hostNames = string.Join(",", machineIDs.Select(y => RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == y)?.HostName).Where(name => !string.IsNullOrEmpty(name)) ?? Enumerable.Empty<string>());
                                     CommonMethods.GetInstance.MoveComputerEmailAlert(hostNames, groupName);
                                 }
                             }
@@ -533,7 +533,7 @@ namespace GalviRio
                                 // already shows the target group in CompleteHostList, the whole
                                 // move counts as successful. This only reflects whatever the host
                                 // list held when the check ran.
-                                var completehost = CalvaBexMainUI.GetInstance.CompleteHostList.FirstOrDefault(x => x.MachineID == hostMachineID && x.CurrentGroupName == groupName);
+                                var completehost = RemotePCMainUI.GetInstance.CompleteHostList.FirstOrDefault(x => x.MachineID == hostMachineID && x.CurrentGroupName == groupName);
                                 if (completehost != null)
                                 {
                                     Log.WriteLogFile("MoveHost : Operation Success after Time Out");

@@ -49,7 +49,7 @@ namespace GalviRio
                             {
                                 // Must be set before the constructor runs, because the
                                 // constructor's file creation and proxy write both read this flag.
-                                IsUpdateJsonFile = (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost()) && ProductInfo.ProductType == ProductTypeEnum.CalvaBex;
+                                IsUpdateJsonFile = (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost()) && ProductInfo.ProductType == ProductTypeEnum.CalvaBex;
                                 instance = new PerformanceHostJson();
                             }
                         }
@@ -71,7 +71,7 @@ namespace GalviRio
         {
             // Both file paths are built from this folder, which ends in a separator so the file
             // names can be appended directly.
-            PerformanceHostSettingsJsonDirectory = CalvaBexMainUI.GetInstance.strApplicationDataFolderPath + "\\CalvaBex Performance Host\\";
+            PerformanceHostSettingsJsonDirectory = RemotePCMainUI.GetInstance.strApplicationDataFolderPath + "\\CalvaBex Performance Host\\";
             PerformanceHostSettingsJsonFile = PerformanceHostSettingsJsonDirectory + "settings.json";
             PerformanceHostProxySettingsJsonFile = PerformanceHostSettingsJsonDirectory + "proxySettings.json";
             // The settings file is ensured first, then the proxy list is written from the ini
@@ -348,7 +348,7 @@ namespace GalviRio
 
                             // Deep integration forces access details to be shown, whatever the
                             // login object says.
-                            if (CalvaBexMainUI.GetInstance.IsPerformanceHostDeepIntegration)
+                            if (RemotePCMainUI.GetInstance.IsPerformanceHostDeepIntegration)
                             {
                                 jsonObj.features.showAccessDetails = true;
                             }
@@ -482,7 +482,7 @@ namespace GalviRio
                                 case PerformanceHostPreference.ShowAccessDetails:
                                     jsonObj.features.showAccessDetails = value;
                                     // Deep integration overrides a request to hide access details.
-                                    if (CalvaBexMainUI.GetInstance.IsPerformanceHostDeepIntegration)
+                                    if (RemotePCMainUI.GetInstance.IsPerformanceHostDeepIntegration)
                                     {
                                         jsonObj.features.showAccessDetails = true;
                                     }
@@ -786,7 +786,7 @@ namespace GalviRio
 
                             if (!string.IsNullOrWhiteSpace(msgString))
                             {
-                                CalvaBexMainUI.GetInstance.OnPipeMessageReceivedFromPerformanceService(notificationPipeName, msgString);
+                                RemotePCMainUI.GetInstance.OnPipeMessageReceivedFromPerformanceService(notificationPipeName, msgString);
                             }
                             else
                             {
@@ -812,8 +812,8 @@ namespace GalviRio
 
                     if (notificationPipeName == "AcessDetailsNotificationPipe")
                     {
-                        CalvaBexMainUI.GetInstance.ClearFromPerformanceConnectedViewers();
-                        CalvaBexMainUI.GetInstance.ShowSelfMachineDetails();
+                        RemotePCMainUI.GetInstance.ClearFromPerformanceConnectedViewers();
+                        RemotePCMainUI.GetInstance.ShowSelfMachineDetails();
                     }
 
                     ClosePipe();

@@ -74,7 +74,7 @@ namespace GalviRio
             // The path is built by plain concatenation, so strApplicationDataFolderPath has to end
             // with a separator. The directory value always ends with a backslash so that
             // "settings.json" can be appended directly.
-            PerformanceViewerSettingsJsonDirectory = CalvaBexMainUI.GetInstance.strApplicationDataFolderPath + @"\RemotePC Performance Viewer\";
+            PerformanceViewerSettingsJsonDirectory = RemotePCMainUI.GetInstance.strApplicationDataFolderPath + @"\RemotePC Performance Viewer\";
             // Store-app builds keep the file under the package folder instead of the application
             // data folder.
             if (CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
@@ -638,8 +638,8 @@ namespace GalviRio
                             {
                                 // The XML store keeps remember as the string "1" or "0".
                                 string tempRememberValue = tempPerformanceViewerObject.authentication.remember ? "1" : "0";
-                                string hostDescriptionXMLKey = CalvaBexMainUI.GetInstance.GetHostDescriptionXMLKey(hostDescription, machineID);
-                                CalvaBexMainUI.GetInstance.UpdateCredentialsToXMLFile(hostDescriptionXMLKey, tempRememberValue, tempPKToWrite, tempUsernameToWrite, tempPasswordToWrite);
+                                string hostDescriptionXMLKey = RemotePCMainUI.GetInstance.GetHostDescriptionXMLKey(hostDescription, machineID);
+                                RemotePCMainUI.GetInstance.UpdateCredentialsToXMLFile(hostDescriptionXMLKey, tempRememberValue, tempPKToWrite, tempUsernameToWrite, tempPasswordToWrite);
                             }
 
 
@@ -691,7 +691,7 @@ namespace GalviRio
 
                 // The XML values arrive as plaintext. They are encrypted by the JSON update
                 // methods called below.
-                CalvaBexMainUI.GetInstance.GetCredentialsFromXMLFile(hostDescription, machineID, winAuthValue, ref tempRememberValue, ref tempPersonalKeyToWrite, ref tempUsernameToWrite, ref tempPasswordToWrite);
+                RemotePCMainUI.GetInstance.GetCredentialsFromXMLFile(hostDescription, machineID, winAuthValue, ref tempRememberValue, ref tempPersonalKeyToWrite, ref tempUsernameToWrite, ref tempPasswordToWrite);
 
                 PerformanceViewerSessionSettingsDetails tempPerformanceViewerObject = new PerformanceViewerSessionSettingsDetails();
                 PerformanceViewerAuthenticationDetails tempAuthenticationObject = new PerformanceViewerAuthenticationDetails();

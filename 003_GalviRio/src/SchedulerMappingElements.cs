@@ -106,7 +106,7 @@ namespace GalviRio
         {
             try
             {
-                List<RemoteHostModel> listResult = MapComputersWithGroup(CalvaBexMainUI.GetInstance.ResourceSchedulerGroupList, CalvaBexMainUI.GetInstance.CompleteHostListScheduler, isRetainExpandedGroups, isRetainSelectedItems);
+                List<RemoteHostModel> listResult = MapComputersWithGroup(RemotePCMainUI.GetInstance.ResourceSchedulerGroupList, RemotePCMainUI.GetInstance.CompleteHostListScheduler, isRetainExpandedGroups, isRetainSelectedItems);
                 return listResult;
             }
             catch (Exception ex)
@@ -126,7 +126,7 @@ namespace GalviRio
             lock (_hostsToGroupsSchMappinglockObject)
             {
                 // Read once so every step of one rebuild uses the same search text and filter.
-                var searchFilter = CalvaBexMainUI.GetInstance.GetSearchPatternAndType();
+                var searchFilter = RemotePCMainUI.GetInstance.GetSearchPatternAndType();
 
                 // Building the groupname and object for search
                 var resourceSchedulerDic = GetSchedulerResourceGroupDictionary(resourceSchedulerGroups);
@@ -216,7 +216,7 @@ namespace GalviRio
         /// </summary>
         public void GetAvailableHostPoolCount(List<RemoteHostModel> childrens, out string poolHostsCount, out bool isEnablePool)
         {
-            var availablePools = childrens.Where(x => x.HostStatus == (int)RemoteHostStatus.Available && CalvaBexMainUI.GetInstance.VersionCheckForSchedulerHostSupport(x.HostOS, x.iHostVersion)).ToList();
+            var availablePools = childrens.Where(x => x.HostStatus == (int)RemoteHostStatus.Available && RemotePCMainUI.GetInstance.VersionCheckForSchedulerHostSupport(x.HostOS, x.iHostVersion)).ToList();
             poolHostsCount = string.Format("{0}", availablePools.Count);
             isEnablePool = availablePools.Count > 0;
         }
@@ -473,7 +473,7 @@ namespace GalviRio
         {
             if (isRetainExpandedGroups)
             {
-                var expandedGroups = CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Where(x => x.IsGroupExpanded)
+                var expandedGroups = RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Where(x => x.IsGroupExpanded)
                     .Select(x => new SchedulerExpandedGroupClass
                     {
                         scheduler_uid = x.SchedulerUid,
@@ -496,7 +496,7 @@ namespace GalviRio
         {
             if (isRetainSelectedItems)
             {
-                var selectedItems = CalvaBexMainUI.GetInstance.GetSelectedItems()?.Select(x => new SchedulerSelectedItemClass
+                var selectedItems = RemotePCMainUI.GetInstance.GetSelectedItems()?.Select(x => new SchedulerSelectedItemClass
                 {
                     MachineID = x.MachineID,
                     UserTopic = x.UserName,
@@ -534,7 +534,7 @@ namespace GalviRio
         /// </summary>
         private void SelectSchedulerItems(HashSet<SchedulerSelectedItemClass> selectedItemsSet, Dictionary<Tuple<string, string>, RemoteHostModel> resourceSchedulerIDToGroup, List<RemoteHostModel> result)
         {
-            CalvaBexMainUI.GetInstance.RemoveAllselectedHostItemsDuringMapping(true);
+            RemotePCMainUI.GetInstance.RemoveAllselectedHostItemsDuringMapping(true);
             foreach (var selectedItem in selectedItemsSet)
             {
                 if (selectedItem.IsGroup)
@@ -542,7 +542,7 @@ namespace GalviRio
                     Tuple<string, string> combinedKey = new Tuple<string, string>(selectedItem.resource_uid, selectedItem.scheduler_uid);
                     if (resourceSchedulerIDToGroup.TryGetValue(combinedKey, out RemoteHostModel group))
                     {
-                        CalvaBexMainUI.GetInstance.AssignToSelectedList(group);
+                        RemotePCMainUI.GetInstance.AssignToSelectedList(group);
                     }
                 }
                 else
@@ -551,22 +551,22 @@ namespace GalviRio
                     // per group in the result.
                     foreach (var item in result)
                     {
-                        RemoteHostModel child = CalvaBexMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(
+                        RemoteHostModel child = RemotePCMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(
                                 x => x.MachineID == selectedItem.MachineID &&
-                                ((!CalvaBexMainUI.GetInstance.ObjUt.User) || x.UserName == selectedItem.UserTopic) &&
+                                ((!RemotePCMainUI.GetInstance.ObjUt.User) || x.UserName == selectedItem.UserTopic) &&
                                 x.ResourceUid == selectedItem.resource_uid && x.SchedulerUid == selectedItem.scheduler_uid);
 
                         if (child != null)
                         {
-                            CalvaBexMainUI.GetInstance.AssignToSelectedList(child);
+                            RemotePCMainUI.GetInstance.AssignToSelectedList(child);
                         }
                     }
                 }
             }
             // A single selection also refreshes that row's action buttons.
-            if (CalvaBexMainUI.GetInstance.GetSelectedItemsCount() == 1)
+            if (RemotePCMainUI.GetInstance.GetSelectedItemsCount() == 1)
             {
-                CalvaBexMainUI.GetInstance.PopuplateButtonsHostGridRow(CalvaBexMainUI.GetInstance.GetFirstSelectedItem(), true);
+                RemotePCMainUI.GetInstance.PopuplateButtonsHostGridRow(RemotePCMainUI.GetInstance.GetFirstSelectedItem(), true);
             }
         }
 

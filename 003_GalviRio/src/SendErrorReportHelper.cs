@@ -137,10 +137,10 @@ namespace GalviRio
             {
                 try
                 {
-                    if (CalvaBexMainUI.GetInstance.LoadDynamicUserControl != null
-                    && CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content != null)
+                    if (RemotePCMainUI.GetInstance.LoadDynamicUserControl != null
+                    && RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content != null)
                     {
-                        SendErrorReport oSendErrorReport = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content as SendErrorReport;
+                        SendErrorReport oSendErrorReport = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content as SendErrorReport;
                         if (oSendErrorReport != null && oSendErrorReport != null)
                         {
                             oSendErrorReport.ReturnFromSendErrorReport();
@@ -314,13 +314,13 @@ namespace GalviRio
                 AppendToLog("Error Report Time", DateTime.Now.ToString(), true);
                 // The service status and the host-configured state only apply on installs that can
                 // act as a host.
-                if (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost())
                 {
                     GetServiceStatus();
                     GetIfServiceStarted();
                 }
 
-                if (CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                if (RemotePCMainUI.GetInstance.IsMachineConfigured())
                 {
                     AppendToLog("Host Description", hostdesc, true);
                 }
@@ -334,7 +334,7 @@ namespace GalviRio
                     AppendToLog("User Contact", sfbContactNo, true);
                 }
 
-                if (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost())
                 {
                     try
                     {
@@ -366,7 +366,7 @@ namespace GalviRio
                     }
                     // WriteLocalPrinters is called before "LP" is read, presumably so the value
                     // read is current.
-                    CalvaBexMainUI.GetInstance.WriteLocalPrinters();
+                    RemotePCMainUI.GetInstance.WriteLocalPrinters();
                     string PrinterName = ConfigurationIniFile.GetInstance.Read("LP", "General Settings");
                     AppendToLog("Local Printers", PrinterName, true);
                 }
@@ -485,19 +485,19 @@ namespace GalviRio
                     }
                     catch (Exception)
                     { }
-                    if (CalvaBexMainUI.GetInstance.ObjUt.SuperAdmin)
+                    if (RemotePCMainUI.GetInstance.ObjUt.SuperAdmin)
                     {
                         AppendToLog("Usertype", "Super Admin", true);
                     }
-                    else if (CalvaBexMainUI.GetInstance.ObjUt.User)
+                    else if (RemotePCMainUI.GetInstance.ObjUt.User)
                     {
                         AppendToLog("Usertype", "User", true);
                     }
-                    else if (CalvaBexMainUI.GetInstance.ObjUt.SubAdmin)
+                    else if (RemotePCMainUI.GetInstance.ObjUt.SubAdmin)
                     {
                         AppendToLog("Usertype", "Sub Admin", true);
                     }
-                    else if (CalvaBexMainUI.GetInstance.ObjUt.SubUser)
+                    else if (RemotePCMainUI.GetInstance.ObjUt.SubUser)
                     {
                         AppendToLog("Usertype", "Sub User", true);
                     }
@@ -583,7 +583,7 @@ namespace GalviRio
         {
             try
             {
-                ProgramDataPath = CalvaBexMainUI.GetInstance.strApplicationDataFolderPath;
+                ProgramDataPath = RemotePCMainUI.GetInstance.strApplicationDataFolderPath;
                 PerfHostLogPath = ProgramDataPath + DoubleSlash + PerformanceHostFolderName + DoubleSlash + LogFolderName + DoubleSlash;
                 PerfServiceLogPath = PerfHostLogPath + RPCPerformanceServiceLogName;
                 PluginInstallerPath = PerfHostLogPath + PluginInstallerLogName;
@@ -611,7 +611,7 @@ namespace GalviRio
 
                 //Performance Service
                 FetchPerformaceJsonFilesData(30);
-                if (CalvaBexMainUI.GetInstance.IsFullSuite())
+                if (RemotePCMainUI.GetInstance.IsFullSuite())
                 {
                     FetchPerformanceServiceLogData();
                     FetchPluginInstallerLogData();
@@ -1156,7 +1156,7 @@ namespace GalviRio
                 // report was user-initiated.
                 using (WEBAPI objApiCall = new WEBAPI(12000))
                 {
-                    bProceedWithNextStep = objApiCall.ExecutePostURL(Url, mailData, ref response, ref sErrMsg, false, CalvaBexMainUI.SubscribeBy.SendErrorReport);
+                    bProceedWithNextStep = objApiCall.ExecutePostURL(Url, mailData, ref response, ref sErrMsg, false, RemotePCMainUI.SubscribeBy.SendErrorReport);
                     Log.WriteLogFile("Send Error Report Response : " + response);
                     if (isUserClicked)
                     {
@@ -1185,9 +1185,9 @@ namespace GalviRio
             {
                 Application.Current?.Dispatcher.Invoke((Action)(() =>
                 {
-                    if (CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content != null)
+                    if (RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content != null)
                     {
-                        object oContent = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content;
+                        object oContent = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content;
                         if (oContent is SendErrorReport)
                         {
                             (oContent as SendErrorReport).txtError.Text = result;
@@ -1217,7 +1217,7 @@ namespace GalviRio
                 // to upload the logs to storage drive
                 if (!IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
                 {
-                    string rpcUserDataFolderPath = CalvaBexMainUI.GetInstance.strApplicationDataFolderPath;
+                    string rpcUserDataFolderPath = RemotePCMainUI.GetInstance.strApplicationDataFolderPath;
                     CommonFolderName = GetLogFolderName(ErrorReportSetupType);
                     tappLocalFolderPath = rpcUserDataFolderPath + @"\" + CommonFolderName + @"\";
                 }
@@ -1311,7 +1311,7 @@ namespace GalviRio
                 if (sBrodCastMessages.Count > 0)
                 {
                     // Send Error Report Broadcast Message
-                    CalvaBexMainUI.GetInstance.SendBroadCastMessage(sBrodCastMessages);
+                    RemotePCMainUI.GetInstance.SendBroadCastMessage(sBrodCastMessages);
                     Log.WriteLogFile("Send Error Report : Error Report Brodcast Message Sent from Suite : ");
                     return true;
                 }
@@ -1329,7 +1329,7 @@ namespace GalviRio
 
             try
             {
-                List<ActiveConnectionDetails> nActiveConnectionDetailList = CalvaBexMainUI.GetInstance.GetAllDeatilsFrommActiveConnectionList();
+                List<ActiveConnectionDetails> nActiveConnectionDetailList = RemotePCMainUI.GetInstance.GetAllDeatilsFrommActiveConnectionList();
 
                 if (nActiveConnectionDetailList != null)
                 {

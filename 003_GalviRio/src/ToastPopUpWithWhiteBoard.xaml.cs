@@ -179,7 +179,7 @@ namespace GalviRio
         }
         private void ChatButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            CalvaBexMainUI.GetInstance.LaunchHostChat();
+            RemotePCMainUI.GetInstance.LaunchHostChat();
         }
         private void WhiteBoardButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -258,12 +258,12 @@ namespace GalviRio
                 // The pop-up is hidden and not closed, so its state and listener thread survive. A
                 // shared HideToastPopUp window is created once and reused.
                 Hide();
-                if (CalvaBexMainUI.GetInstance.HideToastPopUpObj == null)
+                if (RemotePCMainUI.GetInstance.HideToastPopUpObj == null)
                 {
-                    CalvaBexMainUI.GetInstance.HideToastPopUpObj = new HideToastPopUp();
+                    RemotePCMainUI.GetInstance.HideToastPopUpObj = new HideToastPopUp();
                 }
-                CalvaBexMainUI.GetInstance.HideToastPopUpObj.IsHide = false;
-                CalvaBexMainUI.GetInstance.HideToastPopUpObj.Show();
+                RemotePCMainUI.GetInstance.HideToastPopUpObj.IsHide = false;
+                RemotePCMainUI.GetInstance.HideToastPopUpObj.Show();
             }
             catch (Exception ex)
             {
@@ -299,7 +299,7 @@ namespace GalviRio
                 // A null list means "read the current viewers from the main UI".
                 if (allConnectedViewersInfo == null)
                 {
-                    allConnectedViewersInfo = CalvaBexMainUI.GetInstance.GetAllConnctedViewersInfo();
+                    allConnectedViewersInfo = RemotePCMainUI.GetInstance.GetAllConnctedViewersInfo();
                 }
                 // An empty list leaves the panels as they were, so rows for viewers who have
                 // disconnected stay visible.
@@ -367,7 +367,7 @@ namespace GalviRio
                     // from closing a session.
                     if (!(string.IsNullOrEmpty(machineID)))
                     {
-                        CalvaBexMainUI.GetInstance.CloseConnectedViewer(machineID);
+                        RemotePCMainUI.GetInstance.CloseConnectedViewer(machineID);
                     }
                 }
             }
@@ -380,7 +380,7 @@ namespace GalviRio
         {
             try
             {
-                CalvaBexMainUI.GetInstance.ShowViewAllViewersWindow(true);
+                RemotePCMainUI.GetInstance.ShowViewAllViewersWindow(true);
             }
             catch (Exception ex)
             {
@@ -564,7 +564,7 @@ namespace GalviRio
 
                 Log.WriteLogFile("SaveWhiteBoardDrawing - Save WhiteBoard Drawing");
 
-                string wbDataPath = Path.Combine(CalvaBexMainUI.GetInstance.GetApplicationConfigurationFilesPath(), "WhiteBoardData.xaml");
+                string wbDataPath = Path.Combine(RemotePCMainUI.GetInstance.GetApplicationConfigurationFilesPath(), "WhiteBoardData.xaml");
 
                 // Deletes any earlier file first, so a save that fails partway leaves no file
                 // rather than old data.
@@ -587,7 +587,7 @@ namespace GalviRio
         {
             try
             {
-                string wbDataPath = Path.Combine(CalvaBexMainUI.GetInstance.GetApplicationConfigurationFilesPath(), "WhiteBoardData.xaml");
+                string wbDataPath = Path.Combine(RemotePCMainUI.GetInstance.GetApplicationConfigurationFilesPath(), "WhiteBoardData.xaml");
 
                 Log.WriteLogFile($"RetainWhiteBoardDrawing - Load WhiteBoard Drawing || Reconnection = True || WindowLoaded : {WindowLoaded}");
                 // The drawing is restored only before the window has loaded. Once WindowLoaded is
@@ -676,7 +676,7 @@ namespace GalviRio
                     // every wake-up must reset it before the next wait.
                     EventWaitHandle viewerWhiteboardEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PredefinedGlobalEvents.GetInstance.EVENT_WHITEBOARD_FROM_SERVICE);
 
-                    string whiteBoardPath = CalvaBexMainUI.GetInstance.GetApplicationConfigurationFilesPath() + "RPCWhiteboard.txt";
+                    string whiteBoardPath = RemotePCMainUI.GetInstance.GetApplicationConfigurationFilesPath() + "RPCWhiteboard.txt";
 
                     while (true)
                     {

@@ -223,9 +223,9 @@ namespace GalviRio
                 // SuperAdmin roles.
                 if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
                 {
-                    if (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost())
+                    if (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost())
                     {
-                        if (CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                        if (RemotePCMainUI.GetInstance.IsMachineConfigured())
                         {
                             isShowDisableMenuItem = true;
                             // Chat, Whiteboard and End Session are shown only when the
@@ -233,14 +233,14 @@ namespace GalviRio
                             // session.
                             if ((ConfigurationIniFile.GetInstance.Read("ShowRPCNotifications", "General Settings") != "1"))
                             {
-                                if (CalvaBexMainUI.GetInstance.IsSelfMachineInSession())
+                                if (RemotePCMainUI.GetInstance.IsSelfMachineInSession())
                                 {
                                     isShowChatWhiteboardEndsessionMenuItem = true;
                                 }
                             }
                         }
 
-                        else if (CalvaBexMainUI.GetInstance.ObjUt.User || CalvaBexMainUI.GetInstance.ObjUt.SuperAdmin)
+                        else if (RemotePCMainUI.GetInstance.ObjUt.User || RemotePCMainUI.GetInstance.ObjUt.SuperAdmin)
                         {
                             isShowEnableMenuItem = true;
                         }
@@ -258,23 +258,23 @@ namespace GalviRio
                 // Second pass, for signed-in regular hosts only. It adds the host-specific items
                 // and can override the flags set by the first pass, so the order of the two passes
                 // matters.
-                if (CalvaBexMainUI.GetInstance.IsRegularHost() && (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true"))
+                if (RemotePCMainUI.GetInstance.IsRegularHost() && (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true"))
                 {
-                    if (CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                    if (RemotePCMainUI.GetInstance.IsMachineConfigured())
                     {
                         isShowStatusWindowMenuItem = true;
                         isShowChangeComputerNameMenuItem = true;
                         isShowDisableMenuItem = true;
                         isShowSetPersonalKeyMenuItem = true;
                         // Renaming is hidden while this machine is in a session.
-                        if (CalvaBexMainUI.GetInstance.IsSelfMachineInSession())
+                        if (RemotePCMainUI.GetInstance.IsSelfMachineInSession())
                         {
                             isShowChangeComputerNameMenuItem = false;
                         }
                         // The header text follows the key state. Existing users with the User role
                         // see "change", a key flagged non-default ("0") shows "edit", and anything
                         // else shows "set".
-                        if (!CalvaBexMainUI.GetInstance.IsNewUser() && CalvaBexMainUI.GetInstance.ObjUt.User)
+                        if (!RemotePCMainUI.GetInstance.IsNewUser() && RemotePCMainUI.GetInstance.ObjUt.User)
                         {
                             SetPersonalKeyMenuItem.Header = GalviRio.Properties.strings.String_ChangePK;
                         }
@@ -287,11 +287,11 @@ namespace GalviRio
                             SetPersonalKeyMenuItem.Header = GalviRio.Properties.strings.String_SetPersonalKey;
                         }
                     }
-                    else if (CalvaBexMainUI.GetInstance.ObjUt.User || CalvaBexMainUI.GetInstance.ObjUt.SuperAdmin)
+                    else if (RemotePCMainUI.GetInstance.ObjUt.User || RemotePCMainUI.GetInstance.ObjUt.SuperAdmin)
                     {
                         isShowEnableMenuItem = true;
                     }
-                    else if (CalvaBexMainUI.GetInstance.ObjUt.SubAdmin || CalvaBexMainUI.GetInstance.ObjUt.SubUser)
+                    else if (RemotePCMainUI.GetInstance.ObjUt.SubAdmin || RemotePCMainUI.GetInstance.ObjUt.SubUser)
                     {
                         // For unconfigured SubAdmin or SubUser accounts, this overrides the
                         // earlier choice and hides Preferences.
@@ -356,11 +356,11 @@ namespace GalviRio
                 // Status index: 0 means not configured, 1 means configured and out of session, 2
                 // means in session. Only full-suite or regular-host installs get anything other
                 // than 0; others fall through to the viewer icons below.
-                if (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost())
                 {
-                    if (CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                    if (RemotePCMainUI.GetInstance.IsMachineConfigured())
                     {
-                        if (CalvaBexMainUI.GetInstance.IsSelfMachineInSession())
+                        if (RemotePCMainUI.GetInstance.IsSelfMachineInSession())
                         {
                             trayStatusIconIndex = 2;
                         }
@@ -374,7 +374,7 @@ namespace GalviRio
                 // GetTrayIconBasePaths.
                 string iconSourceBasePath, trayIconName;
                 GetTrayIconBasePaths(out iconSourceBasePath, out trayIconName);
-                if (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost())
                 {
                     // Sets the stop flag before any state change, so a running animation loop ends
                     // on its next pass. The icon assigned below then is not overwritten by a stray
@@ -723,7 +723,7 @@ namespace GalviRio
             {
                 Log.WriteLogFile("TrayNotifyIcon - WebAccess");
                 // An account that needs an upgrade stops here, before anything is opened.
-                if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
+                if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
                 {
                     return;
                 }
@@ -745,19 +745,19 @@ namespace GalviRio
             try
             {
                 Log.WriteLogFile("TrayNotifyIcon - Enable");
-                if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
+                if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
                 {
                     return;
                 }
 
                 // The "not now" value is updated before the configure screen is shown.
-                CalvaBexMainUI.GetInstance.UpdateEnableNotNowValueInINI();
+                RemotePCMainUI.GetInstance.UpdateEnableNotNowValueInINI();
 
                 // The configure view is switched to only when it is not already the current one,
                 // which avoids reloading a view that is already shown.
-                if (CalvaBexMainUI.GetInstance.IsDifferenetCurrentUserControl(UserControlTypes.ConfigureAlwaysON))
+                if (RemotePCMainUI.GetInstance.IsDifferenetCurrentUserControl(UserControlTypes.ConfigureAlwaysON))
                 {
-                    CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
+                    RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
                 }
                 OpenMainUIFromTray();
             }
@@ -779,14 +779,14 @@ namespace GalviRio
                     return;
                 }
 
-                if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
+                if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
                 {
                     return;
                 }
 
                 // Non-host installs bring the main window forward before the confirmation dialog
                 // appears.
-                if (!CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (!RemotePCMainUI.GetInstance.IsRegularHost())
                 {
                     OpenMainUIFromTray();
                 }
@@ -795,14 +795,14 @@ namespace GalviRio
                 {
                     // After confirmation, regular hosts return to the configure screen and close
                     // the status window. Other installs switch to no view at all.
-                    if (CalvaBexMainUI.GetInstance.IsRegularHost())
+                    if (RemotePCMainUI.GetInstance.IsRegularHost())
                     {
-                        CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
+                        RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
                         HostConfigurationStatusWindow.GetInstance.Close();
                     }
                     else
                     {
-                        CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
+                        RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
                     }
                 }
             }
@@ -817,7 +817,7 @@ namespace GalviRio
             try
             {
                 Log.WriteLogFile("TrayNotifyIcon - Preference");
-                if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
+                if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
                 {
                     return;
                 }
@@ -829,9 +829,9 @@ namespace GalviRio
                     return;
                 }
 
-                if (CalvaBexMainUI.GetInstance.IsDifferenetCurrentUserControl(UserControlTypes.Preference))
+                if (RemotePCMainUI.GetInstance.IsDifferenetCurrentUserControl(UserControlTypes.Preference))
                 {
-                    CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.Preference, null, true);
+                    RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.Preference, null, true);
                 }
                 OpenMainUIFromTray();
             }
@@ -847,25 +847,25 @@ namespace GalviRio
             {
                 // A non-null objProxySetting means a dialog is already open, so a second click
                 // does nothing. The field is cleared only after the modal call returns.
-                if (CalvaBexMainUI.GetInstance.objProxySetting == null)
+                if (RemotePCMainUI.GetInstance.objProxySetting == null)
                 {
-                    CalvaBexMainUI.GetInstance.objProxySetting = new ProxySetting();
+                    RemotePCMainUI.GetInstance.objProxySetting = new ProxySetting();
                     Log.WriteLogFile("TrayNotifyIcon - ProxySettings");
 
-                    System.Windows.Window owner = CalvaBexMainUI.GetInstance.GetCurrentParrentWindow();
+                    System.Windows.Window owner = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
                     // The dialog is owned by the visible main window when one exists. Otherwise it
                     // is centred on the screen.
                     if (owner != null && owner.IsVisible)
                     {
-                        CalvaBexMainUI.GetInstance.objProxySetting.Owner = owner;
-                        CalvaBexMainUI.GetInstance.Activate();
+                        RemotePCMainUI.GetInstance.objProxySetting.Owner = owner;
+                        RemotePCMainUI.GetInstance.Activate();
                     }
                     else
                     {
-                        CalvaBexMainUI.GetInstance.objProxySetting.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
+                        RemotePCMainUI.GetInstance.objProxySetting.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                     }
-                    CalvaBexMainUI.GetInstance.objProxySetting.ShowDialogExtention();
-                    CalvaBexMainUI.GetInstance.objProxySetting = null;
+                    RemotePCMainUI.GetInstance.objProxySetting.ShowDialogExtention();
+                    RemotePCMainUI.GetInstance.objProxySetting = null;
                 }
             }
             catch (Exception ex)
@@ -879,7 +879,7 @@ namespace GalviRio
             try
             {
                 Log.WriteLogFile("TrayNotifyIcon - Chat");
-                CalvaBexMainUI.GetInstance.LaunchHostChat();
+                RemotePCMainUI.GetInstance.LaunchHostChat();
             }
             catch (Exception ex)
             {
@@ -895,23 +895,23 @@ namespace GalviRio
                 // The popup is created once and then reused. If its whiteboard is already open,
                 // the popup is only focused; if not, the whiteboard is repopulated and the popup
                 // shown again.
-                if (CalvaBexMainUI.GetInstance.HostToastPopUPObj == null)
+                if (RemotePCMainUI.GetInstance.HostToastPopUPObj == null)
                 {
-                    CalvaBexMainUI.GetInstance.HostToastPopUPObj = new ToastPopUP();
-                    CalvaBexMainUI.GetInstance.HostToastPopUPObj.PopulateWhiteBoard();
-                    CalvaBexMainUI.GetInstance.HostToastPopUPObj.Show();
+                    RemotePCMainUI.GetInstance.HostToastPopUPObj = new ToastPopUP();
+                    RemotePCMainUI.GetInstance.HostToastPopUPObj.PopulateWhiteBoard();
+                    RemotePCMainUI.GetInstance.HostToastPopUPObj.Show();
                 }
                 else
                 {
-                    if (CalvaBexMainUI.GetInstance.HostToastPopUPObj.bIsTrayWBOpened)
+                    if (RemotePCMainUI.GetInstance.HostToastPopUPObj.bIsTrayWBOpened)
                     {
-                        CalvaBexMainUI.GetInstance.HostToastPopUPObj.Focus();
-                        CalvaBexMainUI.GetInstance.HostToastPopUPObj.BringIntoView();
+                        RemotePCMainUI.GetInstance.HostToastPopUPObj.Focus();
+                        RemotePCMainUI.GetInstance.HostToastPopUPObj.BringIntoView();
                     }
                     else
                     {
-                        CalvaBexMainUI.GetInstance.HostToastPopUPObj.PopulateWhiteBoard();
-                        CalvaBexMainUI.GetInstance.HostToastPopUPObj.Show();
+                        RemotePCMainUI.GetInstance.HostToastPopUPObj.PopulateWhiteBoard();
+                        RemotePCMainUI.GetInstance.HostToastPopUPObj.Show();
                     }
                 }
             }
@@ -926,7 +926,7 @@ namespace GalviRio
             try
             {
                 Log.WriteLogFile("TrayNotifyIcon - End Session");
-                CalvaBexMainUI.GetInstance.CloseAllConnectedSessionHosts();
+                RemotePCMainUI.GetInstance.CloseAllConnectedSessionHosts();
             }
             catch (Exception ex)
             {
@@ -954,7 +954,7 @@ namespace GalviRio
                 Log.WriteLogFile("TrayNotifyIcon - Error Report");
                 // Non-host installs may be signed out first, according to the remember-me rule in
                 // CheckForLogoutRememberMeUntick.
-                if (!CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (!RemotePCMainUI.GetInstance.IsRegularHost())
                 {
                     CheckForLogoutRememberMeUntick();
                 }
@@ -974,18 +974,18 @@ namespace GalviRio
         /// </summary>
         private void CheckForLogoutRememberMeUntick()
         {
-            if (CalvaBexMainUI.GetInstance.Visibility != Visibility.Visible)
+            if (RemotePCMainUI.GetInstance.Visibility != Visibility.Visible)
             {
                 if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
                 {
                     if (ConfigurationIniFile.GetInstance.Read("RememberMe", "General Settings") != "1")
                     {
-                        CalvaBexMainUI.GetInstance.LogoutRememberMeUntick();
+                        RemotePCMainUI.GetInstance.LogoutRememberMeUntick();
                     }
                 }
                 else
                 {
-                    CalvaBexMainUI.GetInstance.LogoutRememberMeUntick();
+                    RemotePCMainUI.GetInstance.LogoutRememberMeUntick();
                 }
             }
         }
@@ -999,36 +999,36 @@ namespace GalviRio
         {
             try
             {
-                UserControlTypes currentUC = CalvaBexMainUI.GetInstance.GetCurrentVisibleUserControl();
+                UserControlTypes currentUC = RemotePCMainUI.GetInstance.GetCurrentVisibleUserControl();
                 object PreviousUserControls = null;
                 // If the error report is already showing, nothing is captured and the view is not
                 // reloaded.
                 if (currentUC != UserControlTypes.SendErrorReport)
                 {
-                    if ((ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") != "true") && (CalvaBexMainUI.GetInstance.LoadDynamicUserControl != null) && CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content != null)
+                    if ((ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") != "true") && (RemotePCMainUI.GetInstance.LoadDynamicUserControl != null) && RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content != null)
                     {
-                        UserLogin objUL = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content as UserLogin;
+                        UserLogin objUL = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content as UserLogin;
                         if (objUL != null)
                         {
                             PreviousUserControls = objUL;
                         }
                         else
                         {
-                            SingleSignON objSO = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content as SingleSignON;
+                            SingleSignON objSO = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content as SingleSignON;
                             if (objSO != null)
                             {
                                 PreviousUserControls = objSO;
                             }
                             else
                             {
-                                TwoStepVerification objTV = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content as TwoStepVerification;
+                                TwoStepVerification objTV = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content as TwoStepVerification;
                                 if (objTV != null)
                                 {
                                     PreviousUserControls = objTV;
                                 }
                                 else
                                 {
-                                    TwoStepVerificationViaGoogle objTVG = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content as TwoStepVerificationViaGoogle;
+                                    TwoStepVerificationViaGoogle objTVG = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content as TwoStepVerificationViaGoogle;
                                     if (objTVG != null)
                                     {
                                         PreviousUserControls = objTVG;
@@ -1040,17 +1040,17 @@ namespace GalviRio
 
                     }
 
-                    CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.SendErrorReport, null, true);
+                    RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.SendErrorReport, null, true);
                 }
 
                 // Applies only when a sign-in screen was captured and the loaded view is now a
                 // SendErrorReport.
                 if (PreviousUserControls != null)
                 {
-                    if (CalvaBexMainUI.GetInstance.LoadDynamicUserControl?.Content != null)
+                    if (RemotePCMainUI.GetInstance.LoadDynamicUserControl?.Content != null)
                     {
 
-                        SendErrorReport objUL = CalvaBexMainUI.GetInstance.LoadDynamicUserControl.Content as SendErrorReport;
+                        SendErrorReport objUL = RemotePCMainUI.GetInstance.LoadDynamicUserControl.Content as SendErrorReport;
                         if (objUL != null)
                         {
 
@@ -1087,7 +1087,7 @@ namespace GalviRio
 
                 // The sign-out rule is applied before the exit dialog is shown.
                 CheckForLogoutRememberMeUntick();
-                if (!CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (!RemotePCMainUI.GetInstance.IsRegularHost())
                 {
                     OpenMainUIFromTray();
                 }
@@ -1108,15 +1108,15 @@ namespace GalviRio
                 bool isHostSetupConfigured = false;
 
                 bool isDesktopIconClick = ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true";
-                bool isMachineConfigured = CalvaBexMainUI.GetInstance.IsMachineConfigured();
+                bool isMachineConfigured = RemotePCMainUI.GetInstance.IsMachineConfigured();
 
                 // A host counts as configured only when signed in, on a full-suite or regular-host
                 // install, and set up. Only then is the warning worded by session state and the
                 // host disabled before exit.
-                if ((isDesktopIconClick && (CalvaBexMainUI.GetInstance.IsFullSuite() || CalvaBexMainUI.GetInstance.IsRegularHost())) && isMachineConfigured)
+                if ((isDesktopIconClick && (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost())) && isMachineConfigured)
                 {
                     isHostSetupConfigured = true;
-                    if (CalvaBexMainUI.GetInstance.IsSelfMachineInSession())
+                    if (RemotePCMainUI.GetInstance.IsSelfMachineInSession())
                     {
                         msg = GalviRio.Properties.strings.String_DoYouError3;
                     }
@@ -1140,7 +1140,7 @@ namespace GalviRio
                     {
                         // The host is disabled before Environment.Exit, because nothing after Exit
                         // runs.
-                        CalvaBexMainUI.GetInstance.DisableHost(DeactivateHostSystem.ExitFromTray);
+                        RemotePCMainUI.GetInstance.DisableHost(DeactivateHostSystem.ExitFromTray);
                         Environment.Exit(0);
                     }
                     else
@@ -1163,7 +1163,7 @@ namespace GalviRio
             {
                 // The main UI refreshes both the menu and the icon state before the context menu
                 // opens.
-                CalvaBexMainUI.GetInstance.UpdateSystemTrayOptionsAndStatus();
+                RemotePCMainUI.GetInstance.UpdateSystemTrayOptionsAndStatus();
             }
             catch (Exception ex)
             {
@@ -1180,11 +1180,11 @@ namespace GalviRio
             {
                 Log.WriteLogFile("TrayNotifyIcon - Left Click");
                 CheckForLogoutRememberMeUntick();
-                if (CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (RemotePCMainUI.GetInstance.IsRegularHost())
                 {
-                    if (CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                    if (RemotePCMainUI.GetInstance.IsMachineConfigured())
                     {
-                        CalvaBexMainUI.GetInstance.ShowHostConfigurationStatusWindow(true);
+                        RemotePCMainUI.GetInstance.ShowHostConfigurationStatusWindow(true);
                     }
                     else
                     {
@@ -1208,11 +1208,11 @@ namespace GalviRio
             {
                 Log.WriteLogFile("TrayNotifyIcon - Double Click");
                 CheckForLogoutRememberMeUntick();
-                if (CalvaBexMainUI.GetInstance.IsRegularHost())
+                if (RemotePCMainUI.GetInstance.IsRegularHost())
                 {
-                    if (CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                    if (RemotePCMainUI.GetInstance.IsMachineConfigured())
                     {
-                        CalvaBexMainUI.GetInstance.ShowHostConfigurationStatusWindow(true);
+                        RemotePCMainUI.GetInstance.ShowHostConfigurationStatusWindow(true);
                     }
                     else
                     {
@@ -1236,7 +1236,7 @@ namespace GalviRio
             try
             {
                 Log.WriteLogFile("TrayNotifyIcon - OpenMainUIFromTray");
-                CalvaBexMainUI.GetInstance.OpenMainUI(true);
+                RemotePCMainUI.GetInstance.OpenMainUI(true);
             }
             catch (Exception ex)
             {
@@ -1324,7 +1324,7 @@ namespace GalviRio
         {
             try
             {
-                CalvaBexMainUI.GetInstance.ShowHostConfigurationStatusWindow(false);
+                RemotePCMainUI.GetInstance.ShowHostConfigurationStatusWindow(false);
             }
             catch (Exception ex)
             {
@@ -1347,7 +1347,7 @@ namespace GalviRio
                 // description and version, with HostOS set to 1.
                 objRHM.HostOS = 1;
                 objRHM.ShowSelfComputer = Visibility.Visible;
-                CalvaBexMainUI.GetInstance.ShowRenameWindow(objRHM);
+                RemotePCMainUI.GetInstance.ShowRenameWindow(objRHM);
                 // An open status window is refreshed with the stored description after the rename
                 // window returns.
                 if (HostConfigurationStatusWindow.GetInstance.IsVisible)
@@ -1378,7 +1378,7 @@ namespace GalviRio
                 // Flag1 is the inverse of IsDefaultkey: "0" gives "1", and any other value,
                 // including a missing one, gives "0".
                 objRHM.Flag1 = isDefaultKey == "0" ? "1" : "0";
-                CalvaBexMainUI.GetInstance.ShowSetPersonalKeyWindow(objRHM);
+                RemotePCMainUI.GetInstance.ShowSetPersonalKeyWindow(objRHM);
             }
             catch (Exception ex)
             {

@@ -161,7 +161,7 @@ namespace GalviRio
                 if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow())
                     return;
 
-                CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConnectAttendedUser);
+                RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConnectAttendedUser);
             }
             catch (Exception error)
             {
@@ -176,11 +176,11 @@ namespace GalviRio
                 if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow())
                     return;
 
-                ExtensionMethodsHelper.ShowDialogExtention<InviteUser>(new InviteUser() { Owner = CalvaBexMainUI.GetInstance });
+                ExtensionMethodsHelper.ShowDialogExtention<InviteUser>(new InviteUser() { Owner = RemotePCMainUI.GetInstance });
             }
             catch (Exception error)
             {
-                CalvaBexMainUI.GetInstance.Opacity = 1;
+                RemotePCMainUI.GetInstance.Opacity = 1;
                 Log.WriteLogFile("UpperGrid : Exception @ Invite_User_Click [" + error.ToString() + "]");
             }
         }
@@ -220,9 +220,9 @@ namespace GalviRio
 
                 // The expanded groups are saved before Searchtext is applied to the list, so
                 // leaving search or filter later can bring back the groups the user had open.
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    if (string.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                    if (string.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                     {
                         IsScheduleListingDeafultState = true;
                     }
@@ -233,7 +233,7 @@ namespace GalviRio
                 }
                 else
                 {
-                    if (string.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                    if (string.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                     {
                         IsListingDeafultState = true;
                     }
@@ -251,7 +251,7 @@ namespace GalviRio
                         {
                             // The captured Searchtext is read when the thread runs, not when the
                             // key is pressed, so the thread always searches the latest text.
-                            ThreadFunctions.CreateThread(() => ProcessSearchInThread(), ref CalvaBexMainUI.GetInstance.objListOfThreads.SearchThread);
+                            ThreadFunctions.CreateThread(() => ProcessSearchInThread(), ref RemotePCMainUI.GetInstance.objListOfThreads.SearchThread);
                         }, null
                     );
             }
@@ -360,17 +360,17 @@ namespace GalviRio
                 // this method or UpdateExpandCollapseBtn.
                 bool isInExpandedState = false;
 
-                if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+                if (!RemotePCMainUI.GetInstance.ObjUt.User)
                 {
-                    if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                    if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                     {
-                        IsGroupsExists = CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0;
-                        isInExpandedState = CalvaBexMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
+                        IsGroupsExists = RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0;
+                        isInExpandedState = RemotePCMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
                     }
                     else
                     {
-                        IsGroupsExists = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Count > 0;
-                        isInExpandedState = CalvaBexMainUI.GetInstance.IsGroupsInExpandedState();
+                        IsGroupsExists = RemotePCMainUI.GetInstance.RemoteHostObsColData?.Count > 0;
+                        isInExpandedState = RemotePCMainUI.GetInstance.IsGroupsInExpandedState();
                     }
 
                 }
@@ -466,12 +466,12 @@ namespace GalviRio
         {
             try
             {
-                CalvaBexMainUI.GetInstance.SearchText = Searchtext;
+                RemotePCMainUI.GetInstance.SearchText = Searchtext;
                 Log.WriteLogFile("UpperGrid : Run Search : " + Searchtext);
-                // Also publishes Searchtext to CalvaBexMainUI.SearchText, which the access-type
+                // Also publishes Searchtext to RemotePCMainUI.SearchText, which the access-type
                 // switch compares against PreviousSearch.
                 bool isExpandGroups = !string.IsNullOrEmpty(Searchtext);
-                if (CalvaBexMainUI.GetInstance.FilteredType != ComputerFilter.Default)
+                if (RemotePCMainUI.GetInstance.FilteredType != ComputerFilter.Default)
                 {
                     isExpandGroups = true;
                 }
@@ -492,27 +492,27 @@ namespace GalviRio
             {
                 // FilteredType is set before the worker starts, because ProccessFilterInThread and
                 // ProcessSearchInThread both read it to decide whether groups expand.
-                CalvaBexMainUI.GetInstance.FilteredType = filterType;
+                RemotePCMainUI.GetInstance.FilteredType = filterType;
                 try
                 {
                     // Any running filter thread is aborted so its result can't overwrite the newer
                     // filter. Errors from Abort are ignored.
-                    if (CalvaBexMainUI.GetInstance.FilterThread != null)
+                    if (RemotePCMainUI.GetInstance.FilterThread != null)
                     {
-                        if (CalvaBexMainUI.GetInstance.FilterThread.IsAlive)
-                            CalvaBexMainUI.GetInstance.FilterThread.Abort();
+                        if (RemotePCMainUI.GetInstance.FilterThread.IsAlive)
+                            RemotePCMainUI.GetInstance.FilterThread.Abort();
                     }
                 }
                 catch (Exception) { }
 
-                CalvaBexMainUI.GetInstance.FilterThread = new Thread(() =>
+                RemotePCMainUI.GetInstance.FilterThread = new Thread(() =>
                 {
                     ProccessFilterInThread();
                 });
                 // STA is set because the worker builds RemoteHostModel objects used by WPF
                 // bindings; it must be set before Start.
-                CalvaBexMainUI.GetInstance.FilterThread.SetApartmentState(ApartmentState.STA);
-                CalvaBexMainUI.GetInstance.FilterThread.Start();
+                RemotePCMainUI.GetInstance.FilterThread.SetApartmentState(ApartmentState.STA);
+                RemotePCMainUI.GetInstance.FilterThread.Start();
             }
             catch (Exception error)
             {
@@ -526,11 +526,11 @@ namespace GalviRio
             {
                 // A filter or a non-empty search expands every group, so matching computers aren't
                 // hidden inside collapsed groups.
-                bool isExpandGroups = ((CalvaBexMainUI.GetInstance.FilteredType != ComputerFilter.Default || !String.IsNullOrEmpty(Searchtext)) ? true : false);
+                bool isExpandGroups = ((RemotePCMainUI.GetInstance.FilteredType != ComputerFilter.Default || !String.IsNullOrEmpty(Searchtext)) ? true : false);
 
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    if (string.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                    if (string.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                     {
                         IsScheduleListingDeafultState = true;
                     }
@@ -541,7 +541,7 @@ namespace GalviRio
                 }
                 else
                 {
-                    if (string.IsNullOrEmpty(Searchtext) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                    if (string.IsNullOrEmpty(Searchtext) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                     {
                         IsListingDeafultState = true;
                     }
@@ -570,8 +570,8 @@ namespace GalviRio
         {
             try
             {
-                CalvaBexMainUI.GetInstance.DeselectAllHostItems();
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                RemotePCMainUI.GetInstance.DeselectAllHostItems();
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
                     var mapppedGroups = SchedulerMappingElements.GetInstance.MapComputersToResourceSchedulerGroup(false, false);
                     if (isExpandGroups)
@@ -593,8 +593,8 @@ namespace GalviRio
                     // bound views see one change instead of one per item.
                     System.Windows.Application.Current?.Dispatcher.Invoke((System.Action)(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                     }));
                 }
@@ -618,8 +618,8 @@ namespace GalviRio
                     }
                     System.Windows.Application.Current?.Dispatcher.Invoke((System.Action)(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                     }));
                 }
@@ -642,9 +642,9 @@ namespace GalviRio
         {
             if (IsListingDeafultState)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColData != null)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColData != null)
                 {
-                    ExpandedGroupsDuringDefaultState = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(y => y.GroupInfo));
+                    ExpandedGroupsDuringDefaultState = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(y => y.GroupInfo));
                 }
                 else
                 {
@@ -662,9 +662,9 @@ namespace GalviRio
         {
             if (IsScheduleListingDeafultState)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
                 {
-                    ExpandedScheduleGroupsDuringDefaultState = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Where(x => x.IsGroupExpanded).Select(y => y.ResourceSchedulerUid));
+                    ExpandedScheduleGroupsDuringDefaultState = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Where(x => x.IsGroupExpanded).Select(y => y.ResourceSchedulerUid));
                 }
                 else
                 {
@@ -686,20 +686,20 @@ namespace GalviRio
         {
             try
             {
-                if (CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread != null)
+                if (RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread != null)
                 {
-                    if (CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.IsAlive)
-                        CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.Abort();
+                    if (RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.IsAlive)
+                        RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.Abort();
                 }
             }
             catch (Exception) { }
 
-            CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread = new Thread(() =>
+            RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread = new Thread(() =>
             {
                 RegularToScheduleSwitchThread(isSwitchToRemote);
             });
-            CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.SetApartmentState(ApartmentState.STA);
-            CalvaBexMainUI.GetInstance.RemoteToScheduleSwitchThread.Start();
+            RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.SetApartmentState(ApartmentState.STA);
+            RemotePCMainUI.GetInstance.RemoteToScheduleSwitchThread.Start();
         }
 
         /// <summary>
@@ -722,9 +722,9 @@ namespace GalviRio
                     // list last time are reopened (conatinsExpanded). A changed, non-default
                     // search or filter expands every group instead (contains). No search and no
                     // filter returns the target list to its default state.
-                    if (PreviousFilter == CalvaBexMainUI.GetInstance.FilteredType && PreviousSearch == CalvaBexMainUI.GetInstance.SearchText)
+                    if (PreviousFilter == RemotePCMainUI.GetInstance.FilteredType && PreviousSearch == RemotePCMainUI.GetInstance.SearchText)
                     {
-                        if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                        if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                         {
                             IsListingDeafultState = true;
                         }
@@ -735,7 +735,7 @@ namespace GalviRio
                     }
                     else
                     {
-                        if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                        if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                         {
                             IsListingDeafultState = true;
                         }
@@ -745,15 +745,15 @@ namespace GalviRio
                         }
                     }
                     // Saved after the comparison so the next switch compares against this one.
-                    PreviousFilter = CalvaBexMainUI.GetInstance.FilteredType;
-                    PreviousSearch = CalvaBexMainUI.GetInstance.SearchText;
+                    PreviousFilter = RemotePCMainUI.GetInstance.FilteredType;
+                    PreviousSearch = RemotePCMainUI.GetInstance.SearchText;
 
-                    if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
+                    if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler != null)
                     {
-                        PrevioussExpandedScheduleGroups = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler
+                        PrevioussExpandedScheduleGroups = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler
                             ?.Where(x => x.IsGroupExpanded).Select(y => y.ResourceSchedulerUid));
                     }
-                    CalvaBexMainUI.GetInstance.IsSchedulerUIVisible = false;
+                    RemotePCMainUI.GetInstance.IsSchedulerUIVisible = false;
                     SwitchMapElementsAndExpandGroups(contains, conatinsExpanded);
                 }
                 else
@@ -762,9 +762,9 @@ namespace GalviRio
                     bool contains = false;
                     bool conatinsExpanded = false;
 
-                    if (PreviousFilter == CalvaBexMainUI.GetInstance.FilteredType && PreviousSearch == CalvaBexMainUI.GetInstance.SearchText)
+                    if (PreviousFilter == RemotePCMainUI.GetInstance.FilteredType && PreviousSearch == RemotePCMainUI.GetInstance.SearchText)
                     {
-                        if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                        if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                         {
                             IsScheduleListingDeafultState = true;
                         }
@@ -775,7 +775,7 @@ namespace GalviRio
                     }
                     else
                     {
-                        if (string.IsNullOrEmpty(CalvaBexMainUI.GetInstance.SearchText) && CalvaBexMainUI.GetInstance.FilteredType == ComputerFilter.Default)
+                        if (string.IsNullOrEmpty(RemotePCMainUI.GetInstance.SearchText) && RemotePCMainUI.GetInstance.FilteredType == ComputerFilter.Default)
                         {
                             IsScheduleListingDeafultState = true;
                         }
@@ -784,14 +784,14 @@ namespace GalviRio
                             contains = true;
                         }
                     }
-                    PreviousFilter = CalvaBexMainUI.GetInstance.FilteredType;
-                    PreviousSearch = CalvaBexMainUI.GetInstance.SearchText;
+                    PreviousFilter = RemotePCMainUI.GetInstance.FilteredType;
+                    PreviousSearch = RemotePCMainUI.GetInstance.SearchText;
 
-                    if (CalvaBexMainUI.GetInstance.RemoteHostObsColData != null)
+                    if (RemotePCMainUI.GetInstance.RemoteHostObsColData != null)
                     {
-                        PrevioussExpandedGroups = new HashSet<string>(CalvaBexMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(y => y.GroupInfo));
+                        PrevioussExpandedGroups = new HashSet<string>(RemotePCMainUI.GetInstance.RemoteHostObsColData.Where(x => x.IsGroupExpanded).Select(y => y.GroupInfo));
                     }
-                    CalvaBexMainUI.GetInstance.IsSchedulerUIVisible = true;
+                    RemotePCMainUI.GetInstance.IsSchedulerUIVisible = true;
                     SwitchMapElementsAndExpandGroups(contains, conatinsExpanded);
                 }
             }
@@ -809,8 +809,8 @@ namespace GalviRio
         {
             try
             {
-                CalvaBexMainUI.GetInstance.DeselectAllHostItems();
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                RemotePCMainUI.GetInstance.DeselectAllHostItems();
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
                     var mapppedGroups = SchedulerMappingElements.GetInstance.MapComputersToResourceSchedulerGroup(false, false);
                     if (isExpandGroups)
@@ -853,8 +853,8 @@ namespace GalviRio
 
                     System.Windows.Application.Current?.Dispatcher.Invoke((System.Action)(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                     }));
                 }
@@ -887,8 +887,8 @@ namespace GalviRio
                     }
                     System.Windows.Application.Current?.Dispatcher.Invoke((System.Action)(() =>
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
-                        CalvaBexMainUI.GetInstance.UpdateUIView();
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData = new ObservableCollection<RemoteHostModel>(mapppedGroups);
+                        RemotePCMainUI.GetInstance.UpdateUIView();
                         UpdateMoreOptions();
                     }));
                 }
@@ -933,16 +933,16 @@ namespace GalviRio
         {
             try
             {
-                if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+                if (!RemotePCMainUI.GetInstance.ObjUt.User)
                 {
                     // && binds tighter than ||, so this is SuperAdmin OR (SubAdmin and not
                     // GroupUser). Only this branch shows Create Group.
-                    if (CalvaBexMainUI.GetInstance.ObjUt.SuperAdmin || CalvaBexMainUI.GetInstance.ObjUt.SubAdmin && !(CalvaBexMainUI.GetInstance.ObjUt.GroupUser))
+                    if (RemotePCMainUI.GetInstance.ObjUt.SuperAdmin || RemotePCMainUI.GetInstance.ObjUt.SubAdmin && !(RemotePCMainUI.GetInstance.ObjUt.GroupUser))
                     {
                         Window window = Window.GetWindow(this);
                         // 525 is the width where the toolbar switches from separate buttons to the
                         // more-options menu; a maximized window always gets the buttons.
-                        if (CalvaBexMainUI.GetInstance.Width >= 525 || window.WindowState == WindowState.Maximized)
+                        if (RemotePCMainUI.GetInstance.Width >= 525 || window.WindowState == WindowState.Maximized)
                         {
                             if (GroupCountCheck())
                             {
@@ -972,7 +972,7 @@ namespace GalviRio
                         if (GroupCountCheck())
                         {
                             Window window = Window.GetWindow(this);
-                            if (CalvaBexMainUI.GetInstance.Width >= 525 || window.WindowState == WindowState.Maximized)
+                            if (RemotePCMainUI.GetInstance.Width >= 525 || window.WindowState == WindowState.Maximized)
                             {
                                 menuMoreOptions.Visibility = Visibility.Collapsed;
                                 spButton.Visibility = Visibility.Visible;
@@ -1010,14 +1010,14 @@ namespace GalviRio
         }
         private bool GroupCountCheck()
         {
-            if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+            if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0)
                     return true;
             }
             else
             {
-                if (CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Count > 0)
+                if (RemotePCMainUI.GetInstance.RemoteHostObsColData?.Count > 0)
                     return true;
             }
             return false;
@@ -1034,7 +1034,7 @@ namespace GalviRio
                     case MoreOptions.Refresh:
                         try
                         {
-                            CalvaBexMainUI.GetInstance.RefreshList();
+                            RemotePCMainUI.GetInstance.RefreshList();
                         }
                         catch (Exception ex)
                         {
@@ -1049,9 +1049,9 @@ namespace GalviRio
                             // the method.
                             if (!NetWorkMonitor.GetInstance.ShowNetWorkErrorWindow())
                                 return;
-                            if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
+                            if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true))
                                 return;
-                            CalvaBexMainUI.GetInstance.GroupContextMenuOperationCommand(ContextMenuGroupOperation.CreateGroup);
+                            RemotePCMainUI.GetInstance.GroupContextMenuOperationCommand(ContextMenuGroupOperation.CreateGroup);
                         }
                         catch (Exception ex)
                         {
@@ -1059,15 +1059,15 @@ namespace GalviRio
                         }
                         break;
                     case MoreOptions.Expand:
-                        if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                        if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                         {
                             // ToList takes a snapshot, so setting IsGroupExpanded can't break the
                             // loop if the collection changes meanwhile.
-                            CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
+                            RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
                         }
                         else
                         {
-                            CalvaBexMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
+                            RemotePCMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = true);
                         }
                         // Only the toolbar buttons are swapped here; the menu's Expand/Collapse
                         // items are set again each time the menu opens in imgMoreOption_MouseDown.
@@ -1075,13 +1075,13 @@ namespace GalviRio
                         BtnCollapse.Visibility = Visibility.Visible;
                         break;
                     case MoreOptions.Collapse:
-                        if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                        if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                         {
-                            CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
+                            RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
                         }
                         else
                         {
-                            CalvaBexMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
+                            RemotePCMainUI.GetInstance.RemoteHostObsColData?.ToList()?.ForEach(x => x.IsGroupExpanded = false);
                         }
                         BtnExpand.Visibility = Visibility.Visible;
                         BtnCollapse.Visibility = Visibility.Collapsed;
@@ -1104,17 +1104,17 @@ namespace GalviRio
         {
             bool isInExpandedState = false;
 
-            if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+            if (!RemotePCMainUI.GetInstance.ObjUt.User)
             {
-                if (CalvaBexMainUI.GetInstance.IsSchedulerUIVisible)
+                if (RemotePCMainUI.GetInstance.IsSchedulerUIVisible)
                 {
-                    IsGroupsExists = CalvaBexMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0;
-                    isInExpandedState = CalvaBexMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
+                    IsGroupsExists = RemotePCMainUI.GetInstance.RemoteHostObsColDataScheduler?.Count > 0;
+                    isInExpandedState = RemotePCMainUI.GetInstance.IsSchedulerGroupsInExpandedState();
                 }
                 else
                 {
-                    IsGroupsExists = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Count > 0;
-                    isInExpandedState = CalvaBexMainUI.GetInstance.IsGroupsInExpandedState();
+                    IsGroupsExists = RemotePCMainUI.GetInstance.RemoteHostObsColData?.Count > 0;
+                    isInExpandedState = RemotePCMainUI.GetInstance.IsGroupsInExpandedState();
                 }
 
             }
@@ -1154,7 +1154,7 @@ namespace GalviRio
             PreviousSearch = string.Empty;
             PrevioussExpandedGroups = new HashSet<string>();
             PrevioussExpandedScheduleGroups = new HashSet<string>();
-            CalvaBexMainUI.GetInstance.IsSchedulerUIVisible = false;
+            RemotePCMainUI.GetInstance.IsSchedulerUIVisible = false;
         }
 
         #region SubAdmin
@@ -1167,7 +1167,7 @@ namespace GalviRio
                 {
                     // If the user can't use scheduled access, the dropdown is replaced by the
                     // plain Remote Access label.
-                    if (CalvaBexMainUI.GetInstance.IsScheduleAccessForUserEnabled() == false)
+                    if (RemotePCMainUI.GetInstance.IsScheduleAccessForUserEnabled() == false)
                     {
                         menuAccessTypeOptions.Visibility = Visibility.Collapsed;
                         tbRemoteAccess.Visibility = Visibility.Visible;

@@ -29,7 +29,7 @@ namespace ObriTo
     {
         #region Variables
 
-        private CalvaBexSuit rpcSuite;
+        private RemotePCSuit rpcSuite;
         private bool _hideRequest;
         IniFile ini = new IniFile("RPCSettings.ini");
         UIElement _parent;
@@ -125,7 +125,7 @@ namespace ObriTo
         /// with the name field locked until the edit icon is used. An empty one opens create mode,
         /// where only the name field is usable until AddGroup succeeds.
         /// </summary>
-        public AddEditGroup(Window parent, CalvaBexSuit rpc, GroupListData Selectedgroup, string Editgroupname)
+        public AddEditGroup(Window parent, RemotePCSuit rpc, GroupListData Selectedgroup, string Editgroupname)
         {
             InitializeComponent();
             // Subscribed before the try so tree selection is tracked even if later setup throws

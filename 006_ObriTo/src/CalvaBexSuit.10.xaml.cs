@@ -44,7 +44,7 @@ namespace ObriTo
     /// <summary>
     /// This class represents the WPF Window and handles window actions for the main window.
     /// </summary>
-    public partial class CalvaBexSuit : System.Windows.Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : System.Windows.Window, INotifyPropertyChanged
     {
         private void MeetingButton_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -567,7 +567,7 @@ namespace ObriTo
                                 // If the dictionary is not empty but has no entry for this id, the
                                 // indexer throws. The exception lands in the empty catch below and
                                 // the viewer is not killed.
-                                insessionid = CalvaBexSuit.instantSessionIds[strInstantID];
+                                insessionid = RemotePCSuit.instantSessionIds[strInstantID];
                                 if (insessionid != 0)
                                 {
                                     break;

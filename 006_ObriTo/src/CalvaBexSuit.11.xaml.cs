@@ -20,7 +20,7 @@ using ObriTo.Common;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
     {
         private void EnableBackupButton_Click(object sender, RoutedEventArgs e)
         {

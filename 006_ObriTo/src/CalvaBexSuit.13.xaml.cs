@@ -49,9 +49,9 @@ using System.Windows.Input.Manipulations;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
        public void CreateWebSocketForAttendedAdminAuth(string urltype,string macid,string adminAuthMsg)
        {

@@ -39,7 +39,7 @@ using Newtonsoft.Json;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         public Thread RestartWebSocketThread;
         public void RestartWebSocket(bool bRestartManually = false)

@@ -42,7 +42,7 @@ namespace ObriTo
     /// <summary>
     /// Interaction logic for CalvaBex.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         #region set always ON => Disable
         /// <summary>

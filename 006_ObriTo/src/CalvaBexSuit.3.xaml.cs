@@ -28,7 +28,7 @@ using ObriTo.Properties;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         #region Instant Connections
 

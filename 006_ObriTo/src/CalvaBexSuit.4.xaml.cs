@@ -38,7 +38,7 @@ using System.Collections;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /*
 		* This function will get all the allowed host count for a bHost.

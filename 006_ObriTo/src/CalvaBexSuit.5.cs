@@ -13,9 +13,9 @@ using Image = System.Windows.Controls.Image;
 namespace ObriTo
 {
     /// <summary>
-    /// CalvaBexSuit
+    /// RemotePCSuit
     /// </summary>
-    public partial class CalvaBexSuit : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCSuit : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
     {
         #region Email Alert Methods
         /// <summary>

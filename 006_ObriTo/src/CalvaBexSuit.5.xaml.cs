@@ -11,7 +11,7 @@ using Grid = System.Windows.Controls.Grid;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : System.Windows.Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : System.Windows.Window, INotifyPropertyChanged
     {
         #region "Logout Handler"
         /// <summary>

@@ -24,7 +24,7 @@ using ToolTip = System.Windows.Controls.ToolTip;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
     {
         #region Status Handling
 
@@ -78,7 +78,7 @@ namespace ObriTo
 
                             // The count is checked before this host is added, so the flag is set
                             // only when at most one other host was already in the dictionary.
-                            if (CalvaBexSuit.OnlineHoststryingConnection.Count <= 1)
+                            if (RemotePCSuit.OnlineHoststryingConnection.Count <= 1)
                             {
                                 updatingConnectionStatus = true;
                             }

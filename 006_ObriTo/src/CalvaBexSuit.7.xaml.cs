@@ -27,7 +27,7 @@ using SingleSignOnCodec;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, System.ComponentModel.INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, System.ComponentModel.INotifyPropertyChanged
     {
         #region Closing Event for Tray Close option
         /// <summary>

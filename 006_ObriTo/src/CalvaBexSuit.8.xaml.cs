@@ -16,9 +16,9 @@ using ObriTo.Common;
 namespace ObriTo
 {
 	/// <summary>
-	/// Interaction logic for CalvaBexSuit.xaml
+	/// Interaction logic for RemotePCSuit.xaml
 	/// </summary>
-	public partial class CalvaBexSuit : Window
+	public partial class RemotePCSuit : Window
 	{
 		/// <summary>
 		/// In user mode only one host stays selected; otherwise the host is added to the

@@ -27,7 +27,7 @@ namespace ObriTo
     using System.Web.Script.Serialization;
     using System.Windows.Markup;
 
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
     {
         //T: To manage menu for shortcut
         private MenuItem ShoworHideDesktopShortcutMenu(GroupListDataModel ContextMenuClickedItem, bool bIsDesktopShortcutVisible, bool bIsShortcutCreateVisible, bool bIsShortcutDeleteVisible, 

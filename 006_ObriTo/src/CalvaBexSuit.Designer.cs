@@ -15,9 +15,9 @@ namespace ObriTo
     using System.Windows.Media.TextFormatting;
 
     /// <summary>
-    /// CalvaBexSuit
+    /// RemotePCSuit
     /// </summary>
-    public partial class CalvaBexSuit : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class RemotePCSuit : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
     {
     }
 }

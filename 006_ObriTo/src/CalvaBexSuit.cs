@@ -11,7 +11,7 @@ using ObriToPersonalMeeting;
 
 namespace ObriTo
 {
-    public partial class CalvaBexSuit
+    public partial class RemotePCSuit
     {
         /// <summary>
         /// Chooses which prompt grid (upgrade, free trial, configure) to show from the saved

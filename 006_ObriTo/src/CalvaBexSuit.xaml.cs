@@ -24,7 +24,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using WebSocketClient;
-using static ObriTo.CalvaBexSuit;
+using static ObriTo.RemotePCSuit;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using Clipboard = System.Windows.Forms.Clipboard;
@@ -46,7 +46,7 @@ using System.Configuration;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
 namespace ObriTo
 {
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         /* Policy Console here we are changing it to non static so that we can call this method any time like when we remove the policy so that we can set all the value to default. */
         private void ExecutePolicyGetURL()

@@ -22,9 +22,9 @@ using MethodInvoker = System.Windows.Forms.MethodInvoker;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for CalvaBexSuit.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
-    public partial class CalvaBexSuit
+    public partial class RemotePCSuit
     {
         #region Grouping Logic
         /// <summary>

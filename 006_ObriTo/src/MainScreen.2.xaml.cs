@@ -13,7 +13,7 @@ namespace ObriTo
     using System.Windows.Media.Animation;
     using System.Windows.Media.Imaging;
 
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         #region Event Subscriptions
 

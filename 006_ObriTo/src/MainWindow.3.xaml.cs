@@ -33,7 +33,7 @@ namespace ObriTo
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+    public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
         #region CRA Related
 

@@ -17,7 +17,7 @@ using System.Web;
 
 namespace ObriTo
 {
-	public partial class CalvaBexSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	public partial class RemotePCSuit : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
 	{
 		private void RenameComputer_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
 		{

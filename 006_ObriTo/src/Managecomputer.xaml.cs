@@ -52,7 +52,7 @@ namespace ObriTo
         GroupListDataModel selectdMenuitem;
         public volatile string ParameterValChanged = null;
 
-        public ManageComputer(CalvaBexSuit owner, GroupListDataModel ContextMenuClickedItem)
+        public ManageComputer(RemotePCSuit owner, GroupListDataModel ContextMenuClickedItem)
         {            
             InitializeComponent();
             try

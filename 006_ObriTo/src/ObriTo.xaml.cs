@@ -37,7 +37,7 @@ using System.Runtime.Remoting.Messaging;
 
 namespace ObriTo
 {
-	public partial class CalvaBexSuit : Window, INotifyPropertyChanged
+	public partial class RemotePCSuit : Window, INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Returns the "remoteIp" field of the service reply, or an empty string when the request

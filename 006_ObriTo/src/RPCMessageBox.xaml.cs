@@ -26,7 +26,7 @@ namespace ObriTo
         private String strDisplayContent = String.Empty;
         IniFile ini = new IniFile("RPCSettings.ini");
         private int iAlwaysONAccess;
-        CalvaBexSuit rpc;
+        RemotePCSuit rpc;
         bool bsuppressMessage;
         bool brefresh;
 
@@ -150,7 +150,7 @@ namespace ObriTo
             {
                 if (iAlwaysONAccess > 0)
                 {
-                    rpc = (CalvaBexSuit)parent;
+                    rpc = (RemotePCSuit)parent;
                 }
             }
             catch (Exception)
@@ -162,7 +162,7 @@ namespace ObriTo
         }
 
         //suppressMessage and refresh parameter will be false
-        public RPCMessageBox(CalvaBexSuit parent, String displayString, String note, int displayType = 1, String header = "CalvaBex Confirmation", int AlwaysONAccess = 0, bool suppressMessage=false, bool refresh=false)
+        public RPCMessageBox(RemotePCSuit parent, String displayString, String note, int displayType = 1, String header = "CalvaBex Confirmation", int AlwaysONAccess = 0, bool suppressMessage=false, bool refresh=false)
         {
             InitializeComponent();
             m_nDisplayType = displayType;

@@ -47,8 +47,8 @@ namespace ObriTo
         }
         IniFile ini = new IniFile("RPCSettings.ini");
         GroupListDataModel selectdMenuitem;
-        CalvaBexSuit rpcsuit;
-        public ShareComputer(CalvaBexSuit owner, GroupListDataModel ContextMenuClickedItem)
+        RemotePCSuit rpcsuit;
+        public ShareComputer(RemotePCSuit owner, GroupListDataModel ContextMenuClickedItem)
         {
             this.InitializeComponent();
             try

@@ -17,7 +17,7 @@ namespace ObriTo
         /// </summary>
         bool _hideRequest = false;
 
-        CalvaBexSuit rpcs;
+        RemotePCSuit rpcs;
 
         private UIElement _parent;
 
@@ -26,7 +26,7 @@ namespace ObriTo
         /// file and marks a popup as open on the passed suite. Any error while reading settings is
         /// swallowed, leaving the default XAML text and buttons.
         /// </summary>
-        public UpgradeBox(CalvaBexSuit Objsuite)
+        public UpgradeBox(RemotePCSuit Objsuite)
         {
             try
             {

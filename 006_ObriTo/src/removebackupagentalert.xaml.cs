@@ -15,8 +15,8 @@ namespace ObriTo
     public partial class RemoveBackupAgentAlert : Window
     {
         GroupListDataModel oldHeldItem;
-        CalvaBexSuit rpcSuite;
-        public RemoveBackupAgentAlert(GroupListDataModel heldItem, CalvaBexSuit remoteSuite)
+        RemotePCSuit rpcSuite;
+        public RemoveBackupAgentAlert(GroupListDataModel heldItem, RemotePCSuit remoteSuite)
         {
             oldHeldItem = heldItem;
             rpcSuite = remoteSuite;

@@ -506,7 +506,7 @@ namespace ObriTo
 
             // The dictionary entry is removed under the same converted key used for
             // HostDescription.
-            CalvaBexSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
             WBToolbar.Close();
         }
 
@@ -543,17 +543,17 @@ namespace ObriTo
             bool is64 = false;
             HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
 
-            CalvaBexSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
             // The raw, unconverted description is removed too, in case it was registered in that
             // form.
             HostDescription.Remove(ViewerHostDesc);
 
             WhiteBoardToolbar whiteboardClosed;
-            if (CalvaBexSuit.ViewerWhiteboardToolbarThreadDict.TryGetValue(ViewerHostDesc, out whiteboardClosed))
+            if (RemotePCSuit.ViewerWhiteboardToolbarThreadDict.TryGetValue(ViewerHostDesc, out whiteboardClosed))
             {
                 if (whiteboardClosed != null)
                 {
-                    CalvaBexSuit.ViewerWhiteboardToolbarThreadDict.Remove(ViewerHostDesc);
+                    RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(ViewerHostDesc);
                     whiteboardClosed.Close();
                 }
             }

@@ -180,7 +180,7 @@ namespace GalviRio.CommonClasses
                     bDailogueResult = false;
                     // The dialog has to run on the UI thread. Dispatcher.Invoke is synchronous, so
                     // bDailogueResult holds the user's answer before it is tested below.
-                    CalvaBexMainUI.GetInstance.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(
+                    RemotePCMainUI.GetInstance.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(
                         delegate
                         {
                             bDailogueResult = CommonMethods.GetInstance.ShowMessageBoxDialogWindow(strings.String_ReplaceHeader, strings.TheShortcut + " \"" + MachineName + "\" " + strings.String_AlreadyExistsDoyouWantToReplaceShortcut, RPCMessageBoxOperation.DesktopShortcutReplace);
@@ -688,7 +688,7 @@ namespace GalviRio.CommonClasses
 
                                     // Waits up to 60 one-second polls (about a minute) for the
                                     // host list before reporting that no host was found.
-                                    while (CalvaBexMainUI.GetInstance.CompleteHostList.Count == 0)
+                                    while (RemotePCMainUI.GetInstance.CompleteHostList.Count == 0)
                                     {
                                         System.Threading.Thread.Sleep(1000);
                                         nRetryCount++;
@@ -709,15 +709,15 @@ namespace GalviRio.CommonClasses
                                     {
                                         // When the machine is not in the list, nothing is launched
                                         // and no event is sent.
-                                        ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim());
+                                        ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim());
 
                                         if (ShortCutHeldItem != null)
                                         {
-                                            if (CalvaBexMainUI.GetInstance.IsFTEnabledForHost(ShortCutHeldItem.HostOS, ShortCutHeldItem.HostOSVersion, ShortCutHeldItem.iHostVersion) == Visibility.Collapsed)
+                                            if (RemotePCMainUI.GetInstance.IsFTEnabledForHost(ShortCutHeldItem.HostOS, ShortCutHeldItem.HostOSVersion, ShortCutHeldItem.iHostVersion) == Visibility.Collapsed)
                                             {
                                                 string dispMsg = "File transfer feature is disabled. Contact admin for assistance.";
                                                 System.Windows.Application.Current?.Dispatcher?.Invoke(() =>                                                 
-                                                    CommonMethods.GetInstance.ShowMessageBoxDialogWindow(CalvaBexMainUI.GetInstance.GetProductName(), dispMsg, RPCMessageBoxOperation.Shortcut)
+                                                    CommonMethods.GetInstance.ShowMessageBoxDialogWindow(RemotePCMainUI.GetInstance.GetProductName(), dispMsg, RPCMessageBoxOperation.Shortcut)
                                                 );                                             
                                                 continue;
                                             }
@@ -811,7 +811,7 @@ namespace GalviRio.CommonClasses
                     // scheduler ID.
                     if (string.IsNullOrEmpty(resourceSchID))
                     {
-                        while ((CalvaBexMainUI.GetInstance.CompleteHostList?.Count ?? 0) == 0)
+                        while ((RemotePCMainUI.GetInstance.CompleteHostList?.Count ?? 0) == 0)
                         {
                             System.Threading.Thread.Sleep(1000);
                             nRetryCount++;
@@ -834,7 +834,7 @@ namespace GalviRio.CommonClasses
                     }
                     else
                     {
-                        while ((CalvaBexMainUI.GetInstance.CompleteHostListScheduler?.Count ?? 0) == 0)
+                        while ((RemotePCMainUI.GetInstance.CompleteHostListScheduler?.Count ?? 0) == 0)
                         {
                             System.Threading.Thread.Sleep(1000);
                             nRetryCount++;
@@ -868,16 +868,16 @@ namespace GalviRio.CommonClasses
                             // the shortcut's proxy topic by UserName.
                             if (ConfigurationIniFile.GetInstance.Read("User", ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick")) == "1")
                             {
-                                ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim() && x.UserName == ShortCutProxyTopic);
+                                ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim() && x.UserName == ShortCutProxyTopic);
                             }
                             else
                             {
-                                ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim());
+                                ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim());
                             }
                         }
                         else
                         {
-                            ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim() && x.ResourceSchedulerUid == resourceSchID);
+                            ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(x => x.MachineID.Trim() == ShortCutMachineID.Trim() && x.ResourceSchedulerUid == resourceSchID);
                         }
 
 
@@ -912,7 +912,7 @@ namespace GalviRio.CommonClasses
                                     String dispMsg = string.Format(strings.String_ShortcutOfflineMSG, ProductInfo.Name);
 
                                     System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
-                                    CommonMethods.GetInstance.ShowMessageBoxDialogWindow(CalvaBexMainUI.GetInstance.GetProductName(), dispMsg, RPCMessageBoxOperation.Shortcut));
+                                    CommonMethods.GetInstance.ShowMessageBoxDialogWindow(RemotePCMainUI.GetInstance.GetProductName(), dispMsg, RPCMessageBoxOperation.Shortcut));
 
                                     try
                                     {
@@ -1029,7 +1029,7 @@ namespace GalviRio.CommonClasses
                                     // then refused.
                                     if (ConfigurationIniFile.GetInstance.Read("concurrent_remote_sessions", ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick")) == "0")
                                     {
-                                        if (ShortCutHeldItem.HostStatus == 2 || CalvaBexMainUI.GetInstance.IsInsessionIndicatorDisabled(ShortCutHeldItem))
+                                        if (ShortCutHeldItem.HostStatus == 2 || RemotePCMainUI.GetInstance.IsInsessionIndicatorDisabled(ShortCutHeldItem))
                                         {
                                             Log.WriteLogFile("Concurrent Sessions are disabled, so not allowing connection through shortcut");
                                             SetEvent(PredefinedGlobalEvents.GetInstance.EVENT_CONCURRENT_DISABLE_TO_SHORTCUT + ShortCutMachineID, "");
@@ -1064,12 +1064,12 @@ namespace GalviRio.CommonClasses
                                         
                                         if (bLaunchAfterLogin == false)
                                         {
-                                            CalvaBexMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem, true, shortcuthandle);
+                                            RemotePCMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem, true, shortcuthandle);
                                         }
                                         else
                                         {
                                             Log.WriteLogFile("Pefromance FT launch failed, So going for classic ft - SLAL");
-                                            CalvaBexMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem);
+                                            RemotePCMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem);
                                         }                                        
                                     }
                                     else
@@ -1088,24 +1088,24 @@ namespace GalviRio.CommonClasses
                                                 if (!string.IsNullOrEmpty(shortcuthandle))
                                                 {
                                                     Log.WriteLogFile("StartNewConnection - shortcut handle not null, so going to performance connection");
-                                                    CalvaBexMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, true, shortcuthandle);
+                                                    RemotePCMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, true, shortcuthandle);
                                                 }
                                                 else
                                                 {
                                                     Log.WriteLogFile("StartNewConnection - shortcut handle null, so going to classic connection");
-                                                    CalvaBexMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, false, "", false);
+                                                    RemotePCMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, false, "", false);
                                                 }
                                             }
                                             else
                                             {
                                                 Log.WriteLogFile("StartNewConnection - it's not a deep integration, going with classic");
-                                                CalvaBexMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, false, "", false);
+                                                RemotePCMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, false, "", false);
                                             }
                                         }
                                         else
                                         {
                                             Log.WriteLogFile("StartNewConnection - going with classic connection");
-                                            CalvaBexMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, false, "", false);
+                                            RemotePCMainUI.GetInstance.LaunchConnectionToHost(ShortCutHeldItem, false, "", false);
                                         }
                                         // Analytics are recorded only for remote sessions, not for
                                         // file transfer.
@@ -1183,23 +1183,23 @@ namespace GalviRio.CommonClasses
                                     {
                                         // The match uses the same filters as StartNewConnection,
                                         // but compares MachineID without trimming.
-                                        ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == ShortcutMacid && x.UserName == ShortcutProxyTopic && !string.IsNullOrEmpty(ShortcutMacid));
+                                        ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == ShortcutMacid && x.UserName == ShortcutProxyTopic && !string.IsNullOrEmpty(ShortcutMacid));
                                     }
                                     else
                                     {
-                                        ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == ShortcutMacid && !string.IsNullOrEmpty(ShortcutMacid));
+                                        ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == ShortcutMacid && !string.IsNullOrEmpty(ShortcutMacid));
                                     }
                                 }
                                 else
                                 {
-                                    ShortCutHeldItem = CalvaBexMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(x => x.MachineID == ShortcutMacid && x.ResourceSchedulerUid == resourceSchID && !string.IsNullOrEmpty(ShortcutMacid));
+                                    ShortCutHeldItem = RemotePCMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(x => x.MachineID == ShortcutMacid && x.ResourceSchedulerUid == resourceSchID && !string.IsNullOrEmpty(ShortcutMacid));
                                 }
 
 
 
                                 if (ShortCutHeldItem != null)
                                 {
-                                    CalvaBexMainUI.GetInstance.CancelHostSession(ShortCutHeldItem);
+                                    RemotePCMainUI.GetInstance.CancelHostSession(ShortCutHeldItem);
                                 }
                             }
                             catch (Exception ex)

@@ -92,8 +92,8 @@ namespace GalviRio.Listing
                 // Update UI elements
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    CalvaBexMainUI.GetInstance.UpdateUIView();
-                    CalvaBexMainUI.GetInstance.ucUpperGrid.UpdateMoreOptions();
+                    RemotePCMainUI.GetInstance.UpdateUIView();
+                    RemotePCMainUI.GetInstance.ucUpperGrid.UpdateMoreOptions();
                 });
                 RefreshGroupComboBox();
             }
@@ -110,7 +110,7 @@ namespace GalviRio.Listing
             {
                 try
                 {
-                    if (CalvaBexMainUI.GetInstance.LoadDynamicUserControl?.Content is UserControls.ConfigureAlwaysON ucConfigureAlwaysONInstance)
+                    if (RemotePCMainUI.GetInstance.LoadDynamicUserControl?.Content is UserControls.ConfigureAlwaysON ucConfigureAlwaysONInstance)
                     {
                         ucConfigureAlwaysONInstance.RefreshGroupComboBox();
                     }
@@ -155,7 +155,7 @@ namespace GalviRio.Listing
         /// </summary>
         private int GetTopIndex()
         {
-            return CalvaBexMainUI.GetInstance.RemoteHostObsColData
+            return RemotePCMainUI.GetInstance.RemoteHostObsColData
                     .Where(x => x.groupIndex < 0).Count();
         }
 
@@ -167,20 +167,20 @@ namespace GalviRio.Listing
         private void UpdateGroupOnTop(GroupModel groupToUpdate)
         {
             groupToUpdate.Index = 0;
-            foreach (var group in CalvaBexMainUI.GetInstance.GroupsList.Where(x => x.Index >= 0).ToList())
+            foreach (var group in RemotePCMainUI.GetInstance.GroupsList.Where(x => x.Index >= 0).ToList())
             {
                 group.Index += 1;
             }
             // The minus one places the group before the last pinned entry, not after it. With no
             // pinned entries topIndex is -1, so the group is appended at the end instead.
-            int topIndex = CalvaBexMainUI.GetInstance.GroupsList.Where(x => x.Index < 0).Count() - 1;
-            if (topIndex >= 0 && topIndex <= CalvaBexMainUI.GetInstance.GroupsList.Count)
+            int topIndex = RemotePCMainUI.GetInstance.GroupsList.Where(x => x.Index < 0).Count() - 1;
+            if (topIndex >= 0 && topIndex <= RemotePCMainUI.GetInstance.GroupsList.Count)
             {
-                CalvaBexMainUI.GetInstance.GroupsList.Insert(topIndex, groupToUpdate);
+                RemotePCMainUI.GetInstance.GroupsList.Insert(topIndex, groupToUpdate);
             }
             else
             {
-                CalvaBexMainUI.GetInstance.GroupsList.Add(groupToUpdate);
+                RemotePCMainUI.GetInstance.GroupsList.Add(groupToUpdate);
             }
         }
 
@@ -190,10 +190,10 @@ namespace GalviRio.Listing
             {
                 // This is computed before the group is added, because once added the list is no
                 // longer empty of groups and Default would never be inserted.
-                bool addDefaultGroup = CalvaBexMainUI.GetInstance.IsEmptyDefaultWithNoGroups() && !CalvaBexMainUI.GetInstance.ObjUt.GroupUser;
+                bool addDefaultGroup = RemotePCMainUI.GetInstance.IsEmptyDefaultWithNoGroups() && !RemotePCMainUI.GetInstance.ObjUt.GroupUser;
 
                 // Sub users never get groups added from pushes.
-                if (CalvaBexMainUI.GetInstance.ObjUt.SubUser) return;
+                if (RemotePCMainUI.GetInstance.ObjUt.SubUser) return;
 
                 if (AddGroupToGroupsList(groupUpdateInfo))
                 {
@@ -217,7 +217,7 @@ namespace GalviRio.Listing
 
                 // A TeamId already in the list means a duplicate push; nothing is added to either
                 // list and false is returned.
-                if (CalvaBexMainUI.GetInstance.GroupsList != null && CalvaBexMainUI.GetInstance.GroupsList.FirstOrDefault(x => x.TeamId == newGroup.TeamId) == null)
+                if (RemotePCMainUI.GetInstance.GroupsList != null && RemotePCMainUI.GetInstance.GroupsList.FirstOrDefault(x => x.TeamId == newGroup.TeamId) == null)
                 {
                     UpdateGroupOnTop(newGroup);
                     return true;
@@ -228,7 +228,7 @@ namespace GalviRio.Listing
 
         private void AddGroupToHostCollection(GroupUpdateInfo groupUpdateInfo, bool addDefaultGroup)
         {
-            SearchFilter filter = CalvaBexMainUI.GetInstance.GetSearchPatternAndType();
+            SearchFilter filter = RemotePCMainUI.GetInstance.GetSearchPatternAndType();
             // Only the default filter adds rows directly; under other filters the new group is not
             // shown until a later refresh.
             if (filter.filter == ComputerFilter.Default)
@@ -266,20 +266,20 @@ namespace GalviRio.Listing
                     {
                         // Default goes in first so that GetTopIndex counts it and the new group
                         // lands below it.
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Insert(0, defaultHostGroup); //Add Default Group at top
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData?.Insert(0, defaultHostGroup); //Add Default Group at top
                     }
                     if (newHostGroup != null)
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Insert(GetTopIndex(), newHostGroup);
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData?.Insert(GetTopIndex(), newHostGroup);
                         // Scroll and selection happen only for a group this machine created, and
                         // the flag is cleared so later pushes do not take the view.
-                        if (CalvaBexMainUI.GetInstance.isCreatedByCurrentMachine)
+                        if (RemotePCMainUI.GetInstance.isCreatedByCurrentMachine)
                         {
-                            CalvaBexMainUI.GetInstance.ScrollToAndSelectGroup(newHostGroup, CalvaBexMainUI.GetInstance.isCreatedByCurrentMachine);
-                            CalvaBexMainUI.GetInstance.isCreatedByCurrentMachine = false;
+                            RemotePCMainUI.GetInstance.ScrollToAndSelectGroup(newHostGroup, RemotePCMainUI.GetInstance.isCreatedByCurrentMachine);
+                            RemotePCMainUI.GetInstance.isCreatedByCurrentMachine = false;
                         }
-                        _ = CalvaBexMainUI.GetInstance.RemoteHostListTreeView;
-                        CalvaBexMainUI.GetInstance.IsVirtualizingEnabled = true;
+                        _ = RemotePCMainUI.GetInstance.RemoteHostListTreeView;
+                        RemotePCMainUI.GetInstance.IsVirtualizingEnabled = true;
                     }
                 });
             }
@@ -294,7 +294,7 @@ namespace GalviRio.Listing
                 GroupInfo = groupUpdateInfo.TeamId,
                 groupIndex = 0
             };
-            if (CalvaBexMainUI.GetInstance.IsFilterOrSearchApplied())
+            if (RemotePCMainUI.GetInstance.IsFilterOrSearchApplied())
             {
                 newHostGroup.IsGroupExpanded = true;
             }
@@ -306,7 +306,7 @@ namespace GalviRio.Listing
         {
             UpdateGroupInGroupsList(groupUpdateInfo);
 
-            SearchFilter filter = CalvaBexMainUI.GetInstance.GetSearchPatternAndType();
+            SearchFilter filter = RemotePCMainUI.GetInstance.GetSearchPatternAndType();
             // A plain rename is patched in place. When a search or filter is active the whole tree
             // is rebuilt, since the new name may change which groups match.
             if (string.IsNullOrEmpty(filter.search) && filter.filter == ComputerFilter.Default)
@@ -321,7 +321,7 @@ namespace GalviRio.Listing
 
         private void UpdateGroupInGroupsList(GroupUpdateInfo groupUpdateInfo)
         {
-            GroupModel groupToUpdate = CalvaBexMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamId == groupUpdateInfo.TeamId);
+            GroupModel groupToUpdate = RemotePCMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamId == groupUpdateInfo.TeamId);
 
             if (groupToUpdate != null)
             {
@@ -330,14 +330,14 @@ namespace GalviRio.Listing
                 groupToUpdate.TeamComputer = groupUpdateInfo.TeamComputer;
                 // The group is removed before being re-placed, so it is not listed twice and its
                 // index is renumbered.
-                CalvaBexMainUI.GetInstance.GroupsList.Remove(groupToUpdate);
+                RemotePCMainUI.GetInstance.GroupsList.Remove(groupToUpdate);
                 UpdateGroupOnTop(groupToUpdate);
             }
         }
 
         private void UpdateGroupInHostCollection(GroupUpdateInfo groupUpdateInfo)
         {
-            RemoteHostModel existingHostGroup = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupInfo == groupUpdateInfo.TeamId);
+            RemoteHostModel existingHostGroup = RemotePCMainUI.GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupInfo == groupUpdateInfo.TeamId);
             if (existingHostGroup != null)
             {
                 // CurrentGroupName is set here, off the UI thread; GroupName and the children are
@@ -350,10 +350,10 @@ namespace GalviRio.Listing
                     //children update
                     existingHostGroup.Children.ToList().ForEach(host => host.CurrentGroupName = groupUpdateInfo.TeamName);
 
-                    int targetIndex = CalvaBexMainUI.GetInstance.RemoteHostObsColData.IndexOf(existingHostGroup);
+                    int targetIndex = RemotePCMainUI.GetInstance.RemoteHostObsColData.IndexOf(existingHostGroup);
                     if (targetIndex >= 0)
                     {
-                        CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Move(targetIndex, GetTopIndex());
+                        RemotePCMainUI.GetInstance.RemoteHostObsColData?.Move(targetIndex, GetTopIndex());
                     }
                 });
             }
@@ -375,19 +375,19 @@ namespace GalviRio.Listing
                     sortedCollection.Move(fromIndex, toIndex);
                 }
             }
-            CalvaBexMainUI.GetInstance.RetainScrollViewAndUpdateTreeViewList(sortedCollection, false);
+            RemotePCMainUI.GetInstance.RetainScrollViewAndUpdateTreeViewList(sortedCollection, false);
         }
 
         private void DeleteGroupFromList(GroupUpdateInfo groupUpdateInfo)
         {
             RemoveGroupFromGroupsList(groupUpdateInfo.TeamId);
 
-            RemoteHostModel deleteHostGroup = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupInfo == groupUpdateInfo.TeamId);
+            RemoteHostModel deleteHostGroup = RemotePCMainUI.GetInstance.RemoteHostObsColData?.FirstOrDefault(x => x.GroupInfo == groupUpdateInfo.TeamId);
             Application.Current?.Dispatcher?.Invoke(() =>
             {
                 if (deleteHostGroup != null)
                 {
-                    CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Remove(deleteHostGroup);
+                    RemotePCMainUI.GetInstance.RemoteHostObsColData?.Remove(deleteHostGroup);
                 }
                 // Runs after every delete so an empty Default group is removed once no other
                 // groups remain, and is dropped from the selection if it was selected.
@@ -397,27 +397,27 @@ namespace GalviRio.Listing
 
         private void RemoveGroupFromGroupsList(string teamId)
         {
-            GroupModel groupToDelete = CalvaBexMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamId == teamId);
+            GroupModel groupToDelete = RemotePCMainUI.GetInstance.GroupsList?.FirstOrDefault(x => x.TeamId == teamId);
             if (groupToDelete != null)
             {
-                if (CalvaBexMainUI.GetInstance.GroupsList?.Contains(groupToDelete) ?? false)
+                if (RemotePCMainUI.GetInstance.GroupsList?.Contains(groupToDelete) ?? false)
                 {
-                    CalvaBexMainUI.GetInstance.GroupsList.Remove(groupToDelete);
+                    RemotePCMainUI.GetInstance.GroupsList.Remove(groupToDelete);
                 }
             }
         }
 
         private void ValidateCompleteHostList()
         {
-            if (CalvaBexMainUI.GetInstance.IsEmptyDefaultWithNoGroups())
+            if (RemotePCMainUI.GetInstance.IsEmptyDefaultWithNoGroups())
             {
-                var defaultGroup = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Where(x => x.GroupInfo == "-1").FirstOrDefault();
+                var defaultGroup = RemotePCMainUI.GetInstance.RemoteHostObsColData?.Where(x => x.GroupInfo == "-1").FirstOrDefault();
                 if (defaultGroup != null)
                 {
-                    CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Remove(defaultGroup);
+                    RemotePCMainUI.GetInstance.RemoteHostObsColData?.Remove(defaultGroup);
                     if (defaultGroup.IsSelected)
                     {
-                        CalvaBexMainUI.GetInstance.RemoveFromSelectedList(defaultGroup, true);
+                        RemotePCMainUI.GetInstance.RemoveFromSelectedList(defaultGroup, true);
                     }
                 }
             }

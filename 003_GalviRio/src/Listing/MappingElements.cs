@@ -53,7 +53,7 @@ namespace GalviRio.Listing
             {
                 lock(_hostsToGroupsMappinglockObject)
                 {
-                    SearchFilter searchFilter = CalvaBexMainUI.GetInstance.GetSearchPatternAndType();
+                    SearchFilter searchFilter = RemotePCMainUI.GetInstance.GetSearchPatternAndType();
                     // Order matters: hosts are bucketed and filtered first, then wrapped in group
                     // nodes, then validations add, remove and reorder groups and restore expansion
                     // and selection last.
@@ -91,7 +91,7 @@ namespace GalviRio.Listing
         /// </summary>
         public string GetGroupHostCount(List<RemoteHostModel> childrens)
         {
-            if (!CalvaBexMainUI.GetInstance.ObjUt.User)
+            if (!RemotePCMainUI.GetInstance.ObjUt.User)
             {
                 if (childrens.Any(host => host.ShowSelfComputer == System.Windows.Visibility.Visible))
                 {
@@ -149,18 +149,18 @@ namespace GalviRio.Listing
         private Dictionary<string, List<RemoteHostModel>> MapHostComputersWithGroupInfo(SearchFilter searchFilter)
         {
             Dictionary<string, List<RemoteHostModel>> groupToHosts = new Dictionary<string, List<RemoteHostModel>>();
-            if (CalvaBexMainUI.GetInstance.CompleteHostList == null)
+            if (RemotePCMainUI.GetInstance.CompleteHostList == null)
                 return groupToHosts;
 
             // Duplicate team ids collapse to one entry, and the last team name wins; a null groups
             // list gives an empty map, so every host is dropped.
-            Dictionary<string, string> groupIdToName = CalvaBexMainUI.GetInstance.GroupsList?.GroupBy(item => item.TeamId)
+            Dictionary<string, string> groupIdToName = RemotePCMainUI.GetInstance.GroupsList?.GroupBy(item => item.TeamId)
                                                                                              .ToDictionary(group => group.Key, group => group.Last().TeamName) ?? new Dictionary<string, string>();
 
             // For User accounts the owner's default group, id "-1", is shown under a singular or
             // plural "my computer" name instead of its team name.
-            if (CalvaBexMainUI.GetInstance.ObjUt.User && groupIdToName.ContainsKey("-1"))
-                groupIdToName["-1"] = CalvaBexMainUI.GetInstance.IsMyComputerGroup() ? GalviRio.Properties.strings.String_MyComputer : GalviRio.Properties.strings.String_MyComputers;
+            if (RemotePCMainUI.GetInstance.ObjUt.User && groupIdToName.ContainsKey("-1"))
+                groupIdToName["-1"] = RemotePCMainUI.GetInstance.IsMyComputerGroup() ? GalviRio.Properties.strings.String_MyComputer : GalviRio.Properties.strings.String_MyComputers;
 
             // With no search text and the default filter, the search/status check is skipped and
             // every host whose group is known is kept.
@@ -168,7 +168,7 @@ namespace GalviRio.Listing
 
             if (isDefaultFilter)
             {
-                foreach (RemoteHostModel hostItem in CalvaBexMainUI.GetInstance.CompleteHostList)
+                foreach (RemoteHostModel hostItem in RemotePCMainUI.GetInstance.CompleteHostList)
                 {
                     string hostGroupId = hostItem.GroupInfo;
                     // Hosts whose group id is not in the groups list are left out of the tree
@@ -188,7 +188,7 @@ namespace GalviRio.Listing
             }
             string searchPattern = searchFilter.search;
             int filterType = (int)searchFilter.filter;
-            foreach (RemoteHostModel hostItem in CalvaBexMainUI.GetInstance.CompleteHostList)
+            foreach (RemoteHostModel hostItem in RemotePCMainUI.GetInstance.CompleteHostList)
             {
                 string hostGroupId = hostItem.GroupInfo;
                 if (groupIdToName.TryGetValue(hostGroupId, out string groupName))
@@ -216,7 +216,7 @@ namespace GalviRio.Listing
         {
             List<RemoteHostModel> result = new List<RemoteHostModel>();
             // A null groups list yields no groups at all, even when hosts were mapped.
-            if (CalvaBexMainUI.GetInstance.GroupsList == null)
+            if (RemotePCMainUI.GetInstance.GroupsList == null)
                 return result;
 
             // Three cases: no search shows every group even when empty; search only keeps groups
@@ -226,7 +226,7 @@ namespace GalviRio.Listing
 
             if (isDefaultFilter && string.IsNullOrEmpty(searchFilter.search))
             {
-                foreach (GroupModel groupIdItem in CalvaBexMainUI.GetInstance.GroupsList)
+                foreach (GroupModel groupIdItem in RemotePCMainUI.GetInstance.GroupsList)
                 {
                     ObservableCollection<RemoteHostModel> filteredHosts = new ObservableCollection<RemoteHostModel>();
                     if (groupToHosts.TryGetValue(groupIdItem.TeamId, out List<RemoteHostModel> hostsList))
@@ -237,7 +237,7 @@ namespace GalviRio.Listing
             }
             else if (isDefaultFilter && !string.IsNullOrEmpty(searchFilter.search))
             {
-                foreach (GroupModel groupIdItem in CalvaBexMainUI.GetInstance.GroupsList)
+                foreach (GroupModel groupIdItem in RemotePCMainUI.GetInstance.GroupsList)
                 {
                     ObservableCollection<RemoteHostModel> filteredHosts = new ObservableCollection<RemoteHostModel>();
                     if (groupToHosts.TryGetValue(groupIdItem.TeamId, out List<RemoteHostModel> hostsList))
@@ -251,7 +251,7 @@ namespace GalviRio.Listing
             }
             else
             {
-                foreach (GroupModel groupIdItem in CalvaBexMainUI.GetInstance.GroupsList)
+                foreach (GroupModel groupIdItem in RemotePCMainUI.GetInstance.GroupsList)
                 {
                     ObservableCollection<RemoteHostModel> filteredHosts = new ObservableCollection<RemoteHostModel>();
                     if (groupToHosts.TryGetValue(groupIdItem.TeamId, out List<RemoteHostModel> hostsList))
@@ -270,7 +270,7 @@ namespace GalviRio.Listing
         private void ApplyValidations(ref List<RemoteHostModel> result, SearchFilter searchFilter, bool isRetainExpandedGroups, bool isRetainSelectedItems)
         {
             // SubUsers who are not GroupUsers never see empty groups.
-            if (CalvaBexMainUI.GetInstance.ObjUt.SubUser && !CalvaBexMainUI.GetInstance.ObjUt.GroupUser)
+            if (RemotePCMainUI.GetInstance.ObjUt.SubUser && !RemotePCMainUI.GetInstance.ObjUt.GroupUser)
                 result = result.Where(x => x.Children.Any()).ToList();
 
 
@@ -296,7 +296,7 @@ namespace GalviRio.Listing
             // lifted to the top of its group whichever group holds it.
             UpdateSelfComputerGroupCount(ref result);
             ValidateDefaultGroup(ref result);
-            if (CalvaBexMainUI.GetInstance.ObjUt.User)
+            if (RemotePCMainUI.GetInstance.ObjUt.User)
             {
                 ValidateMyComputersGroupName(ref result);
                 ValidateSharedWithMeGroup(ref result);
@@ -309,11 +309,11 @@ namespace GalviRio.Listing
         /// <param name="result">List of Group Items having hosted Os Computers and User Having Access.</param>
         public void UpdateSelfComputerGroupCount(ref List<RemoteHostModel> result)
         {
-            string selfComputerGroupInfo = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.ShowSelfComputer == System.Windows.Visibility.Visible)?.GroupInfo;
+            string selfComputerGroupInfo = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.ShowSelfComputer == System.Windows.Visibility.Visible)?.GroupInfo;
             var selfComputerGroup = result.FirstOrDefault(x => x.GroupInfo == selfComputerGroupInfo);
             // The ordering of children changes for every account type; only the count label
             // differs, and only for non-User accounts.
-            if (selfComputerGroup != null && BringSelfComputerToTop(selfComputerGroup) && !CalvaBexMainUI.GetInstance.ObjUt.User)
+            if (selfComputerGroup != null && BringSelfComputerToTop(selfComputerGroup) && !RemotePCMainUI.GetInstance.ObjUt.User)
                 selfComputerGroup.HostListCount = string.Format(" ({0}{1}", selfComputerGroup.Children.Count, GalviRio.Properties.strings.String_ComputerInGroup);
         }
 
@@ -346,7 +346,7 @@ namespace GalviRio.Listing
             var defaultGroup = result.Where(x => x.GroupInfo == "-1").FirstOrDefault();
             if (defaultGroup != null)
             {
-                string myComputerGroupName = CalvaBexMainUI.GetInstance.IsMyComputerGroup() ? GalviRio.Properties.strings.String_MyComputer : GalviRio.Properties.strings.String_MyComputers;
+                string myComputerGroupName = RemotePCMainUI.GetInstance.IsMyComputerGroup() ? GalviRio.Properties.strings.String_MyComputer : GalviRio.Properties.strings.String_MyComputers;
                 defaultGroup.CurrentGroupName = myComputerGroupName;
                 defaultGroup.GroupName = myComputerGroupName;
                 // Children are renamed too so that search matching and selection restore see the
@@ -367,7 +367,7 @@ namespace GalviRio.Listing
             {
                 // The default group is hidden for GroupUsers and when the default group is empty
                 // and no other groups exist.
-                if (CalvaBexMainUI.GetInstance.ObjUt.GroupUser || CalvaBexMainUI.GetInstance.IsEmptyDefaultWithNoGroups())
+                if (RemotePCMainUI.GetInstance.ObjUt.GroupUser || RemotePCMainUI.GetInstance.IsEmptyDefaultWithNoGroups())
                 {
                     result.Remove(defaultGroup);
                 }
@@ -417,7 +417,7 @@ namespace GalviRio.Listing
             {
                 // Expanded state is read from the tree currently on screen, before it is replaced
                 // by the new result.
-                var tempExpandedGroups = CalvaBexMainUI.GetInstance.RemoteHostObsColData?.Where(x => x.IsGroupExpanded).Select(x => x.GroupInfo);
+                var tempExpandedGroups = RemotePCMainUI.GetInstance.RemoteHostObsColData?.Where(x => x.IsGroupExpanded).Select(x => x.GroupInfo);
                 if (tempExpandedGroups != null)
                     return new HashSet<string>(tempExpandedGroups);
             }
@@ -430,7 +430,7 @@ namespace GalviRio.Listing
             {
                 // Selection is captured as plain values so it survives the old host objects being
                 // replaced.
-                var tempSelectedItemsSet = CalvaBexMainUI.GetInstance.GetSelectedItems()?.Select(x => new SelectedItemClass()
+                var tempSelectedItemsSet = RemotePCMainUI.GetInstance.GetSelectedItems()?.Select(x => new SelectedItemClass()
                 {
                     MachineID = x.MachineID,
                     UserTopic = x.UserName,
@@ -457,13 +457,13 @@ namespace GalviRio.Listing
         {
             // Existing selections are cleared first, so selections that no longer match anything
             // are dropped rather than kept stale.
-            CalvaBexMainUI.GetInstance.RemoveAllselectedHostItemsDuringMapping(false);
+            RemotePCMainUI.GetInstance.RemoveAllselectedHostItemsDuringMapping(false);
             foreach (SelectedItemClass selectedItem in selectedItemsSet)
             {
                 if (selectedItem.IsGroup)
                 {
                     if (groupinfonumberToGroup.TryGetValue(selectedItem.group_info, out RemoteHostModel group))
-                        CalvaBexMainUI.GetInstance.AssignToSelectedList(group);
+                        RemotePCMainUI.GetInstance.AssignToSelectedList(group);
                 }
                 else
                 {
@@ -474,19 +474,19 @@ namespace GalviRio.Listing
                     {
                         var recentGroup = result.FirstOrDefault(x => x.CurrentGroupName == GalviRio.Properties.strings.RECENTLY_ACCESSED);
                         if (recentGroup != null)
-                            selectedHostElement = recentGroup.Children.FirstOrDefault(x => x.MachineID == selectedItem.MachineID && (!CalvaBexMainUI.GetInstance.ObjUt.User || x.UserName == selectedItem.UserTopic));
+                            selectedHostElement = recentGroup.Children.FirstOrDefault(x => x.MachineID == selectedItem.MachineID && (!RemotePCMainUI.GetInstance.ObjUt.User || x.UserName == selectedItem.UserTopic));
                     }
                     else
-                        selectedHostElement = CalvaBexMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == selectedItem.MachineID && (!CalvaBexMainUI.GetInstance.ObjUt.User || x.UserName == selectedItem.UserTopic));
+                        selectedHostElement = RemotePCMainUI.GetInstance.CompleteHostList?.FirstOrDefault(x => x.MachineID == selectedItem.MachineID && (!RemotePCMainUI.GetInstance.ObjUt.User || x.UserName == selectedItem.UserTopic));
 
                     if (selectedHostElement != null)
-                        CalvaBexMainUI.GetInstance.AssignToSelectedList(selectedHostElement);
+                        RemotePCMainUI.GetInstance.AssignToSelectedList(selectedHostElement);
                 }
             }
 
             // The host row buttons are filled in only when exactly one item ended up selected.
-            if (CalvaBexMainUI.GetInstance.GetSelectedItemsCount() == 1)
-                CalvaBexMainUI.GetInstance.PopuplateButtonsHostGridRow(CalvaBexMainUI.GetInstance.GetFirstSelectedItem(), true);
+            if (RemotePCMainUI.GetInstance.GetSelectedItemsCount() == 1)
+                RemotePCMainUI.GetInstance.PopuplateButtonsHostGridRow(RemotePCMainUI.GetInstance.GetFirstSelectedItem(), true);
         }
 
         private void AddRecentAccessGroup(ref List<RemoteHostModel> result)
@@ -523,7 +523,7 @@ namespace GalviRio.Listing
             {
                 // Hosts never accessed keep the default DateTime and are excluded; the newest 5
                 // (compact UI) or 10 are taken before Distinct, so duplicates can leave fewer.
-                var completeHostList = CalvaBexMainUI.GetInstance.CompleteHostList?.Where(x => x != null && x.HostRecentAccessTime != default(DateTime)).OrderByDescending(x => x.HostRecentAccessTime).Take(GetGroupDisplayCount()).Distinct().ToList();
+                var completeHostList = RemotePCMainUI.GetInstance.CompleteHostList?.Where(x => x != null && x.HostRecentAccessTime != default(DateTime)).OrderByDescending(x => x.HostRecentAccessTime).Take(GetGroupDisplayCount()).Distinct().ToList();
                 if (completeHostList == null)
                     completeHostList = new List<RemoteHostModel>();
 
@@ -531,7 +531,7 @@ namespace GalviRio.Listing
                 {
                     // GroupUsers never see hosts from the default group "-1" here, matching the
                     // default group being hidden for them.
-                    if (CalvaBexMainUI.GetInstance.ObjUt.GroupUser && hostElement.GroupInfo == "-1")
+                    if (RemotePCMainUI.GetInstance.ObjUt.GroupUser && hostElement.GroupInfo == "-1")
                         continue;
 
                     try
@@ -539,7 +539,7 @@ namespace GalviRio.Listing
                         // A separate copy is used so collapsing its row buttons does not alter the
                         // same host shown in its team group; a failed copy skips only that host.
                         RemoteHostModel recentElement = hostElement.DeepCopyForRecentlyAccessedGroup();
-                        CalvaBexMainUI.GetInstance.CollapseButtonsInHostGridRow(recentElement);
+                        RemotePCMainUI.GetInstance.CollapseButtonsInHostGridRow(recentElement);
                         sortedHostList.Add(recentElement);
                     }
                     catch (Exception ep)
@@ -557,7 +557,7 @@ namespace GalviRio.Listing
 
         public int GetGroupDisplayCount()
         {
-            if (CalvaBexMainUI.GetInstance.isCompactUI)
+            if (RemotePCMainUI.GetInstance.isCompactUI)
                 return 5;
             return 10;
         }

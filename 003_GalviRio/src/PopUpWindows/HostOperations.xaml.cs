@@ -216,14 +216,14 @@ namespace GalviRio.PopUpWindows
                     // Goes through the background service only when the viewer has no websocket of
                     // its own, the machine is configured, and HostOS is 1 or 2. Every other case
                     // sends over the live connection.
-                    if (!CalvaBexMainUI.GetInstance.IsEnableSuiteWebsocket && CalvaBexMainUI.GetInstance.IsMachineConfigured() && (restartComputerHostItem.HostOS == 1 || restartComputerHostItem.HostOS == 2))
+                    if (!RemotePCMainUI.GetInstance.IsEnableSuiteWebsocket && RemotePCMainUI.GetInstance.IsMachineConfigured() && (restartComputerHostItem.HostOS == 1 || restartComputerHostItem.HostOS == 2))
                     {
                         EventsToService.GetInstance.NotifyRestartHostUpdateToService(restartMsg);
                         Log.WriteLogFile("HostOperations : Host Restart Brodcast Message Sent to Service : " + restartComputerHostItem.HostName);
                     }
                     else
                     {
-                        CalvaBexMainUI.GetInstance.SendBroadCastMessage(restartMsg);
+                        RemotePCMainUI.GetInstance.SendBroadCastMessage(restartMsg);
                         Log.WriteLogFile("HostOperations : Host Restart Brodcast Message Sent from Suite : " + restartComputerHostItem.HostName);
                     }
                 }
@@ -269,7 +269,7 @@ namespace GalviRio.PopUpWindows
         {
             try
             {
-                if(CalvaBexMainUI.GetInstance.ObjUt.User)
+                if(RemotePCMainUI.GetInstance.ObjUt.User)
                 {
                         UnShareComputerIfShared(removeComputerHostItem);
                 }
@@ -338,7 +338,7 @@ namespace GalviRio.PopUpWindows
                     // skipped too.
                     if (!string.IsNullOrEmpty(broadcastMsg) && !string.IsNullOrEmpty(allHostBroadcastMsg) && !string.IsNullOrEmpty(removeHostBrodcastMsgType))
                     {
-                        if (!CalvaBexMainUI.GetInstance.IsEnableSuiteWebsocket && CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                        if (!RemotePCMainUI.GetInstance.IsEnableSuiteWebsocket && RemotePCMainUI.GetInstance.IsMachineConfigured())
                         {
                             // Same service-or-connection split as for restart, but without the
                             // HostOS check. The directed message is sent together with its
@@ -349,16 +349,16 @@ namespace GalviRio.PopUpWindows
                         }
                         else
                         {
-                            CalvaBexMainUI.GetInstance.SendBroadCastMessage(new List<string> { removeHostBrodcastMsgType, broadcastMsg });
-                            CalvaBexMainUI.GetInstance.SendBroadCastMessage(allHostBroadcastMsg);
+                            RemotePCMainUI.GetInstance.SendBroadCastMessage(new List<string> { removeHostBrodcastMsgType, broadcastMsg });
+                            RemotePCMainUI.GetInstance.SendBroadCastMessage(allHostBroadcastMsg);
                             Log.WriteLogFile("HostOperations : Host Remove Brodcast Message Sent from Suite : " + removeComputerHostItem.HostName);
                         }
 
                         // A ShowSelfComputer of 0 on a configured machine means the removed entry
                         // is this computer, so hosting is disabled locally as well.
-                        if (removeComputerHostItem.ShowSelfComputer == 0 && CalvaBexMainUI.GetInstance.IsMachineConfigured())
+                        if (removeComputerHostItem.ShowSelfComputer == 0 && RemotePCMainUI.GetInstance.IsMachineConfigured())
                         {
-                            CalvaBexMainUI.GetInstance.DisableHost(DeactivateHostSystem.Remove);
+                            RemotePCMainUI.GetInstance.DisableHost(DeactivateHostSystem.Remove);
                             Log.WriteLogFile("HostOperations : Self Machine Remove Done : " + removeComputerHostItem.HostName);
                         }
 
@@ -415,7 +415,7 @@ namespace GalviRio.PopUpWindows
                     // A new WEBAPI is created for each attempt and disposed right after the post.
                     using (WEBAPI objApi = new WEBAPI(30000))
                     {
-                        bStatus = objApi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.RemoveHost), url, ref response, ref requestURL,true,CalvaBexMainUI.SubscribeBy.DeleteHost);
+                        bStatus = objApi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.RemoveHost), url, ref response, ref requestURL,true,RemotePCMainUI.SubscribeBy.DeleteHost);
                     }
 
                     if (bStatus)
@@ -465,7 +465,7 @@ namespace GalviRio.PopUpWindows
                             {
                                 Mouse.OverrideCursor = null;
                             }));
-                            CalvaBexMainUI.GetInstance.LogoutApplicationIncaseOfInvalidTokenValidation(false);
+                            RemotePCMainUI.GetInstance.LogoutApplicationIncaseOfInvalidTokenValidation(false);
                             return false;
                         }
                     }
@@ -648,7 +648,7 @@ namespace GalviRio.PopUpWindows
                 // A GroupInfo of "-2" is swapped for the value looked up by
                 // GetOrginalGroupInfoFromRA before it is broadcast.
                 removeHostHostDetailsAll.group_info = removeComputerHostItem.GroupInfo != "-2" ?
-                                                        removeComputerHostItem.GroupInfo : CalvaBexMainUI.GetInstance.GetOrginalGroupInfoFromRA(removeComputerHostItem);
+                                                        removeComputerHostItem.GroupInfo : RemotePCMainUI.GetInstance.GetOrginalGroupInfoFromRA(removeComputerHostItem);
                 removeHostHostDetailsAll.viewer_type = "1";
                 try
                 {

@@ -30,12 +30,12 @@ namespace GalviRio.UserControls
                 {
                     return;
                 }
-                if (CalvaBexMainUI.GetInstance.IsAccountNeedsToUpgrade(true)) return;
+                if (RemotePCMainUI.GetInstance.IsAccountNeedsToUpgrade(true)) return;
 
                 // The choice is recorded before switching screens, so the prompt is saved as
                 // answered whichever button is pressed.
-                CalvaBexMainUI.GetInstance.UpdateEnableNotNowValueInINI();
-                CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
+                RemotePCMainUI.GetInstance.UpdateEnableNotNowValueInINI();
+                RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.ConfigureAlwaysON, null, true);
             }
             catch (Exception ex)
             {
@@ -48,8 +48,8 @@ namespace GalviRio.UserControls
         {
             try
             {
-                CalvaBexMainUI.GetInstance.UpdateEnableNotNowValueInINI();
-                CalvaBexMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
+                RemotePCMainUI.GetInstance.UpdateEnableNotNowValueInINI();
+                RemotePCMainUI.GetInstance.DisplayUserControl(UserControlTypes.NoUserControl, null, true);
             }
             catch (Exception ex)
             {

@@ -128,12 +128,12 @@ namespace ObriTo.Common
 
         /// <summary>
         /// The same as ShowMsgBox, with an extra note and no single-instance guard. The parent is
-        /// cast to CalvaBexSuit, so a parent window of another type makes the cast throw. No
+        /// cast to RemotePCSuit, so a parent window of another type makes the cast throw. No
         /// exception is caught here.
         /// </summary>
         public static bool ShowMsgBoxWithNote(Window parent, String displayString, String note, int displayType = 1, string header = "", int AlwaysONAccess = 0, bool suppressMessage = false, bool refresh = false)
         {
-            RPCMessageBox About = new RPCMessageBox((CalvaBexSuit)parent, displayString, note, (RPCMessageBoxTypes)displayType, header, AlwaysONAccess, suppressMessage, refresh);
+            RPCMessageBox About = new RPCMessageBox((RemotePCSuit)parent, displayString, note, (RPCMessageBoxTypes)displayType, header, AlwaysONAccess, suppressMessage, refresh);
             if (parent == null)
             {
                 About.WindowStartupLocation = WindowStartupLocation.CenterScreen;
