@@ -21,9 +21,9 @@ namespace GalviRio
         const int TOKEN_QUERY = 0x00000008;
         const int TOKEN_DUPLICATE = 0x0002;
         const int TOKEN_ASSIGN_PRIMARY = 0x0001;
-        const int STARTF_USESHOWWINDOW = 0x00000001;
+        internal const int STARTF_USESHOWWINDOW = 0x00000001;
         const int STARTF_FORCEONFEEDBACK = 0x00000040;
-        const int CREATE_UNICODE_ENVIRONMENT = 0x00000400;
+        internal const int CREATE_UNICODE_ENVIRONMENT = 0x00000400;
         const int TOKEN_IMPERSONATE = 0x0004;
         const int TOKEN_QUERY_SOURCE = 0x0010;
         const int TOKEN_ADJUST_PRIVILEGES = 0x0020;
@@ -31,7 +31,7 @@ namespace GalviRio
         const int TOKEN_ADJUST_DEFAULT = 0x0080;
         const int TOKEN_ADJUST_SESSIONID = 0x0100;
         const int STANDARD_RIGHTS_REQUIRED = 0xF0000;
-        const int TOKEN_ALL_ACCESS = STANDARD_RIGHTS_REQUIRED |
+        internal const int TOKEN_ALL_ACCESS = STANDARD_RIGHTS_REQUIRED |
                              TOKEN_ASSIGN_PRIMARY |
                              TOKEN_DUPLICATE |
                              TOKEN_IMPERSONATE |
@@ -46,7 +46,7 @@ namespace GalviRio
         internal static int WTS_UserName = 5;
 
         [DllImport("advapi32.dll", EntryPoint = "CreateProcessAsUser", SetLastError = true)]
-        private static extern bool CreateProcessAsUser(
+        internal static extern bool CreateProcessAsUser(
             IntPtr hToken,
             string lpApplicationName,
             string lpCommandLine,
@@ -60,7 +60,7 @@ namespace GalviRio
             out PROCESS_INFORMATION lpProcessInformation);
 
         [DllImport("advapi32.dll", EntryPoint = "DuplicateTokenEx", SetLastError = true)]
-        private static extern bool DuplicateTokenEx(
+        internal static extern bool DuplicateTokenEx(
             IntPtr hExistingToken,
             int dwDesiredAccess,
             ref SECURITY_ATTRIBUTES lpThreadAttributes,
@@ -75,20 +75,20 @@ namespace GalviRio
             ref IntPtr TokenHandle);
 
         [DllImport("userenv.dll", EntryPoint = "CreateEnvironmentBlock", SetLastError = true)]
-        private static extern bool CreateEnvironmentBlock(
+        internal static extern bool CreateEnvironmentBlock(
             ref IntPtr lpEnvironment,
             IntPtr hToken,
             bool bInherit);
 
         [DllImport("userenv.dll", EntryPoint = "DestroyEnvironmentBlock", SetLastError = true)]
-        private static extern bool DestroyEnvironmentBlock(
+        internal static extern bool DestroyEnvironmentBlock(
             IntPtr lpEnvironment);
 
         [DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
-        private static extern bool CloseHandle(
+        internal static extern bool CloseHandle(
             IntPtr hObject);
 
-        private struct PROCESS_INFORMATION
+        internal struct PROCESS_INFORMATION
         {
             public IntPtr hProcess;
             public IntPtr hThread;
@@ -96,7 +96,7 @@ namespace GalviRio
             public int dwThreadId;
         }
 
-        private struct SECURITY_ATTRIBUTES
+        internal struct SECURITY_ATTRIBUTES
         {
             public int nLength;
             public IntPtr lpSecurityDescriptor;
@@ -111,7 +111,7 @@ namespace GalviRio
             SecurityDelegation = 3,
         }
 
-        private struct STARTUPINFO
+        internal struct STARTUPINFO
         {
             public int cb;
             public String lpReserved;

@@ -139,11 +139,10 @@ namespace CalvaBex.Common
 
         private string AppendRemoteVersion(string args)
         {
-            VersionInfo remVersion = new VersionInfo(RemoteVersion);
-            VersionInfo compatVersion = new VersionInfo(1u, 0u, 183u, 0u);
-
             if (!string.IsNullOrEmpty(RemoteVersion))
             {
+                VersionInfo remVersion = new VersionInfo(RemoteVersion);
+                VersionInfo compatVersion = new VersionInfo(1u, 0u, 183u, 0u);
                 if (remVersion == compatVersion)
                     args = args + "&remote_version=" + RemoteVersion;
             }

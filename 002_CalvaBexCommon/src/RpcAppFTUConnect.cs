@@ -56,8 +56,7 @@ namespace CalvaBex.Common
                 psi.FileName = "\"" + Path.Combine(GetRpcAppToolsDir(), RPCFTUClientAppName) + "\"";
                 psi.Arguments = param.GetAppFTUCommandClient();
 
-                // The client is only registered here with its start info; this method does not
-                // start it.
+                // The active-process list starts the client from its start info and keeps it.
                 AddtoActiveProcessList(param.ReferenceID, psi);
             }
             catch (Exception ex)

@@ -105,5 +105,17 @@ namespace GalviRio
             if (thisOne.build != other.build) return thisOne.build < other.build;
             return thisOne.revision < other.revision;
         }
+
+        public static bool operator ==(VersionInfo thisOne, VersionInfo other)
+        {
+            if (ReferenceEquals(thisOne, other)) return true;
+            if (ReferenceEquals(thisOne, null) || ReferenceEquals(other, null)) return false;
+            return !(thisOne > other) && !(thisOne < other);
+        }
+
+        public static bool operator !=(VersionInfo thisOne, VersionInfo other)
+        {
+            return !(thisOne == other);
+        }
     }
 }
