@@ -23,7 +23,7 @@ using Microsoft.Win32;
 
 namespace ObbeZa
 {
-    public partial class FileTransferMainUI : Window, GongSolutions.Wpf.DragDrop.IDragSource, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class Browser : Window, GongSolutions.Wpf.DragDrop.IDragSource, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
     {
                
         [System.Diagnostics.DebuggerNonUserCode()]

@@ -10,11 +10,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using GongSolutions.Wpf.DragDrop;
-using RPCFTCommon;
 
 namespace ObbeZa
 {
-    public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged, IDropTarget
+    public partial class Browser : Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {
         #region Populate in Remote Pane
 

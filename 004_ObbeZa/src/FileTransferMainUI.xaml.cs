@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using WPF = System.Windows.Forms;
-using Ninja.WebSockets;
 using System.Net.WebSockets;  // use 'net45-full' version
 using GongSolutions.Wpf.DragDrop;
 using System.Timers;
@@ -25,7 +24,7 @@ namespace ObbeZa
     /// <summary>
     /// Interaction logic for FileTransferMainUI.xaml
     /// </summary>
-    public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged, IDropTarget
+    public partial class Browser : Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {
         #region UI Region
 

@@ -1,5 +1,3 @@
-using Compression;
-using LinkZipandEncrypt;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -14,15 +14,10 @@ using System.Threading;
 using System.IO;
 using System.ComponentModel;
 using System.Net.Sockets;
-using ObbeZa.ProtobufModels;
-using DataExchange;
 using ObbeZa.Properties;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using GongSolutions.Wpf.DragDrop.Windows;
 using System.Windows.Media.Effects;
 using Odyssey.Controls;
-using ObbeZa.FileTransfer_Linux;
 using WebSocketClient_Con2;
 using System.Windows.Controls.Primitives;
 

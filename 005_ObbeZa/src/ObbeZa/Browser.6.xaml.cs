@@ -1,17 +1,7 @@
 #region Includes
 
-using ObbeZa.Common;
-using ObbeZa.Common.FileIO;
-using ObbeZa.Common.Network;
-using ObbeZa.Common.Service;
-using ObbeZa.Common.Shell;
-using ObbeZa.Common.Shell.Helpers;
-using Odyssey.Controls;
-using Odyssey.Platforms.Windows2000;
-using Odyssey.Platforms.Windows7;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RPCFileServices;
 using GongSolutions.Wpf.DragDrop;
 using System;
 using System.ComponentModel;
@@ -30,12 +20,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Forms;
 using Path = System.IO.Path;
-using ObbeZa.Common.Compression;
-using ObbeZa.Common.Constants;
-using ObbeZa.Common.Credentials;
-using ObbeZa.Common.UserData;
-using ObbeZa.Common.Helpers;
-using ObbeZa.Common.Network.WebRTC;
 using MessageBox = System.Windows.MessageBox;
 using Visibility = System.Windows.Visibility;
 using Color = System.Windows.Media.Color;

@@ -13,10 +13,8 @@ using System.Net.NetworkInformation;
 using System.Diagnostics;
 using System.Windows.Threading;
 
-using ZLibNet;
 using System.Linq;
 using System.Windows.Input;
-using ObbeZa.Common;
 
 namespace ObbeZa
 {

@@ -15,9 +15,7 @@ using System.Windows.Media;
 using System.Web.Script.Serialization;
 
 using Borgstrup.EditableTextBlock;
-using TransferNotificationPopup;
 using GongSolutions.Wpf.DragDrop;
-using Dynamib.WPF.UserControlBreadCrumb;
 
 using Newtonsoft.Json;
 using WebSocketClient;
@@ -25,8 +23,6 @@ using Etier.IconHelper;
 using System.Web;
 using System.Windows.Interop;
 using Odyssey.Controls;
-using Odyssey.Descriptions;
-using Etier;
 
 namespace ObbeZa
 {

@@ -1,0 +1,73 @@
+using System;
+using System.Text;
+
+namespace ObbeZa
+{
+    /// <summary>
+    /// The positional launch arguments that the suite's file-transfer launches pass (003
+    /// GetFTCommandLineParameters, 006 classic FT launch): space-separated, each Base64 of its UTF-8
+    /// text except the host key and the access token. The host key (8th) is the host's to check and is
+    /// not read here; the LAN flag (3rd) is implied by the connection type.
+    /// Order: host IP, "0", LAN flag, connection type, user, host machine id, host description, host
+    /// key, host version, broker, machine-name topic, access token, [host Windows user, [password]].
+    /// </summary>
+    public class LaunchArguments
+    {
+        public const int RequiredCount = 12;
+
+        public string HostIP = string.Empty;
+        public int ConnType;
+        public string UserName = string.Empty;
+        public string HostMachineID = string.Empty;
+        public string HostDescription = string.Empty;
+        public string HostVersion = string.Empty;
+        public string Broker = string.Empty;
+        public string ProxyTopic = string.Empty;
+        public string AccessToken = string.Empty;
+        public string HostOSUser = string.Empty;
+        public string HostOSPass = string.Empty;
+
+        /// <summary>
+        /// Reads the arguments; returns null when fewer than the 12 required are given or one of the
+        /// encoded ones is not Base64.
+        /// </summary>
+        public static LaunchArguments Parse(string[] args)
+        {
+            if (args == null || args.Length < RequiredCount)
+            {
+                return null;
+            }
+            try
+            {
+                LaunchArguments a = new LaunchArguments();
+                a.HostIP = Decode(args[0]);
+                a.ConnType = Convert.ToInt32(Decode(args[3]));
+                a.UserName = Decode(args[4]);
+                a.HostMachineID = Decode(args[5]);
+                a.HostDescription = Decode(args[6]);
+                a.HostVersion = Decode(args[8]);
+                a.Broker = Decode(args[9]);
+                a.ProxyTopic = Decode(args[10]);
+                a.AccessToken = args[11];
+                if (args.Length > 12)
+                {
+                    a.HostOSUser = Decode(args[12]);
+                }
+                if (args.Length > 13)
+                {
+                    a.HostOSPass = Decode(args[13]);
+                }
+                return a;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        private static string Decode(string arg)
+        {
+            return Encoding.UTF8.GetString(Convert.FromBase64String(arg));
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Net.Sockets;
+
+namespace ObbeZa
+{
+    /// <summary>
+    /// The transport every command and transfer goes through: connection 0 is the host's main
+    /// connection, 1 the second (parallel) one. Send and Receive move exactly the number of bytes
+    /// asked for and throw when the connection fails, which is what the callers' retry loops catch.
+    /// </summary>
+    public class SocketCommunication
+    {
+        private static readonly SocketCommunication instance = new SocketCommunication();
+        private readonly Socket[] m_sockets = new Socket[2];
+        private readonly object[] m_sendLocks = { new object(), new object() };
+
+        private SocketCommunication()
+        {
+        }
+
+        public static SocketCommunication GetInstance
+        {
+            get { return instance; }
+        }
+
+        /// <summary>The connected socket of a connection (the host's accepted LAN connection).</summary>
+        public void SetSocketObject(Socket sock, int con = 0)
+        {
+            m_sockets[con] = sock;
+        }
+
+        /// <summary>
+        /// Sends the first len bytes of buffer on connection con. bTransfer marks the sends of the
+        /// transfer engine, which come from its worker threads.
+        /// </summary>
+        public void Send(byte[] buffer, int len, int con, bool bTransfer = false)
+        {
+            Socket sock = GetSocket(con);
+            lock (m_sendLocks[con])
+            {
+                int sent = 0;
+                while (sent < len)
+                {
+                    int n = sock.Send(buffer, sent, len - sent, SocketFlags.None);
+                    if (n <= 0)
+                    {
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    }
+                    sent += n;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fills the first len bytes of buffer from connection con. timeout is in milliseconds: 0 keeps
+        /// the socket's own receive timeout, -1 waits without limit. Throws when the peer closes.
+        /// </summary>
+        public void Receive(ref byte[] buffer, int len, int timeout, int con = 0, bool bTransfer = false)
+        {
+            Socket sock = GetSocket(con);
+            int oldTimeout = sock.ReceiveTimeout;
+            if (timeout != 0)
+            {
+                sock.ReceiveTimeout = timeout < 0 ? 0 : timeout;
+            }
+            try
+            {
+                int received = 0;
+                while (received < len)
+                {
+                    int n = sock.Receive(buffer, received, len - received, SocketFlags.None);
+                    if (n <= 0)
+                    {
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    }
+                    received += n;
+                }
+            }
+            finally
+            {
+                if (timeout != 0)
+                {
+                    sock.ReceiveTimeout = oldTimeout;
+                }
+            }
+        }
+
+        /// <summary>Whether the main connection is still open (a readable socket with no data is closed).</summary>
+        public bool CheckIfConnected()
+        {
+            return IsOpen(m_sockets[0]);
+        }
+
+        public bool checkIfConnectedForCon2()
+        {
+            return IsOpen(m_sockets[1]);
+        }
+
+        private static bool IsOpen(Socket sock)
+        {
+            try
+            {
+                return sock != null && sock.Connected && !(sock.Poll(0, SelectMode.SelectRead) && sock.Available == 0);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        private Socket GetSocket(int con)
+        {
+            Socket sock = m_sockets[con];
+            if (sock == null)
+            {
+                throw new SocketException((int)SocketError.NotConnected);
+            }
+            return sock;
+        }
+    }
+}
