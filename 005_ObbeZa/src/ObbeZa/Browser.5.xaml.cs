@@ -288,30 +288,6 @@ namespace ObbeZa
             Mouse.OverrideCursor = Cursors.Arrow;
         }
 
-        private void RemoteRefresh_Click(object sender, RoutedEventArgs e)
-        {
-            // Marks web socket 1 as busy so the keep-alive thread does not send its byte in the
-            // middle of this request/response exchange.
-            App.IsWebSocket1Free = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            if (RightHeader.Text.ToString() == "Computer")
-            {
-                RPCConstants.RightSourcePath = @"\";
-                PopulateRemoteFolders(RightHeader.Text.ToString(), false);
-            }
-            else
-            {
-                RPCConstants.RightSourcePath = RightHeader.Text.ToString();
-                RefreshRemoteFolderListing(RightHeader.Text.ToString(), false);
-            }
-
-            RPCFTLog.WriteLogFile("Remote Refreshed...Path :[" + RPCConstants.RightSourcePath + "]");
-            Mouse.OverrideCursor = Cursors.Arrow;
-            // Reset only on the normal path; an exception above would leave the keep-alive
-            // suppressed.
-            App.IsWebSocket1Free = true;
-        }
-
         private void RightBar_PopulateItems(object sender, BreadcrumbItemEventArgs e)
         {
         }
@@ -421,28 +397,6 @@ namespace ObbeZa
                 UpdateProgress("");
             }));
 
-        }
-
-        private void RemoteHome_Click(object sender, RoutedEventArgs e)
-        {
-            // Keep-alive is paused while the remote drive list is requested and the transfer
-            // button is disabled.
-            App.IsWebSocket1Free = false;
-            hostToViewer.IsEnabled = false;
-            PopulateRemoteFolders("Computer", false);
-            this.Dispatcher.Invoke(new Action(() =>
-            {
-                RemoteHome.IsEnabled = false;
-                RemoteHome.Opacity = 0.5;
-                RemoteFolderUp.IsEnabled = false;
-                RemoteFolderUp.Opacity = 0.5;
-                RightTopPanelCreateNewFolderBtn.Opacity = 0.5;
-                RightTopPanelDeleteBtn.Opacity = 0.5;
-                RightTopPanelCreateNewFolderBtn.IsEnabled = false;
-                RightTopPanelDeleteBtn.IsEnabled = false;
-                UpdateProgress("");
-            }));
-            App.IsWebSocket1Free = true;
         }
 
         /// <summary>
@@ -632,56 +586,6 @@ namespace ObbeZa
                 }
                 LeftFolderListing_MouseDoubleClick(sender, e);
 
-            }
-        }
-
-        private void RightList_MoseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            if (e.ChangedButton == System.Windows.Input.MouseButton.Right)
-            {
-                if (RightHeader.Text.ToString() == "Computer")
-                {
-                    e.Handled = true;
-                }
-                return;
-            }
-            Point p = e.GetPosition((UIElement)sender);
-
-            HitTestResult result = VisualTreeHelper.HitTest(RightFolderListing, p);
-
-            ListBoxItem lstBoxItem = VisualHelperClass.GetParentOfType<ListBoxItem>(result.VisualHit);
-            GridViewColumnHeader TopHeader = VisualHelperClass.GetParentOfType<GridViewColumnHeader>(result.VisualHit);
-
-            if (lstBoxItem == null && TopHeader == null)
-            {
-                IsManualKeyBoardFocus = true;
-                Keyboard.ClearFocus();
-                RightFolderListing.SelectedItem = null;
-            }
-            else if (lstBoxItem == null && TopHeader != null)
-            {
-                IsManualKeyBoardFocus = true;
-                Keyboard.ClearFocus();
-                //No Need to handle click event on empty or column header space
-                return;
-            }
-            else
-            {
-                if (IsFolderAndFileInEditMode)
-                {
-                    return;
-                }
-                //check the flag and reset the column width
-                if (_isFolderInRename)
-                {
-                    RightName.Width = previousRightColumnWidth;
-                    _isFolderInRename = false;
-                }
-                // Keep-alive is paused while opening a remote folder, since that exchanges data on
-                // web socket 1.
-                App.IsWebSocket1Free = false;
-                RightFolderListing_MouseDoubleClick(sender, e);
-                App.IsWebSocket1Free = true;
             }
         }
 
@@ -1053,18 +957,6 @@ namespace ObbeZa
                 StatusImageUp.Visibility = Visibility.Visible;
                 StatusImagedown.Visibility = Visibility.Collapsed;
             }
-        }
-
-        private void EditableTextBlock_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
-        {
-            // The flag guards against running the same rename twice when focus is lost more than
-            // once.
-            if (!IsRenameCallMultipletime)
-            {
-                RemoteRename(sender);
-            }
-            // The right name column is reset to 140 after any rename, including a local one.
-            RightName.Width = 140;
         }
 
         private void EditableTextBlock_LostKeyboardFocus_1(object sender, KeyboardFocusChangedEventArgs e)

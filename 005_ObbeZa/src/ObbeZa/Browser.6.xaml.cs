@@ -57,55 +57,6 @@ namespace ObbeZa
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
         }
 
-        private void RemoteFolderUp_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            Remotebackbutton.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#dff0fe"));
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
-        }
-
-        private void RemoteFolderUp_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            Remotebackbutton.Background = Brushes.White;
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-        }
-
-        private void RemoteFolderUp_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            // Pressed colour. The matching button-up handler restores the resting white.
-            Remotebackbutton.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#2b72ae"));
-        }
-
-        private void RemoteFolderUp_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            Remotebackbutton.Background = Brushes.White;
-        }
-
-        private void RemoteHome_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            RemoteHomeBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#dff0fe"));
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
-        }
-
-        private void RemoteHome_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            RemoteHomeBorder.Background = Brushes.White;
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-        }
-
-        private void RemoteHome_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            RemoteHomeBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#2b72ae"));
-        }
-
-        private void RemoteHome_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            RemoteHomeBorder.Background = Brushes.White;
-        }
-
         private void LocalRefresh_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             LocalRefreshborder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#2b72ae"));
@@ -116,54 +67,6 @@ namespace ObbeZa
             // The refresh buttons rest on #F7F7F7 rather than white, so release and leave restore
             // that colour.
             LocalRefreshborder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F7F7F7"));
-        }
-
-        private void RemoteRefresh_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            RemoteRefreshborder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#dff0fe"));
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
-        }
-
-        private void RemoteRefresh_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            RemoteRefreshborder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F7F7F7"));
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-        }
-
-        private void RemoteRefresh_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            RemoteRefreshborder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#2b72ae"));
-        }
-
-        private void RemoteRefresh_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            RemoteRefreshborder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F7F7F7"));
-        }
-
-        private void RightTopPanelCreateNewFolderBtn_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            Remotecreatefolder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#dff0fe"));
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
-        }
-
-        private void RightTopPanelCreateNewFolderBtn_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
-        {
-            Remotecreatefolder.Background = Brushes.White;
-            if (this.Cursor != System.Windows.Input.Cursors.Wait)
-                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-        }
-
-        private void RightTopPanelCreateNewFolderBtn_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            Remotecreatefolder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#2b72ae"));
-        }
-
-        private void RightTopPanelCreateNewFolderBtn_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            Remotecreatefolder.Background = Brushes.White;
         }
 
         private void RightTopPanelDeleteBtn_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
@@ -462,19 +365,6 @@ namespace ObbeZa
             // drop-down started it.
             IsPathChangedFromDropDown = true;
             EnumerateFolder(path);
-        }
-
-        private void RightHeader_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            FolderItem item = (FolderItem)RightHeader.SelectedValue;
-            if (item == null) return;
-            string name = item.DisplayName;
-            string path = string.Empty;
-            // As on the local side, an unknown display name leaves path null before
-            // PopulateRemoteFolders is called.
-            RemoteDropDownDict.TryGetValue(name, out path);
-            IsRightDropDownSelected = true;
-            PopulateRemoteFolders(path, false);
         }
 
         private void LeftFolderListing_PreviewKeyDown(object sender, KeyEventArgs e)
