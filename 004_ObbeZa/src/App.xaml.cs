@@ -118,7 +118,11 @@ namespace ObbeZa
             RPCFTLog.WriteLogFile("ObbeZa started : connType [" + connType + "] host OS [" + hostOsType + "] host version [" + hostVersion + "]");
 
             IsFTUIOpen = true;
+            OpenMainWindow();
         }
+
+        /// <summary>Opens the file-transfer window (App.Window.cs, built together with the window).</summary>
+        partial void OpenMainWindow();
 
         /// <summary>Whether the host answers a ping within 3 seconds.</summary>
         public static bool PingHost(string host)

@@ -1,5 +1,6 @@
 using ObbeZa.Properties;
 using System;
+using GalviRio;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;

@@ -7,8 +7,10 @@ namespace ObbeZa
     /// The transport every command and transfer goes through: connection 0 is the host's main
     /// connection, 1 the second (parallel) one. Send and Receive move exactly the number of bytes
     /// asked for and throw when the connection fails, which is what the callers' retry loops catch.
+    /// A connection is a TCP socket (LAN) or, through the relay, a websocket
+    /// (SocketCommunication.WebSocket.cs).
     /// </summary>
-    public class SocketCommunication
+    public partial class SocketCommunication
     {
         private static readonly SocketCommunication instance = new SocketCommunication();
         private readonly Socket[] m_sockets = new Socket[2];
@@ -35,18 +37,24 @@ namespace ObbeZa
         /// </summary>
         public void Send(byte[] buffer, int len, int con, bool bTransfer = false)
         {
+            bool sent = false;
+            SendOnWebSocket(buffer, len, con, ref sent);
+            if (sent)
+            {
+                return;
+            }
             Socket sock = GetSocket(con);
             lock (m_sendLocks[con])
             {
-                int sent = 0;
-                while (sent < len)
+                int done = 0;
+                while (done < len)
                 {
-                    int n = sock.Send(buffer, sent, len - sent, SocketFlags.None);
+                    int n = sock.Send(buffer, done, len - done, SocketFlags.None);
                     if (n <= 0)
                     {
                         throw new SocketException((int)SocketError.ConnectionReset);
                     }
-                    sent += n;
+                    done += n;
                 }
             }
         }
@@ -57,6 +65,12 @@ namespace ObbeZa
         /// </summary>
         public void Receive(ref byte[] buffer, int len, int timeout, int con = 0, bool bTransfer = false)
         {
+            bool fromWebSocket = false;
+            ReceiveOnWebSocket(buffer, len, con, ref fromWebSocket);
+            if (fromWebSocket)
+            {
+                return;
+            }
             Socket sock = GetSocket(con);
             int oldTimeout = sock.ReceiveTimeout;
             if (timeout != 0)
@@ -107,6 +121,10 @@ namespace ObbeZa
                 return false;
             }
         }
+
+        // Filled in by the websocket half when a websocket carries connection con.
+        partial void SendOnWebSocket(byte[] buffer, int len, int con, ref bool sent);
+        partial void ReceiveOnWebSocket(byte[] buffer, int len, int con, ref bool received);
 
         private Socket GetSocket(int con)
         {

@@ -1,6 +1,7 @@
 using Microsoft.Win32.SafeHandles;
 using Newtonsoft.Json;
 using System;
+using ObriTo;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -47,7 +48,7 @@ using System.Windows.Interop;
 
 namespace ObbeZa
 {
-	public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
+	public partial class Browser : Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
         private bool HostlogoffState(string brokerResponce)
         {

@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using GongSolutions.Wpf.DragDrop;
 using System;
+using ObriTo;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -143,7 +144,7 @@ namespace ObbeZa
                             Refresh(TransferredRate);
                             ProgressBarValue.Value = 0;
                             Refresh(ProgressBarValue);
-                            TransferredRate.Text = ObbeZa.Properties.strings.Text_Acquiringfiledetails + "...";
+                            TransferredRate.Text = global::ObbeZa.Properties.strings.Text_Acquiringfiledetails + "...";
                             Refresh(TransferredRate);
                             return;
                         }));

@@ -1,4 +1,5 @@
 using System;
+using ObriTo;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
