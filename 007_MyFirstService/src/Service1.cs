@@ -11,6 +11,8 @@ using System.Security.Permissions;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
+using GalviRio;
+using ObriTo;
 
 namespace MyFirstService
 {
