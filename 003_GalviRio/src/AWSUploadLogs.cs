@@ -1,8 +1,6 @@
-using Amazon;
 using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.IO;
-using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using Newtonsoft.Json;
 using System;

@@ -1,5 +1,3 @@
-using IPS;
-using RemotePCUI.Resources.Languages;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using Hardcodet.Wpf.TaskbarNotification;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

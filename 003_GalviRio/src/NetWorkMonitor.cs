@@ -1,14 +1,10 @@
 using Newtonsoft.Json;
 using System;
 
-using Hardcodet.Wpf.TaskbarNotification;
 using System.Windows;
 using System.Threading;
-using RemotePCUI.AppDictionary;
 using System.Net.NetworkInformation;
-using Ookii.Dialogs.Wpf;
 using System.Windows.Controls;
-using WebSocketSharp;
 using System.Runtime.InteropServices;
 using NETWORKLIST;
 

@@ -1,4 +1,3 @@
-using IPS;
 using Newtonsoft.Json;
 using System;
 

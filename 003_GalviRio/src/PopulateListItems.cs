@@ -1,4 +1,3 @@
-using IPS;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static GalviRio.RemotePCPopupWindow;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 

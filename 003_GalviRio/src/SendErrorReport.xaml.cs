@@ -1,4 +1,3 @@
-using RemotePCUI.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using static RemotePC.Public.Enumers;
 using System.Security.Policy;
 using System.Windows.Interop;
 using System.Windows.Threading;

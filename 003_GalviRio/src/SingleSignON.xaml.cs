@@ -9,12 +9,9 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Hardcodet.Wpf.TaskbarNotification;
-using LogWriter;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using Ookii.Dialogs.Wpf;
 using GalviRio;
 
 namespace GalviRio

@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using System.Windows.Input;
 using System.Windows.Ink;
 using System.Windows.Media;
-using static GalviRio.CommonMethods;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Xml;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using GalviRio.Helpers;
 
 namespace GalviRio.Listing
 {

@@ -1,11 +1,6 @@
 using Newtonsoft.Json;
-using CalvaBex.Model;
-using GalviRio.Controls.MachineOptions;
-using GalviRio.Controls.Notification;
 using GalviRio.Listing;
 using GalviRio.Properties;
-using GalviRio.PopUpWindows.SetupGettingStarted;
-using GalviRio.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,12 +10,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WebSocketSharp;
-using static GalviRio.Framelessness.WM;
 using media = System.Windows.Media;
 using System.Windows.Interop;
-using Common;
-using Utility.Logging;
 
 namespace GalviRio.PopUpWindows
 {
