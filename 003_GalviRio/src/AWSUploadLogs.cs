@@ -403,7 +403,7 @@ namespace GalviRio
             try
             {
                 // only for Host-type products
-                if (ProductInfo.ProductType != ProductType.Host)
+                if (ProductInfo.ProductType != ProductTypeEnum.Host)
                     return;
 
                 // 1) Host settings

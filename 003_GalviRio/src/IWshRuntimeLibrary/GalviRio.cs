@@ -72,31 +72,6 @@ namespace GalviRio
         WhiteboardClose
     }
 
-    public enum AnalitycsEventType
-    {
-        connect_after_retry = 1,
-        connect_round_trip,
-        ui_refresh_click,
-        video_chat_click,
-        desktop_shortcut_click,
-        whiteboard_click,
-        redirect_mic_click,
-        usb_redirection_click,
-        login_api_call,
-        group_api_result,
-        remote_print_click,
-        create_group_api_result,
-        rename_computer,
-        remove_computer,
-        bhs_enable,
-        bri_enable,
-        cmd_connect_after_retry,
-        dnd_h2v_click,
-        dnd_v2h_click,
-        copypaste_h2v_click,
-        copypaste_v2h_click
-    }
-
     public enum AuthenticationPopupStatus
     {
         None,
