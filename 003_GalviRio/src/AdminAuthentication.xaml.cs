@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Forms;
 using System.Reflection;
 using System.Windows.Media;
+using WebSocketClient;
 
 namespace GalviRio
 {
@@ -48,7 +49,7 @@ namespace GalviRio
         string HostIP = String.Empty;
         #endregion
        
-       WebSocketClient wsForAdminAuthByTechnician = null;
+       RPCWebSocketClient wsForAdminAuthByTechnician = null;
 
         public AdminAuthentication(string hostmacid,string hostconnectionID)
         {
@@ -218,7 +219,7 @@ namespace GalviRio
 
             for (int retryCount = 0; retryCount < 3; retryCount++)
             {
-                wsForAdminAuthByTechnician = new WebSocketClient(webSocketServerURL, proxyUrl, proxyUserName, proxyPassword);
+                wsForAdminAuthByTechnician = new RPCWebSocketClient(webSocketServerURL, proxyUrl, proxyUserName, proxyPassword);
 
                 if (wsForAdminAuthByTechnician.isConnected || retryCount == 2)
                     break;

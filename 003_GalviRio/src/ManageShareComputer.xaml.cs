@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using System.Web;
 using System.Linq.Expressions;
 using System.Collections.ObjectModel;
+using ObriTo.Common;
 
 namespace GalviRio
 {

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Drawing;
 using System.ComponentModel;
+using ObriTo.Common;
 
 namespace ObriTo
 {
@@ -26,7 +27,7 @@ namespace ObriTo
             }
         }
 
-        private RemotePCSuit rpcSuite;
+        private IVideoChatWindowOwner rpcSuite;
         private string url = string.Empty, macid = string.Empty, hostname = string.Empty;
 
         /// <summary>
@@ -35,9 +36,19 @@ namespace ObriTo
         /// </summary>
         public volatile string ParameterValChanged;
 
+        /// <summary>
+        /// False when the owner closes all chats while walking its dictionary: the window then
+        /// leaves the dictionary alone when it closes.
+        /// </summary>
+        public bool RemoveFromDict = true;
+
+        /// <summary>Schedule of a scheduled-access chat; empty for a plain chat.</summary>
+        public string Resource_Scheduler_Id = string.Empty;
+        public string SchedulerEndTime = string.Empty;
+
         #endregion Events
 
-        public VideoChat(string _url, string _macid, string _hostname, RemotePCSuit suiteObj)
+        public VideoChat(string _url, string _macid, string _hostname, IVideoChatWindowOwner suiteObj)
         {
             try
             {
@@ -189,7 +200,7 @@ namespace ObriTo
             {
                 // This is where the entry under macid is removed from the suite's dictionary when
                 // the window closes by any path.
-                if (rpcSuite != null)
+                if (rpcSuite != null && RemoveFromDict)
                 {
                     rpcSuite.RemoveideoChatobjectsFromdict(macid);
                 }
@@ -208,6 +219,17 @@ namespace ObriTo
         }
 
 
+
+        /// <summary>
+        /// Gives the chat's schedule id, host name, machine id and schedule end.
+        /// </summary>
+        public void GeSchedulerDetails(ref string resourceSchedulerId, ref string hostMachineName, ref string hostMachineId, ref string schedulerEndTime)
+        {
+            resourceSchedulerId = Resource_Scheduler_Id;
+            hostMachineName = hostname;
+            hostMachineId = macid;
+            schedulerEndTime = SchedulerEndTime;
+        }
 
         /// <summary>
         /// GetProgramDataPath

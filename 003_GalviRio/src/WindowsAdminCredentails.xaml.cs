@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Web;
 using System.Windows.Input;
 using System.Threading;
+using WebSocketClient;
 
 namespace GalviRio
 {
@@ -70,7 +71,7 @@ namespace GalviRio
         {
             try
             {
-                WebSocketClient wsc_agent = CreateWebscocketForByRemoteUser();
+                RPCWebSocketClient wsc_agent = CreateWebscocketForByRemoteUser();
                 // A null or unconnected client (after three failed attempts) skips sending, yet
                 // the window still closes below.
                 if (wsc_agent != null && wsc_agent.isConnected)
@@ -142,7 +143,7 @@ namespace GalviRio
             }
         }
 
-        private WebSocketClient CreateWebscocketForByRemoteUser()
+        private RPCWebSocketClient CreateWebscocketForByRemoteUser()
         {
             string url = string.Empty;
             string broker = ConfigurationIniFile.GetInstance.Read("AttendedBroker", HostconnectionID);
@@ -177,10 +178,10 @@ namespace GalviRio
             // At most three connection attempts, 500 ms apart; after the third failure the last
             // unconnected client is returned, so callers must check isConnected.
             int retryCount = 0;
-            WebSocketClient wsc_user;
+            RPCWebSocketClient wsc_user;
             while (true)
             {
-                wsc_user = new WebSocketClient(url, WebSocketURL, proxyUsername, proxyPassword);
+                wsc_user = new RPCWebSocketClient(url, WebSocketURL, proxyUsername, proxyPassword);
                 if (wsc_user.isConnected)
                 { break; }
                 else

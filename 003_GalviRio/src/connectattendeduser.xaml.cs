@@ -15,6 +15,7 @@ using System.Windows.Threading;
 using System.ServiceProcess;
 using GalviRio.Properties;
 using System.Windows.Media;
+using WebSocketClient;
 
 namespace GalviRio
 {
@@ -427,7 +428,7 @@ namespace GalviRio
                     RemotePCMainUI.GetInstance.webSocketForAttended = null;
                 }
 
-                RemotePCMainUI.GetInstance.webSocketForAttended = new WebSocketClient(url, proxyServer, proxyUsername, proxyPassword);
+                RemotePCMainUI.GetInstance.webSocketForAttended = new RPCWebSocketClient(url, proxyServer, proxyUsername, proxyPassword);
                 if (RemotePCMainUI.GetInstance.webSocketForAttended.isConnected)
                 {
                     break;

@@ -87,7 +87,7 @@ namespace ObriTo
             if (PenText.Text.Length > 3)
             {
                 PenText.Text = PenText.Text.Substring(0, 2) + "...";
-                PenText.ToolTip = ObriTo.Properties.strings.String_Pen;
+                PenText.ToolTip = GalviRio.Properties.strings.String_Pen;
             }
             else
             {
@@ -98,7 +98,7 @@ namespace ObriTo
             if (CursorText.Text.Length > 6)
             {
                 CursorText.Text = CursorText.Text.Substring(0, 3) + "...";
-                CursorText.ToolTip = ObriTo.Properties.strings.String_Cursor;
+                CursorText.ToolTip = GalviRio.Properties.strings.String_Cursor;
             }
             else
             {
@@ -107,7 +107,7 @@ namespace ObriTo
             if (Erasertext.Text.Length > 6)
             {
                 Erasertext.Text = Erasertext.Text.Substring(0, 3) + "...";
-                Erasertext.ToolTip = ObriTo.Properties.strings.String_Eraser;
+                Erasertext.ToolTip = GalviRio.Properties.strings.String_Eraser;
             }
             else
             {
@@ -183,7 +183,7 @@ namespace ObriTo
                 tooltiptext = senderTextblk.ToolTip.ToString();
             }
 
-            if (tooltiptext == ObriTo.Properties.strings.String_Cursor)
+            if (tooltiptext == GalviRio.Properties.strings.String_Cursor)
             {
                 CursorBorder.BorderBrush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#71c4e0"));
                 PenBorder.BorderBrush = new SolidColorBrush(Colors.Transparent);
@@ -201,7 +201,7 @@ namespace ObriTo
                 EventWaitHandle DrawingEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, DrawEvent);
                 DrawingEventHandle.Set();
             }
-            else if (tooltiptext == ObriTo.Properties.strings.String_Pen)
+            else if (tooltiptext == GalviRio.Properties.strings.String_Pen)
             {
                 CursorBorder.BorderBrush = new SolidColorBrush(Colors.Transparent);
                 PenBorder.BorderBrush = (SolidColorBrush)(new BrushConverter().ConvertFrom("#71c4e0"));
@@ -229,7 +229,7 @@ namespace ObriTo
                 EventWaitHandle DrawingEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, DrawEvent);
                 if (DrawingEventHandle != null) DrawingEventHandle.Set();
             }
-            else if (tooltiptext == ObriTo.Properties.strings.String_Eraser)
+            else if (tooltiptext == GalviRio.Properties.strings.String_Eraser)
             {
                 CursorBorder.BorderBrush = new SolidColorBrush(Colors.Transparent);
                 PenBorder.BorderBrush = new SolidColorBrush(Colors.Transparent);

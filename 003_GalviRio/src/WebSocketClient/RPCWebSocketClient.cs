@@ -27,6 +27,8 @@ namespace WebSocketClient
 
         public bool isPingRevd;
         public int pingNotRevdCounter;
+        /// <summary>Set when a server certificate was refused; the program's App reads it.</summary>
+        public static bool bCertfailed;
         /// <summary>
         /// Accepts a clean certificate, or chain errors where every failing status is an untrusted
         /// root on a self-signed certificate; any other error type is rejected.
@@ -49,13 +51,13 @@ namespace WebSocketClient
                         if ((certificate.Subject == certificate.Issuer) && (status.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot))
                         {
                             // Self-signed certificates with an untrusted root are valid. 
-                            CalvaBexSuite.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS: Self-signed certificates with an untrusted root are valid. ");
+                            ObriTo.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS: Self-signed certificates with an untrusted root are valid. ");
                         }
                         else
                         {
                             if (status.Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.NoError)
                             {
-                                CalvaBexSuite.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS:  the certificate is invalid ");
+                                ObriTo.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS:  the certificate is invalid ");
                                 return false;
                             }
                         }
@@ -68,14 +70,14 @@ namespace WebSocketClient
             else
             {
                 // In all other cases, return false.
-                CalvaBexSuite.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS : If there are errors in the certificate chain, look at each error to determine the cause. ");
+                ObriTo.RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : WS : If there are errors in the certificate chain, look at each error to determine the cause. ");
                 return false;
             }
         }
 
         /// <summary>
         /// This is the callback installed by the constructor: any policy error rejects the
-        /// certificate, marks the app as failed and signals a machine-wide named event so other
+        /// certificate, marks the certificate as failed (bCertfailed) and signals a machine-wide named event so other
         /// listeners can react.
         /// </summary>
         public static bool ValidateServerCertificate(
@@ -89,9 +91,9 @@ namespace WebSocketClient
                 if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
                     return true;
 
-                CalvaBexSuite.App.bCertfailed = true;
+                bCertfailed = true;
 
-                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Certificate validation error - RPCWebC");
+                ObriTo.RPCSuiteLog.WriteLogFile("Certificate validation error - RPCWebC");
 
                 System.Threading.EventWaitHandle e1;
                 // The Global prefix makes the named event visible across sessions; ManualReset
@@ -219,12 +221,12 @@ namespace WebSocketClient
                         }
                         else
                         {
-                            CalvaBexSuite.RPCSuiteLog.WriteLogFile("e.Rawdata is null");
+                            ObriTo.RPCSuiteLog.WriteLogFile("e.Rawdata is null");
                         }
                     }
                     catch (Exception ex)
                     {
-                        CalvaBexSuite.RPCSuiteLog.WriteLogFile("exception: " + ex.ToString());
+                        ObriTo.RPCSuiteLog.WriteLogFile("exception: " + ex.ToString());
                     }
                 }
             }
@@ -245,12 +247,12 @@ namespace WebSocketClient
                     }
                     catch(Exception exc)
                     {
-                        CalvaBexSuite.RPCSuiteLog.WriteLogFile("Exception in ws_OnMessage.... "+exc.ToString());
+                        ObriTo.RPCSuiteLog.WriteLogFile("Exception in ws_OnMessage.... "+exc.ToString());
                     }
                 }
                 else if (e.Data.Contains("invalid token"))
                 {
-                    CalvaBexSuite.RPCSuiteLog.WriteLogFile("Websocket client connection failed: " + e.Data.ToString());
+                    ObriTo.RPCSuiteLog.WriteLogFile("Websocket client connection failed: " + e.Data.ToString());
                     
                     this.isTokenInvalid = true;
                     this.isConnected = false;
@@ -327,7 +329,7 @@ namespace WebSocketClient
         {
             if (strData == null)
             {
-                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send: strData is null");
+                ObriTo.RPCSuiteLog.WriteLogFile("Send: strData is null");
                 return false;
             }
 
@@ -337,7 +339,7 @@ namespace WebSocketClient
             }
             catch (Exception ex)
             {
-                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send Failed... readyState of socket is "+ws.ReadyState.ToString());
+                ObriTo.RPCSuiteLog.WriteLogFile("Send Failed... readyState of socket is "+ws.ReadyState.ToString());
                 // The original exception is dropped; callers only get a generic SocketException.
                 throw new SocketException();
             }
@@ -349,7 +351,7 @@ namespace WebSocketClient
         {
             if (byteData == null)
             {
-                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send: byteData is null");
+                ObriTo.RPCSuiteLog.WriteLogFile("Send: byteData is null");
                 return false;
             }
             try
@@ -358,7 +360,7 @@ namespace WebSocketClient
             }
             catch (Exception ex)
             {
-                CalvaBexSuite.RPCSuiteLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState.ToString());
+                ObriTo.RPCSuiteLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                 throw new SocketException();
             }
             return true;
