@@ -26,7 +26,6 @@ using Hardcodet.Wpf.TaskbarNotification;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using GalviRio.Communication.WebSockets;
 using WebSocketSharp;
 using GalviRio.CommonClasses;
 using System.Security.Policy;

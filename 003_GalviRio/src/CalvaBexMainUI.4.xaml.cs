@@ -29,26 +29,16 @@ using IWshRuntimeLibrary;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Ookii.Dialogs.Wpf;
-using GalviRio.AnalyticsManager;
-using GalviRio.Native.WindowsRegistry;
-using GalviRio.ReconnectViewer;
-using CalvaBexUserControls;
-using static GalviRio.ComputerView;
 
 using GalviRio.CommonClasses;
-using GalviRio.Menu;
 using System.Web.Script.Serialization;
 using System.Windows.Media.Effects;
 using System.Net.Sockets;
 using System.Collections.ObjectModel;
-using GalviRio.Lib;
-using static GalviRio.AccountStatusRefreshWindow;
 using System.Security.Principal;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
-using static GalviRio.SwitchEnterpirseLogin;
 using GalviRio.Properties;
-using GalviRio.UC.MenuDetails;
 
 namespace GalviRio
 {

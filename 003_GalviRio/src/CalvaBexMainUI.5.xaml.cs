@@ -4,7 +4,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Ookii.Dialogs.Wpf;
-using GalviRio.DownloadServices;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

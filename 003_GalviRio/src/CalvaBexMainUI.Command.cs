@@ -9,17 +9,8 @@ using System.Windows;
 using System.Windows.Interop;
 using Hardcodet.Wpf.TaskbarNotification;
 using Newtonsoft.Json;
-using GalviRio.AttendedAccess;
 using GalviRio.CommonClasses;
-using GalviRio.PipeLibrary;
-using GalviRio.Connectivity;
-using GalviRio.Executer;
 using GalviRio.Properties;
-using GalviRio.Services;
-using GalviRio.ViewModels;
-using GalviRio.Views;
-using GalviRio.Models;
-using GalviRio.Tracking;
 
 
 namespace GalviRio

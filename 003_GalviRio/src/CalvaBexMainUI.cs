@@ -15,7 +15,6 @@ using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Windows.Threading;
 
-using GalviRio.HelperClasses;
 using GalviRio.Properties;
 using Hardcodet.Wpf.TaskbarNotification;
 using Ookii.Dialogs.Wpf;

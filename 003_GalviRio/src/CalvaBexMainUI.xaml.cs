@@ -1,5 +1,4 @@
 using GalviRio.CommonClasses;
-using GalviRio.DataStructure;
 using GalviRio.Launch;
 using System;
 using System.Collections.Generic;

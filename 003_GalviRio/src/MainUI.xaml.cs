@@ -21,8 +21,6 @@ using System.Reflection;
 using WebSocketSharp;
 using WinForms = System.Windows.Forms;
 using System.IO.Compression;
-using CalvaBexDesktop.Codec;
-using static CalvaBexDesktop.Codec.RPCCodec;
 using System.Windows.Interop;
 using Newtonsoft.Json;
 using System.Management;
@@ -30,10 +28,7 @@ using System.Diagnostics;
 using Drawing = System.Drawing;
 using System.Security.Cryptography;
 using System.Timers;
-using GalviRioHelperLibrary.CustomMessageBox;
 using GalviRio.Launch;
-using CalvaBexBackup;
-using LanvoFenAgent.Endpoint;
 using Hardcodet.Wpf.TaskbarNotification;
 
 namespace GalviRio

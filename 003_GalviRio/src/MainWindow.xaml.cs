@@ -1,4 +1,3 @@
-using BriveDorSoftExtension;
 using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
@@ -20,7 +19,6 @@ using System.Windows.Forms;
 using System.Web;
 using GalviRio.Properties;
 using System.Web.Script.Serialization;
-using RemotePC;
 using System.Linq;
 using WebSocketSharp;
 using System.Windows.Documents;

@@ -1,10 +1,6 @@
 using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
-using RemotePCUI.Analytics;
-using RemotePCUI.Dialog;
 using GalviRio.Properties;
-using RemotePCUI.Upload;
-using RemoteSupportPopup;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,15 +1,6 @@
 using Ookii.Dialogs.Wpf;
-using RemotePCUI.Automation;
-using RemotePCUI.DataContracts;
-using RemotePCUI.Encrypt;
-using RemotePCUI.FileTransfer;
-using RemotePCUI.Launch;
-using RemotePCUI.OwinOperations;
 using GalviRio.PopUpWindows;
-using RemotePCUI.Scheduler;
-using RemotePCUI.Session;
 using GalviRio.UserControls;
-using RemotePCUI.UserSelfCommands;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -31,12 +22,9 @@ using System.Text;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Management;
-using AWSUtility;
 using Newtonsoft.Json;
-using RemotePCUI.DataContracts.RemotePCMainUIInvoke;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using RemotePCUI.Performance;
 using WebSocketSharp;
 using System.Windows.Interop;
 

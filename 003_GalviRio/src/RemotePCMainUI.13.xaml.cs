@@ -3,21 +3,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ookii.Dialogs.Wpf;
-using RemotePCUI.CanvasEventArgs;
-using RemotePCUI.ConfigureIniAndXml;
-using RemotePCUI.Controls;
-using RemotePCUI.CustomControl;
-using RemotePCUI.EmailInvite;
-using RemotePCUI.JumpToastNotification;
-using RemotePCUI.MasterData;
-using RemotePCUI.PerformanceMode;
 using GalviRio.PopUpWindows;
-using RemotePCUI.Scheduler;
-using RemotePCUI.Scheduler2;
-using RemotePCUI.TeamViewers;
-using RemotePCUI.ToastMessagesCustomized;
-using RemotePCUI.Utilities;
-using RemotePCUI.ViewModels.SideUserMenuItemsViewModel;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,11 +22,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interop;
-using TeamViewerDLLWrapper;
 using GalviRio.CommonClasses;
-using RemotePCUI.Contacts2;
 using WebSocketSharp;
-using RemotePCUI.PerformanceMode.Json;
 
 namespace GalviRio
 {

@@ -1,12 +1,8 @@
 namespace GalviRio
 {
-    using AmazonOperations;
-    using IDMWalkThrough;
-    using BrivedorUniversalLauncher;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using GalviRio.CommonClasses;
-    using RemotePCUI.LandingPage;
     using GalviRio.Properties;
     using System;
     using System.Collections.Generic;

@@ -18,9 +18,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Linq;
 using Microsoft.Web.WebView2.Core;
-using RemotePCUI.Coreviewer.Logic;
-using static RemotePCUIcs.widgets.BroadcastScreenShotUserControl;
-using RemotePCUI.HostItem.ContextMenu;
 using GalviRio.CommonClasses;
 
 namespace GalviRio

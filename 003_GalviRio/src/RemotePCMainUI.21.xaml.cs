@@ -24,8 +24,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Brushes = System.Windows.Media.Brushes;
 using GalviRio.Properties;
-using RPCFunctionsClass;
-using RPCSocketServer;
 using Application = System.Windows.Application;
 using Brush = System.Windows.Media.Brush;
 using Color = System.Drawing.Color;
@@ -35,7 +33,6 @@ using Process = System.Diagnostics.Process;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Timer = System.Timers.Timer;
 using System.Collections.Concurrent;
-using RPCSocketClient;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 

@@ -23,8 +23,6 @@ namespace GalviRio
     using Hardcodet.Wpf.TaskbarNotification;
     using Ookii.Dialogs.Wpf;
     using Microsoft.Web.WebView2.Core;
-    using AutoUpdate;
-    using Remote_viewer;
     using DlgResult = System.Windows.Forms.DialogResult;
     using MsgBox = System.Windows.MessageBox;
 

@@ -1,4 +1,3 @@
-using ASPLPCRCHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,7 +27,6 @@ using ListViewItem = System.Windows.Controls.ListViewItem;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Point = System.Windows.Point;
 using System.Windows.Resources;
-using CommonMethodHelper;
 using System.Runtime.InteropServices.ComTypes;
 using Microsoft.Web.WebView2.Core;
 using System.Net.NetworkInformation;

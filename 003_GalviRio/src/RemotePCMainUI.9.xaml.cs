@@ -4,13 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Amazon.S3.Model;
 using Ookii.Dialogs.Wpf;
-using RemotePCUI.ExceptionHandler;
-using RemotePCUI.Images;
-using RemotePCUI.Launch;
-using RemotePCUI.RestAPIClass;
-using RemotePCUI.Support;
-using RemotePCUI.ToolTips;
-using RemotePCUtility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -31,11 +24,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.XPath;
-using static Pelrivan.AppStatusHelper;
-using static Pelrivan.HttpHelper;
 using static GalviRio.RemoteHostModel;
-using static GalviRio.RestAPIClass.Response;
-using static GalviRio.ToolTips.ToolTipControl;
 namespace GalviRio
 {
     public partial class RemotePCMainUI : Window, INotifyPropertyChanged

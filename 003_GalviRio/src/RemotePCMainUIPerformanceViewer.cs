@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Ookii.Dialogs.Wpf;
-using RemotePCUI.Utility;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,7 +10,6 @@ using System.Management;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using static GalviRio.UdpClientResource;
 
 namespace GalviRio
 {

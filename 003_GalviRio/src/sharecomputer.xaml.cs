@@ -13,11 +13,9 @@ using System.Windows.Input;
 
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using RemotePCUI.ConfigService;
 
 using System.Windows.Interop;
 using Forms = System.Windows.Forms;
-using RemotePCUI.utility;
 using System.Collections.ObjectModel;
 using GalviRio.Properties;
 

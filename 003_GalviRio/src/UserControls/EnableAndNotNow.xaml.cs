@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using GalviRio.Helpers;
 using System.Windows.Media;
 using System.Windows.Interop;
 using Ookii.Dialogs.Wpf;
