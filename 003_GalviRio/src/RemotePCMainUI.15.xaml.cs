@@ -938,7 +938,7 @@ namespace GalviRio
                                             Log.WriteLogFile("FT launching from shortcut");
                                             // Each launch runs on its own STA thread, because the
                                             // launch code creates WPF UI and WPF requires STA.
-                                            var th = new Thread((ThreadStart)(() => LaunchPreLoginFTShortCutOption(shortCutHeldItem)));
+                                            var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
                                             th.SetApartmentState(ApartmentState.STA);
                                             th.Start();
                                         }
@@ -947,7 +947,7 @@ namespace GalviRio
                                 else
                                 {
                                     Log.WriteLogFile("FT launching from shortcut");
-                                    var th = new Thread((ThreadStart)(() => LaunchPreLoginFTShortCutOption(item)));
+                                    var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
                                     th.SetApartmentState(ApartmentState.STA);
                                     th.Start();
                                 }
@@ -955,7 +955,7 @@ namespace GalviRio
                             else
                             {
                                 Log.WriteLogFile("Connection started from shortcut");
-                                var th = new Thread((ThreadStart)(() => LoadUserSpecificComboHeldItem(item)));
+                                var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, false, true)));
                                 th.SetApartmentState(ApartmentState.STA);
                                 th.Start();
                             }

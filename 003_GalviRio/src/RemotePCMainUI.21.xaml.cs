@@ -844,7 +844,7 @@ namespace GalviRio
                                             string hostLoggedStateData = outString;
                                             Thread objHostLoggedInStateThread = new Thread(delegate ()
                                             {
-                                                HandleLoggedStateEvent(hostLoggedStateData);
+                                                ParseWebsocketForHostLoggedInState(hostLoggedStateData);
                                             });
                                             objHostLoggedInStateThread.SetApartmentState(ApartmentState.STA);
                                             objHostLoggedInStateThread.Start();
@@ -855,7 +855,7 @@ namespace GalviRio
                                                 string hostLoggedStateData = outString;
                                                 Thread objHostLoggedInStateThread = new Thread(delegate ()
                                                 {
-                                                    LoginStateChanged(hostLoggedStateData);
+                                                    ParseWebsocketForHostLoggedInState(hostLoggedStateData);
                                                 });
                                                 objHostLoggedInStateThread.SetApartmentState(ApartmentState.STA);
                                                 objHostLoggedInStateThread.Start();

@@ -866,7 +866,7 @@ namespace GalviRio
                                 // reported as busy.
                                 if (IsAllowAccessLoggedInUser(hostItem, objHostLoggedInResultDetails))
                                 {
-                                    System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchViewer((isPerformanceViewerConnection ? 0 : -1), hostItem.MachineID)));
+                                    System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchConnectionToHost(hostItem, isPerformanceViewerConnection, string.Empty, isConnectionPool, false)));
                                 }
                                 else if (isConnectionPool)
                                 {
@@ -908,7 +908,7 @@ namespace GalviRio
                         case ResponseFromHostMessageTo.SchedulerCommandLine:
                             if (IsAllowAccessLoggedInUser(hostItem, objHostLoggedInResultDetails))
                             {
-                                System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchCommandLine(hostItem)));
+                                System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchCommandLineToHost(hostItem)));
                             }
                             else
                             {
