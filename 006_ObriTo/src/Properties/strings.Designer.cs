@@ -2716,9 +2716,9 @@ namespace ObriTo.Properties {
             }
         }
         
-        public static string String_RemotelyAccessedViaRPCViewerLite {
+        public static string String_RemotelyAccessedViaJALVERAViewerLite {
             get {
-                return ResourceManager.GetString("String_RemotelyAccessedViaRPCViewerLite", resourceCulture);
+                return ResourceManager.GetString("String_RemotelyAccessedViaJALVERAViewerLite", resourceCulture);
             }
         }
         
@@ -3484,9 +3484,9 @@ namespace ObriTo.Properties {
             }
         }
         
-        public static string String_UnableConnectCalvaBexServerTry {
+        public static string String_UnableConnectRemotePCServerTry {
             get {
-                return ResourceManager.GetString("String_UnableConnectCalvaBexServerTry", resourceCulture);
+                return ResourceManager.GetString("String_UnableConnectRemotePCServerTry", resourceCulture);
             }
         }
         
