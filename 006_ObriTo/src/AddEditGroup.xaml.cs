@@ -13,10 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json.Linq;
-using Login2FAuthentication;
-using ObriTo.Models;
 using System.Collections.ObjectModel;
 using System.Web;
 

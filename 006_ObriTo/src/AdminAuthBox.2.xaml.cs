@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using RemotePCDesktopDotNet;
 using ObriTo.Properties;
 using System.Threading;
 using System.Windows.Controls;

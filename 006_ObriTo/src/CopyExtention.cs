@@ -1,4 +1,3 @@
-using CalvaBexSuite;
 using System;
 using System.Linq;
 using System.Reflection;

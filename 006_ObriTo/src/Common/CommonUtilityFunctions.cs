@@ -2,12 +2,7 @@
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using ObriTo.Communication;
-using ObriTo.Enum;
-using ObriTo.PubNub;
-using ObriTo.UI;
-using ObriTo.WebSocketClient;
-using ObriTo.WebsocketBroker;
+using WebSocketClient;
 using System;
 using System.Collections.Generic;
 using System.IO;
