@@ -103,7 +103,7 @@ namespace ObriTo
                 IniFile clientWorkgrp = new IniFile("RPCSettings.ini");
 
 
-                if (ClickedContextMenu.SelfComputer == GroupListDataModel.YesNo.Yes)
+                if (ClickedContextMenu.SelfComputer == Visibility.Visible)
                 {
 
                     if (Flag)
@@ -134,7 +134,7 @@ namespace ObriTo
                 {
                     // Base64 is sent to a remote machine only when it is a Mac and Flag is set.
                     // Every other target gets escaped text.
-                    if (Flag && ClickedContextMenu.MachineOS == GroupListDataModel.OSType.Mac)//Mac
+                    if (Flag && ClickedContextMenu.MachineOS == (int)GUZOSTYPE.Mac)//Mac
                     {
                         Json = "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + ClickedContextMenu.MachineID + "\",\"to_username\":\"" + ClickedContextMenu.UserTopic + "\",message_details: {\"type\":\"comments\",\"comments\":\"" + Utilities.ConvertToBase64(Editnote, ref Flag) + "\"}}";
 

@@ -288,7 +288,7 @@ namespace ObriTo
 
             string rawContentToSent = string.Empty;
 
-            if (ClickedContextMenu.SelfComputer == SelfComputerStatus.Selfmachine)
+            if (ClickedContextMenu.SelfComputer == Visibility.Visible)
             {
                 string hostAT = string.Empty;
                 hostAT = ini.Read("HostAT", ini.Read("Username", "DesktopIconClick"));

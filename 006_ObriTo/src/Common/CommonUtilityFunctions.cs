@@ -23,6 +23,15 @@ namespace ObriTo.Common
 {
     public class CommonUtilityFunctions
     {
+        // RPCMessageBox display types (the int displayType of ShowMsgBox): 1 OK, 3 Yes/No.
+        public const int OkError = 1;
+        public const int YesNoQuestion = 3;
+        public static class DialogBoxType
+        {
+            public const int Information = 1;
+            public const int YesNo = 3;
+        }
+        public enum MessageBoxIcon { Info = 1 }
 
         #region Ini File
         public static readonly Object _lockObjectForRPCFileReadAndWrite = new Object();        
@@ -46,7 +55,7 @@ namespace ObriTo.Common
                 // straight after ShowDialog returns.
                 if(msgBox == null)
                 {
-                    msgBox = new RPCMessageBox(displayString, (RPCMessageBoxTypes)displayType, header, "", AlwaysONAccess,parent, suppressMessage, refresh);
+                    msgBox = new RPCMessageBox(displayString, displayType, header, "", AlwaysONAccess,parent, suppressMessage, refresh);
                     if (parent == null)
                     {
                         msgBox.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -128,7 +137,7 @@ namespace ObriTo.Common
         /// </summary>
         public static bool ShowMsgBoxWithNote(Window parent, String displayString, String note, int displayType = 1, string header = "", int AlwaysONAccess = 0, bool suppressMessage = false, bool refresh = false)
         {
-            RPCMessageBox About = new RPCMessageBox((RemotePCSuit)parent, displayString, note, (RPCMessageBoxTypes)displayType, header, AlwaysONAccess, suppressMessage, refresh);
+            RPCMessageBox About = new RPCMessageBox((RemotePCSuit)parent, displayString, note, displayType, header, AlwaysONAccess, suppressMessage, refresh);
             if (parent == null)
             {
                 About.WindowStartupLocation = WindowStartupLocation.CenterScreen;
