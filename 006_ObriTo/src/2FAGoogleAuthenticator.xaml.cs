@@ -202,18 +202,18 @@ namespace ObriTo
                     {
                         if (httpWebResponse != null)
                         {
-                            JALVERASuiteLog.WriteLogFile("NO INTERNET: URL status code - " + httpWebResponse.StatusCode);
+                            RPCSuiteLog.WriteLogFile("NO INTERNET: URL status code - " + httpWebResponse.StatusCode);
                         }
                         else
                         {
-                            JALVERASuiteLog.WriteLogFile("NO INTERNET: response null");
+                            RPCSuiteLog.WriteLogFile("NO INTERNET: response null");
                         }
                         App.sRetun2FA = "NO INTERNET";
                     }
 
                     result = new StreamReader(httpWebResponse.GetResponseStream()).ReadToEnd();
 
-                    JALVERASuiteLog.WriteLogFile("2FAGoogleAuthenticator result length : [" + result.Length + "]");
+                    RPCSuiteLog.WriteLogFile("2FAGoogleAuthenticator result length : [" + result.Length + "]");
                     System.Web.Script.Serialization.JavaScriptSerializer js = new System.Web.Script.Serialization.JavaScriptSerializer();
                     js.MaxJsonLength = int.MaxValue;
                     Dictionary<string, object> c = js.DeserializeObject(result) as Dictionary<string, object>;
@@ -283,25 +283,25 @@ namespace ObriTo
                             }
                             catch (Exception ex)
                             {
-                                JALVERASuiteLog.WriteLogFile("2FA : Exception at WebException(2FALogin) " + ex);
+                                RPCSuiteLog.WriteLogFile("2FA : Exception at WebException(2FALogin) " + ex);
                             }
 
                             switch (status)
                             {
                                 case "FORBIDDEN":
-                                    JALVERASuiteLog.WriteLogFile("2FA : Authentication UI : " + response);
+                                    RPCSuiteLog.WriteLogFile("2FA : Authentication UI : " + response);
                                     if (response.ToLower() == "ip blocked")
                                     {
                                         EventWaitHandle pExit1 = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\Logoutforipblocked");
                                         pExit1.Set();
-                                        JALVERASuiteLog.WriteLogFile("Logoutforipblocked event set @ 2fa GA");
+                                        RPCSuiteLog.WriteLogFile("Logoutforipblocked event set @ 2fa GA");
                                     }
                                     this.Close();
                                     return false;
                                 case "UNAUTHORIZED":
                                     if (response == "2FA Status has been changed.")
                                     {
-                                        JALVERASuiteLog.WriteLogFile("2FA : Authentication UI State 1: " + response);
+                                        RPCSuiteLog.WriteLogFile("2FA : Authentication UI State 1: " + response);
                                         App.sRetun2FA = response;
                                         App.oReturn2FA = null;
                                         this.Close();
@@ -309,7 +309,7 @@ namespace ObriTo
                                     }
                                     else if (response == "Canceled User")
                                     {
-                                        JALVERASuiteLog.WriteLogFile("2FA : Authentication UI State 2: " + response);
+                                        RPCSuiteLog.WriteLogFile("2FA : Authentication UI State 2: " + response);
                                         App.sRetun2FA = response;
                                         App.oReturn2FA = null;
                                         this.Close();
@@ -317,7 +317,7 @@ namespace ObriTo
                                     }
                                     else if (response == "Invalid username or password")
                                     {
-                                        JALVERASuiteLog.WriteLogFile("2FA : Authentication UI State 3: " + response);
+                                        RPCSuiteLog.WriteLogFile("2FA : Authentication UI State 3: " + response);
                                         App.sRetun2FA = response;
                                         App.oReturn2FA = null;
                                         this.Close();
@@ -326,12 +326,12 @@ namespace ObriTo
                                     else
                                     {
                                         ErrorText.Text = ObriTo.Properties.strings.String_EnterValidOTACode;
-                                        JALVERASuiteLog.WriteLogFile("2FA : Authentication UI State 4: " + response);
+                                        RPCSuiteLog.WriteLogFile("2FA : Authentication UI State 4: " + response);
                                         return false;
                                     }
                                 case "INTERNAL_SERVER_ERROR":
                                     ErrorText.Text = ObriTo.Properties.strings.String_ErrorOccurredTryLater;
-                                    JALVERASuiteLog.WriteLogFile("2FA : Authentication UI 5: " + response);
+                                    RPCSuiteLog.WriteLogFile("2FA : Authentication UI 5: " + response);
                                     return false;
                                 case "BAD_REQUEST":
                                     if (response == "2FA not enabled for this account")
@@ -342,7 +342,7 @@ namespace ObriTo
                                     break;
                                 default:
                                     ErrorText.Text = ObriTo.Properties.strings.String_ErrorOccurredTry;
-                                    JALVERASuiteLog.WriteLogFile("2FA : Authentication UI default case : " + response);
+                                    RPCSuiteLog.WriteLogFile("2FA : Authentication UI default case : " + response);
                                     break;
                             }
                         }
@@ -350,13 +350,13 @@ namespace ObriTo
                 }
                 catch (Exception httpex)
                 {
-                    JALVERASuiteLog.WriteLogFile("2FA : HttpWebResponseHandler :  Exception " + httpex);
+                    RPCSuiteLog.WriteLogFile("2FA : HttpWebResponseHandler :  Exception " + httpex);
                     this.Close();
                 }
             }
             catch (Exception ex)
             {
-                JALVERASuiteLog.WriteLogFile("2FA : WebException UI : " + ex);
+                RPCSuiteLog.WriteLogFile("2FA : WebException UI : " + ex);
                 this.Close();
             }
             return true;

@@ -243,7 +243,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                JALVERASuiteLog.WriteLogFile("Error while converting from base64 to special character in CheckForBase64Encoding(). Error : " + ex?.Message);
+                RPCSuiteLog.WriteLogFile("Error while converting from base64 to special character in CheckForBase64Encoding(). Error : " + ex?.Message);
             }
 
             return machineNameConvertedToSpecialChar;
