@@ -2,7 +2,6 @@
 
 using ObriTo.Common;
 using ObriTo.Properties;
-using RPC_Launcher;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -24,7 +23,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Forms;
 using System.Windows.Input;
-using controls ;
 using Control = System.Windows.Controls.Control;
 using Panel = System.Windows.Controls.Panel;
 using TextBox = System.Windows.Controls.TextBox;

@@ -1,14 +1,4 @@
-using ObriTo.AttendedAddHost;
 using ObriTo.Common;
-using ObriTo.Controls;
-using ObriTo.ErrorLogging;
-using ObriTo.Helpers;
-using ObriTo.MTProxyChannel;
-using ObriTo.ProtocolBuilder;
-using ObriTo.RPCInstall;
-using ObriTo.RPCSDK;
-using ObriTo.RPCSDK.WebRTC;
-using ObriTo.Win32;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -30,21 +20,17 @@ using Microsoft.Win32;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using WebSocketClient;
-using RPCViewerUIU.Common;
 using System.Timers;
 using System.Web.UI;
-using ObriTo.Wakeonlan;
 using System.Net.Sockets;
 using System.Management;
 using System.ServiceProcess;
 using System.Runtime.Serialization.Json;
 using System.Windows.Threading;
-using Microsoft.Win32.TaskScheduler;
 using System.Windows.Documents;
 using System.Windows.Media.Effects;
 using ObriTo.Common;
 using System.Windows.Shapes;
-using System.Windows.Input.Manipulations;
 
 namespace ObriTo
 {

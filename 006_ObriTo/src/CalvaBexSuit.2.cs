@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ObriTo.Common;
 using ObriTo.Properties;
-using RPCViewerUIU;
-using RPCViewerUIU.MainWindow;
-using RPCViewerUIU.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,9 +19,6 @@ using System.Threading;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.ComponentModel;
-using RPCViewerUIU.HomeDashboard.HomeHandlers;
-using CoreAudio;
-using ApplicationLifetime;
 using System.Net.NetworkInformation;
 
 namespace ObriTo

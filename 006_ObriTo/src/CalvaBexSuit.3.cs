@@ -24,7 +24,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Newtonsoft.Json;
-using CalvaBex.Common.Lib.Helpers;
 using ObriTo;
 using WebSocketSharp;
 using Application = System.Windows.Application;
@@ -33,7 +32,6 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using Cursors = System.Windows.Input.Cursors;
 using IDataObject = System.Windows.Forms.IDataObject;
-using IniFile = CalvaBex.Common.Calvabex_common.IniFile;
 using MessageBox = System.Windows.MessageBox;
 using Pen = System.Windows.Media.Pen;
 

@@ -20,10 +20,7 @@ using Microsoft.Win32;
 using System.Web.Script.Serialization;
 using System.IO;
 using ObriTo;
-using ObriTo.Services;
-using WebsocketBroker;
 using WebSocketClient;
-using LogClass;
 using ObriTo.Properties;
 
 namespace ObriTo

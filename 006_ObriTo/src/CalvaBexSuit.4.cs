@@ -1,8 +1,6 @@
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using RPCSuiteService;
-using SocketWrapper;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

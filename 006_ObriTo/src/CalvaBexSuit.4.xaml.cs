@@ -19,8 +19,6 @@ using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using WebSocketSharp;
-using Amazon.S3;
-using Amazon.S3.Model;
 using System.Web.Script.Serialization;
 using WinForms = System.Windows.Forms;
 using System.Diagnostics;
@@ -30,8 +28,6 @@ using ObriTo.Properties;
 
 using System.Windows.Resources;
 using System.Windows.Media.Animation;
-using RPPlugin;
-using System.Windows.Interactivity;
 using System.Runtime.InteropServices;
 using System.Windows.Shell;
 using System.Collections;

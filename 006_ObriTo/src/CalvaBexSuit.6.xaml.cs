@@ -9,7 +9,6 @@ using System.Web.Script.Serialization;
 using System.Web.UI;
 using System.Windows;
 using System.Windows.Resources;
-using WpfApp1;
 using Cursor = System.Windows.Input.Cursor;
 using Cursors = System.Windows.Input.Cursors;
 using DataFormats = System.Windows.DataFormats;

@@ -16,14 +16,9 @@ using System.IO.Compression;
 using System.ServiceProcess;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using ExternalLogin;
 using Microsoft.Win32;
-using CalvaBexRelayDotNet;
 using ObriTo.Common;
-using SocketioWebSocket4net;
 using WebSocketClient;
-using browserExtensionMessages = WebSocketClient.browserExtension.messages;
-using SingleSignOnCodec;
 
 namespace ObriTo
 {

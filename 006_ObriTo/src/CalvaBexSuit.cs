@@ -3,10 +3,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 
-using RPCAPIHelper;
-using LaunchHistory;
-using Common.Utilities;
-using ObriToPersonalMeeting;
 
 
 namespace ObriTo

@@ -1,7 +1,4 @@
 using ObriTo.Common;
-using ObriTo.Contracts;
-using ObriTo.Groups;
-using ObriTo.Logs;
 using ObriTo.Properties;
 using System;
 using System.Collections.Generic;

@@ -1,16 +1,6 @@
-using Amazon;
-using Amazon.S3;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RemotePC.Networking.RCWebsocket;
-using RemotePC.UIComponents;
-using RPCCommon;
-using RPCCommon.Utility;
-using RPCSuite;
-using RPCSuite.API_Data_Model;
-using RPCSuite.RestAPI;
-using RPCSuite.UI_Components;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

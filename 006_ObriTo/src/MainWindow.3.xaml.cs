@@ -18,15 +18,11 @@ using ObriTo.Notification;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using ObriTo.Addon_Manager;
-using Amazon.Runtime.Internal.Endpoints.StandardLibrary;
-using TkP2P;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using Point = System.Windows.Point;
-using ObriTo.CustomTreeView;
 
 namespace ObriTo
 {

@@ -1,4 +1,3 @@
-using RemotePCSuite.GlobalConstants;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,8 +19,6 @@ using System.Windows.Interop;
 using System.Windows.Forms;
 using System.Timers;
 using Microsoft.Win32;
-using RemotePCSuite.UI;
-using System.Windows.Interactivity;
 using System.Web.Script.Serialization;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
@@ -29,8 +26,6 @@ using System.Management;
 using Microsoft.Web.WebView2.Core;
 using System.Web.Security;
 using Microsoft.Web.WebView2.Wpf;
-using Exceptions;
-using GlobalConstants;
 using RPSuiteProperties = ObriTo.Properties.strings;
 
 namespace ObriTo

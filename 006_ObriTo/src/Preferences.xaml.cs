@@ -16,10 +16,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using RemotePCSuite.DisplayDriver;
 using ObriTo.Common;
-using RemotePCSuite.Printer;
-using RemotePCSuite.Models;
 
 using System.Security.AccessControl;
 namespace ObriTo

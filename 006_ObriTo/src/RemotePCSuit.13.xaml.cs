@@ -1,9 +1,7 @@
 #region NameSpaces
 
-using AWSUtilities;
 using Microsoft.Win32;
 using System.Windows.Interop;
-using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using System;
 using System.IO;
@@ -22,8 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Runtime.InteropServices;
 using Microsoft.Web.WebView2.Core;
-using RemotePCSuite.RPC_Components;
-using RemotePCSuite.RemoteSupport.RPC;
 using System.Data;
 using System.ComponentModel;
 using System.Windows.Threading;

@@ -1,10 +1,5 @@
-using Amazon;
-using Amazon.Runtime;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
-using RemotePCSuite.Helpers;
-using RemotePCSuite.RPC_Components;
-using RemotePCSuite.Views;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;

@@ -1,14 +1,7 @@
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using RemotePCSuite.AWS.Utilities;
-using RemotePCSuite.IndividualSign_In;
-using RemotePCSuite.LocalizationManager;
 using ObriTo.Properties;
-using RemotePCSuite.RPCIntegration;
-using RemotePCSuite.RPCIntegration.Models;
-using RemotePCSuite.RPCIntegration.ViewModels;
-using RemotePCSuite.RPC_Components;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

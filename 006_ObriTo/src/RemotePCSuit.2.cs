@@ -1,7 +1,6 @@
 using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using ObriTo.Common;
-using RemotePCSuite.Preferences.Views;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -12,11 +11,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using RemotePCSuite.HelperClasses;
-using static ObriTo.streamgrid.Popup;
-using RemotePCSuite.Preferences;
-using RemotePCSuite.CrossPlatformUIUtils;
-using RemotePCSuite.Effects;
 using File = System.IO.File;
 using Task = System.Threading.Tasks.Task;
 

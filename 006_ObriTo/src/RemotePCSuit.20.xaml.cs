@@ -1,8 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using ObriTo.Common;
-using ObriTo.Common.JsonRead;
-using ObriTo.Common.Statics;
 using ObriTo.Properties;
 using System;
 using System.Collections.Generic;
@@ -17,7 +15,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using static ObriTo.Common.Utilities;
 using System.Management;
 
 namespace ObriTo {

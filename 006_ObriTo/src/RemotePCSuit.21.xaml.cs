@@ -1,16 +1,7 @@
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Win32;
-using Microsoft.Win32.TaskScheduler;
-using RemotePC.Notify_Net;
 using ObriTo.Common;
-using RemotePCSuite.Company.Registry;
-using RemotePCSuite.DisplayMsg;
 using ObriTo.Properties;
-using RemotePCSuite.ServerCommunication;
-using RemotePCSuite.SocketCommunication;
-using RemotePCSuite.TomahawkHelper;
-using RemotePCSuite.XmlRPCService;
-using Sentry;
 using System;
 using System.ComponentModel;
 using System.Data.SqlClient;

@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using ObriTo;
 using ObriTo.Common;
 using ObriTo.Properties;
-using RemotePCTasks;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -29,8 +29,6 @@ namespace ObriTo
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using ObriTo.Properties;
-    using RemotePCSuite.ResizeComponent;
-    using RPCPrefrenceLib;
     using WebSocketSharp;
     using MouseButtons = System.Windows.Forms.MouseButtons;
     using MouseButtonState = System.Windows.Input.MouseButtonState;

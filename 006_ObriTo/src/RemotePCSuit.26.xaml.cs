@@ -1,4 +1,3 @@
-using CustomProgress;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,15 +1,9 @@
 #region Using directives
 
-using Autofac;
-using EngineIOSharp.Common.Static;
 using IWshRuntimeLibrary;
 using Microsoft.CSharp;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
-using RemotePCUI.Tempconnect;
-using RemotePCUI.Utilities;
-using SQLite;
-using Syncfusion.Windows.Shared;
 using System;
 using System.CodeDom;
 using System.CodeDom.Compiler;
@@ -21,8 +15,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Management;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Runtime;
 using System.Security;
 using System.Security.Cryptography;
@@ -37,19 +29,11 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
-using System.Windows.Input.Manipulations;
 using ObriTo.Common;
 using Newtonsoft.Json;
 using GalviRio;
-using RemotePCSuite.Utilities;
-using RemotePCSuite.UserControls;
-using Microsoft.Win32.TaskScheduler;
-using DjvuNet.Configuration;
 using Microsoft.Web.WebView2.Wpf;
-using RemotePCSuite.CustomisePersonalLink;
 using System.Web;
-using RemotePCSuite.Resources;
-using RemotePCSuite.ConfirmationPopups;
 using System.Windows.Media.Media3D;
 using StackPanel = System.Windows.Controls.StackPanel;
 

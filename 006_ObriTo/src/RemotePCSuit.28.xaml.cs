@@ -1,7 +1,4 @@
 using ObriTo.Common;
-using ObriTo.Common.Features.Branding;
-using ObriTo.Common.Infra;
-using RemotePCSuite.Controls;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

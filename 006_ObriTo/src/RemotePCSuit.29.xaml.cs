@@ -1,10 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using RemotePCSuite.Converter;
-using RemotePCSuite.Helper;
-using RemotePCSuite.Models;
-using RemotePCSuite.ServerCommunicator;
-using RPCViewerEncryptionUtilityUI;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

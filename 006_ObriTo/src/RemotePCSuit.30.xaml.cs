@@ -1,4 +1,3 @@
-using ConfigManager;
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -22,7 +21,6 @@ using System.Web.UI;
 using System.IO.Compression;
 using Newtonsoft.Json;
 using System.Web.UI.WebControls;
-using System.Windows.Interactivity;
 using System.Text.RegularExpressions;
 using System.Net.Security;
 using WebSocketSharp;
@@ -33,14 +31,12 @@ using TextBox = System.Windows.Controls.TextBox;
 using System.Management;
 using System.Security.Authentication;
 using System.Diagnostics.Eventing.Reader;
-using RansomewareConfigManager;
 using System.ServiceProcess;
 using System.Xml.Linq;
 using Microsoft.Web.WebView2;
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
 using Point = System.Windows.Point;
-using UpdateConfigManager;
 using ListView = System.Windows.Controls.ListView;
 
 namespace ObriTo

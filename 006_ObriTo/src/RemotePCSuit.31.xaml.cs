@@ -1,8 +1,4 @@
 using Newtonsoft.Json;
-using RemotePCSuite.Classes;
-using RemotePCSuite.RemotePCService;
-using RPCViewer;
-using RPCViewerUI.Classes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

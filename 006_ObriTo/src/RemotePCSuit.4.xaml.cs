@@ -1,13 +1,8 @@
 namespace ObriTo
 {
-    using Common.Controller;
     using Microsoft.Web.WebView2.Core;
     using Microsoft.Win32;
     using Newtonsoft.Json;
-    using RemotePCSuite.common;
-    using ObriTo.Common.ExtentionMethods;
-    using RemotePCSuite.UI.Controller;
-    using RemotePCSuite.UI.Views.RpcChat;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
@@ -28,7 +23,6 @@ namespace ObriTo
     using System.Windows.Media.Animation;
     using System.ServiceProcess;
     using System.Drawing;
-    using WebSocket.ReConnection;
     using System.Windows.Threading;
     using WebSocketClient;
 

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using ObriTo.Common;
-using RemotePCSuite.Jwt;
 using System.Security.Cryptography;
 using System.Security.Policy;
 using System.Threading;

@@ -1,12 +1,6 @@
-using dotnetPaint.Dialogs;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RemotePCSuite.LoginFlow;
-using RemotePCSuite.LoginFlow.Constants;
-using RemotePCSuite.LoginFlow.Helpers;
-using RemotePCSuite.Pages;
-using RemotePCSuite.Utility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

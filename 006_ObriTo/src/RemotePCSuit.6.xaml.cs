@@ -10,7 +10,6 @@ using System.Web.Script.Serialization;
 using System.Windows;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using RemotePCSuit.Common;
 using WebSocketClient;
 
 namespace ObriTo

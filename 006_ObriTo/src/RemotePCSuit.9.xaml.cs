@@ -1,5 +1,3 @@
-using Amazon.S3;
-using Amazon.S3.Transfer;
 using WebSocketClient;
 using Microsoft.Win32;
 using Newtonsoft.Json;

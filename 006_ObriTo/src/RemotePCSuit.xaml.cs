@@ -1,5 +1,3 @@
-using AWSS3ClientSideCalling;
-using RPCRefreshWpfApp;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,12 +10,10 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 using System.Windows.Ink;
-using System.Windows.Interactivity;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Collections.Concurrent;
 using Microsoft.Win32;
-using RemotePCSuite.RestAPIClasses;
 using ObriTo.Properties;
 
 namespace ObriTo

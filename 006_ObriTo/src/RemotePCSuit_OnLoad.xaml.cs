@@ -1,10 +1,6 @@
-using Codec;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using ObriTo.Common;
-using RemotePCSuite.SocketRelated;
-using RemotePCSuite.UserControls;
-using RemotePCSuite.Utilities;
 using System;
 using System.Linq;
 using System.Net.Sockets;
@@ -14,19 +10,15 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interop;
-using RemotePCSuite.RPC_IOTControls;
 using WebSocketClient;
-using RemotePCSuite.RPC_NVR_Controls;
 using static System.Net.Mime.MediaTypeNames;
 using System.Threading;
-using RemotePCSuite.RPC_NVR;
 using System.Windows.Resources;
 using System.Security.RightsManagement;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Ini;
 using Newtonsoft.Json.Linq;
 
 namespace ObriTo

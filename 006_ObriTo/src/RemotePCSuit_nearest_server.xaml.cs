@@ -1,6 +1,4 @@
 using ObriTo.Common;
-using RemotePCSuite.SocketRelated;
-using RemotePCSuite.Utilities;
 using System.Net.Sockets;
 using System.Runtime.Remoting.Lifetime;
 using System.Windows;
