@@ -122,6 +122,7 @@ namespace ObbeZa
             LeftFolderListing.ItemsSource = LeftFolderList;
             RightFolderListing.ItemsSource = RightFolderList;
             RightHeader.ItemsSource = RemoteDropDownList;
+            backupTimer = new DispatcherTimer();
         }
     }
 }

@@ -853,11 +853,34 @@ namespace ObbeZa
             initializeClientSocketForWebSocket(reconnection);
         }
 
-        /// <summary>Prints a file the host's printer driver sent: images page by page, documents through PrintImage.</summary>
+        /// <summary>
+        /// Receives the document the host's printer driver sends after its name, size and date (chunks
+        /// of a 4-byte count and data, closed by a 0 count; the same framing as a download), saves it
+        /// under the data folder and prints it.
+        /// </summary>
         private void StartPrintEngine(string extension, string fileName)
         {
             RPCFTLog.WriteLogFile("StartPrintEngine [" + fileName + "] [" + extension + "]");
-            PrintImage(fileName);
+            string folder = App.dataPath.TrimEnd('\\') + "\\RemotePC";
+            Directory.CreateDirectory(folder);
+            string localPath = Path.Combine(folder, fileName);
+            using (FileStream fs = new FileStream(localPath, FileMode.Create, FileAccess.Write))
+            {
+                while (true)
+                {
+                    byte[] lenBytes = new byte[4];
+                    SocketCommunication.GetInstance.Receive(ref lenBytes, 4, 0, 0, false);
+                    int len = BitConverter.ToInt32(lenBytes, 0);
+                    if (len <= 0)
+                    {
+                        break;
+                    }
+                    byte[] chunk = new byte[len];
+                    SocketCommunication.GetInstance.Receive(ref chunk, len, 0, 0, false);
+                    fs.Write(chunk, 0, len);
+                }
+            }
+            PrintImage(localPath);
         }
 
         /// <summary>The transfer log is posted as the engine does it (CFTSubSet.StartFTLOgAPI).</summary>
