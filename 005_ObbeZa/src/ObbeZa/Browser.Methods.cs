@@ -58,6 +58,9 @@ namespace ObbeZa
                 if (IsLanConnSuccess || IsWSConnSuccess)
                 {
                     Connectionestablished = true;
+                    // The same exchange initializeGeneralFlow makes after a reconnection.
+                    SendViewerVer_GetHostVer();
+                    SendViewer_OSType();
                     Dispatcher.Invoke(new Action(() =>
                     {
                         FTGrid.IsEnabled = true;
