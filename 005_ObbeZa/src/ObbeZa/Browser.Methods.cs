@@ -360,8 +360,11 @@ namespace ObbeZa
         /// <summary>Shows the icon of the remote location next to the remote computer's name.</summary>
         private void UpdateRightComboboxIcon(string path)
         {
-            FolderItem item = RemoteDropDownList.FirstOrDefault(x => x.Path == path || x.DisplayName == path);
-            RemoteComputer.Source = item != null ? item.Image : null;
+            Dispatcher.Invoke(new Action(() =>
+            {
+                FolderItem item = RemoteDropDownList.FirstOrDefault(x => x.Path == path || x.DisplayName == path);
+                RemoteComputer.Source = item != null ? item.Image : null;
+            }));
         }
 
         /// <summary>Progress of the running file: name, percentage and rate.</summary>
@@ -471,7 +474,7 @@ namespace ObbeZa
                     });
                     localDropDownDict[name] = drive.Name;
                 }
-                LeftHeader.ItemsSource = localDropDownDict.Keys.ToList();
+                LeftHeader.ItemsSource = LeftFolderList.ToList();
                 LeftHeader.Text = Properties.strings.Header_Computer;
                 RPCConstants.LeftSourcePath = path;
                 ItemsCountMessage = LeftFolderList.Count + " " + Properties.strings.Text_Folders;
