@@ -56,6 +56,14 @@ namespace ObbeZa.Tests
             listener.Stop();
         }
 
+        [Fact]
+        public void A_command_on_a_connection_that_is_not_open_fails_with_the_exception_the_retry_loops_catch()
+        {
+            // Connection 1 (the parallel one) is never set here.
+            Assert.Throws<SocketException>(() => SocketCommunication.GetInstance.Send(new byte[] { 42 }, 1, 1, true));
+            Assert.False(SocketCommunication.GetInstance.checkIfConnectedForCon2());
+        }
+
         private static byte[] ReadExactly(Socket s, int n)
         {
             byte[] buf = new byte[n];
