@@ -119,6 +119,12 @@ namespace ObbeZa
 
             IsFTUIOpen = true;
             OpenMainWindow();
+            // Without the window in the build there is nothing to wait for (the application shuts
+            // down explicitly).
+            if (MainWindow == null)
+            {
+                Shutdown();
+            }
         }
 
         /// <summary>Opens the file-transfer window (App.Window.cs, built together with the window).</summary>
