@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Threading;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using CalvaBexSchedulerPerformance;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Management;

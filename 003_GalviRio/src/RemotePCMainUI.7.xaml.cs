@@ -776,6 +776,7 @@ namespace GalviRio
                                                 // is applied only once.
                                                 if (string.Compare(hostList.Trim(), App.LastReadHostList.Trim()) != 0)
                                                 {
+                                                    App.LastReadHostList = hostList.Trim();
                                                     Log.WriteIncLogFile("Auto Refresh will be executed for Incremental");
                                                     // This marker means the account was cancelled. The
                                                     // cancel handler runs on its own thread, and the
