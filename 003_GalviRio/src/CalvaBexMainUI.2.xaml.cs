@@ -258,7 +258,7 @@ namespace GalviRio
 
                 // The host name is recorded under the time-based key before the tool starts, so
                 // the launched process can find which host this launch is for.
-                ConfigurationIniFile.GetInstance.Write("UnattendedFTLaunch", launchSchedulerKey, CommonClasses.UnicodeConversionUtility.GetInstance.ConvertToBase64(hostItem.HostName));
+                ConfigurationIniFile.GetInstance.Write("UnattendedFTLaunch", launchSchedulerKey, UnicodeConversionUtility.GetInstance.ConvertToBase64(hostItem.HostName));
                 // In the suite flow, the host is told directly to expect the transfer, together
                 // with whether the transfer uses a LAN connection. The other flow only writes a
                 // log line.
@@ -498,7 +498,7 @@ namespace GalviRio
                 accessToken = ConfigurationIniFile.GetInstance.Read("ViewerAT", "AT");
                 string brokerIP = ConfigurationIniFile.GetInstance.Read("WB", "Broker");
 
-                string machineDescStr = CommonClasses.UnicodeConversionUtility.GetInstance.ConvertToBase64(hostMachineDesc);
+                string machineDescStr = UnicodeConversionUtility.GetInstance.ConvertToBase64(hostMachineDesc);
 
                 // Host public ip needed viewer to detect which viewer can able to connect to host machine.
                 try
@@ -559,7 +559,7 @@ namespace GalviRio
 
                 // The command-line viewer always receives "0" for the key-is-Unicode flag,
                 // whatever the host key contains.
-                string isHostPkUnicode = CommonClasses.UnicodeConversionUtility.GetInstance.IsSpecialCharacterForPK(hostItem.HostKey) == true ? "1" : "0";
+                string isHostPkUnicode = UnicodeConversionUtility.GetInstance.IsSpecialCharacterForPK(hostItem.HostKey) == true ? "1" : "0";
                 if (isCommandLineViewer)
                     isHostPkUnicode = "0";
 

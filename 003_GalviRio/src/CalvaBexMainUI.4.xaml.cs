@@ -752,7 +752,7 @@ namespace GalviRio
                     //Avoid loading all time
                     else if ((previousUIOption != isCompactUI) && (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true"))
                     {
-                        PopulateTreeView(disableSSE: false, focusSSE: false);
+                        PopulateTreeView(false, false);
                     }
                 }
             }

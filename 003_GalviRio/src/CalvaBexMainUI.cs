@@ -170,7 +170,7 @@ namespace GalviRio
             {
                 // The attended option flag is updated only for Business products. For other
                 // products it keeps its previous value.
-                if (ProductInfo.ProductType != ProductTypes.Business)
+                if (ProductInfo.ProductType != ProductTypeEnum.Business)
                 {
                     return;
                 }
@@ -707,7 +707,7 @@ namespace GalviRio
         private Visibility IsChatButtonVisible(int machineStatus, int machineOS, int hostVersion)
         {
 
-            if (ProductInfo.ProductType != ProductTypes.Business)
+            if (ProductInfo.ProductType != ProductTypeEnum.Business)
             {
                 return Visibility.Collapsed;
             }

@@ -563,10 +563,7 @@ namespace GalviRio
                                 PopulateDisplayMsgForHost(
                                     item,
                                     hostDisplayMsgitem.DisplayMessage,
-                                    makeElementDisable: true,
-                                    isVisibleInClassic: false,
-                                    isVisibleInCommandLine: false,
-                                    isVisibleListLoadingLabelProgresssControl: false);
+                                    true, false, false, false);
                             }
                         }
                     }
@@ -587,7 +584,7 @@ namespace GalviRio
         {
             try
             {
-                var objHostDetailsJsondata = PopulateListItems.GetInstance.GetHostDetailsJsonData(brokerResponseJson, isLoadFromRPCGlobalFile: false);
+                var objHostDetailsJsondata = PopulateListItems.GetInstance.GetHostDetailsJsonData(brokerResponseJson, false);
 
                 if (objHostDetailsJsondata != null)
                 {
@@ -596,7 +593,7 @@ namespace GalviRio
                     List<SchedulerHostDetailJson> schedulerhostDetails = new List<SchedulerHostDetailJson>();
 
                     bool isSchedulerAvailable = false;
-                    PopulateListItems.GetInstance.PopulateCompleteHostListFromJson(objHostDetailsJsondata, out newHost_CompleteHostList, out newScheduler_CompleteHostList, out schedulerhostDetails, isLoadFromRPCGlobalFile: false, out isSchedulerAvailable);
+                    PopulateListItems.GetInstance.PopulateCompleteHostListFromJson(objHostDetailsJsondata, ref newHost_CompleteHostList, ref newScheduler_CompleteHostList, ref schedulerhostDetails, false, ref isSchedulerAvailable);
 
 
                     if (newHost_CompleteHostList.Count > 0)

@@ -537,12 +537,12 @@ namespace GalviRio
                                 }
 
                                 whiteBoardToolBox.Show();
-                                AnalyticsData.GetInstance.CaptureAnalyticsData(Analytics.AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "1", "Whiteboard Launched Successfully", "", "", "");
+                                AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "1", "Whiteboard Launched Successfully", "", "", "");
                             }
                             catch (Exception ex)
                             {
                                 Log.WriteLogFile("CoreViewer Pipe Message : E @ ShowWhiteBoardPopup - NewWhiteBoard : " + ex.ToString());
-                                AnalyticsData.GetInstance.CaptureAnalyticsData(Analytics.AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "0", "Whiteboard Launch failed", "", "", "");
+                                AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "0", "Whiteboard Launch failed", "", "", "");
                             }
                         }
                         ));

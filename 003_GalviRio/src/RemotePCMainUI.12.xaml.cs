@@ -394,7 +394,7 @@ namespace GalviRio
 
                 if (selectedHostItem != null)
                 {
-                    if (selectedHostItem.ShowSelfComputer != ShowSelfComputer.SelfComputerCantConnect)
+                    if (selectedHostItem.ShowSelfComputer != Visibility.Visible)
                     {
                         if (string.IsNullOrEmpty(selectedHostItem.DisplayMessage))
                         {

@@ -876,7 +876,7 @@ namespace GalviRio
         /// </summary>
         public string GetHostDescriptionXMLKey(string machineName, string machineID)
         {
-            if (ProductInfo.ProductType != SuiteType.RemotePC)
+            if (ProductInfo.ProductType != ProductTypeEnum.RemotePC)
             {
                 return machineID;
             }
@@ -885,7 +885,7 @@ namespace GalviRio
 
         public string GetHostDescriptionXMLRootNode()
         {
-            if (ProductInfo.ProductType != SuiteType.RemotePC)
+            if (ProductInfo.ProductType != ProductTypeEnum.RemotePC)
             {
                 return "RemoteDesktop";
             }

@@ -848,14 +848,14 @@ namespace GalviRio
 
                 bool bIsPaidUser = false;
 
-                UserTypeJson objUserTypeJson = null;
+                ObriTo.NewUserTypeJson objUserTypeJson = null;
                 UpdateUserInfo objUpdateUserInfo = null;
 
                 try
                 {
                     if (!string.IsNullOrEmpty(response))
                     {
-                        objUserTypeJson = JsonConvert.DeserializeObject<UserTypeJson>(response);
+                        objUserTypeJson = JsonConvert.DeserializeObject<ObriTo.NewUserTypeJson>(response);
 
                         // user_type_info is a JSON string nested inside the response and is parsed
                         // a second time into user_type_info1; the code below assumes it is set,
@@ -916,7 +916,7 @@ namespace GalviRio
 
                     // A response that is not user type JSON is read again as an error object; if
                     // it holds no error description, this line throws.
-                    string errorHeader = JsonConvert.DeserializeObject<ErrorJson>(response).errors.FirstOrDefault()?.desciption;
+                    string errorHeader = JsonConvert.DeserializeObject<ErrorJson>(response).errors.FirstOrDefault()?.description;
                     if (errorHeader.Contains("Error: No such Active Token Found") || errorHeader.Contains(GalviRio.Properties.strings.Strings_NoTokenFound))
                     {
                         bFoundAlreadyLogin = true;

@@ -58,7 +58,7 @@ namespace GalviRio
                     if (!string.IsNullOrEmpty(IDs))
                     {
                         Log.WriteLogFile("Disconnecting All : " + IDs);
-                        GalviRio.CommonClasses.EventsToService.GetInstance.NotifyCloseConnectedViewerSessionToService(IDs);
+                        EventsToService.GetInstance.NotifyCloseConnectedViewerSessionToService(IDs);
                     }
                 }
                 catch (Exception ex)
@@ -105,7 +105,7 @@ namespace GalviRio
             // performance viewer, even if the ini flag is not set.
             if (IsPerformanceHostDeepIntegration)
             {
-                if (GalviRio.CommonClasses.ConfigurationIniFile.GetInstance.Read("InSession", "General Settings") == "1")
+                if (ConfigurationIniFile.GetInstance.Read("InSession", "General Settings") == "1")
                 {
                     SelfMachineinSession = true;
                 }
@@ -120,7 +120,7 @@ namespace GalviRio
                 }
 
             }
-            else if (GalviRio.CommonClasses.ConfigurationIniFile.GetInstance.Read("InSession", "General Settings") == "1")
+            else if (ConfigurationIniFile.GetInstance.Read("InSession", "General Settings") == "1")
             {
                 // Without deep integration, only the ini InSession flag decides the result.
                 return true;
@@ -149,7 +149,7 @@ namespace GalviRio
                     if (ValidateHostEndSession())
                     {
                         Log.WriteLogFile("Initiate Endsession : " + endSessionHostItem.HostName);
-                        if (GalviRio.CommonClasses.CommonMethods.GetInstance.ShowMessageBoxDialogWindow(endSessionHostItem.HostName, Properties.strings.String_RemoteSessionIsActiveMessage, RPCMessageBoxOperation.EndsessionConfirmationPopup) == true)
+                        if (CommonMethods.GetInstance.ShowMessageBoxDialogWindow(endSessionHostItem.HostName, Properties.strings.String_RemoteSessionIsActiveMessage, RPCMessageBoxOperation.EndsessionConfirmationPopup) == true)
                         {
                             // Viewer details are removed before the kill, so the viewer's exit is
                             // not handled as an ordinary disconnect.
@@ -181,8 +181,8 @@ namespace GalviRio
         {
             try
             {
-                String LastLogedUser = GalviRio.CommonClasses.ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
-                String ConnectionTimestampValue = GalviRio.CommonClasses.ConfigurationIniFile.GetInstance.Read("ConnectButtonClickTime", LastLogedUser);
+                String LastLogedUser = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+                String ConnectionTimestampValue = ConfigurationIniFile.GetInstance.Read("ConnectButtonClickTime", LastLogedUser);
                 if (!String.IsNullOrEmpty(ConnectionTimestampValue))
                 {
                     long ConnectionTimestampSeconds = Convert.ToInt64(ConnectionTimestampValue);
@@ -424,7 +424,7 @@ namespace GalviRio
                         // broadcast directly.
                         if (!IsEnableSuiteWebsocket && IsMachineConfigured())
                         {
-                            GalviRio.CommonClasses.EventsToService.GetInstance.NotifyEndSessionToHostToService(endSessionMessage);
+                            EventsToService.GetInstance.NotifyEndSessionToHostToService(endSessionMessage);
                         }
                         else
                         {
@@ -668,7 +668,7 @@ namespace GalviRio
                                 broadcastMsg = "{\"message_type\":\"MESSAGE_BROADCAST\",message_details:{\"type\":\"WolDetails\",\"wolData\":\"{0}\"}}";
                                 broadcastMsg = broadcastMsg.Replace("{0}", wolValue);
                                 Log.WriteLogFile("WOL Click - broadcastMsg [" + broadcastMsg + "]");
-                                GalviRio.CommonClasses.EventsToService.GetInstance.NotifyEndSessionToHostToService(broadcastMsg);
+                                EventsToService.GetInstance.NotifyEndSessionToHostToService(broadcastMsg);
                             }
                         }
                         else
@@ -884,7 +884,7 @@ namespace GalviRio
 
                     bool showToolTip = false;
 
-                    if (hostItem.ShowSelfComputer == ShowNetStatusMode.ShowCount)
+                    if (hostItem.ShowSelfComputer == Visibility.Visible)
                     {
                         showToolTip = (textWidth > actualWidth);
                     }

@@ -20,7 +20,7 @@ namespace GalviRio
         {
             try
             {
-                Utilities.Log.WriteLogFile("Start DJT");
+                Log.WriteLogFile("Start DJT");
                 string outString = string.Empty;
                 while (true)
                 {
@@ -33,7 +33,7 @@ namespace GalviRio
                     }
                     catch (Exception ex)
                     {
-                        Utilities.Log.WriteLogFile("E @ waitone [" + ex.ToString() + "]");
+                        Log.WriteLogFile("E @ waitone [" + ex.ToString() + "]");
                         System.Threading.Thread.Sleep(1500);
                     }
                     try
@@ -49,14 +49,14 @@ namespace GalviRio
                             {
 
                                 case CQType.IncrementalRefreshForList:
-                                    Utilities.Log.WriteIncLogFile("Incremental Refresh - DJS  : [" + outString + "]");
+                                    Log.WriteIncLogFile("Incremental Refresh - DJS  : [" + outString + "]");
                                     ExecuteIncrementalRefresh(outString);
                                     break;
                                 case CQType.FullRefreshForList:
                                     ExecuteFullRefresh(outString);
                                     break;
                                 case CQType.RemoveHostMachinesFromList:
-                                    Utilities.Log.WriteIncLogFile("Remove Host - DJS  : [" + outString + "]");
+                                    Log.WriteIncLogFile("Remove Host - DJS  : [" + outString + "]");
                                     RemoveMachineFromListForRemoveComputer(outString);
                                     break;
                                 case CQType.GroupOperationForList:
@@ -70,7 +70,7 @@ namespace GalviRio
                                     SchedulerListOperations.GetInstance.UpdateSchedulerEventData(outString);
                                     break;
                                 default:
-                                    Utilities.Log.WriteLogFile("OutString : DJS [" + outString + "]");
+                                    Log.WriteLogFile("OutString : DJS [" + outString + "]");
                                     HandleDefaultCase(outString);
                                     break;
                             };
@@ -78,12 +78,12 @@ namespace GalviRio
                     }
                     catch (System.Threading.ThreadAbortException ex)
                     {
-                        Utilities.Log.WriteLogFile("E @ DT Abort [" + ex.ToString() + "]");
+                        Log.WriteLogFile("E @ DT Abort [" + ex.ToString() + "]");
                         break;
                     }
                     catch (Exception ex)
                     {
-                        Utilities.Log.WriteLogFile("E @ DT [" + ex.ToString() + "]");
+                        Log.WriteLogFile("E @ DT [" + ex.ToString() + "]");
                         // Aborts wrapped inside other exceptions are found by message text. Any
                         // other error pauses 100 ms so repeated failures do not spin the CPU.
                         if (!ex.ToString().Contains("Thread was being aborted"))
@@ -97,7 +97,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception @ DequeueJsonThread() [" + ex.ToString() + "]");
+                Log.WriteLogFile("Exception @ DequeueJsonThread() [" + ex.ToString() + "]");
             }
 
         }
@@ -150,7 +150,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile(" E @ HDC [" + ex.ToString() + "]");
+                Log.WriteLogFile(" E @ HDC [" + ex.ToString() + "]");
             }
 
         }
@@ -161,13 +161,13 @@ namespace GalviRio
             {
                 if (OutString.Trim() == "cancelled user")
                 {
-                    Utilities.Log.WriteLogFile("Cancelled user ");
+                    Log.WriteLogFile("Cancelled user ");
                     ThreadFunctions.CreateThread(HandleAccountCancelNotification, ref GetInstance.objListOfThreads.CancelledAccountThread);
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HCU [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HCU [" + ex.ToString() + "]");
             }
         }
         private void HandleRemoveHost(string OutString)
@@ -177,7 +177,7 @@ namespace GalviRio
             {
                 if (OutString.Trim() == "removed host")
                 {
-                    Utilities.Log.WriteLogFile("removed host event from Service - DJ");
+                    Log.WriteLogFile("removed host event from Service - DJ");
                     // Removal runs on its own thread so the dequeue loop is not held up.
                     // ClearCursor therefore runs right after the thread starts, not after removal
                     // ends.
@@ -188,7 +188,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HRH [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HRH [" + ex.ToString() + "]");
             }
         }
 
@@ -200,7 +200,7 @@ namespace GalviRio
             {
                 if (OutString.Trim() == "invalid token crash")
                 {
-                    Utilities.Log.WriteLogFile("invalid token crash received from Service");
+                    Log.WriteLogFile("invalid token crash received from Service");
                     // The order matters: the service is stopped first, then the websocket thread
                     // is relaunched with false, and only then is the configure grid shown.
                     StopRemotePCService();
@@ -210,7 +210,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HITC [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HITC [" + ex.ToString() + "]");
             }
         }
 
@@ -256,7 +256,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HandleBRIVEDOR360Notification [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HandleBRIVEDOR360Notification [" + ex.ToString() + "]");
             }
         }
 
@@ -289,7 +289,7 @@ namespace GalviRio
 
                             DisplayLowerBanner(BannerTypes.ReActivate, null);
                         }));
-                        Utilities.Log.WriteLogFile("Showing reactivate lower banner");
+                        Log.WriteLogFile("Showing reactivate lower banner");
                     }
                     else if (flagi.ToLower() == "ft" || flagi.ToLower() == "f" || flagi.ToLower() == "s" || flagi.ToLower() == "n" || string.IsNullOrEmpty(flagi))
                     {
@@ -305,7 +305,7 @@ namespace GalviRio
                                 {
                                     GetInstance.DisplayLowerBanner(BannerTypes.UpGrade, ParamsList);
                                 }));
-                                Utilities.Log.WriteLogFile("Showing upgrade lower banner for subuser");
+                                Log.WriteLogFile("Showing upgrade lower banner for subuser");
                                 return;
                             }
                             else
@@ -316,7 +316,7 @@ namespace GalviRio
                                     GetInstance.DisplayLowerBanner(BannerTypes.UpGrade, ParamsList);
                                 }));
                             }
-                            Utilities.Log.WriteLogFile("Account cancelled/suspended, so showing upgrade lower banner");
+                            Log.WriteLogFile("Account cancelled/suspended, so showing upgrade lower banner");
 
                         }
 
@@ -340,7 +340,7 @@ namespace GalviRio
                                 // Called directly on the current thread, unlike the dispatched
                                 // calls in the sibling branches.
                                 DisplayLowerBanner(BannerTypes.NoBanner, null);
-                                Utilities.Log.WriteLogFile("Displaying No lower banner @ HAUS");
+                                Log.WriteLogFile("Displaying No lower banner @ HAUS");
                             }
 
                             else
@@ -352,12 +352,12 @@ namespace GalviRio
                                     if (ObjUt.User || ObjUt.SuperAdmin)
                                     {
                                         DisplayLowerBanner(BannerTypes.ConfigureNow, null);
-                                        Utilities.Log.WriteLogFile("Displaying CN lower banner @ HAUS");
+                                        Log.WriteLogFile("Displaying CN lower banner @ HAUS");
                                     }
                                     else
                                     {
                                         DisplayLowerBanner(BannerTypes.NoBanner, null);
-                                        Utilities.Log.WriteLogFile("Displaying No lower banner @ HAUS");
+                                        Log.WriteLogFile("Displaying No lower banner @ HAUS");
                                     }
                                 }));
                             }
@@ -365,7 +365,7 @@ namespace GalviRio
                         else
                         {
                             DisplayLowerBanner(BannerTypes.NoBanner, null);
-                            Utilities.Log.WriteLogFile("Displaying No lower banner for viewer build @ HAUS");
+                            Log.WriteLogFile("Displaying No lower banner for viewer build @ HAUS");
                         }
                     }
                 }
@@ -383,7 +383,7 @@ namespace GalviRio
                             }
                         }));
 
-                        Utilities.Log.WriteLogFile("Machine configured, remove lower banner");
+                        Log.WriteLogFile("Machine configured, remove lower banner");
 
                     }
                     else if (IsFullSuite())
@@ -393,12 +393,12 @@ namespace GalviRio
                             if (ObjUt.User || ObjUt.SuperAdmin)
                             {
                                 DisplayLowerBanner(BannerTypes.ConfigureNow, null);
-                                Utilities.Log.WriteLogFile("Displaying CN lower banner @ HAUS");
+                                Log.WriteLogFile("Displaying CN lower banner @ HAUS");
                             }
                             else
                             {
                                 DisplayLowerBanner(BannerTypes.NoBanner, null);
-                                Utilities.Log.WriteLogFile("Displaying No lower banner @ HAUS");
+                                Log.WriteLogFile("Displaying No lower banner @ HAUS");
                             }
                         }));
                     }
@@ -434,9 +434,9 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception @ upgrade_info [" + ex.ToString() + "]");
+                Log.WriteLogFile("Exception @ upgrade_info [" + ex.ToString() + "]");
             }
-            Utilities.Log.WriteLogFile("Receive upgrade_info from broker");
+            Log.WriteLogFile("Receive upgrade_info from broker");
 
             try
             {
@@ -449,7 +449,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile(" E @ Receive upgrade_info from broker [" + ex.ToString() + "]");
+                Log.WriteLogFile(" E @ Receive upgrade_info from broker [" + ex.ToString() + "]");
             }
         }
 
@@ -466,7 +466,7 @@ namespace GalviRio
                 // Application.Current is null, nothing happens.
                 Application.Current?.Dispatcher?.Invoke(() =>
                 {
-                    LogoutApplication(isClearBanner: true);
+                    LogoutApplication(true);
                     if (sUserType == "sub_user" || sUserType == "sub_admin")
                     {
                         CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GetProductName(), GalviRio.Properties.strings.Srinng_adminSuspended, RPCMessageBoxOperation.LogOutInvalidToken);
@@ -479,7 +479,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
+                Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
             }
         }
 
@@ -495,20 +495,20 @@ namespace GalviRio
                 {
                     if (IsMachineConfigured())
                     {
-                        Utilities.Log.WriteLogFile("Account deleted notitifcation recieved but machine configured state");
+                        Log.WriteLogFile("Account deleted notitifcation recieved but machine configured state");
                     }
                     // Logout happens whether or not the machine is configured. The configured case
                     // only adds a log line before it.
-                    LogoutApplication(isClearBanner: true);
+                    LogoutApplication(true);
 
-                    Utilities.Log.WriteLogFile("Account deleted notitifcation recieved,machine not configured state so logout application");
+                    Log.WriteLogFile("Account deleted notitifcation recieved,machine not configured state so logout application");
                     CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GetProductName(), GalviRio.Properties.strings.String_AccountDeactivatedByAdmin, RPCMessageBoxOperation.LogOutInvalidToken);
 
                 });
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handling Account deleted change: " + ex.Message);
+                Log.WriteLogFile("Exception Handling Account deleted change: " + ex.Message);
             }
         }
 
@@ -523,11 +523,11 @@ namespace GalviRio
                 {
                     if (IsMachineConfigured())
                     {
-                        Utilities.Log.WriteLogFile("Account cancel notitifcation recieved but machine configured state");
+                        Log.WriteLogFile("Account cancel notitifcation recieved but machine configured state");
                     }
-                    LogoutApplication(isClearBanner: true);
+                    LogoutApplication(true);
 
-                    Utilities.Log.WriteLogFile("Account cancel notitifcation recieved,machine not configured state so logout application");
+                    Log.WriteLogFile("Account cancel notitifcation recieved,machine not configured state so logout application");
                     // Only an exact "S" ecomflag gets the cancelled-by-admin text. Lower-case or
                     // other values get the general cancelled message.
                     if (strEcomflag == "S")
@@ -542,7 +542,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
+                Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
             }
         }
 
@@ -554,7 +554,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HHR [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HHR [" + ex.ToString() + "]");
             }
         }
 
@@ -569,14 +569,14 @@ namespace GalviRio
                     // dialog to close, so ClearCursor runs after the user answers.
                     if (CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GetProductName(), sDisplayText, RPCMessageBoxOperation.PasswordChanged))
                     {
-                        LogoutApplication(isClearBanner: true);
+                        LogoutApplication(true);
                     }
                 });
                 ClearCursor();
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handle Password Change Notification: " + ex.Message);
+                Log.WriteLogFile("Exception Handle Password Change Notification: " + ex.Message);
             }
         }
 
@@ -588,7 +588,7 @@ namespace GalviRio
         private WebSocketClient CreateTempWebSocket(string type)
         {
             WebSocketClient webSocketTemp = null;
-            Utilities.Log.WriteLogFile("Create Temp WebSocket");
+            Log.WriteLogFile("Create Temp WebSocket");
             string websocketWssURL = string.Empty;
             int counter = 0;
             while (true)
@@ -645,7 +645,7 @@ namespace GalviRio
 
                 System.Threading.Thread.Sleep(500);
             }
-            Utilities.Log.WriteLogFile("temp WebsockBroker Created for " + type + " to MAC");
+            Log.WriteLogFile("temp WebsockBroker Created for " + type + " to MAC");
             return webSocketTemp;
         }
 
@@ -679,7 +679,7 @@ namespace GalviRio
                 }
                 catch (Exception ex)
                 {
-                    Utilities.Log.WriteLogFile("E @ Temp Websocket Send Failed for : " + type + ", : " + ex.ToString());
+                    Log.WriteLogFile("E @ Temp Websocket Send Failed for : " + type + ", : " + ex.ToString());
 
                     // The main host-list socket is used only when the temp path throws, not when
                     // it merely fails to connect.
@@ -697,7 +697,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ CreateTempWebSockAndBrodCastMsg : " + ex.ToString());
+                Log.WriteLogFile("E @ CreateTempWebSockAndBrodCastMsg : " + ex.ToString());
             }
         }
 
@@ -719,16 +719,16 @@ namespace GalviRio
                             webSockForHostList.SendData(broadCastMessage);
                         }
                     }));
-                    Utilities.Log.WriteLogFile("Send BroadCastMessage @ WSML");
+                    Log.WriteLogFile("Send BroadCastMessage @ WSML");
                 }
                 else
                 {
-                    Utilities.Log.WriteLogFile("Send BroadCastMessage : Temp Suite as Main socket is null");
+                    Log.WriteLogFile("Send BroadCastMessage : Temp Suite as Main socket is null");
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ SendBroadCastMessages : [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ SendBroadCastMessages : [" + ex.ToString() + "]");
             }
         }
 
@@ -748,26 +748,26 @@ namespace GalviRio
                         if (!string.IsNullOrEmpty(broadCastMsg))
                         {
                             webSockForHostList.SendData(broadCastMsg);
-                            Utilities.Log.WriteLogFile("Send BroadCastMessage @ WSM");
+                            Log.WriteLogFile("Send BroadCastMessage @ WSM");
                         }
                         else
                         {
-                            Utilities.Log.WriteLogFile("Send BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
+                            Log.WriteLogFile("Send BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
                         }
                     }
                     else
                     {
-                        Utilities.Log.WriteLogFile("Websocket is in not connected state");
+                        Log.WriteLogFile("Websocket is in not connected state");
                     }
                 }
                 else
                 {
-                    Utilities.Log.WriteLogFile("No Websocket connection established");
+                    Log.WriteLogFile("No Websocket connection established");
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
             }
         }
 
@@ -787,26 +787,26 @@ namespace GalviRio
                         if (!string.IsNullOrEmpty(broadCastMsg))
                         {
                             webSockForHostListAttended.SendData(broadCastMsg);
-                            Utilities.Log.WriteLogFile("Send Attended BroadCastMessage @ WSM");
+                            Log.WriteLogFile("Send Attended BroadCastMessage @ WSM");
                         }
                         else
                         {
-                            Utilities.Log.WriteLogFile("Send Attended BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
+                            Log.WriteLogFile("Send Attended BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
                         }
                     }
                     else
                     {
-                        Utilities.Log.WriteLogFile("Websocket is in not connected state");
+                        Log.WriteLogFile("Websocket is in not connected state");
                     }
                 }
                 else
                 {
-                    Utilities.Log.WriteLogFile("No Websocket connection established");
+                    Log.WriteLogFile("No Websocket connection established");
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
             }
         }
 
@@ -867,7 +867,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ RemoveMachineFromListForRemoveComputer : " + ex.ToString());
+                Log.WriteLogFile("E @ RemoveMachineFromListForRemoveComputer : " + ex.ToString());
             }
         }
 
@@ -907,7 +907,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteIncLogFile("Self Incremental Refresh - UpdateIncrementalSelfMachineForList ex : [" + ex.ToString() + "]");
+                Log.WriteIncLogFile("Self Incremental Refresh - UpdateIncrementalSelfMachineForList ex : [" + ex.ToString() + "]");
             }
         }
 

@@ -721,7 +721,7 @@ namespace GalviRio
                 string folderFileName = SetupProductTypeMapping.GetInstance.GetFolderFileName(FolderFileNameEnum.PerformanceDisplayFolder);
                 // The Home product keeps logs in two folders under the application data path.
                 // Other products use a single Viewer\Logs folder under the app data folder.
-                if (ProductInfo.ProductType == ProductInfo.ProductTypeEnum.OmniPC_Home)
+                if (ProductInfo.ProductType == ProductTypeEnum.OmniPC_Home)
                 {
                     string logPath = Path.Combine(this.strApplicationDataFolderPath, folderFileName + " Viewer", "Logs");
                     string logPath2 = Path.Combine(this.strApplicationDataFolderPath, folderFileName, "Logs");

@@ -519,7 +519,7 @@ namespace GalviRio
             {
                 // Backup is offered only in the RemotePC product, and not for shared, "-3" or
                 // scheduler hosts.
-                if (ProductInfo.ProductType != ProductType.RemotePC)
+                if (ProductInfo.ProductType != ProductTypeEnum.RemotePC)
                 {
                     return false;
                 }

@@ -380,3 +380,33 @@ namespace GalviRio
         }
     }
 }
+
+namespace GalviRio
+{
+    public static class VisualTreeExtensions
+    {
+        /// <summary>
+        /// The first element of type T below this one in the visual tree, searched breadth-first;
+        /// null when there is none.
+        /// </summary>
+        public static T GetVisualDescendent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var pending = new Queue<DependencyObject>();
+            pending.Enqueue(element);
+            while (pending.Count > 0)
+            {
+                DependencyObject current = pending.Dequeue();
+                for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(current); i++)
+                {
+                    DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(current, i);
+                    if (child is T found)
+                    {
+                        return found;
+                    }
+                    pending.Enqueue(child);
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -574,7 +574,7 @@ namespace GalviRio
         /// </summary>
         private void UpdatePerformanceHostsUI(string machineId, Action<RemoteHostModel> action, string shortcutEventName = "")
         {
-            var itemList = GetHostMachineItems(machineId);
+            var itemList = GetHostMachineItems(machineId, string.Empty);
             itemList = itemList.Where(x => x.HostStatus != 0).ToList();
             foreach (var item in itemList)
                 action(item);

@@ -98,7 +98,7 @@ namespace GalviRio
             {
                 // Per-host launcher settings files exist only for the Codec product. Other
                 // products return without touching the disk.
-                if (ProductInfo.ProductType != ProductType.Codec)
+                if (ProductInfo.ProductType != ProductTypeEnum.Codec)
                 {
                     return;
                 }
@@ -131,7 +131,7 @@ namespace GalviRio
         {
             try
             {
-                if (ProductInfo.ProductType != ProductType.Codec)
+                if (ProductInfo.ProductType != ProductTypeEnum.Codec)
                 {
                     return;
                 }
@@ -168,7 +168,7 @@ namespace GalviRio
             bool isCredentialsExists = false;
             try
             {
-                if (ProductInfo.ProductType != ProductType.Codec)
+                if (ProductInfo.ProductType != ProductTypeEnum.Codec)
                 {
                     return false;
                 }
@@ -224,7 +224,7 @@ namespace GalviRio
                     for (int i = 0; i < 12; i++)
                     {
                         RemoteHostModel codecHostItem = null;
-                        SessionDetailsClass sessionDetails = GetDeatilsFromActiveConnectionListWithMachineID(machineId);
+                        ActiveConnectionDetails sessionDetails = GetDeatilsFromActiveConnectionListWithMachineID(machineId);
                         // Scheduler sessions are looked up by scheduler id in the scheduler list.
                         // All other sessions are looked up by machine id in the full list.
                         if (sessionDetails == null || string.IsNullOrEmpty(sessionDetails.Resource_Scheduler_Id))
@@ -876,7 +876,7 @@ namespace GalviRio
                     }
                     // Products other than Codec also keep the credentials in the host XML. The
                     // cache flag there is "1" or "0" depending on remember.
-                    if(ProductInfo.ProductType != ProductType.Codec)
+                    if(ProductInfo.ProductType != ProductTypeEnum.Codec)
                     {
                         if(codecHostItem != null)
                         {

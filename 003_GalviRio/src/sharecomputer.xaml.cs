@@ -1,4 +1,5 @@
 using System;
+using ObriTo.Common;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
