@@ -1,4 +1,5 @@
 using System;
+using WebSocketClient;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -118,7 +119,7 @@ namespace GalviRio
                                 // later duplicates unremoved.
                                 string machineID = item.host_details[0]?.machine_id;
 
-                                if (!string.IsNullOrEmpty(machineID) && AttendedWebsocketTracker.TryGetValue(machineID, out WebSocketClient ws))
+                                if (!string.IsNullOrEmpty(machineID) && AttendedWebsocketTracker.TryGetValue(machineID, out RPCWebSocketClient ws))
                                 {
                                     ws?.CloseConnection();
                                     AttendedWebsocketTracker.Remove(machineID);

@@ -5,6 +5,7 @@ using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Ookii.Dialogs.Wpf;
 using System;
+using WebSocketClient;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -475,7 +476,7 @@ namespace GalviRio
 						password = ConfigurationIniFile.GetInstance.Read("password", "Proxy Settings");
 					}
 
-					restartWebSockForHostList = new WebSocketClient(WebsockURL, lpurl, lpusername, password);
+					restartWebSockForHostList = new RPCWebSocketClient(WebsockURL, lpurl, lpusername, password);
 					if (restartWebSockForHostList.isConnected)
 					{
 						break;

@@ -1,4 +1,5 @@
 using System;
+using WebSocketClient;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
@@ -145,7 +146,7 @@ namespace GalviRio
         private Visibility ToshowmainUI = System.Windows.Visibility.Collapsed;
         private string stickyNoteViewerName = string.Empty;
 
-        public Dictionary<string, WebSocketClient> AttendedWebsocketTracker = new Dictionary<string, WebSocketClient>();
+        public Dictionary<string, RPCWebSocketClient> AttendedWebsocketTracker = new Dictionary<string, RPCWebSocketClient>();
 
         private double _hostSchedulerTreeViewGridWidth = 400d;
         /// <summary>

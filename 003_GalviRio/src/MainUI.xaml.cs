@@ -1,4 +1,5 @@
 using System;
+using WebSocketClient;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -177,9 +178,9 @@ namespace GalviRio
         public bool bRefreshButtonClick = false;
 
         public bool bWindowsStoreApp = false;
-        public WebSocketClient webSockForHostList = null;
-        public WebSocketClient restartWebSockForHostList = null;
-        public WebSocketClient webSocketForAttended = null;
+        public RPCWebSocketClient webSockForHostList = null;
+        public RPCWebSocketClient restartWebSockForHostList = null;
+        public RPCWebSocketClient webSocketForAttended = null;
 
         public IntPtr _ScreenStateNotify = IntPtr.Zero;
         #endregion

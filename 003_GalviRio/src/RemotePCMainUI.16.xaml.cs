@@ -848,14 +848,14 @@ namespace GalviRio
 
                 bool bIsPaidUser = false;
 
-                ObriTo.NewUserTypeJson objUserTypeJson = null;
+                UserTypeJson objUserTypeJson = null;
                 UpdateUserInfo objUpdateUserInfo = null;
 
                 try
                 {
                     if (!string.IsNullOrEmpty(response))
                     {
-                        objUserTypeJson = JsonConvert.DeserializeObject<ObriTo.NewUserTypeJson>(response);
+                        objUserTypeJson = JsonConvert.DeserializeObject<UserTypeJson>(response);
 
                         // user_type_info is a JSON string nested inside the response and is parsed
                         // a second time into user_type_info1; the code below assumes it is set,

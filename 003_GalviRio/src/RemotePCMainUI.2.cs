@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using GalviRio.Listing;
 using GalviRio.Properties;
 using System;
+using WebSocketClient;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -585,9 +586,9 @@ namespace GalviRio
         /// connect time. After the last failure it returns the unconnected client, not null, so
         /// callers must check isConnected.
         /// </summary>
-        private WebSocketClient CreateTempWebSocket(string type)
+        private RPCWebSocketClient CreateTempWebSocket(string type)
         {
-            WebSocketClient webSocketTemp = null;
+            RPCWebSocketClient webSocketTemp = null;
             Log.WriteLogFile("Create Temp WebSocket");
             string websocketWssURL = string.Empty;
             int counter = 0;
@@ -632,7 +633,7 @@ namespace GalviRio
                     LocalProxyUserName = ConfigurationIniFile.GetInstance.Read("username", "Proxy Settings");
                     LocalProxyPassword = ConfigurationIniFile.GetInstance.Read("password", "Proxy Settings");
                 }
-                webSocketTemp = new WebSocketClient(websocketWssURL, LocalProxyUrl, LocalProxyUserName, LocalProxyPassword);
+                webSocketTemp = new RPCWebSocketClient(websocketWssURL, LocalProxyUrl, LocalProxyUserName, LocalProxyPassword);
 
                 if (webSocketTemp.isConnected)
                 {
@@ -779,7 +780,7 @@ namespace GalviRio
         {
             try
             {
-                WebSocketClient webSockForHostListAttended = null;
+                RPCWebSocketClient webSockForHostListAttended = null;
                 if (AttendedWebsocketTracker.TryGetValue(ATsessionID, out webSockForHostListAttended))
                 {
                     if (webSockForHostListAttended.isConnected)

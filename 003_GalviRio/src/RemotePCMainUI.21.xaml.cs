@@ -1,4 +1,5 @@
 using System;
+using WebSocketClient;
 using System.Net;
 using System.Windows;
 using System.Diagnostics;
@@ -262,7 +263,7 @@ namespace GalviRio
                         proxyPassword = ConfigurationIniFile.GetInstance.Read("password", "Proxy Settings");
                     }
                     Log.WriteLogFile("^^^^WebsockBroker before Creation call [" + brokerServer + "] urlProxy [" + proxyUrl + "]");
-                    webSockForHostList = new WebSocketClient(wss, proxyUrl, proxyId, proxyPassword);
+                    webSockForHostList = new RPCWebSocketClient(wss, proxyUrl, proxyId, proxyPassword);
                     Log.WriteLogFile("^^^^WebsockBroker After Creation call");
 
                     // The WebSocketClient constructor tries to connect, so isConnected already

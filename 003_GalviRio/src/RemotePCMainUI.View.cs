@@ -362,6 +362,33 @@ namespace GalviRio
         }
         #endregion
 
+        #region Shortcut dialogs
+        /// <summary>
+        /// Closes the shortcut error boxes still open from earlier shortcut clicks, before the clicks
+        /// saved while signed out are replayed.
+        /// </summary>
+        private void ShortcutErrorDialogs()
+        {
+            CloseMessageBoxesShowing(Properties.strings.ShortcutErrorMessage);
+        }
+
+        /// <summary>
+        /// Closes the "computer is offline" shortcut notice still open from an earlier click.
+        /// </summary>
+        private void ShortcutInfoDialog()
+        {
+            CloseMessageBoxesShowing(string.Format(Properties.strings.String_ShortcutOfflineMSG, ProductInfo.Name));
+        }
+
+        private void CloseMessageBoxesShowing(string message)
+        {
+            foreach (RPCMsgBox messageBox in Application.Current.Windows.OfType<RPCMsgBox>().Where(x => x.tbMessage.Text == message).ToList())
+            {
+                messageBox.Close();
+            }
+        }
+        #endregion
+
         /// <summary>
         /// A host row's button, pressed for the user when a Performance connection falls back to
         /// the classic viewer or classic file transfer.
@@ -407,6 +434,19 @@ namespace GalviRio
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The nearest element of type T above this one in the visual tree; null when there is none.
+        /// </summary>
+        public static T GetVisualAncestor<T>(this DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject current = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            while (current != null && !(current is T))
+            {
+                current = System.Windows.Media.VisualTreeHelper.GetParent(current);
+            }
+            return current as T;
         }
     }
 }
