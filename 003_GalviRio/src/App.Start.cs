@@ -59,6 +59,7 @@ namespace GalviRio
             else
             {
                 mainUI.DisplayUserControl(UserControlTypes.UserLogin, null, true);
+                mainUI.ToggleNotifyIconVisibility();
             }
         }
 
