@@ -165,6 +165,9 @@ namespace GalviRio
                             LoadConnectAttendeUserXaml.Content = new ConnectAttendedUser();
                         }
                         LoadConnectAttendeUserXaml.Visibility = Visibility.Visible;
+                        ToShowTreeView = Visibility.Collapsed;
+                        ToShowSchedulerTreeView = Visibility.Collapsed;
+                        tbEmptyListMessage.Visibility = Visibility.Collapsed;
                         return;
                     }
 
