@@ -17,5 +17,6 @@ namespace ObriTo
         public System.Windows.Controls.ContextMenu contextMenu { get; set; }
         public string GroupInfo { get; set; }
         public ContextMenuInfo contextmenuinfo { get; set; }
+        public string Resource_scheduler_uid { get; set; }
     }
 }

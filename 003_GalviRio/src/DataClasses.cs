@@ -90,11 +90,24 @@ namespace GalviRio
         public string viewerName { get; set; } = string.Empty;
     }
 
-    /// <summary>A websocket message queued for the listing thread.</summary>
+    /// <summary>
+    /// A websocket message queued for the listing thread (CQJson). A plain text message converts to
+    /// and from it, for the programs that queue text only.
+    /// </summary>
     public class CQJsonData
     {
         public CQType jsontype { get; set; }
         public string jsondata { get; set; } = string.Empty;
+
+        public static implicit operator CQJsonData(string json)
+        {
+            return new CQJsonData { jsontype = CQType.None, jsondata = json };
+        }
+
+        public static implicit operator string(CQJsonData data)
+        {
+            return data?.jsondata;
+        }
     }
 
     /// <summary>The host list as the broker sends it.</summary>
@@ -571,10 +584,6 @@ namespace GalviRio
     public class FileVaultErrorMacClass
     {
         public string hostdesc { get; set; }
-    }
-
-    public class UpdateUserInfo
-    {
     }
 
     /// <summary>Name of the Windows edition (from WMI).</summary>

@@ -113,6 +113,8 @@ namespace ObriTo
         public string session_recording { get; set; }
         public string video_chat_presession { get; set; }
         public string file_transfer { get; set; }
+        public string in_session_indicator { get; set; }
+        public string remote_sound { get; set; }
     }
 
     /// <summary>

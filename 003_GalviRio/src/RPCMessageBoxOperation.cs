@@ -25,7 +25,11 @@ namespace GalviRio {
         CannotConnectNotAvailable,
         CannotConnectIdleTimeOut,
         CannotConnectOldSchHost,
-        VirtualDisplay2Monitors
+        VirtualDisplay2Monitors,
+        SchedulerConnectionFailed,
+        CannotConnectSchFileTransfer,
+        CannotConnectSchCommandLine,
+        CannotConnectSchVideoChat
     }
 
 }

@@ -20,7 +20,8 @@ namespace GalviRio {
         RestartSafeMode,
         CancelConnection,
         SendErrorReport,
-        CancelFTConnection
+        CancelFTConnection,
+        ExitApplication
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ namespace GalviRio {
     public enum SetupTypeEnum {
         FullSuite = 0,
         ViewerOnly,
-        RegularHost
+        RegularHost,
+        Normal
     }
 }

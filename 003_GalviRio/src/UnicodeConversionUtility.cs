@@ -126,7 +126,7 @@ namespace GalviRio
             // flag's previous value.
             foreach (char charactervalue in hostDes.ToCharArray())
             {
-                if (charactervalue.GetUnicodeCategory().Equals(UnicodeCategory.OtherLetter) || IsUnicode || IsLetterWithDiacritics(charactervalue))
+                if (CharUnicodeInfo.GetUnicodeCategory(charactervalue).Equals(UnicodeCategory.OtherLetter) || IsUnicode || IsLetterWithDiacritics(charactervalue))
                 {
                     IsUnicodeSpecialString = true;
                     break;
@@ -153,7 +153,7 @@ namespace GalviRio
             {
                 // A '|' anywhere in the key forces encoding even if the regex allows every other
                 // character.
-                if (ch.GetUnicodeCategory().Equals(UnicodeCategory.OtherLetter) || IsNonEnglish || IsLetterWithDiacritics(ch) || PK.Contains("|"))
+                if (CharUnicodeInfo.GetUnicodeCategory(ch).Equals(UnicodeCategory.OtherLetter) || IsNonEnglish || IsLetterWithDiacritics(ch) || PK.Contains("|"))
                 {
                     IsUnicode = true;
                     break;

@@ -22,7 +22,11 @@ namespace GalviRio {
         NoSearchResults,
         Comments,
         EnableAndNotNow,
-        EchoNodeControl
+        EchoNodeControl,
+        LicenseNotUpdated,
+        UpgradePlan,
+        LoginPanel,
+        Manage_Computers
     }
 
 }

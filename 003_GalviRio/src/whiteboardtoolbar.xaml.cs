@@ -41,13 +41,13 @@ namespace ObriTo
 
         /// <summary>
         /// Unregisters this toolbar's host. The title text is stripped of surrounding parentheses
-        /// and passed through Utilities.ConvertToBase64, so the key removed is the converted form.
+        /// and passed through ConvertToBase64, so the key removed is the converted form.
         /// </summary>
         public void RemoveHostDescription()
         {
             ViewerHostDesc = Hostdesc.Text.Trim(new Char[] { '(', ')' });
             bool is64 = false;
-            HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
         }
 
         /// <summary>
@@ -131,6 +131,25 @@ namespace ObriTo
             SizeList.ItemsSource = sizeItemList;
             colorList.ItemsSource = solidColorList;
             EraserSizeList.ItemsSource = eraserSizeItemList;
+        }
+
+        /// <summary>
+        /// The form GalviRio opens the toolbar with for a host older than the whiteboard toolbox:
+        /// the viewer is reached through the settings file and the draw event named after the host
+        /// description, Base64 (flag5 "1") when the description has special characters.
+        /// </summary>
+        public WhiteBoardToolbar(string Hostdesc, bool isHostSupportWhiteboardMsgTo, string hostMachineID, bool isPerformanceHost)
+            : this(Hostdesc, string.Empty, GalviRio.UnicodeConversionUtility.GetInstance.IsSpecialCharacter(Hostdesc) ? "1" : "0")
+        {
+        }
+
+        /// <summary>Puts the toolbar back at the bottom-right of the work area.</summary>
+        public void DisplayAtRightCornerBottom()
+        {
+            System.Windows.Rect r = SystemParameters.WorkArea;
+            this.Left = r.Right - this.Width - 30;
+            this.Top = r.Bottom - this.Height;
+            Activate();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -502,7 +521,7 @@ namespace ObriTo
 
             ViewerHostDesc = Hostdesc.Text.Trim(new Char[] { '(', ')' });
             bool is64 = false;
-            HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
 
             // The dictionary entry is removed under the same converted key used for
             // HostDescription.
@@ -541,7 +560,7 @@ namespace ObriTo
 
             ViewerHostDesc = Hostdesc.Text.Trim(new Char[] { '(', ')' });
             bool is64 = false;
-            HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
 
             RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
             // The raw, unconverted description is removed too, in case it was registered in that

@@ -5,12 +5,14 @@ using System.Threading;
 namespace ObriTo.Common
 {
     /// <summary>
-    /// Process-wide text queue; each enqueue releases App.semaphore once, so a waiter wakes once
-    /// per queued item.
+    /// Process-wide queue of websocket messages (text, or GalviRio's typed CQJsonData); each
+    /// enqueue releases semaphore once, so a waiter wakes once per queued item. The program's
+    /// App.semaphore is this semaphore.
     /// </summary>
-    class CQJson
+    public class CQJson
     {
-        private ConcurrentQueue<string> cq = new ConcurrentQueue<string>();
+        public static readonly Semaphore semaphore = new Semaphore(0, int.MaxValue);
+        private ConcurrentQueue<GalviRio.CQJsonData> cq = new ConcurrentQueue<GalviRio.CQJsonData>();
         private static object _lockMoveObject = new object();
         static CQJson()
         {
@@ -39,7 +41,7 @@ namespace ObriTo.Common
                 return instance;
             }
         }
-        public void EnqueJson(string Jsonstring, int count = 0)
+        public void EnqueJson(GalviRio.CQJsonData Jsonstring, int count = 0)
         {
             cq.Enqueue(Jsonstring);
             try
@@ -47,7 +49,7 @@ namespace ObriTo.Common
                 // Past 6000 pending items, the producer pauses five seconds before signalling,
                 // throttling the backlog.
                 if (count > 6000) Thread.Sleep(5000);
-                App.semaphore.Release(1);
+                semaphore.Release(1);
             }
             catch (Exception ex)
             {
@@ -55,9 +57,9 @@ namespace ObriTo.Common
                 Thread.Sleep(1000);
             }
         }
-        public string DequeJson()
+        public GalviRio.CQJsonData DequeJson()
         {
-            string result = string.Empty;
+            GalviRio.CQJsonData result = string.Empty;
             try
             {
                 // An empty queue returns string.Empty, so callers cannot tell "nothing queued"
@@ -80,7 +82,7 @@ namespace ObriTo.Common
             {
                 // Swapping in a new queue drops pending items but leaves the semaphore count
                 // unchanged.
-                cq = new ConcurrentQueue<string>();
+                cq = new ConcurrentQueue<GalviRio.CQJsonData>();
             }
             catch (Exception ex)
             {

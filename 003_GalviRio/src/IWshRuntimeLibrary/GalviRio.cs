@@ -47,6 +47,20 @@ namespace IWshRuntimeLibrary
         [DispId(2001)]
         void Save();
     }
+
+    /// <summary>
+    /// The Windows Script Host shell (IWshShell3), reached through IDispatch: CreateShortcut gives
+    /// the IWshShortcut of a .lnk path.
+    /// </summary>
+    [ComImport]
+    [Guid("41904400-BE18-11D3-A28B-00104BD35090")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IWshShell_Class
+    {
+        [DispId(1002)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateShortcut([In, MarshalAs(UnmanagedType.BStr)] string PathLink);
+    }
 }
 
 namespace GalviRio
@@ -78,7 +92,8 @@ namespace GalviRio
         Success,
         Failed,
         Closed,
-        LoadedSavedCred
+        LoadedSavedCred,
+        No
     }
 
     public enum BannerTypes
@@ -145,7 +160,11 @@ namespace GalviRio
         ShowSessionEndNotification,
         RTT,
         ReconnectionAttempt,
-        ProxyIndex
+        ProxyIndex,
+        ShowPopup,
+        VerificationFailed,
+        WaitingForHostPermission,
+        UserRejectConnection
     }
 
     internal enum Command
@@ -224,7 +243,9 @@ namespace GalviRio
         FTHostWebsocketconnectionNotReady,
         FTHostBrokerNotReady,
         FTHostTokenInvalid,
-        ProxyIndex
+        ProxyIndex,
+        ReconnectionAttempt,
+        PerformanceConnected
     }
 
     public enum ConnectionType
@@ -272,7 +293,9 @@ namespace GalviRio
         Separator5,
         ClearCredentials,
         Separator6,
-        Remove
+        Remove,
+        SetPersonalKeyOnlyForUser,
+        SetReSetPersonalKey
     }
 
     public enum CoreViewerPipeMsg
@@ -505,7 +528,8 @@ namespace GalviRio
         ShowAccessDetails,
         AllowWindowsLogin,
         RequestPermision,
-        RequestPermisionMode
+        RequestPermisionMode,
+        RequestDenyAction
     }
 
     public enum PreConfiguration

@@ -7,6 +7,7 @@ using GalviRio;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using GalviRio.CommonClasses;
+using ObriTo.Common;
 
 namespace GalviRio.Listing
 {

@@ -72,4 +72,33 @@ namespace Shell32 {
         [return: MarshalAs(UnmanagedType.Interface)]
         FolderItems Items();
     }
+
+    /// <summary>
+    /// The Shell object (IShellDispatch), reached through IDispatch: NameSpace gives the folder of
+    /// a path.
+    /// </summary>
+    [ComImport, Guid("D8F015C0-C278-11CE-A49E-444553540000"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface Shell {
+        [DispId(0x60020002)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Folder NameSpace([In, MarshalAs(UnmanagedType.Struct)] object vDir);
+    }
+
+    /// <summary>
+    /// A shortcut's link data (IShellLinkDual), reached through IDispatch.
+    /// </summary>
+    [ComImport, Guid("88A05C00-F000-11CE-8350-444553540000"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ShellLinkObject {
+        [DispId(0x60020000)]
+        string Path { [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+        [DispId(0x60020002)]
+        string Description { [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+        [DispId(0x60020004)]
+        string WorkingDirectory { [return: MarshalAs(UnmanagedType.BStr)] get; }
+
+        [DispId(0x60020006)]
+        string Arguments { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
 }
