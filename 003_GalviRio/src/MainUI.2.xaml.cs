@@ -1,4 +1,5 @@
 using System;
+using WebSocketClient;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
@@ -8,7 +9,6 @@ using System.Windows.Controls;
 using System.Threading;
 using System.Windows.Input;
 using Newtonsoft.Json;
-using CalvaBexSchedulerPerformance;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Management;
@@ -146,7 +146,7 @@ namespace GalviRio
         private Visibility ToshowmainUI = System.Windows.Visibility.Collapsed;
         private string stickyNoteViewerName = string.Empty;
 
-        public Dictionary<string, WebSocketClient> AttendedWebsocketTracker = new Dictionary<string, WebSocketClient>();
+        public Dictionary<string, RPCWebSocketClient> AttendedWebsocketTracker = new Dictionary<string, RPCWebSocketClient>();
 
         private double _hostSchedulerTreeViewGridWidth = 400d;
         /// <summary>
@@ -564,10 +564,7 @@ namespace GalviRio
                                 PopulateDisplayMsgForHost(
                                     item,
                                     hostDisplayMsgitem.DisplayMessage,
-                                    makeElementDisable: true,
-                                    isVisibleInClassic: false,
-                                    isVisibleInCommandLine: false,
-                                    isVisibleListLoadingLabelProgresssControl: false);
+                                    true, false, false, false);
                             }
                         }
                     }
@@ -588,7 +585,7 @@ namespace GalviRio
         {
             try
             {
-                var objHostDetailsJsondata = PopulateListItems.GetInstance.GetHostDetailsJsonData(brokerResponseJson, isLoadFromRPCGlobalFile: false);
+                var objHostDetailsJsondata = PopulateListItems.GetInstance.GetHostDetailsJsonData(brokerResponseJson, false);
 
                 if (objHostDetailsJsondata != null)
                 {
@@ -597,7 +594,7 @@ namespace GalviRio
                     List<SchedulerHostDetailJson> schedulerhostDetails = new List<SchedulerHostDetailJson>();
 
                     bool isSchedulerAvailable = false;
-                    PopulateListItems.GetInstance.PopulateCompleteHostListFromJson(objHostDetailsJsondata, out newHost_CompleteHostList, out newScheduler_CompleteHostList, out schedulerhostDetails, isLoadFromRPCGlobalFile: false, out isSchedulerAvailable);
+                    PopulateListItems.GetInstance.PopulateCompleteHostListFromJson(objHostDetailsJsondata, ref newHost_CompleteHostList, ref newScheduler_CompleteHostList, ref schedulerhostDetails, false, ref isSchedulerAvailable);
 
 
                     if (newHost_CompleteHostList.Count > 0)

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using GalviRio.Properties;
 using Ookii.Dialogs.Wpf;
 using System;
+using GalviRio.CommonClasses;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -938,7 +939,7 @@ namespace GalviRio
                                             Log.WriteLogFile("FT launching from shortcut");
                                             // Each launch runs on its own STA thread, because the
                                             // launch code creates WPF UI and WPF requires STA.
-                                            var th = new Thread((ThreadStart)(() => LaunchPreLoginFTShortCutOption(shortCutHeldItem)));
+                                            var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
                                             th.SetApartmentState(ApartmentState.STA);
                                             th.Start();
                                         }
@@ -947,7 +948,7 @@ namespace GalviRio
                                 else
                                 {
                                     Log.WriteLogFile("FT launching from shortcut");
-                                    var th = new Thread((ThreadStart)(() => LaunchPreLoginFTShortCutOption(item)));
+                                    var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
                                     th.SetApartmentState(ApartmentState.STA);
                                     th.Start();
                                 }
@@ -955,7 +956,7 @@ namespace GalviRio
                             else
                             {
                                 Log.WriteLogFile("Connection started from shortcut");
-                                var th = new Thread((ThreadStart)(() => LoadUserSpecificComboHeldItem(item)));
+                                var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, false, true)));
                                 th.SetApartmentState(ApartmentState.STA);
                                 th.Start();
                             }

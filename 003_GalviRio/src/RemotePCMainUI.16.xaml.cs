@@ -916,7 +916,7 @@ namespace GalviRio
 
                     // A response that is not user type JSON is read again as an error object; if
                     // it holds no error description, this line throws.
-                    string errorHeader = JsonConvert.DeserializeObject<ErrorJson>(response).errors.FirstOrDefault()?.desciption;
+                    string errorHeader = JsonConvert.DeserializeObject<ErrorJson>(response).errors.FirstOrDefault()?.description;
                     if (errorHeader.Contains("Error: No such Active Token Found") || errorHeader.Contains(GalviRio.Properties.strings.Strings_NoTokenFound))
                     {
                         bFoundAlreadyLogin = true;

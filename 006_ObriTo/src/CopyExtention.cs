@@ -1,4 +1,4 @@
-using CalvaBexSuite;
+using ObriTo;
 using System;
 using System.Linq;
 using System.Reflection;

@@ -15,9 +15,7 @@ using System.Windows.Media;
 using System.Web.Script.Serialization;
 
 using Borgstrup.EditableTextBlock;
-using TransferNotificationPopup;
 using GongSolutions.Wpf.DragDrop;
-using Dynamib.WPF.UserControlBreadCrumb;
 
 using Newtonsoft.Json;
 using WebSocketClient;
@@ -25,8 +23,6 @@ using Etier.IconHelper;
 using System.Web;
 using System.Windows.Interop;
 using Odyssey.Controls;
-using Odyssey.Descriptions;
-using Etier;
 
 namespace ObbeZa
 {
@@ -270,126 +266,6 @@ namespace ObbeZa
 
         #region Remote
 
-        private void RightFolderListing_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            RightEdit = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            // Folder navigation on the remote side is blocked while a transfer runs in either
-            // direction.
-            if (!HostToViewer && !ViewerToHost)
-            {
-                if (RightFolderListing.SelectedItem != null)
-                {
-                    FolderItem rightCurrentContextItem = new FolderItem();
-                    rightCurrentContextItem = RightFolderListing.SelectedItem as FolderItem;
-                    if (rightCurrentContextItem.isFolder)
-                    {
-                        String path = (RightFolderListing.SelectedItem as FolderItem).Path;
-                        previouspath = RPCConstants.RightSourcePath;
-                        RPCConstants.RightSourcePath = path;
-                        int retryCount = 0;
-                        bool retry = false;
-                        // The connection is checked before each attempt. While it is down, the
-                        // transport is closed, reconnection is started, and ExecuteWithDelay sets
-                        // the pace of retries and when to stop.
-                        do
-                        {
-                            if (SocketCommunication.GetInstance.CheckIfConnected())
-                            {
-                                // The remote listing is filled on a separate STA thread so the UI
-                                // thread is not blocked. STA is set because the listing may touch
-                                // UI objects.
-                                Thread obj = new Thread(delegate ()
-                                {
-                                    PopulateRemoteFolders(path, true);
-                                });
-                                obj.SetApartmentState(ApartmentState.STA);
-                                obj.Start();
-                                retry = false;
-                            }
-                            else
-                            {
-                                retry = true;
-
-                                if (App.suiteLaunch == false)
-                                {
-                                    ClientPipe.WriteMessage("105|" + "network break down");
-                                    RPCFTLog.WriteLogFile("network break down.....");
-                                }
-
-                                if ((App.connType == 1) || (App.connType == 3))
-                                {
-                                    if (handler != null)
-                                    {
-                                        handler.Shutdown(SocketShutdown.Both);
-                                        handler.Close();
-                                    }
-                                }
-                                else if ((App.connType == 2) || (App.connType == 4))
-                                {
-                                    if (webSock != null)
-                                    {
-                                        webSock.CloseConnection();
-                                    }
-                                }
-
-                                Connectionestablished = false;
-                                UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
-
-                                bool connStatus = SocketCommunication.GetInstance.CheckIfConnected();
-
-                                if (App.TestingLogEnable)
-                                {
-                                    RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch.ToString() + " IsReconnecting: " + App.SuiteReconnect.ToString()
-                                        + " SocketConnected: " + connStatus.ToString());
-                                }
-
-                                if (App.suiteLaunch && App.SuiteReconnect == false && connStatus == false)
-                                {
-                                    if (SuiteReconnectionThread == null)
-                                    {
-                                        RPCFTLog.WriteLogFile("Suite Reconnection...");
-                                        SuiteReconnectionThread = new Thread(new ThreadStart(StartSuiteReconnection));
-                                        if (SuiteReconnectionThread != null)
-                                        {
-                                            SuiteReconnectionThread.Start();
-                                        }
-                                    }
-                                    else if (SuiteReconnectionThread.IsAlive == false)
-                                    {
-                                        RPCFTLog.WriteLogFile("Suite reconnection...");
-                                        SuiteReconnectionThread = new Thread(new ThreadStart(StartSuiteReconnection));
-                                        if (SuiteReconnectionThread != null)
-                                        {
-                                            SuiteReconnectionThread.Start();
-                                        }
-                                    }
-                                    else
-                                    {
-                                        RPCFTLog.WriteLogFile("Suite reconnection - Active");
-                                    }
-                                }
-
-                                if (ExecuteWithDelay(ref retry, ref retryCount))
-                                {
-                                    RPCFTLog.WriteLogFile("Connection failed...Retried in Listing Remote Files");
-                                    break;
-                                }
-                            }
-                        } while (retry);
-                        // This returns without restoring the arrow cursor. The wait cursor is left
-                        // as it is after navigating into a remote folder.
-                        return;
-                    }
-                    else
-                    {
-                        RPCFTLog.WriteLogFile(rightCurrentContextItem.Path + " is a file");
-                    }
-                    Mouse.OverrideCursor = Cursors.Arrow;
-                }
-            }
-        }
-
         /// <summary>
         /// Left empty on purpose; it handles the event with no path conversion.
         /// </summary>
@@ -397,77 +273,6 @@ namespace ObbeZa
         {
         }
 
-        /// <summary>
-        /// Moves up one level on the remote host. Paths of two characters or fewer, or with no
-        /// backslash after the first character, go to the "Computer" root. Example: "C:\Users\Bob\"
-        /// trims to "C:\Users\Bob", and the up-path becomes "C:\Users\".
-        /// </summary>
-        private void RemoteFolderUp_Click(object sender, RoutedEventArgs e)
-        {
-            App.IsWebSocket1Free = false;
-            Mouse.OverrideCursor = Cursors.Wait;
-            UpdateProgress("");
-
-            try
-            {
-                if (RightHeader.Text.ToString() != global::ObbeZa.Properties.strings.Header_Computer)
-                {
-                    string normalizedPath = RightHeader.Text.ToString().TrimEnd('\\');
-
-                    string upPath = string.Empty;
-
-                    if (normalizedPath.Length > 2)
-                    {
-                        if (normalizedPath.LastIndexOf(@"\") > 0)
-                        {
-                            upPath = normalizedPath.Substring(0, normalizedPath.LastIndexOf(@"\"));
-                        }
-                        else
-                        {
-                            upPath = @"\";
-                        }
-                    }
-                    else
-                    {
-                        upPath = @"\";
-                    }
-
-                    string path = string.Empty;
-
-                    if (!upPath.EndsWith("\\"))
-                    {
-                        path = upPath + "\\";
-                    }
-                    else
-                    {
-                        path = upPath;
-                    }
-
-                    // On host OS type "4", going up from "storage\emulated\" goes to the root, not
-                    // into that folder.
-                    if ((App.hostOsType == "4") && (path == @"storage\emulated\"))
-                    {
-                        path = @"\";
-                    }
-
-                    if (path == @"\")
-                    {
-                        PopulateRemoteFolders(global::ObbeZa.Properties.strings.Header_Computer, false);
-                    }
-                    else
-                    {
-                        PopulateRemoteFolders(path, false);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                RPCFTLog.WriteLogFile("Exception in RemoteFolderUp_Click " + ex.ToString());
-            }
-
-            Mouse.OverrideCursor = Cursors.Arrow;
-            App.IsWebSocket1Free = true;
-        }
         #endregion
 
         #region Colored
@@ -1132,35 +937,6 @@ namespace ObbeZa
             return result;
         }
 
-        private void RightRename_Click(object sender, RoutedEventArgs e)
-        {
-            Mouse.OverrideCursor = Cursors.Wait;
-            if (RightFolderListing.SelectedItem != null)
-            {
-                RightCurrentContextItem = RightFolderListing.SelectedItem as FolderItem;
-                string folder = string.Empty;
-                foreach (EditableTextBlock editblock in FindVisualChildren<EditableTextBlock>(RightFolderListing))
-                {
-                    if (editblock.Text == RightCurrentContextItem.Folder)
-                    {
-                        double width = editblock.Width;
-                        if (editblock.IsEditable == false)
-                            break;
-                        previousRightColumnWidth = RightName.Width;
-                        editblock.IsInEditMode = true;
-                        _isFolderInRename = true;
-                        if (RightName.Width > editblock.ActualWidth + 30)
-                        {
-                            break;
-                        }
-                        RightName.Width = editblock.ActualWidth + 30;
-                        break;
-                    }
-                }
-            }
-
-            Mouse.OverrideCursor = Cursors.Arrow;
-        }
         #endregion
     }
 }
