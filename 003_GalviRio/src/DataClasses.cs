@@ -556,7 +556,13 @@ namespace GalviRio
 
     public class ErrorJson
     {
-        public List<Dictionary<string, string>> errors { get; set; }
+        public List<ErrorJsonItem> errors { get; set; }
+    }
+
+    public class ErrorJsonItem
+    {
+        public string code { get; set; }
+        public string description { get; set; }
     }
 
     public class ErrorResponse
@@ -566,7 +572,7 @@ namespace GalviRio
 
     public class WebExceptionResponse
     {
-        public List<Dictionary<string, string>> errors { get; set; }
+        public List<ErrorJsonItem> errors { get; set; }
     }
 
     public class TWOFAResult
@@ -592,8 +598,9 @@ namespace GalviRio
         public string fullName { get; set; } = string.Empty;
     }
 
-    public class CommonRWUtilInfo
+    /// <summary>Names of keys the account's details are kept under in RPCSettings.ini.</summary>
+    public static class CommonRWUtilInfo
     {
-        public string FreeTrailDays { get; set; } = string.Empty;
+        public const string FreeTrailDays = "FreeTrailDays";
     }
 }

@@ -131,6 +131,8 @@ namespace ObriTo
         public string plan_desc { get; set; } = string.Empty;
         public string first_name { get; set; } = string.Empty;
         public string broker_server { get; set; } = string.Empty;
+        public string plan_name { get; set; } = string.Empty;
+        public string parent_user_creation_date { get; set; } = string.Empty;
     }
     /// <summary>
     /// Bool flags default to false when absent; comp_pref defaults to null.
