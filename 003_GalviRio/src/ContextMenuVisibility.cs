@@ -92,7 +92,7 @@ namespace GalviRio
     public class HostMenuRegion4
     {
         public ContextMenuRegion4Sub DesktopShortcutRegion { get; set; } = new ContextMenuRegion4Sub();
-        public bool DesktopShortcut { get { return DesktopShortcutRegion.IsVisible; } }
+        public bool DesktopShortcut { get { return DesktopShortcutRegion.IsRegionVisible; } }
         public bool IsVisible { get { return DesktopShortcut; } }
     }
 
@@ -121,7 +121,7 @@ namespace GalviRio
         public RemoteAccessShortcutRegion contextMenuRegion4Sub1 { get; set; } = new RemoteAccessShortcutRegion();
         public FileTransferShortcutRegion contextMenuRegion4Sub2 { get; set; } = new FileTransferShortcutRegion();
         public bool Region4SubSeparator { get { return contextMenuRegion4Sub1.IsVisible && contextMenuRegion4Sub2.IsVisible; } }
-        public bool IsVisible { get { return contextMenuRegion4Sub1.IsVisible || contextMenuRegion4Sub2.IsVisible; } }
+        public bool IsRegionVisible { get { return contextMenuRegion4Sub1.IsVisible || contextMenuRegion4Sub2.IsVisible; } }
     }
 
     public class RemoteAccessShortcutRegion

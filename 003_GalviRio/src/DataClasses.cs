@@ -273,13 +273,25 @@ namespace GalviRio
         public bool enableRecording { get; set; }
         public bool enableChat { get; set; }
         public bool enableUDP { get; set; }
+        public bool enableWhiteboard { get; set; }
+        public bool enableTakeScreenshot { get; set; }
+        public bool enableClipboard { get; set; }
+        public bool enableRestart { get; set; }
+        public bool enableBHS { get; set; }
+        public bool enable_RemoteSound { get; set; }
+        public bool Idle_timeout_status { get; set; }
+        public int Idle_timeout_minute { get; set; }
+        public bool Lock_on_session_end { get; set; }
+        public bool enableBlockInput { get; set; }
+        public string policy_unique_id { get; set; } = string.Empty;
+        public string deployement_id { get; set; } = string.Empty;
     }
 
     public class PerformanceHostAccessControlSettingsDetails
     {
         public bool enableWindowsAuthentication { get; set; }
         public bool requestPermission { get; set; }
-        public string requestExpiryMode { get; set; } = string.Empty;
+        public int requestExpiryMode { get; set; }
         public bool enablePersonalKeyAuthentication { get; set; }
         public string personalKey { get; set; } = string.Empty;
         public string personalKeyV2 { get; set; } = string.Empty;
@@ -473,7 +485,7 @@ namespace GalviRio
         public int code { get; set; }
         public RemoveHostJSPMessage message { get; set; }
         public int errorsCount { get; set; }
-        public List<Dictionary<string, string>> errors { get; set; }
+        public List<ErrorJsonItem> errors { get; set; }
     }
 
     public class RemoveHostJSPMessage
@@ -532,9 +544,10 @@ namespace GalviRio
         public string subscription_type { get; set; }
     }
 
+    /// <summary>Answer of the move API; message is JSON text of a MoveComputerMessageClass.</summary>
     public class MoveComputerClass
     {
-        public MoveComputerMessageClass message { get; set; }
+        public string message { get; set; }
     }
 
     public class MoveComputerMessageClass

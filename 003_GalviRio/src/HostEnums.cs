@@ -15,6 +15,14 @@ namespace GalviRio
     /// <summary>Host states as the host list carries them (RemoteHostModel.HostStatus).</summary>
     public enum Status { Offline = 0, Online = 1, Connecting = 2 }
 
+    /// <summary>Host states as the host list carries them (RemoteHostModel.HostStatus); a row
+    /// that stands for no host of the list is NotAdded.</summary>
+    public enum HostStatus { NotAdded = -1, Offline = 0, Online = 1, InSession = 2 }
+
+    /// <summary>Host states as the host list carries them (RemoteHostModel.HostStatus): an idle
+    /// (offline) host has no connection in progress.</summary>
+    public enum HostStatusValue { Idle = 0 }
+
     /// <summary>Host states as the host list carries them (RemoteHostModel.HostStatus); a
     /// scheduler pool host that is online is available.</summary>
     public enum RemoteHostStatus { Offline = 0, Available = 1 }

@@ -49,7 +49,7 @@ namespace GalviRio
                             {
                                 // Must be set before the constructor runs, because the
                                 // constructor's file creation and proxy write both read this flag.
-                                IsUpdateJsonFile = (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost()) && ProductInfo.ProductType == ProductTypeEnum.CalvaBex;
+                                IsUpdateJsonFile = (RemotePCMainUI.GetInstance.IsFullSuite() || RemotePCMainUI.GetInstance.IsRegularHost()) && ProductInfo.ProductType == ProductTypeEnum.RemotePC;
                                 instance = new PerformanceHostJson();
                             }
                         }

@@ -53,7 +53,7 @@ namespace GalviRio
                                 // This must be set before the constructor runs. The constructor
                                 // creates the file, and that step returns at once while the flag
                                 // is still false.
-                                IsUpdateJsonFile = ProductInfo.ProductType == ProductTypeEnum.CalvaBex;
+                                IsUpdateJsonFile = ProductInfo.ProductType == ProductTypeEnum.RemotePC;
                                 instance = new PerformanceViewerJson();
                             }
                         }

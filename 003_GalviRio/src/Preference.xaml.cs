@@ -14,6 +14,7 @@ using System.Windows.Media;
 using GalviRio.CommonClasses;
 using GalviRio.Properties;
 using Ookii.Dialogs.Wpf;
+using ObriTo;
 
 namespace GalviRio
 {

@@ -351,7 +351,7 @@ namespace GalviRio
             if (schCompleteList != null)
             {
                 var isSearchEmpty = string.IsNullOrEmpty(searchFilter.search);
-                var isFilterEqualsDefault = searchFilter.filter == GalviRio.Listing.ComputerFilter.Default;
+                var isFilterEqualsDefault = searchFilter.filter == ComputerFilter.Default;
 
                 // With no search text and the default filter, the per-host filter call is skipped
                 // entirely.

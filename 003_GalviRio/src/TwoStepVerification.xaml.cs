@@ -608,7 +608,7 @@ namespace GalviRio
                             // run here, and the rest of the login continues on a separate thread.
                             RemotePCMainUI.GetInstance.ValidateCurrentUserSameAsPrevious(messageObj.username);
                             RemotePCMainUI.GetInstance.UpdateLoginResultToINI(messageObj);
-                            ThreadFunctions.CreateBoolParameterThread(RemotePCMainUI.GetInstance.LoginSuccess, ref RemotePCMainUI.GetInstance.objListOfThreads.LoginSucessThread);
+                            ThreadFunctions.CreateBoolParameterThread(RemotePCMainUI.GetInstance.LoginSuccess, ref RemotePCMainUI.GetInstance.objListOfThreads.LoginSucessThread, false);
                             if (strSSOuser == "true")
                             {
                                 ConfigurationIniFile.GetInstance.Write("IsSSOuser", "false", ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick"));

@@ -21,6 +21,8 @@ namespace ObriTo
     public partial class WhiteBoardToolbar : Window
     {
         public static List<String> HostDescription = new List<String>();
+        /// <summary>The open viewer toolbars by host description (as registered by the suite).</summary>
+        public static Dictionary<string, WhiteBoardToolbar> ViewerWhiteboardToolbarThreadDict = new Dictionary<string, WhiteBoardToolbar>();
         /// <summary>
         /// Shared by every toolbar instance in the process. Returns true if this host description
         /// is already registered. Otherwise it registers it and returns false, so a first call and
@@ -141,6 +143,28 @@ namespace ObriTo
         public WhiteBoardToolbar(string Hostdesc, bool isHostSupportWhiteboardMsgTo, string hostMachineID, bool isPerformanceHost)
             : this(Hostdesc, string.Empty, GalviRio.UnicodeConversionUtility.GetInstance.IsSpecialCharacter(Hostdesc) ? "1" : "0")
         {
+        }
+
+        /// <summary>Tells the viewer that the whiteboard collaboration ends (tool "5").</summary>
+        public void SendWhiteBoardCloseMessage()
+        {
+            state = "1";
+            tool = "5";
+            whiteBoardViewerMsg = "{\"state\":\"" + state + "\",\"tool\":\"" + tool + "\",\"pen_color\":\"" + pen_color + "\",\"pen_width\":\"" + pen_width + "\",\"eraser_width\":\"" + eraser_width + "\"}";
+            ini.Write("WB", whiteBoardViewerMsg, "Whiteboard Broadcast");
+            EventWaitHandle DrawingEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, DrawEvent);
+            DrawingEventHandle.Set();
+        }
+
+        /// <summary>Disables the toolbar's controls until EnableInteraction.</summary>
+        public void BlockInteraction()
+        {
+            this.IsEnabled = false;
+        }
+
+        public void EnableInteraction()
+        {
+            this.IsEnabled = true;
         }
 
         /// <summary>Puts the toolbar back at the bottom-right of the work area.</summary>
@@ -525,7 +549,7 @@ namespace ObriTo
 
             // The dictionary entry is removed under the same converted key used for
             // HostDescription.
-            RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            ViewerWhiteboardToolbarThreadDict.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
             WBToolbar.Close();
         }
 
@@ -562,17 +586,17 @@ namespace ObriTo
             bool is64 = false;
             HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
 
-            RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            ViewerWhiteboardToolbarThreadDict.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
             // The raw, unconverted description is removed too, in case it was registered in that
             // form.
             HostDescription.Remove(ViewerHostDesc);
 
             WhiteBoardToolbar whiteboardClosed;
-            if (RemotePCSuit.ViewerWhiteboardToolbarThreadDict.TryGetValue(ViewerHostDesc, out whiteboardClosed))
+            if (ViewerWhiteboardToolbarThreadDict.TryGetValue(ViewerHostDesc, out whiteboardClosed))
             {
                 if (whiteboardClosed != null)
                 {
-                    RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(ViewerHostDesc);
+                    ViewerWhiteboardToolbarThreadDict.Remove(ViewerHostDesc);
                     whiteboardClosed.Close();
                 }
             }

@@ -129,7 +129,7 @@ namespace GalviRio
         /// Shows a message in a small window at the bottom right of the screen; with autoClose it
         /// closes itself after the given seconds.
         /// </summary>
-        public void DisplayNotification(string message, bool autoClose, int seconds = 5)
+        public void DisplayNotification(string message, bool autoClose = true, int seconds = 5)
         {
             try
             {

@@ -1064,12 +1064,12 @@ namespace GalviRio.CommonClasses
                                         
                                         if (bLaunchAfterLogin == false)
                                         {
-                                            RemotePCMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem, true, shortcuthandle);
+                                            RemotePCMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem, true, shortcuthandle, false);
                                         }
                                         else
                                         {
                                             Log.WriteLogFile("Pefromance FT launch failed, So going for classic ft - SLAL");
-                                            RemotePCMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem);
+                                            RemotePCMainUI.GetInstance.LaunchFileTransferToHost(ShortCutHeldItem, false, string.Empty, false);
                                         }                                        
                                     }
                                     else

@@ -109,7 +109,7 @@ namespace GalviRio.Listing
             {
                 try
                 {
-                    if (RemotePCMainUI.GetInstance.LoadDynamicUserControl?.Content is UserControls.ConfigureAlwaysON ucConfigureAlwaysONInstance)
+                    if (RemotePCMainUI.GetInstance.LoadDynamicUserControl?.Content is ConfigureAlwaysON ucConfigureAlwaysONInstance)
                     {
                         ucConfigureAlwaysONInstance.RefreshGroupComboBox();
                     }

@@ -202,7 +202,7 @@ namespace WebSocketClient
         {
             // Binary frames are gzip text and, once unzipped, go to the text queue, not the binary
             // queue.
-            if (e.Type == Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -230,7 +230,7 @@ namespace WebSocketClient
                     }
                 }
             }
-            else if (e.Type == Opcode.Text)
+            else if (e.IsText)
             {
                 // Control replies are recognised by substring: 202 marks connected, 404
                 // disconnects, and invalid token flags the token; only other text is queued.
@@ -260,7 +260,7 @@ namespace WebSocketClient
                 else
                     _textMessageQueue.Enqueue(e.Data);
             }
-            else if(e.Type == Opcode.Ping)
+            else if(e.IsPing)
             {
                 this.isPingRevd = true;
             }
