@@ -87,7 +87,7 @@ namespace ObriTo
         /// </summary>
         public string user_type_info { get; set; } = string.Empty;
         public user_type_infoJson user_type_info1 { get; set; }
-        public UserPreferences userPreferences { get; set; }
+        public GalviRio.UpdateUserSettings userPreferences { get; set; }
         /// <summary>
         /// Kept as strings in this message, unlike the bools in UPDATEIDRIVE360DETAILS.
         /// </summary>
@@ -133,15 +133,5 @@ namespace ObriTo
         public string broker_server { get; set; } = string.Empty;
         public string plan_name { get; set; } = string.Empty;
         public string parent_user_creation_date { get; set; } = string.Empty;
-    }
-    /// <summary>
-    /// Bool flags default to false when absent; comp_pref defaults to null.
-    /// </summary>
-    public class UserPreferences
-    {
-        public bool is_admin { get; set; }
-        public bool sso_flag { get; set; }
-        public bool delete_computer { get; set; }
-        public string comp_pref { get; set; }
     }
 }
