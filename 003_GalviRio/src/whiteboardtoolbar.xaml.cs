@@ -21,6 +21,8 @@ namespace ObriTo
     public partial class WhiteBoardToolbar : Window
     {
         public static List<String> HostDescription = new List<String>();
+        /// <summary>The open viewer toolbars by host description (as registered by the suite).</summary>
+        public static Dictionary<string, WhiteBoardToolbar> ViewerWhiteboardToolbarThreadDict = new Dictionary<string, WhiteBoardToolbar>();
         /// <summary>
         /// Shared by every toolbar instance in the process. Returns true if this host description
         /// is already registered. Otherwise it registers it and returns false, so a first call and
@@ -41,13 +43,13 @@ namespace ObriTo
 
         /// <summary>
         /// Unregisters this toolbar's host. The title text is stripped of surrounding parentheses
-        /// and passed through Utilities.ConvertToBase64, so the key removed is the converted form.
+        /// and passed through ConvertToBase64, so the key removed is the converted form.
         /// </summary>
         public void RemoveHostDescription()
         {
             ViewerHostDesc = Hostdesc.Text.Trim(new Char[] { '(', ')' });
             bool is64 = false;
-            HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
         }
 
         /// <summary>
@@ -131,6 +133,47 @@ namespace ObriTo
             SizeList.ItemsSource = sizeItemList;
             colorList.ItemsSource = solidColorList;
             EraserSizeList.ItemsSource = eraserSizeItemList;
+        }
+
+        /// <summary>
+        /// The form GalviRio opens the toolbar with for a host older than the whiteboard toolbox:
+        /// the viewer is reached through the settings file and the draw event named after the host
+        /// description, Base64 (flag5 "1") when the description has special characters.
+        /// </summary>
+        public WhiteBoardToolbar(string Hostdesc, bool isHostSupportWhiteboardMsgTo, string hostMachineID, bool isPerformanceHost)
+            : this(Hostdesc, string.Empty, GalviRio.UnicodeConversionUtility.GetInstance.IsSpecialCharacter(Hostdesc) ? "1" : "0")
+        {
+        }
+
+        /// <summary>Tells the viewer that the whiteboard collaboration ends (tool "5").</summary>
+        public void SendWhiteBoardCloseMessage()
+        {
+            state = "1";
+            tool = "5";
+            whiteBoardViewerMsg = "{\"state\":\"" + state + "\",\"tool\":\"" + tool + "\",\"pen_color\":\"" + pen_color + "\",\"pen_width\":\"" + pen_width + "\",\"eraser_width\":\"" + eraser_width + "\"}";
+            ini.Write("WB", whiteBoardViewerMsg, "Whiteboard Broadcast");
+            EventWaitHandle DrawingEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, DrawEvent);
+            DrawingEventHandle.Set();
+        }
+
+        /// <summary>Disables the toolbar's controls until EnableInteraction.</summary>
+        public void BlockInteraction()
+        {
+            this.IsEnabled = false;
+        }
+
+        public void EnableInteraction()
+        {
+            this.IsEnabled = true;
+        }
+
+        /// <summary>Puts the toolbar back at the bottom-right of the work area.</summary>
+        public void DisplayAtRightCornerBottom()
+        {
+            System.Windows.Rect r = SystemParameters.WorkArea;
+            this.Left = r.Right - this.Width - 30;
+            this.Top = r.Bottom - this.Height;
+            Activate();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -502,11 +545,11 @@ namespace ObriTo
 
             ViewerHostDesc = Hostdesc.Text.Trim(new Char[] { '(', ')' });
             bool is64 = false;
-            HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
 
             // The dictionary entry is removed under the same converted key used for
             // HostDescription.
-            RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            ViewerWhiteboardToolbarThreadDict.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
             WBToolbar.Close();
         }
 
@@ -541,19 +584,19 @@ namespace ObriTo
 
             ViewerHostDesc = Hostdesc.Text.Trim(new Char[] { '(', ')' });
             bool is64 = false;
-            HostDescription.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            HostDescription.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
 
-            RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(Utilities.ConvertToBase64(ViewerHostDesc, ref is64));
+            ViewerWhiteboardToolbarThreadDict.Remove(GalviRio.UnicodeConversionUtility.GetInstance.ConvertToBase64(ViewerHostDesc));
             // The raw, unconverted description is removed too, in case it was registered in that
             // form.
             HostDescription.Remove(ViewerHostDesc);
 
             WhiteBoardToolbar whiteboardClosed;
-            if (RemotePCSuit.ViewerWhiteboardToolbarThreadDict.TryGetValue(ViewerHostDesc, out whiteboardClosed))
+            if (ViewerWhiteboardToolbarThreadDict.TryGetValue(ViewerHostDesc, out whiteboardClosed))
             {
                 if (whiteboardClosed != null)
                 {
-                    RemotePCSuit.ViewerWhiteboardToolbarThreadDict.Remove(ViewerHostDesc);
+                    ViewerWhiteboardToolbarThreadDict.Remove(ViewerHostDesc);
                     whiteboardClosed.Close();
                 }
             }
