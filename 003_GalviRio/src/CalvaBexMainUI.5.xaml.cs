@@ -5,6 +5,8 @@ using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Ookii.Dialogs.Wpf;
 using System;
+using ObriTo;
+using ObriTo.Common;
 using WebSocketClient;
 using System.Collections.Generic;
 using System.ComponentModel;

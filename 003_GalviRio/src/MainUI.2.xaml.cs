@@ -1,4 +1,5 @@
 using System;
+using ObriTo;
 using WebSocketClient;
 using System.Globalization;
 using System.Windows;

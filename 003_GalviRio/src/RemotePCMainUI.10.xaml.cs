@@ -435,7 +435,7 @@ namespace GalviRio
             List<RemoteHostModel> hostItems = GetHostMachineItems("", machineName);
             // Idle rows are skipped, so a late status message cannot put a message on a host that
             // has no connection in progress.
-            hostItems = hostItems.Where(x => x.HostStatus != HostStatusValue.Idle).ToList();
+            hostItems = hostItems.Where(x => x.HostStatus != (int)HostStatusValue.Idle).ToList();
             foreach (RemoteHostModel hostItem in hostItems)
             {
                 action(hostItem);
@@ -625,7 +625,7 @@ namespace GalviRio
                     RemoteHostModel updatedHostItem = GetHostToDisplayMessage(machineID, resource_SchedulerId, isRecentlyAccessedGroup);
                     if (updatedHostItem != null)
                     {
-                        if (updatedHostItem.HostStatus == HostStatusValue.Idle)
+                        if (updatedHostItem.HostStatus == (int)HostStatusValue.Idle)
                         {
                             break;
                         }

@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
 using GalviRio.Properties;
 using System;
+using ObriTo;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;

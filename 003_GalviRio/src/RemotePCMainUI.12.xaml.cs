@@ -2,6 +2,7 @@ using Ookii.Dialogs.Wpf;
 using GalviRio.PopUpWindows;
 using GalviRio.UserControls;
 using System;
+using GalviRio.Launch;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -43,16 +44,16 @@ namespace GalviRio
             {
                 if (isRecentlyAccessedGroup)
                 {
-                    requiredHostItem = RemoteHostObsColData.Where(x => x.GroupInfo == "-2").FirstOrDefault()?.Children.Where(y => y.MachineID == machineID && y.HostStatus != HostStatus.NotAdded).FirstOrDefault();
+                    requiredHostItem = RemoteHostObsColData.Where(x => x.GroupInfo == "-2").FirstOrDefault()?.Children.Where(y => y.MachineID == machineID && y.HostStatus != (int)HostStatus.NotAdded).FirstOrDefault();
                 }
                 else
                 {
-                    requiredHostItem = CompleteHostList?.FirstOrDefault(x => x.MachineID == machineID && x.HostStatus != HostStatus.NotAdded);
+                    requiredHostItem = CompleteHostList?.FirstOrDefault(x => x.MachineID == machineID && x.HostStatus != (int)HostStatus.NotAdded);
                 }
             }
             else
             {
-                requiredHostItem = CompleteHostListScheduler?.FirstOrDefault(x => x.MachineID == machineID && x.ResourceSchedulerUid == resource_SchedulerId && x.HostStatus != HostStatus.NotAdded);
+                requiredHostItem = CompleteHostListScheduler?.FirstOrDefault(x => x.MachineID == machineID && x.ResourceSchedulerUid == resource_SchedulerId && x.HostStatus != (int)HostStatus.NotAdded);
             }
 
             return requiredHostItem;

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using GalviRio.Properties;
 using Ookii.Dialogs.Wpf;
 using System;
+using ObriTo.Common;
 using GalviRio.CommonClasses;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -7,6 +7,8 @@ using Newtonsoft.Json.Serialization;
 using GalviRio.Properties;
 using GalviRio.UserControls;
 using System;
+using ObriTo.Common;
+using ObriTo;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO.Compression;
@@ -848,14 +850,14 @@ namespace GalviRio
 
                 bool bIsPaidUser = false;
 
-                UserTypeJson objUserTypeJson = null;
-                UpdateUserInfo objUpdateUserInfo = null;
+                NewUserTypeJson objUserTypeJson = null;
+                user_type_infoJson objUpdateUserInfo = null;
 
                 try
                 {
                     if (!string.IsNullOrEmpty(response))
                     {
-                        objUserTypeJson = JsonConvert.DeserializeObject<UserTypeJson>(response);
+                        objUserTypeJson = JsonConvert.DeserializeObject<NewUserTypeJson>(response);
 
                         // user_type_info is a JSON string nested inside the response and is parsed
                         // a second time into user_type_info1; the code below assumes it is set,
@@ -870,7 +872,7 @@ namespace GalviRio
                             ConfigurationIniFile.GetInstance.Write("Backup_User_Registered", strIsBackupAvailable.ToString(), strCurrentUser);
                             ConfigurationIniFile.GetInstance.Write("Parent_pt", strParentPT, strCurrentUser);
 
-                            objUpdateUserInfo = JsonConvert.DeserializeObject<UpdateUserInfo>(objUserTypeJson.message.user_type_info);
+                            objUpdateUserInfo = JsonConvert.DeserializeObject<user_type_infoJson>(objUserTypeJson.message.user_type_info);
                             objUserTypeJson.message.user_type_info1 = objUpdateUserInfo;
 
                             if (objUserTypeJson.message.userPreferences != null)

@@ -5,6 +5,7 @@ namespace GalviRio
     using GalviRio.CommonClasses;
     using GalviRio.Properties;
     using System;
+using ObriTo;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Diagnostics;
@@ -31,7 +32,7 @@ namespace GalviRio
         /// written as "1". Any exception is only logged, so a failed update can leave the section
         /// partly written.
         /// </summary>
-        public void UpdateUserComputerSettings(UserComputerSettingsJson userComputerSettings, bool isUserTypeApiCall)
+        public void UpdateUserComputerSettings(userComputerSettingsJson userComputerSettings, bool isUserTypeApiCall)
         {
             try
             {

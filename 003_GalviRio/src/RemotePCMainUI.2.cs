@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using GalviRio.Listing;
 using GalviRio.Properties;
 using System;
+using ObriTo.Common;
 using WebSocketClient;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,6 @@
 using System;
+using ObriTo.Common;
+using ObriTo;
 using WebSocketClient;
 using System.Net;
 using System.Windows;
@@ -173,7 +175,7 @@ namespace GalviRio
             {
                 Log.WriteLogFile("UPDATE_USER_COMPUTER_SETTINGS - Recived [" + outString + "]");
                 // The second argument passed here is false.
-                UpdateUserComputerSettings(Newtonsoft.Json.JsonConvert.DeserializeObject<UserComputerSettingsJson>(outString),false);
+                UpdateUserComputerSettings(Newtonsoft.Json.JsonConvert.DeserializeObject<userComputerSettingsJson>(outString),false);
                 ThreadFunctions.CreateThread(UpdatePerformanceViewerJsonUserType, ref objListOfThreads.PerformanceViewerGetUserTypeThread);
                 ThreadFunctions.CreateThread(UpdatePerformanceHostJsonUserType, ref objListOfThreads.PerformanceHostGetUserTypeThread);
                 if (IsPerformanceViewerDeepIntegration)

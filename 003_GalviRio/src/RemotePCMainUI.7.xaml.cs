@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using GalviRio.Listing;
 using Ookii.Dialogs.Wpf;
 using System;
+using ObriTo.Common;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
