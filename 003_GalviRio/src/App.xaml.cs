@@ -1,10 +1,13 @@
+using System;
 using System.Threading;
 using System.Windows;
+using GalviRio.CommonClasses;
 
 namespace GalviRio
 {
     /// <summary>
-    /// The program: the statics the window's pieces read; its start is in App.Start.cs.
+    /// The program's start: one suite per Windows user, the main window, the background listeners
+    /// and, when the user stayed signed in, the session.
     /// </summary>
     public partial class App : Application
     {
@@ -17,5 +20,70 @@ namespace GalviRio
         /// The host list last read from the service's file, so the same list is applied once.
         /// </summary>
         public static string LastReadHostList = string.Empty;
+
+        private EventWaitHandle openSuiteEvent;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            // A second start for the same user asks the running suite to open its window, then
+            // ends.
+            bool createdNew;
+            openSuiteEvent = new EventWaitHandle(false, EventResetMode.AutoReset, PredefinedGlobalEvents.GetInstance.EVENT_OPEN_SUITE, out createdNew);
+            if (!createdNew)
+            {
+                Log.WriteLogFile("Suite already running, asking it to open its window");
+                openSuiteEvent.Set();
+                Shutdown();
+                return;
+            }
+
+            RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
+            MainWindow = mainUI;
+            if (ConfigurationIniFile.GetInstance.Read("CurrentTheme", "General Settings") == "Dark")
+            {
+                mainUI.SwitchTheme("Dark");
+            }
+
+            ThreadFunctions.CreateThread(WaitForOpenSuiteEvent, ref mainUI.objListOfThreads.UIOpenThread);
+            ThreadFunctions.CreateThread(NetWorkMonitor.GetInstance.NetworkMonitor, ref mainUI.objListOfThreads.NetworkMonitorThread);
+            NetWorkMonitor.GetInstance.LaunchNetWorkMonitor();
+            ThreadFunctions.CreateThread(NetWorkMonitor.GetInstance.LaunchNetworkAddressChangedEventHandler, ref mainUI.objListOfThreads.NetworkAddressChangedEventHandlerThread);
+            ProxyChangeDetector.GetInstance.StartRegistryWatcher();
+            AnalyticsData.GetInstance.InitilizeAnalyticsTimer();
+            ThreadFunctions.CreateThread(ShortcutFeatureMethods.GetInstance.AwaitStartConnectingEvent, ref mainUI.objListOfThreads.AwaitStartConnectingEventThread);
+            ThreadFunctions.CreateThread(mainUI.LaunchPipeConnectionWithPerformanceHostService, ref mainUI.objListOfThreads.ClientPipeThread);
+
+            // A regular host shows its status window instead of the main window.
+            if (!mainUI.IsRegularHost())
+            {
+                mainUI.Show();
+            }
+
+            // A user who stayed signed in goes straight back to the session; anyone else signs in.
+            if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
+            {
+                mainUI.CallAutoLogin();
+            }
+            else
+            {
+                mainUI.DisplayUserControl(UserControlTypes.UserLogin, null, true);
+                mainUI.ToggleNotifyIconVisibility();
+            }
+        }
+
+        /// <summary>
+        /// Runs for the life of the process: each later start of the suite opens the window.
+        /// </summary>
+        private void WaitForOpenSuiteEvent()
+        {
+            while (true)
+            {
+                openSuiteEvent.WaitOne();
+                Log.WriteLogFile("Open suite event received");
+                RemotePCMainUI.GetInstance.OpenMainUI(true);
+            }
+        }
     }
 }
