@@ -90,11 +90,24 @@ namespace GalviRio
         public string viewerName { get; set; } = string.Empty;
     }
 
-    /// <summary>A websocket message queued for the listing thread.</summary>
+    /// <summary>
+    /// A websocket message queued for the listing thread (CQJson). A plain text message converts to
+    /// and from it, for the programs that queue text only.
+    /// </summary>
     public class CQJsonData
     {
         public CQType jsontype { get; set; }
         public string jsondata { get; set; } = string.Empty;
+
+        public static implicit operator CQJsonData(string json)
+        {
+            return new CQJsonData { jsontype = CQType.None, jsondata = json };
+        }
+
+        public static implicit operator string(CQJsonData data)
+        {
+            return data?.jsondata;
+        }
     }
 
     /// <summary>The host list as the broker sends it.</summary>
@@ -260,13 +273,25 @@ namespace GalviRio
         public bool enableRecording { get; set; }
         public bool enableChat { get; set; }
         public bool enableUDP { get; set; }
+        public bool enableWhiteboard { get; set; }
+        public bool enableTakeScreenshot { get; set; }
+        public bool enableClipboard { get; set; }
+        public bool enableRestart { get; set; }
+        public bool enableBHS { get; set; }
+        public bool enable_RemoteSound { get; set; }
+        public bool Idle_timeout_status { get; set; }
+        public int Idle_timeout_minute { get; set; }
+        public bool Lock_on_session_end { get; set; }
+        public bool enableBlockInput { get; set; }
+        public string policy_unique_id { get; set; } = string.Empty;
+        public string deployement_id { get; set; } = string.Empty;
     }
 
     public class PerformanceHostAccessControlSettingsDetails
     {
         public bool enableWindowsAuthentication { get; set; }
         public bool requestPermission { get; set; }
-        public string requestExpiryMode { get; set; } = string.Empty;
+        public int requestExpiryMode { get; set; }
         public bool enablePersonalKeyAuthentication { get; set; }
         public string personalKey { get; set; } = string.Empty;
         public string personalKeyV2 { get; set; } = string.Empty;
@@ -460,7 +485,7 @@ namespace GalviRio
         public int code { get; set; }
         public RemoveHostJSPMessage message { get; set; }
         public int errorsCount { get; set; }
-        public List<Dictionary<string, string>> errors { get; set; }
+        public List<ErrorJsonItem> errors { get; set; }
     }
 
     public class RemoveHostJSPMessage
@@ -519,9 +544,10 @@ namespace GalviRio
         public string subscription_type { get; set; }
     }
 
+    /// <summary>Answer of the move API; message is JSON text of a MoveComputerMessageClass.</summary>
     public class MoveComputerClass
     {
-        public MoveComputerMessageClass message { get; set; }
+        public string message { get; set; }
     }
 
     public class MoveComputerMessageClass
@@ -543,7 +569,13 @@ namespace GalviRio
 
     public class ErrorJson
     {
-        public List<Dictionary<string, string>> errors { get; set; }
+        public List<ErrorJsonItem> errors { get; set; }
+    }
+
+    public class ErrorJsonItem
+    {
+        public string code { get; set; }
+        public string description { get; set; }
     }
 
     public class ErrorResponse
@@ -553,7 +585,7 @@ namespace GalviRio
 
     public class WebExceptionResponse
     {
-        public List<Dictionary<string, string>> errors { get; set; }
+        public List<ErrorJsonItem> errors { get; set; }
     }
 
     public class TWOFAResult
@@ -573,18 +605,15 @@ namespace GalviRio
         public string hostdesc { get; set; }
     }
 
-    public class UpdateUserInfo
-    {
-    }
-
     /// <summary>Name of the Windows edition (from WMI).</summary>
     public class OSInfo
     {
         public string fullName { get; set; } = string.Empty;
     }
 
-    public class CommonRWUtilInfo
+    /// <summary>Names of keys the account's details are kept under in RPCSettings.ini.</summary>
+    public static class CommonRWUtilInfo
     {
-        public string FreeTrailDays { get; set; } = string.Empty;
+        public const string FreeTrailDays = "FreeTrailDays";
     }
 }

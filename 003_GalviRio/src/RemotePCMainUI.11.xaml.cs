@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
 using GalviRio.Properties;
 using System;
+using ObriTo;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -537,12 +538,12 @@ namespace GalviRio
                                 }
 
                                 whiteBoardToolBox.Show();
-                                AnalyticsData.GetInstance.CaptureAnalyticsData(Analytics.AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "1", "Whiteboard Launched Successfully", "", "", "");
+                                AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "1", "Whiteboard Launched Successfully", "", "", "");
                             }
                             catch (Exception ex)
                             {
                                 Log.WriteLogFile("CoreViewer Pipe Message : E @ ShowWhiteBoardPopup - NewWhiteBoard : " + ex.ToString());
-                                AnalyticsData.GetInstance.CaptureAnalyticsData(Analytics.AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "0", "Whiteboard Launch failed", "", "", "");
+                                AnalyticsData.GetInstance.CaptureAnalyticsData(AnalitycsEventType.whiteboard_click, GetHosItemWithMachineID(hostMachineID), "0", "0", "Whiteboard Launch failed", "", "", "");
                             }
                         }
                         ));

@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using GalviRio.Listing;
 using GalviRio.Properties;
 using System;
+using ObriTo.Common;
+using WebSocketClient;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -20,7 +22,7 @@ namespace GalviRio
         {
             try
             {
-                Utilities.Log.WriteLogFile("Start DJT");
+                Log.WriteLogFile("Start DJT");
                 string outString = string.Empty;
                 while (true)
                 {
@@ -33,7 +35,7 @@ namespace GalviRio
                     }
                     catch (Exception ex)
                     {
-                        Utilities.Log.WriteLogFile("E @ waitone [" + ex.ToString() + "]");
+                        Log.WriteLogFile("E @ waitone [" + ex.ToString() + "]");
                         System.Threading.Thread.Sleep(1500);
                     }
                     try
@@ -49,14 +51,14 @@ namespace GalviRio
                             {
 
                                 case CQType.IncrementalRefreshForList:
-                                    Utilities.Log.WriteIncLogFile("Incremental Refresh - DJS  : [" + outString + "]");
+                                    Log.WriteIncLogFile("Incremental Refresh - DJS  : [" + outString + "]");
                                     ExecuteIncrementalRefresh(outString);
                                     break;
                                 case CQType.FullRefreshForList:
                                     ExecuteFullRefresh(outString);
                                     break;
                                 case CQType.RemoveHostMachinesFromList:
-                                    Utilities.Log.WriteIncLogFile("Remove Host - DJS  : [" + outString + "]");
+                                    Log.WriteIncLogFile("Remove Host - DJS  : [" + outString + "]");
                                     RemoveMachineFromListForRemoveComputer(outString);
                                     break;
                                 case CQType.GroupOperationForList:
@@ -70,7 +72,7 @@ namespace GalviRio
                                     SchedulerListOperations.GetInstance.UpdateSchedulerEventData(outString);
                                     break;
                                 default:
-                                    Utilities.Log.WriteLogFile("OutString : DJS [" + outString + "]");
+                                    Log.WriteLogFile("OutString : DJS [" + outString + "]");
                                     HandleDefaultCase(outString);
                                     break;
                             };
@@ -78,12 +80,12 @@ namespace GalviRio
                     }
                     catch (System.Threading.ThreadAbortException ex)
                     {
-                        Utilities.Log.WriteLogFile("E @ DT Abort [" + ex.ToString() + "]");
+                        Log.WriteLogFile("E @ DT Abort [" + ex.ToString() + "]");
                         break;
                     }
                     catch (Exception ex)
                     {
-                        Utilities.Log.WriteLogFile("E @ DT [" + ex.ToString() + "]");
+                        Log.WriteLogFile("E @ DT [" + ex.ToString() + "]");
                         // Aborts wrapped inside other exceptions are found by message text. Any
                         // other error pauses 100 ms so repeated failures do not spin the CPU.
                         if (!ex.ToString().Contains("Thread was being aborted"))
@@ -97,7 +99,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception @ DequeueJsonThread() [" + ex.ToString() + "]");
+                Log.WriteLogFile("Exception @ DequeueJsonThread() [" + ex.ToString() + "]");
             }
 
         }
@@ -150,7 +152,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile(" E @ HDC [" + ex.ToString() + "]");
+                Log.WriteLogFile(" E @ HDC [" + ex.ToString() + "]");
             }
 
         }
@@ -161,13 +163,13 @@ namespace GalviRio
             {
                 if (OutString.Trim() == "cancelled user")
                 {
-                    Utilities.Log.WriteLogFile("Cancelled user ");
+                    Log.WriteLogFile("Cancelled user ");
                     ThreadFunctions.CreateThread(HandleAccountCancelNotification, ref GetInstance.objListOfThreads.CancelledAccountThread);
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HCU [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HCU [" + ex.ToString() + "]");
             }
         }
         private void HandleRemoveHost(string OutString)
@@ -177,7 +179,7 @@ namespace GalviRio
             {
                 if (OutString.Trim() == "removed host")
                 {
-                    Utilities.Log.WriteLogFile("removed host event from Service - DJ");
+                    Log.WriteLogFile("removed host event from Service - DJ");
                     // Removal runs on its own thread so the dequeue loop is not held up.
                     // ClearCursor therefore runs right after the thread starts, not after removal
                     // ends.
@@ -188,7 +190,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HRH [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HRH [" + ex.ToString() + "]");
             }
         }
 
@@ -200,7 +202,7 @@ namespace GalviRio
             {
                 if (OutString.Trim() == "invalid token crash")
                 {
-                    Utilities.Log.WriteLogFile("invalid token crash received from Service");
+                    Log.WriteLogFile("invalid token crash received from Service");
                     // The order matters: the service is stopped first, then the websocket thread
                     // is relaunched with false, and only then is the configure grid shown.
                     StopRemotePCService();
@@ -210,7 +212,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HITC [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HITC [" + ex.ToString() + "]");
             }
         }
 
@@ -256,7 +258,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HandleBRIVEDOR360Notification [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HandleBRIVEDOR360Notification [" + ex.ToString() + "]");
             }
         }
 
@@ -289,7 +291,7 @@ namespace GalviRio
 
                             DisplayLowerBanner(BannerTypes.ReActivate, null);
                         }));
-                        Utilities.Log.WriteLogFile("Showing reactivate lower banner");
+                        Log.WriteLogFile("Showing reactivate lower banner");
                     }
                     else if (flagi.ToLower() == "ft" || flagi.ToLower() == "f" || flagi.ToLower() == "s" || flagi.ToLower() == "n" || string.IsNullOrEmpty(flagi))
                     {
@@ -305,7 +307,7 @@ namespace GalviRio
                                 {
                                     GetInstance.DisplayLowerBanner(BannerTypes.UpGrade, ParamsList);
                                 }));
-                                Utilities.Log.WriteLogFile("Showing upgrade lower banner for subuser");
+                                Log.WriteLogFile("Showing upgrade lower banner for subuser");
                                 return;
                             }
                             else
@@ -316,7 +318,7 @@ namespace GalviRio
                                     GetInstance.DisplayLowerBanner(BannerTypes.UpGrade, ParamsList);
                                 }));
                             }
-                            Utilities.Log.WriteLogFile("Account cancelled/suspended, so showing upgrade lower banner");
+                            Log.WriteLogFile("Account cancelled/suspended, so showing upgrade lower banner");
 
                         }
 
@@ -340,7 +342,7 @@ namespace GalviRio
                                 // Called directly on the current thread, unlike the dispatched
                                 // calls in the sibling branches.
                                 DisplayLowerBanner(BannerTypes.NoBanner, null);
-                                Utilities.Log.WriteLogFile("Displaying No lower banner @ HAUS");
+                                Log.WriteLogFile("Displaying No lower banner @ HAUS");
                             }
 
                             else
@@ -352,12 +354,12 @@ namespace GalviRio
                                     if (ObjUt.User || ObjUt.SuperAdmin)
                                     {
                                         DisplayLowerBanner(BannerTypes.ConfigureNow, null);
-                                        Utilities.Log.WriteLogFile("Displaying CN lower banner @ HAUS");
+                                        Log.WriteLogFile("Displaying CN lower banner @ HAUS");
                                     }
                                     else
                                     {
                                         DisplayLowerBanner(BannerTypes.NoBanner, null);
-                                        Utilities.Log.WriteLogFile("Displaying No lower banner @ HAUS");
+                                        Log.WriteLogFile("Displaying No lower banner @ HAUS");
                                     }
                                 }));
                             }
@@ -365,7 +367,7 @@ namespace GalviRio
                         else
                         {
                             DisplayLowerBanner(BannerTypes.NoBanner, null);
-                            Utilities.Log.WriteLogFile("Displaying No lower banner for viewer build @ HAUS");
+                            Log.WriteLogFile("Displaying No lower banner for viewer build @ HAUS");
                         }
                     }
                 }
@@ -383,7 +385,7 @@ namespace GalviRio
                             }
                         }));
 
-                        Utilities.Log.WriteLogFile("Machine configured, remove lower banner");
+                        Log.WriteLogFile("Machine configured, remove lower banner");
 
                     }
                     else if (IsFullSuite())
@@ -393,12 +395,12 @@ namespace GalviRio
                             if (ObjUt.User || ObjUt.SuperAdmin)
                             {
                                 DisplayLowerBanner(BannerTypes.ConfigureNow, null);
-                                Utilities.Log.WriteLogFile("Displaying CN lower banner @ HAUS");
+                                Log.WriteLogFile("Displaying CN lower banner @ HAUS");
                             }
                             else
                             {
                                 DisplayLowerBanner(BannerTypes.NoBanner, null);
-                                Utilities.Log.WriteLogFile("Displaying No lower banner @ HAUS");
+                                Log.WriteLogFile("Displaying No lower banner @ HAUS");
                             }
                         }));
                     }
@@ -434,9 +436,9 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception @ upgrade_info [" + ex.ToString() + "]");
+                Log.WriteLogFile("Exception @ upgrade_info [" + ex.ToString() + "]");
             }
-            Utilities.Log.WriteLogFile("Receive upgrade_info from broker");
+            Log.WriteLogFile("Receive upgrade_info from broker");
 
             try
             {
@@ -449,7 +451,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile(" E @ Receive upgrade_info from broker [" + ex.ToString() + "]");
+                Log.WriteLogFile(" E @ Receive upgrade_info from broker [" + ex.ToString() + "]");
             }
         }
 
@@ -466,7 +468,7 @@ namespace GalviRio
                 // Application.Current is null, nothing happens.
                 Application.Current?.Dispatcher?.Invoke(() =>
                 {
-                    LogoutApplication(isClearBanner: true);
+                    LogoutApplication(true);
                     if (sUserType == "sub_user" || sUserType == "sub_admin")
                     {
                         CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GetProductName(), GalviRio.Properties.strings.Srinng_adminSuspended, RPCMessageBoxOperation.LogOutInvalidToken);
@@ -479,7 +481,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
+                Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
             }
         }
 
@@ -495,20 +497,20 @@ namespace GalviRio
                 {
                     if (IsMachineConfigured())
                     {
-                        Utilities.Log.WriteLogFile("Account deleted notitifcation recieved but machine configured state");
+                        Log.WriteLogFile("Account deleted notitifcation recieved but machine configured state");
                     }
                     // Logout happens whether or not the machine is configured. The configured case
                     // only adds a log line before it.
-                    LogoutApplication(isClearBanner: true);
+                    LogoutApplication(true);
 
-                    Utilities.Log.WriteLogFile("Account deleted notitifcation recieved,machine not configured state so logout application");
+                    Log.WriteLogFile("Account deleted notitifcation recieved,machine not configured state so logout application");
                     CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GetProductName(), GalviRio.Properties.strings.String_AccountDeactivatedByAdmin, RPCMessageBoxOperation.LogOutInvalidToken);
 
                 });
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handling Account deleted change: " + ex.Message);
+                Log.WriteLogFile("Exception Handling Account deleted change: " + ex.Message);
             }
         }
 
@@ -523,11 +525,11 @@ namespace GalviRio
                 {
                     if (IsMachineConfigured())
                     {
-                        Utilities.Log.WriteLogFile("Account cancel notitifcation recieved but machine configured state");
+                        Log.WriteLogFile("Account cancel notitifcation recieved but machine configured state");
                     }
-                    LogoutApplication(isClearBanner: true);
+                    LogoutApplication(true);
 
-                    Utilities.Log.WriteLogFile("Account cancel notitifcation recieved,machine not configured state so logout application");
+                    Log.WriteLogFile("Account cancel notitifcation recieved,machine not configured state so logout application");
                     // Only an exact "S" ecomflag gets the cancelled-by-admin text. Lower-case or
                     // other values get the general cancelled message.
                     if (strEcomflag == "S")
@@ -542,7 +544,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
+                Log.WriteLogFile("Exception Handling Account cancel change: " + ex.Message);
             }
         }
 
@@ -554,7 +556,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ HHR [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ HHR [" + ex.ToString() + "]");
             }
         }
 
@@ -569,14 +571,14 @@ namespace GalviRio
                     // dialog to close, so ClearCursor runs after the user answers.
                     if (CommonMethods.GetInstance.ShowMessageBoxDialogWindow(GetProductName(), sDisplayText, RPCMessageBoxOperation.PasswordChanged))
                     {
-                        LogoutApplication(isClearBanner: true);
+                        LogoutApplication(true);
                     }
                 });
                 ClearCursor();
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("Exception Handle Password Change Notification: " + ex.Message);
+                Log.WriteLogFile("Exception Handle Password Change Notification: " + ex.Message);
             }
         }
 
@@ -585,10 +587,10 @@ namespace GalviRio
         /// connect time. After the last failure it returns the unconnected client, not null, so
         /// callers must check isConnected.
         /// </summary>
-        private WebSocketClient CreateTempWebSocket(string type)
+        private RPCWebSocketClient CreateTempWebSocket(string type)
         {
-            WebSocketClient webSocketTemp = null;
-            Utilities.Log.WriteLogFile("Create Temp WebSocket");
+            RPCWebSocketClient webSocketTemp = null;
+            Log.WriteLogFile("Create Temp WebSocket");
             string websocketWssURL = string.Empty;
             int counter = 0;
             while (true)
@@ -632,7 +634,7 @@ namespace GalviRio
                     LocalProxyUserName = ConfigurationIniFile.GetInstance.Read("username", "Proxy Settings");
                     LocalProxyPassword = ConfigurationIniFile.GetInstance.Read("password", "Proxy Settings");
                 }
-                webSocketTemp = new WebSocketClient(websocketWssURL, LocalProxyUrl, LocalProxyUserName, LocalProxyPassword);
+                webSocketTemp = new RPCWebSocketClient(websocketWssURL, LocalProxyUrl, LocalProxyUserName, LocalProxyPassword);
 
                 if (webSocketTemp.isConnected)
                 {
@@ -645,7 +647,7 @@ namespace GalviRio
 
                 System.Threading.Thread.Sleep(500);
             }
-            Utilities.Log.WriteLogFile("temp WebsockBroker Created for " + type + " to MAC");
+            Log.WriteLogFile("temp WebsockBroker Created for " + type + " to MAC");
             return webSocketTemp;
         }
 
@@ -679,7 +681,7 @@ namespace GalviRio
                 }
                 catch (Exception ex)
                 {
-                    Utilities.Log.WriteLogFile("E @ Temp Websocket Send Failed for : " + type + ", : " + ex.ToString());
+                    Log.WriteLogFile("E @ Temp Websocket Send Failed for : " + type + ", : " + ex.ToString());
 
                     // The main host-list socket is used only when the temp path throws, not when
                     // it merely fails to connect.
@@ -697,7 +699,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ CreateTempWebSockAndBrodCastMsg : " + ex.ToString());
+                Log.WriteLogFile("E @ CreateTempWebSockAndBrodCastMsg : " + ex.ToString());
             }
         }
 
@@ -719,16 +721,16 @@ namespace GalviRio
                             webSockForHostList.SendData(broadCastMessage);
                         }
                     }));
-                    Utilities.Log.WriteLogFile("Send BroadCastMessage @ WSML");
+                    Log.WriteLogFile("Send BroadCastMessage @ WSML");
                 }
                 else
                 {
-                    Utilities.Log.WriteLogFile("Send BroadCastMessage : Temp Suite as Main socket is null");
+                    Log.WriteLogFile("Send BroadCastMessage : Temp Suite as Main socket is null");
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ SendBroadCastMessages : [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ SendBroadCastMessages : [" + ex.ToString() + "]");
             }
         }
 
@@ -748,26 +750,26 @@ namespace GalviRio
                         if (!string.IsNullOrEmpty(broadCastMsg))
                         {
                             webSockForHostList.SendData(broadCastMsg);
-                            Utilities.Log.WriteLogFile("Send BroadCastMessage @ WSM");
+                            Log.WriteLogFile("Send BroadCastMessage @ WSM");
                         }
                         else
                         {
-                            Utilities.Log.WriteLogFile("Send BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
+                            Log.WriteLogFile("Send BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
                         }
                     }
                     else
                     {
-                        Utilities.Log.WriteLogFile("Websocket is in not connected state");
+                        Log.WriteLogFile("Websocket is in not connected state");
                     }
                 }
                 else
                 {
-                    Utilities.Log.WriteLogFile("No Websocket connection established");
+                    Log.WriteLogFile("No Websocket connection established");
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
             }
         }
 
@@ -779,7 +781,7 @@ namespace GalviRio
         {
             try
             {
-                WebSocketClient webSockForHostListAttended = null;
+                RPCWebSocketClient webSockForHostListAttended = null;
                 if (AttendedWebsocketTracker.TryGetValue(ATsessionID, out webSockForHostListAttended))
                 {
                     if (webSockForHostListAttended.isConnected)
@@ -787,26 +789,26 @@ namespace GalviRio
                         if (!string.IsNullOrEmpty(broadCastMsg))
                         {
                             webSockForHostListAttended.SendData(broadCastMsg);
-                            Utilities.Log.WriteLogFile("Send Attended BroadCastMessage @ WSM");
+                            Log.WriteLogFile("Send Attended BroadCastMessage @ WSM");
                         }
                         else
                         {
-                            Utilities.Log.WriteLogFile("Send Attended BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
+                            Log.WriteLogFile("Send Attended BroadCastMessage @ WSM IsNullOrEmpty: " + broadCastMsg);
                         }
                     }
                     else
                     {
-                        Utilities.Log.WriteLogFile("Websocket is in not connected state");
+                        Log.WriteLogFile("Websocket is in not connected state");
                     }
                 }
                 else
                 {
-                    Utilities.Log.WriteLogFile("No Websocket connection established");
+                    Log.WriteLogFile("No Websocket connection established");
                 }
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
+                Log.WriteLogFile("E @ SendBroadCastMessage : [" + ex.ToString() + "]");
             }
         }
 
@@ -867,7 +869,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteLogFile("E @ RemoveMachineFromListForRemoveComputer : " + ex.ToString());
+                Log.WriteLogFile("E @ RemoveMachineFromListForRemoveComputer : " + ex.ToString());
             }
         }
 
@@ -907,7 +909,7 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                Utilities.Log.WriteIncLogFile("Self Incremental Refresh - UpdateIncrementalSelfMachineForList ex : [" + ex.ToString() + "]");
+                Log.WriteIncLogFile("Self Incremental Refresh - UpdateIncrementalSelfMachineForList ex : [" + ex.ToString() + "]");
             }
         }
 

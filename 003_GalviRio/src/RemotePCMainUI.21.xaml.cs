@@ -1,4 +1,7 @@
 using System;
+using ObriTo.Common;
+using ObriTo;
+using WebSocketClient;
 using System.Net;
 using System.Windows;
 using System.Diagnostics;
@@ -172,7 +175,7 @@ namespace GalviRio
             {
                 Log.WriteLogFile("UPDATE_USER_COMPUTER_SETTINGS - Recived [" + outString + "]");
                 // The second argument passed here is false.
-                UpdateUserComputerSettings(Newtonsoft.Json.JsonConvert.DeserializeObject<UserComputerSettingsJson>(outString),false);
+                UpdateUserComputerSettings(Newtonsoft.Json.JsonConvert.DeserializeObject<userComputerSettingsJson>(outString),false);
                 ThreadFunctions.CreateThread(UpdatePerformanceViewerJsonUserType, ref objListOfThreads.PerformanceViewerGetUserTypeThread);
                 ThreadFunctions.CreateThread(UpdatePerformanceHostJsonUserType, ref objListOfThreads.PerformanceHostGetUserTypeThread);
                 if (IsPerformanceViewerDeepIntegration)
@@ -262,7 +265,7 @@ namespace GalviRio
                         proxyPassword = ConfigurationIniFile.GetInstance.Read("password", "Proxy Settings");
                     }
                     Log.WriteLogFile("^^^^WebsockBroker before Creation call [" + brokerServer + "] urlProxy [" + proxyUrl + "]");
-                    webSockForHostList = new WebSocketClient(wss, proxyUrl, proxyId, proxyPassword);
+                    webSockForHostList = new RPCWebSocketClient(wss, proxyUrl, proxyId, proxyPassword);
                     Log.WriteLogFile("^^^^WebsockBroker After Creation call");
 
                     // The WebSocketClient constructor tries to connect, so isConnected already

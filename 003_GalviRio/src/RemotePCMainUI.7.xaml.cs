@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using GalviRio.Listing;
 using Ookii.Dialogs.Wpf;
 using System;
+using ObriTo.Common;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -776,6 +777,7 @@ namespace GalviRio
                                                 // is applied only once.
                                                 if (string.Compare(hostList.Trim(), App.LastReadHostList.Trim()) != 0)
                                                 {
+                                                    App.LastReadHostList = hostList.Trim();
                                                     Log.WriteIncLogFile("Auto Refresh will be executed for Incremental");
                                                     // This marker means the account was cancelled. The
                                                     // cancel handler runs on its own thread, and the

@@ -165,6 +165,9 @@ namespace GalviRio
                             LoadConnectAttendeUserXaml.Content = new ConnectAttendedUser();
                         }
                         LoadConnectAttendeUserXaml.Visibility = Visibility.Visible;
+                        ToShowTreeView = Visibility.Collapsed;
+                        ToShowSchedulerTreeView = Visibility.Collapsed;
+                        tbEmptyListMessage.Visibility = Visibility.Collapsed;
                         return;
                     }
 
@@ -362,6 +365,33 @@ namespace GalviRio
         }
         #endregion
 
+        #region Shortcut dialogs
+        /// <summary>
+        /// Closes the shortcut error boxes still open from earlier shortcut clicks, before the clicks
+        /// saved while signed out are replayed.
+        /// </summary>
+        private void ShortcutErrorDialogs()
+        {
+            CloseMessageBoxesShowing(Properties.strings.ShortcutErrorMessage);
+        }
+
+        /// <summary>
+        /// Closes the "computer is offline" shortcut notice still open from an earlier click.
+        /// </summary>
+        private void ShortcutInfoDialog()
+        {
+            CloseMessageBoxesShowing(string.Format(Properties.strings.String_ShortcutOfflineMSG, ProductInfo.Name));
+        }
+
+        private void CloseMessageBoxesShowing(string message)
+        {
+            foreach (RPCMsgBox messageBox in Application.Current.Windows.OfType<RPCMsgBox>().Where(x => x.tbMessage.Text == message).ToList())
+            {
+                messageBox.Close();
+            }
+        }
+        #endregion
+
         /// <summary>
         /// A host row's button, pressed for the user when a Performance connection falls back to
         /// the classic viewer or classic file transfer.
@@ -377,6 +407,49 @@ namespace GalviRio
                     LaunchFileTransferToHost(hostItem, false, string.Empty, false);
                     break;
             }
+        }
+    }
+}
+
+namespace GalviRio
+{
+    public static class VisualTreeExtensions
+    {
+        /// <summary>
+        /// The first element of type T below this one in the visual tree, searched breadth-first;
+        /// null when there is none.
+        /// </summary>
+        public static T GetVisualDescendent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var pending = new Queue<DependencyObject>();
+            pending.Enqueue(element);
+            while (pending.Count > 0)
+            {
+                DependencyObject current = pending.Dequeue();
+                for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(current); i++)
+                {
+                    DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(current, i);
+                    if (child is T found)
+                    {
+                        return found;
+                    }
+                    pending.Enqueue(child);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The nearest element of type T above this one in the visual tree; null when there is none.
+        /// </summary>
+        public static T GetVisualAncestor<T>(this DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject current = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            while (current != null && !(current is T))
+            {
+                current = System.Windows.Media.VisualTreeHelper.GetParent(current);
+            }
+            return current as T;
         }
     }
 }
