@@ -1,10 +1,7 @@
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
-using RemotePCUI.BitmapToImageSourceConverter_Folder;
-using RemotePCUI.HostSearch;
 using GalviRio.Properties;
-using RemotePCUI.SecondLayerObject;
 using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
@@ -21,15 +18,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
-using RemotePCUI.AdvancedSettings.UserGroupsDevices;
-using RemotePCUI.AdvancedSettings;
 using System.Runtime.InteropServices;
 using MessageBox = System.Windows.MessageBox;
 using Combobox = System.Windows.Controls.ComboBox;
 using System.Security.Cryptography;
 using ListBox = System.Windows.Controls.ListBox;
 using Point = System.Windows.Point;
-using RemotePCUI.Controller.Json;
 using System.Dynamic;
 using Newtonsoft.Json.Linq;
 using System.Runtime.InteropServices.ComTypes;
@@ -944,7 +938,7 @@ namespace GalviRio
                                             Log.WriteLogFile("FT launching from shortcut");
                                             // Each launch runs on its own STA thread, because the
                                             // launch code creates WPF UI and WPF requires STA.
-                                            var th = new Thread((ThreadStart)(() => LaunchPreLoginFTShortCutOption(shortCutHeldItem)));
+                                            var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
                                             th.SetApartmentState(ApartmentState.STA);
                                             th.Start();
                                         }
@@ -953,7 +947,7 @@ namespace GalviRio
                                 else
                                 {
                                     Log.WriteLogFile("FT launching from shortcut");
-                                    var th = new Thread((ThreadStart)(() => LaunchPreLoginFTShortCutOption(item)));
+                                    var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
                                     th.SetApartmentState(ApartmentState.STA);
                                     th.Start();
                                 }
@@ -961,7 +955,7 @@ namespace GalviRio
                             else
                             {
                                 Log.WriteLogFile("Connection started from shortcut");
-                                var th = new Thread((ThreadStart)(() => LoadUserSpecificComboHeldItem(item)));
+                                var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, false, true)));
                                 th.SetApartmentState(ApartmentState.STA);
                                 th.Start();
                             }

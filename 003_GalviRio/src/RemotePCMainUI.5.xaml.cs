@@ -2,10 +2,7 @@ using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Ookii.Dialogs.Wpf;
-using RemotePCUI.Banner;
-using RemotePCUI.Controller;
 using GalviRio.Listing;
-using RemotePCUI.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -869,7 +866,7 @@ namespace GalviRio
                                 // reported as busy.
                                 if (IsAllowAccessLoggedInUser(hostItem, objHostLoggedInResultDetails))
                                 {
-                                    System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchViewer((isPerformanceViewerConnection ? 0 : -1), hostItem.MachineID)));
+                                    System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchConnectionToHost(hostItem, isPerformanceViewerConnection, string.Empty, isConnectionPool, false)));
                                 }
                                 else if (isConnectionPool)
                                 {
@@ -911,7 +908,7 @@ namespace GalviRio
                         case ResponseFromHostMessageTo.SchedulerCommandLine:
                             if (IsAllowAccessLoggedInUser(hostItem, objHostLoggedInResultDetails))
                             {
-                                System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchCommandLine(hostItem)));
+                                System.Windows.Application.Current?.Dispatcher.Invoke((Action)(() => LaunchCommandLineToHost(hostItem)));
                             }
                             else
                             {
