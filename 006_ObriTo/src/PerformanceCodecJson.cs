@@ -1,3 +1,4 @@
+using GalviRio;
 using Newtonsoft.Json;
 using ObriTo.Common;
 using System;
@@ -107,26 +108,26 @@ namespace ObriTo
                     // Every sub-object is created, not left null, so update methods that write
                     // through registration, sessionSettings and the rest can dereference them
                     // without checks.
-                    PerformanceSettingsJsonData PerformanceSettingsJsonData = new PerformanceSettingsJsonData();
-                    PerformanceSettingsJsonData.sessionSettings = new List<SessionSettings>();
-                    PerformanceSettingsJsonData.registration = new PerformanceRegistration();
-                    PerformanceSettingsJsonData.userTypeInfo = new userTypeInfo();
-                    PerformanceSettingsJsonData.userComputerSettings = new userComputerSettings();
-                    PerformanceSettingsJsonData.preferenceSettings = new preferenceSettings();
+                    PerformanceViewerSettingsJsonDetails PerformanceViewerSettingsJsonDetails = new PerformanceViewerSettingsJsonDetails();
+                    PerformanceViewerSettingsJsonDetails.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                    PerformanceViewerSettingsJsonDetails.registration = new PerformanceViewerRegistrationDetails();
+                    PerformanceViewerSettingsJsonDetails.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                    PerformanceViewerSettingsJsonDetails.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                    PerformanceViewerSettingsJsonDetails.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                     // Both branches write the same default object. They differ only in whether the
                     // folder has to be created first, and CreateJsonPerformanceSettingFiles checks
                     // the folder again anyway.
                     if (Directory.Exists(pathForPVCodecJson))
                     {
-                        CreateJsonPerformanceSettingFiles(PerformanceSettingsJsonData);
+                        CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails);
 
                         RPCSuiteLog.WriteLogFile("Performance Codec-JsonForCodecSettings Create New File");
                     }
                     else
                     {
                         Directory.CreateDirectory(pathForPVCodecJson);
-                        CreateJsonPerformanceSettingFiles(PerformanceSettingsJsonData);
+                        CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails);
 
                         RPCSuiteLog.WriteLogFile("Performance Codec-JsonForCodecSettings Create New Dir/File");
                     }
@@ -148,7 +149,7 @@ namespace ObriTo
         /// file, so every caller must pass the full settings object, not a partial one. The static
         /// lock serialises writes from every method that reaches this point.
         /// </summary>
-        private void CreateJsonPerformanceSettingFiles(PerformanceSettingsJsonData PerformanceSettingsJsonData)
+        private void CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails PerformanceViewerSettingsJsonDetails)
         {
             try
             {
@@ -163,7 +164,7 @@ namespace ObriTo
                     using (StreamWriter file = new StreamWriter(Settings_PVCodecpath))
                     {
                         JsonSerializer serializer = new JsonSerializer();
-                        serializer.Serialize(file, PerformanceSettingsJsonData);
+                        serializer.Serialize(file, PerformanceViewerSettingsJsonDetails);
                         file.Flush();
                         file.Close();
                     }
@@ -197,14 +198,14 @@ namespace ObriTo
                 // calling this from a thread already inside one of them does not deadlock.
                 lock (lockFunction)
                 {
-                    PerformanceSettingsJsonData jsonObject = null;
+                    PerformanceViewerSettingsJsonDetails jsonObject = null;
                     try
                     {
                         if (File.Exists(Settings_PVCodecpath))
                         {
                             using (StreamReader file = new StreamReader(Settings_PVCodecpath))
                             {
-                                jsonObject = JsonConvert.DeserializeObject<PerformanceSettingsJsonData>(file.ReadToEnd());
+                                jsonObject = JsonConvert.DeserializeObject<PerformanceViewerSettingsJsonDetails>(file.ReadToEnd());
                                 file.Close();
                             }
                         }
@@ -234,9 +235,9 @@ namespace ObriTo
         /// it is safe to write a fresh file, while null with b_Read false means the disk is left
         /// alone so the existing content is not overwritten.
         /// </summary>
-        public PerformanceSettingsJsonData ReadJsonSettingsFile(out bool b_Read)
+        public PerformanceViewerSettingsJsonDetails ReadJsonSettingsFile(out bool b_Read)
         {
-            PerformanceSettingsJsonData jsonObject = null;
+            PerformanceViewerSettingsJsonDetails jsonObject = null;
 
             lock (lockMethodReadJsonSettingsFile)
             {
@@ -252,7 +253,7 @@ namespace ObriTo
                         {
                             using (StreamReader file = new StreamReader(Settings_PVCodecpath))
                             {
-                                jsonObject = JsonConvert.DeserializeObject<PerformanceSettingsJsonData>(file.ReadToEnd());
+                                jsonObject = JsonConvert.DeserializeObject<PerformanceViewerSettingsJsonDetails>(file.ReadToEnd());
                                 file.Close();
                             }
                         }
@@ -312,7 +313,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // registration is assumed non-null in a parsed file. If a file lacks it,
@@ -324,12 +325,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.registration.emailAddress = emailAddress;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -352,7 +353,7 @@ namespace ObriTo
                     if (brokerServer != null)
                         brokerServer = "wss://" + brokerServer;
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         jsonObject.registration.brokerServer = brokerServer;
@@ -362,12 +363,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.registration.brokerServer = brokerServer;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -396,7 +397,7 @@ namespace ObriTo
                     name = iniFile?.Read(username, "AT");
 
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // When the parameter is non-null, the ini name goes into userName and the
@@ -419,12 +420,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
                             if (userName != null)
                             {
                                 newFile.registration.userName = name;
@@ -454,7 +455,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         jsonObject.registration.machineID = machineID;
@@ -464,12 +465,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.registration.machineID = machineID;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -490,7 +491,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         jsonObject.registration.token = token;
@@ -500,12 +501,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.registration.token = token;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -526,7 +527,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         jsonObject.inactivityTimeout = inactiveTimeOut;
@@ -536,12 +537,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.inactivityTimeout = inactiveTimeOut;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -570,7 +571,7 @@ namespace ObriTo
                     }
                     recordingFilePath += "\\";
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         jsonObject.recordingFilePath = recordingFilePath;
@@ -580,12 +581,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.recordingFilePath = recordingFilePath;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -606,7 +607,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // Only true is stored directly into the flag on an existing file.
@@ -617,12 +618,12 @@ namespace ObriTo
                         }
                         else
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
                             newFile.sessionSettings = jsonObject.sessionSettings;
                             CreateJsonPerformanceSettingFiles(jsonObject);
                         }
@@ -631,12 +632,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.isRegistrationValid = isRegistrationValid;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -657,7 +658,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // The entry is matched by exact machineID string. Only the first match is
@@ -686,9 +687,9 @@ namespace ObriTo
                         }
                         else
                         {
-                            SessionSettings sessionSettings = new SessionSettings();
+                            PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
                             sessionSettings.machineID = MachineId;
-                            sessionSettings.authentication = new authentication();
+                            sessionSettings.authentication = new PerformanceViewerAuthenticationDetails();
 
                             if (remember == "1")
                             {
@@ -715,14 +716,14 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
-                            SessionSettings sessionSettings = new SessionSettings();
+                            PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
                             sessionSettings.machineID = MachineId;
 
                             if (remember == "1")
@@ -762,7 +763,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         if (jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault() != null)
@@ -815,14 +816,14 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         if (jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault() != null)
                         {
                             if (jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication == null)
                             {
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication = new authentication();
+                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication = new PerformanceViewerAuthenticationDetails();
                             }
                             // Only string.Empty clears the key to null. A null key is not equal to
                             // string.Empty, so it goes to AESEncrypted, which returns an empty
@@ -841,9 +842,9 @@ namespace ObriTo
                         {
                             // A new entry gets only a machine ID and the key. remember stays at
                             // its default.
-                            SessionSettings sessionSettings = new SessionSettings();
+                            PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
                             sessionSettings.machineID = MachineId;
-                            sessionSettings.authentication = new authentication();
+                            sessionSettings.authentication = new PerformanceViewerAuthenticationDetails();
 
                             if (personalKey != string.Empty)
                             {
@@ -862,16 +863,16 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
-                            SessionSettings sessionSettings = new SessionSettings();
+                            PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
                             sessionSettings.machineID = MachineId;
-                            sessionSettings.authentication = new authentication();
+                            sessionSettings.authentication = new PerformanceViewerAuthenticationDetails();
                             // This path has no empty-string check. An empty key is stored as the
                             // empty string that AESEncrypted returns, not as null.
                             sessionSettings.authentication.personalKey = AESEncrypted(personalKey);
@@ -927,14 +928,14 @@ namespace ObriTo
         /// ID. The object passed in is changed in place: its fields are overwritten with encrypted
         /// values or nulls, and the same instance is stored in the list.
         /// </summary>
-        public void UpdateJsonSettingAuthentication(SessionSettings SessionSettingsDetails)
+        public void UpdateJsonSettingAuthentication(PerformanceViewerSessionSettingsDetails SessionSettingsDetails)
         {
             try
             {
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // A null argument has a different meaning: it clears every machine's saved
@@ -994,20 +995,20 @@ namespace ObriTo
 
         //This function updates Authentication Info. It checks if MachineID record exists in the json
         //If it does not exists, it will create/insert a new entry in Session settings.
-        public void UpdateJsonSettingAuthenticationWithoutRememberMe(SessionSettings SessionSettingsDetails)
+        public void UpdateJsonSettingAuthenticationWithoutRememberMe(PerformanceViewerSessionSettingsDetails SessionSettingsDetails)
         {
             try
             {
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         if (SessionSettingsDetails != null)
                         {
                             // This list is not used by the code below.
-                            List<SessionSettings> sessionSettings = new List<SessionSettings>();
+                            List<PerformanceViewerSessionSettingsDetails> sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
 
                             if (jsonObject.sessionSettings.Where(a => a.machineID == SessionSettingsDetails.machineID).ToList().Count == 0)
                             {
@@ -1040,14 +1041,14 @@ namespace ObriTo
 
 
         // Remove Setting previous Authentication information and update new Information.
-        public void RemoveJsonSettingAuthenticationOverride(string MachineID, ref PerformanceSettingsJsonData jsonObject1)
+        public void RemoveJsonSettingAuthenticationOverride(string MachineID, ref PerformanceViewerSettingsJsonDetails jsonObject1)
         {
             try
             {
-                PerformanceSettingsJsonData jsonObject = jsonObject1;
+                PerformanceViewerSettingsJsonDetails jsonObject = jsonObject1;
                 if (jsonObject != null)
                 {
-                    List<SessionSettings> removed1 = new List<SessionSettings>();
+                    List<PerformanceViewerSessionSettingsDetails> removed1 = new List<PerformanceViewerSessionSettingsDetails>();
                     // ToList takes a snapshot first. Removing items from the list while
                     // enumerating it directly would throw InvalidOperationException.
                     jsonObject.sessionSettings.Where(a => a.machineID == MachineID).ToList().ForEach(x =>
@@ -1071,10 +1072,10 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
-                        List<SessionSettings> removed1 = new List<SessionSettings>();
+                        List<PerformanceViewerSessionSettingsDetails> removed1 = new List<PerformanceViewerSessionSettingsDetails>();
                         // The same snapshot is needed here so that Remove does not change the list
                         // being enumerated.
                         jsonObject.sessionSettings.Where(a => a.machineID == MachineID).ToList().ForEach(x =>
@@ -1101,14 +1102,14 @@ namespace ObriTo
         /// encrypted. An empty list is ignored, so this method cannot clear the list. A null list
         /// throws, the exception is logged, and nothing is written.
         /// </summary>
-        public void UpdateJsonSettingAuthenticationForExisting(List<SessionSettings> SessionSettingsDetails)
+        public void UpdateJsonSettingAuthenticationForExisting(List<PerformanceViewerSessionSettingsDetails> SessionSettingsDetails)
         {
             try
             {
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         if (SessionSettingsDetails.Count() > 0)
@@ -1137,7 +1138,7 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         if (jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault() != null)
@@ -1155,7 +1156,7 @@ namespace ObriTo
             }
         }
 
-        public void UpdateJsonSettinguserTypeInfo(userTypeInfo userTypeInfo, userComputerSettings userComputerSettings)
+        public void UpdateJsonSettinguserTypeInfo(PerformanceViewerUserTypeDetails userTypeInfo, PerformanceViewerUserComputerSettingsDetails userComputerSettings)
         {
             try
             {
@@ -1165,7 +1166,7 @@ namespace ObriTo
                     // written.
                     RPCSuiteLog.WriteLogFile("Codec Plan Desc: " + userTypeInfo.plan_desc);
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // Both objects are stored as given, including null. The same reference is
@@ -1180,12 +1181,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.userTypeInfo = userTypeInfo;
                             newFile.userComputerSettings = userComputerSettings;
@@ -1200,14 +1201,14 @@ namespace ObriTo
             }
         }
 
-        public void UpdateJsonSettinguserComputerSettings(userComputerSettings userComputerSettings)
+        public void UpdateJsonSettinguserComputerSettings(PerformanceViewerUserComputerSettingsDetails userComputerSettings)
         {
             try
             {
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         jsonObject.userComputerSettings = userComputerSettings;
@@ -1218,12 +1219,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.userComputerSettings = userComputerSettings;
                             CreateJsonPerformanceSettingFiles(newFile);
@@ -1244,14 +1245,14 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // A parsed file may lack preferenceSettings, so the object is created here
                         // before its fields are set.
                         if (jsonObject.preferenceSettings == null)
                         {
-                            jsonObject.preferenceSettings = new preferenceSettings();
+                            jsonObject.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
                         }
                         jsonObject.preferenceSettings.enable_recording = enablerecording;
                         // The size limit is stored as the caller's string, unparsed and unchecked.
@@ -1263,12 +1264,12 @@ namespace ObriTo
                     {
                         if (b_Read == true)
                         {
-                            PerformanceSettingsJsonData newFile = new PerformanceSettingsJsonData();
-                            newFile.registration = new PerformanceRegistration();
-                            newFile.sessionSettings = new List<SessionSettings>();
-                            newFile.userTypeInfo = new userTypeInfo();
-                            newFile.userComputerSettings = new userComputerSettings();
-                            newFile.preferenceSettings = new preferenceSettings();
+                            PerformanceViewerSettingsJsonDetails newFile = new PerformanceViewerSettingsJsonDetails();
+                            newFile.registration = new PerformanceViewerRegistrationDetails();
+                            newFile.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                            newFile.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                            newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                            newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                             newFile.preferenceSettings.enable_recording = enablerecording;
                             newFile.preferenceSettings.recording_size_limit = recordinglimit;
@@ -1344,11 +1345,11 @@ namespace ObriTo
                 lock (lockFunction)
                 {
                     bool b_Read = false;
-                    PerformanceSettingsJsonData jsonObject = ReadJsonSettingsFile(out b_Read);
+                    PerformanceViewerSettingsJsonDetails jsonObject = ReadJsonSettingsFile(out b_Read);
                     if (jsonObject != null)
                     {
                         // Only the first entry for the machine is used.
-                        SessionSettings sessionEntry = jsonObject.sessionSettings.Where(a => a.machineID == MachineID).Select(a => a).ToList()?.FirstOrDefault();
+                        PerformanceViewerSessionSettingsDetails sessionEntry = jsonObject.sessionSettings.Where(a => a.machineID == MachineID).Select(a => a).ToList()?.FirstOrDefault();
                         if (sessionEntry != null)
                         {
                             IniFile iniFile = new IniFile("RPCSettings.ini");
@@ -1427,8 +1428,8 @@ namespace ObriTo
                 string password = string.Empty;
                 if (IsCredentialsExistsinXML(ref personalKey, ref userName, ref password, HostDescription))
                 {
-                    SessionSettings sessionSettings = new SessionSettings();
-                    sessionSettings.authentication = new authentication();
+                    PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
+                    sessionSettings.authentication = new PerformanceViewerAuthenticationDetails();
                     sessionSettings.machineID = MachineID;
                     sessionSettings.authentication.personalKey = personalKey;
                     sessionSettings.authentication.userName = userName;
@@ -1452,8 +1453,8 @@ namespace ObriTo
                     bool isRM = false;
                     if (IsRMValueExistsinXML(ref isRM, HostDescription) && isRM == false)
                     {
-                        SessionSettings sessionSettings = new SessionSettings();
-                        sessionSettings.authentication = new authentication();
+                        PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
+                        sessionSettings.authentication = new PerformanceViewerAuthenticationDetails();
                         sessionSettings.machineID = MachineID;
                         sessionSettings.authentication.remember = isRM;
                         UpdateJsonSettingAuthentication(sessionSettings);

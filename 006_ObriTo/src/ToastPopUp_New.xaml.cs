@@ -66,7 +66,7 @@ namespace ObriTo
 
         private RemotePCSuit objRemotePCSuit;
         private WhiteboardCapturePopUp objWhiteboardCapturePopUp;
-        public WhiteboardCanvas Whiteboard = new WhiteboardCanvas();
+        public GalviRio.WhiteboardCanvas Whiteboard = new GalviRio.WhiteboardCanvas();
 
         private System.Threading.Thread WhiteBoardToolThread;
         private System.Threading.Thread WhiteBoardEventThread;

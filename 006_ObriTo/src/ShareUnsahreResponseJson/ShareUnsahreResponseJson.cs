@@ -1,3 +1,4 @@
+using GalviRio;
 namespace ShareUnsahreResponseJson
 {
     /// <summary>
@@ -12,7 +13,7 @@ namespace ShareUnsahreResponseJson
 
     public class Message
     {
-        public Userlist[] userList { get; set; }
+        public Shareduserlist[] userList { get; set; }
         public string payLoad { get; set; }
         public string desc { get; set; }
     }

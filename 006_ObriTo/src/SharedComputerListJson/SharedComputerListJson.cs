@@ -1,3 +1,4 @@
+using GalviRio;
 namespace SharedComputerListJson
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using GalviRio;
 using System.Collections.Generic;
 
 namespace UnSharedComputersJson
@@ -8,7 +9,7 @@ namespace UnSharedComputersJson
     public class Message
     {
         public string payLoad { get; set; }
-        public List<UnsharedUserList> unsharedUserList { get; set; }
+        public List<Unshareduserlist> unsharedUserList { get; set; }
         public string desc { get; set; }
     }
 
