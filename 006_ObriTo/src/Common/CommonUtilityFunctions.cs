@@ -1151,8 +1151,8 @@ namespace ObriTo.Common
                             {
                                 foreach (XmlNode SubChildNode in ChildNode.ChildNodes)
                                 {
-                                    var objsessionsegnode = new SessionSettings();
-                                    var objauthnode = new authentication();
+                                    var objsessionsegnode = new GalviRio.PerformanceViewerSessionSettingsDetails();
+                                    var objauthnode = new GalviRio.PerformanceViewerAuthenticationDetails();
                                     objsessionsegnode.authentication = objauthnode;
                                     string machineid = "";
                                     if (SubChildNode.Attributes.Count >= 2)
