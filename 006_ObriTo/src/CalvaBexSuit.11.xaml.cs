@@ -219,7 +219,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                ObriTo.WebSocketClient.RPCWebSocketClient wbSock = CommonUtilityFunctions.CreateTempWebSocket("_acb");
+                                global::WebSocketClient.RPCWebSocketClient wbSock = CommonUtilityFunctions.CreateTempWebSocket("_acb");
                                 if ((wbSock != null) && wbSock.isConnected)
                                 {
                                     wbSock.SendData(str4);
@@ -245,7 +245,7 @@ namespace ObriTo
                 {
                     try
                     {
-                        ObriTo.WebSocketClient.RPCWebSocketClient client2 = CommonUtilityFunctions.CreateTempWebSocket("_acb");
+                        global::WebSocketClient.RPCWebSocketClient client2 = CommonUtilityFunctions.CreateTempWebSocket("_acb");
                         if ((client2 != null) && client2.isConnected)
                         {
                             client2.SendData(str4);

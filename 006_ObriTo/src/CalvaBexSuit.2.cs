@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Net.Sockets;
-using WebSocketSharp;
 using System.Runtime.Serialization.Json;
 using System.Windows.Markup;
 using System.Windows.Threading;
@@ -702,7 +701,7 @@ namespace ObriTo
         public String ChangePersonalKey(Window parent, String HostDesc, int type, ref Boolean exit)
         {
             exit = false;
-            String PersonalKey = string.Empty;
+            String personalKey = string.Empty;
             PersonalKey keyBox = new PersonalKey(type, HostDesc);
             if (parent == null)
             {
@@ -726,14 +725,14 @@ namespace ObriTo
 
             if (keyBox.ShowDialog() == true)
             {
-                PersonalKey = keyBox.NewHostKey;
+                personalKey = keyBox.NewHostKey;
             }
             else
                 exit = true;
             Mouse.OverrideCursor = Cursors.Arrow;
             if (this != null)
                 this.Opacity = 1;
-            return PersonalKey;
+            return personalKey;
         }
 
 

@@ -25,7 +25,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using ObriTo;
-using WebSocketSharp;
 using Application = System.Windows.Application;
 using Clipboard = System.Windows.Clipboard;
 using ComboBox = System.Windows.Controls.ComboBox;

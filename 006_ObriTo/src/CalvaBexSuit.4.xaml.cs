@@ -18,7 +18,6 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using WebSocketSharp;
 using System.Web.Script.Serialization;
 using WinForms = System.Windows.Forms;
 using System.Diagnostics;

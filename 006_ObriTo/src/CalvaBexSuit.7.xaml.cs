@@ -43,7 +43,7 @@ namespace ObriTo
                 // tells that handler the window is being surfaced for an exit, so the confirmation
                 // dialog below has a visible owner.
                 bExitFromTray = true;
-                OpenCalvaBexFromTray(null, null);
+                OpenRemotePCFromTray(null, null);
                 bExitFromTray = false;
 
                 // Re-entrancy guard. A second tray Exit click while a prompt or teardown is in

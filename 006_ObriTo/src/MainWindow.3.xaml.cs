@@ -14,7 +14,7 @@ using System.Net.NetworkInformation;
 using WebSocketClient;
 using System.Windows.Threading;
 using System.Security.Cryptography.X509Certificates;
-using ObriTo.Notification;
+using Notification;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using ObriTo.Common;
@@ -827,7 +827,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ContextMenuClickedItem.MachineName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, shortCut: false);
+                                CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ContextMenuClickedItem.MachineName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, bFT: false);
                                 IniFileForUnicode hostNameIni = new IniFileForUnicode("HostDesc.ini");
                                 hostNameIni.WriteUnicode(ContextMenuClickedItem.MachineID, ContextMenuClickedItem.MachineName, "ShortCut_" + Username);
                                 DisplayGeneralMessage(ContextMenuClickedItem.MachineName + " Shortcut is replaced");
@@ -859,7 +859,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ExistedMatchingMacidShortName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, shortCut: false);
+                                CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ExistedMatchingMacidShortName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, bFT: false);
 
                                 IniFileForUnicode hostNameIni = new IniFileForUnicode("HostDesc.ini");
                                 hostNameIni.WriteUnicode(ContextMenuClickedItem.MachineID, ContextMenuClickedItem.MachineName, "ShortCut_" + Username);
@@ -880,7 +880,7 @@ namespace ObriTo
                         RPCSuiteLog.WriteLogFile("Since existing shortcut name and Host description are different, so creating shortcut with host description");
                         try
                         {
-                            CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ContextMenuClickedItem.MachineName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, shortCut: false);
+                            CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ContextMenuClickedItem.MachineName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, bFT: false);
                             IniFileForUnicode hostNameIni = new IniFileForUnicode("HostDesc.ini");
                             hostNameIni.WriteUnicode(ContextMenuClickedItem.MachineID, ContextMenuClickedItem.MachineName, "ShortCut_" + Username);
                             DisplayGeneralMessage(ContextMenuClickedItem.MachineName + " Shortcut is created");
@@ -902,7 +902,7 @@ namespace ObriTo
                 {
                     try
                     {
-                        CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ContextMenuClickedItem.MachineName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, shortCut: false);
+                        CreateDesktopShortCut(ContextMenuClickedItem.MachineOS.ToString(), ContextMenuClickedItem.MachineName, ContextMenuClickedItem.MachineID, ContextMenuClickedItem.UserTopic, bFT: false);
                         IniFileForUnicode hostNameIni = new IniFileForUnicode("HostDesc.ini");
                         hostNameIni.WriteUnicode(ContextMenuClickedItem.MachineID, ContextMenuClickedItem.MachineName, "ShortCut_" + Username);
                         DisplayGeneralMessage(ContextMenuClickedItem.MachineName + " Shortcut is created");

@@ -28,7 +28,6 @@ using System.Net.Sockets;
 using static ObriTo.Common.CommonUtilityFunctions;
 using Newtonsoft.Json;
 using ObriTo.Properties;
-using WebSocketSharp;
 using System.Windows.Media.Animation;
 using System.Windows.Forms;
 using System.Web;

@@ -80,24 +80,24 @@ namespace ObriTo
                     // Each control is refreshed right after its change so the disabled state shows
                     // before the sign-in thread starts.
                     SSOLoginButton.Visibility = Visibility.Collapsed;
-                    this.Refresh(SSOLoginButton);
+                    Refresh(SSOLoginButton);
                     SSODisableLoginButton.Visibility = Visibility.Visible;
-                    this.Refresh(SSODisableLoginButton);
+                    Refresh(SSODisableLoginButton);
                     NonSSOButtonPanel.Visibility = Visibility.Collapsed;
-                    this.Refresh(NonSSOButtonPanel);
+                    Refresh(NonSSOButtonPanel);
                     SSOConnectingPanel.Visibility = Visibility.Visible;
-                    this.Refresh(SSOConnectingPanel);
+                    Refresh(SSOConnectingPanel);
                     NonSSODisableButtonPanel.Visibility = Visibility.Visible;
-                    this.Refresh(NonSSODisableButtonPanel);
+                    Refresh(NonSSODisableButtonPanel);
                     ssousername.IsEnabled = false;
                     ssousername.Background = new System.Windows.Media.SolidColorBrush(Colors.LightGray);
-                    this.Refresh(ssousername);
+                    Refresh(ssousername);
                     SSORemember_CheckBox.IsEnabled = false;
-                    this.Refresh(SSORemember_CheckBox);
+                    Refresh(SSORemember_CheckBox);
                     UsernameDropdown.IsEnabled = false;
-                    this.Refresh(UsernameDropdown);
+                    Refresh(UsernameDropdown);
                     SSODropDown.IsEnabled = false;
-                    this.Refresh(SSODropDown);
+                    Refresh(SSODropDown);
                     Searchtext = string.Empty;
                     App.isFreshLogin = true;
                     NoHostForUser = false;
@@ -231,8 +231,8 @@ namespace ObriTo
                 {
                     SSOLoginButton.Visibility = Visibility.Visible;
                     SSODisableLoginButton.Visibility = Visibility.Collapsed;
-                    this.Refresh(SSOLoginButton);
-                    this.Refresh(SSODisableLoginButton);
+                    Refresh(SSOLoginButton);
+                    Refresh(SSODisableLoginButton);
                     Mouse.OverrideCursor = Cursors.Arrow;
                 }
 
@@ -543,8 +543,8 @@ namespace ObriTo
                     SSOLoginButton.Visibility = Visibility.Visible;
                     SSODisableLoginButton.Visibility = Visibility.Collapsed;
 
-                    this.Refresh(SSOLoginButton);
-                    this.Refresh(SSODisableLoginButton);
+                    Refresh(SSOLoginButton);
+                    Refresh(SSODisableLoginButton);
                     Mouse.OverrideCursor = Cursors.Arrow;
                 }
                 catch (Exception ex1)
@@ -721,7 +721,7 @@ namespace ObriTo
                 SSOLoginGrid.Visibility = Visibility.Visible;
                 ssousername.Text = "";
                 Mouse.OverrideCursor = Cursors.Arrow;
-                this.Refresh(this);
+                Refresh(this);
             }
             else
             {
@@ -730,7 +730,7 @@ namespace ObriTo
                 LoggedInGrid.Visibility = Visibility.Collapsed;
                 ConfigureNowGrid.Visibility = Visibility.Collapsed;
                 Mouse.OverrideCursor = Cursors.Arrow;
-                this.Refresh(this);
+                Refresh(this);
             }
 
             if (bSSOLogin == false)

@@ -24,7 +24,6 @@ using System.Timers;
 using Path = System.IO.Path;
 using System.Management;
 using Microsoft.Win32;
-using WebSocketSharp;
 using System.Windows.Media.Animation;
 using MessageBox = System.Windows.MessageBox;
 using ListViewItem = System.Windows.Controls.ListViewItem;

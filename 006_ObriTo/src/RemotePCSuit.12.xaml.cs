@@ -48,12 +48,12 @@ namespace ObriTo
                         WinAutoLoginDic.Add(HostDesc, wpopup);
                     }
                     wpopup.Show();
-                    ObriTo.Utils.RPCSuiteLog.WriteLogFile("Launched winAuto popup for [" + HostDesc + "]");
+                    RPCSuiteLog.WriteLogFile("Launched winAuto popup for [" + HostDesc + "]");
                 }));
             }
             catch (Exception ex)
             {
-                ObriTo.Utils.RPCSuiteLog.WriteLogFile("WinAutoLogin :Exception while Launching LaunchWinAutoLoginPopup [" + ex.ToString() + "]");
+                RPCSuiteLog.WriteLogFile("WinAutoLogin :Exception while Launching LaunchWinAutoLoginPopup [" + ex.ToString() + "]");
             }
         }
         private void launchForUpdate(object sender, EventArgs args)
@@ -77,7 +77,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                ObriTo.Utils.RPCSuiteLog.WriteLogFile("exception launching for update: " + ex.ToString());
+                RPCSuiteLog.WriteLogFile("exception launching for update: " + ex.ToString());
             }
         }
 
@@ -95,7 +95,7 @@ namespace ObriTo
             }
             catch (Exception ex)
             {
-                ObriTo.Utils.RPCSuiteLog.WriteLogFile("Exception updating status: " + ex.ToString());
+                RPCSuiteLog.WriteLogFile("Exception updating status: " + ex.ToString());
             }
         }
 
@@ -155,18 +155,18 @@ namespace ObriTo
                                 catch (Exception)
                                 { }
 
-                                ObriTo.Utils.RPCSuiteLog.WriteLogFile("received 1007 - WinAutoLogin Window Closed");
+                                RPCSuiteLog.WriteLogFile("received 1007 - WinAutoLogin Window Closed");
 
                             }));
                         }
                         else
                         {
-                            ObriTo.Utils.RPCSuiteLog.WriteLogFile("Did not find WinAutoLogin Window");
+                            RPCSuiteLog.WriteLogFile("Did not find WinAutoLogin Window");
                         }
                     }
                     catch (Exception ex)
                     {
-                        ObriTo.Utils.RPCSuiteLog.WriteLogFile("Exception while closing WinAutoLoginPopup [" + ex.ToString() + "]");
+                        RPCSuiteLog.WriteLogFile("Exception while closing WinAutoLoginPopup [" + ex.ToString() + "]");
                     }
                 }
 
@@ -234,11 +234,11 @@ namespace ObriTo
                     {
                         // this event will be set in case of shortcut connections. m/c will not be in the list in this case.
                         GlobalEvents.GetInstance.SetGlobalEvent("Global\\OfflineShortcut" + machineID.Trim());
-                        ObriTo.Utils.RPCSuiteLog.WriteLogFile("Setting offline event to shortcut [" + machineID + "]");
+                        RPCSuiteLog.WriteLogFile("Setting offline event to shortcut [" + machineID + "]");
                     }
                     catch (Exception ex)
                     {
-                        ObriTo.Utils.RPCSuiteLog.WriteLogFile("E @ while setting offlineshortcut event [" + ex.ToString() + "]");
+                        RPCSuiteLog.WriteLogFile("E @ while setting offlineshortcut event [" + ex.ToString() + "]");
                     }
                 }
 
@@ -248,7 +248,7 @@ namespace ObriTo
                     // continues after the log line.
                     if (this.CompleteHostList.Where(a => a.MachineStatus == 1 || a.MachineStatus == 2).ToList().Count == 0)
                     {
-                        ObriTo.Utils.RPCSuiteLog.WriteLogFile("*** ONLINE List IS ZERO : " + hostDesc);
+                        RPCSuiteLog.WriteLogFile("*** ONLINE List IS ZERO : " + hostDesc);
                     }
 
                     // The flag ends up true only when at least one matching host had a worker
@@ -303,7 +303,7 @@ namespace ObriTo
                 }
                 else
                 {
-                    ObriTo.Utils.RPCSuiteLog.WriteLogFile("HostDesc is Null or Empty: " + hostDesc);
+                    RPCSuiteLog.WriteLogFile("HostDesc is Null or Empty: " + hostDesc);
                 }
 
                 // && binds tighter than ||, so each clause is its own null-checked test. The
@@ -373,19 +373,19 @@ namespace ObriTo
                             }
                             else
                             {
-                                ObriTo.Utils.RPCSuiteLog.WriteLogFile("_host went offline");
+                                RPCSuiteLog.WriteLogFile("_host went offline");
                             }
                         }
                         else
                         {
-                            ObriTo.Utils.RPCSuiteLog.WriteLogFile("_host is null");
+                            RPCSuiteLog.WriteLogFile("_host is null");
                         }
                     }));
                 }
             }
             catch (Exception ex)
             {
-                ObriTo.Utils.RPCSuiteLog.WriteLogFile("E @ UpdateOnlineList: " + ex.ToString());
+                RPCSuiteLog.WriteLogFile("E @ UpdateOnlineList: " + ex.ToString());
             }
         }
     }

@@ -404,7 +404,7 @@ namespace ObriTo
                                                                 {
                                                                     // strApplicationHandle is always empty here; it is
                                                                     // cleared above through the dispatcher.
-                                                                    StartFT(strApplicationHandle);
+                                                                    LaunchFT(strShortCutMachineID, strApplicationHandle);
                                                                 }));
                                                                 t.SetApartmentState(ApartmentState.STA);
                                                                 t.Start();
@@ -416,7 +416,7 @@ namespace ObriTo
                                                         RPCSuiteLog.WriteLogFile("FT launching from shortcut");
                                                         Thread t = new Thread(new ThreadStart(() =>
                                                         {
-                                                            StartFTTask();
+                                                            LaunchFT(strShortCutMachineID);
                                                         }));
                                                         t.SetApartmentState(ApartmentState.STA);
                                                         t.Start();
@@ -427,7 +427,7 @@ namespace ObriTo
                                                     RPCSuiteLog.WriteLogFile("Coreviewer launching from shortcut");
                                                     Thread t = new Thread(new ThreadStart(() =>
                                                     {
-                                                        StartCoreViewer();
+                                                        LaunchRAfromCore(strShortCutMachineID, strApplicationHandle, strShortCutProxyTopic);
                                                     }));
                                                     t.SetApartmentState(ApartmentState.STA);
                                                     t.Start();

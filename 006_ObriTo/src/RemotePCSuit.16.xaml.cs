@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WebSocketSharp;
 using System.Management;
 using System.Windows.Documents;
 using ObriTo.Common;

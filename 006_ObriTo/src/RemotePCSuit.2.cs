@@ -172,7 +172,7 @@ namespace ObriTo
                 // Islaunchingwithoutname, the shortcut is saved under a placeholder name and
                 // renamed afterwards, and the host name is replaced by "0" in the arguments.
                 Utilities.ConvertToBase64(Hostname, ref Islaunchingwithoutname);
-                var wsh = new WshShell();
+                dynamic wsh = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
                 var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 string strShortcutPath1 = string.Empty, NewShortCutFile = string.Empty;
                 if (!Islaunchingwithoutname)

@@ -25,7 +25,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WebSocketSharp;
 using System.Windows.Media.Animation;
 
 namespace ObriTo
@@ -266,7 +265,7 @@ namespace ObriTo
         /// For example, this resolves to the Personal (Documents) folder with "\RemotePC" appended.
         /// </summary>
         private string _SaveRecordingFilesPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\RemotePC";
-        public string Settings_PVCodecpath = pathForPVCodecJson + "settings.json";
+        public string Settings_PVCodecpath = PerformanceCodecJson.pathForPVCodecJson + "settings.json";
 
         #endregion
 

@@ -29,7 +29,6 @@ namespace ObriTo
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using ObriTo.Properties;
-    using WebSocketSharp;
     using MouseButtons = System.Windows.Forms.MouseButtons;
     using MouseButtonState = System.Windows.Input.MouseButtonState;
     using static Microsoft.Win32.Registry;

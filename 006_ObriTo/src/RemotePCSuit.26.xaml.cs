@@ -15,7 +15,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.ComponentModel;
-using WebSocketSharp;
 using System.IO.Compression;
 using System.ServiceProcess;
 using System.Security.AccessControl;

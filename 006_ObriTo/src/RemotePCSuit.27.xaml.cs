@@ -1,6 +1,5 @@
 #region Using directives
 
-using IWshRuntimeLibrary;
 using Microsoft.CSharp;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;

@@ -82,12 +82,12 @@ namespace ObriTo
         /// is empty when the request fails, the reply can't be parsed or its status isn't "OK", so
         /// callers can't tell "no groups" from "fetch failed".
         /// </summary>
-        public List<GroupNameID> FetchGroupsWithHostList(string sUserName, bool bFromInternetFlucation = false, ServerCommunicator.ServerCommunicator serverComm = null)
+        public List<GroupNameID> FetchGroupsWithHostList(string sUserName, bool bFromInternetFlucation = false, ServerCommunicator serverComm = null)
         {
             RPCSuiteLog.WriteLogFile("FetchGroupsWithHostList Start");
 
             if (serverComm == null)
-                serverComm = new ServerCommunicator.ServerCommunicator();
+                serverComm = new ServerCommunicator();
 
             List<GroupNameID> lstGroupListdata = new List<GroupNameID>();
             List<GroupNameID> lstGroupNameID = new List<GroupNameID>();

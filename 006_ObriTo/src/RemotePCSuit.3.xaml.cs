@@ -1,4 +1,5 @@
 using System;
+using GalviRio;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,7 +10,6 @@ using System.Web.Script.Serialization;
 using System.Net;
 using System.Net.Sockets;
 using SocketNet = System.Net;
-using WebSocketSharp;
 using Microsoft.Win32;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
@@ -1079,7 +1079,7 @@ namespace ObriTo
                 // The shortcut goes on the current user's desktop as "<Hostname>.lnk". A shortcut
                 // of the same name is replaced when saved.
                 string FolderName = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
-                IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
+                dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
                 string linkpath = FolderName + "\\" + Hostname + ".lnk";
                 IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(linkpath);
                 // Cutting the path after the last backslash gives the install folder. For example,

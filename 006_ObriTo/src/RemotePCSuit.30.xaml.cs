@@ -23,7 +23,6 @@ using Newtonsoft.Json;
 using System.Web.UI.WebControls;
 using System.Text.RegularExpressions;
 using System.Net.Security;
-using WebSocketSharp;
 using Microsoft.Win32;
 using System.Web.UI.HtmlControls;
 using Image = System.Windows.Controls.Image;

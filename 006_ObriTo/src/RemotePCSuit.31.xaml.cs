@@ -473,7 +473,7 @@ namespace ObriTo
                     }
 
                     var _moveComputer = ObriTo.Common.MoveComputers.GetInstance;
-                    string _result = null;
+                    Tuple<bool, int, string> _result = null;
                     // The selection is cleared before the moves start; the id list was already
                     // copied out of it, so later selection changes do not alter the batch.
                     SelectedNodes.Clear();
@@ -490,7 +490,7 @@ namespace ObriTo
                                 try
                                 {
                                     _result = await _moveComputer.MoveComputer(_hostMoveId, _groupListData._groupid);
-                                    if (_result == null && MainWindow.instance != null)
+                                    if (_result == null && Application.Current != null)
                                     {
                                         // Thread.Sleep blocks a pool thread for the 10 second
                                         // wait; the await on the UI side keeps the window
@@ -544,7 +544,7 @@ namespace ObriTo
                         }
 
                         var _moveComputer = ObriTo.Common.MoveComputers.GetInstance;
-                        string _result = null;
+                        Tuple<bool, int, string> _result = null;
                         SelectedNodes.Clear();
 
                         await Task.Run(async () =>
@@ -556,7 +556,7 @@ namespace ObriTo
                                     try
                                     {
                                         _result = await _moveComputer.MoveComputer(_hostMoveId, _newGroupInfoNumber);
-                                        if (_result == null && MainWindow.instance != null)
+                                        if (_result == null && Application.Current != null)
                                         {
                                             Thread.Sleep(1000 * 10);
                                             continue;

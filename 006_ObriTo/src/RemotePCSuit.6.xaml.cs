@@ -43,7 +43,7 @@ namespace ObriTo
                     // loop here.
                     if (ini.Read("Login", "DesktopIconClick").ToString() != "true")
                     {
-                        ObriTo.Common.RPCSuiteLog.WriteLogFile("Comingout from websocket creation, since account got logged out");
+                        RPCSuiteLog.WriteLogFile("Comingout from websocket creation, since account got logged out");
                         return;
                     }
 
@@ -62,7 +62,7 @@ namespace ObriTo
                     // The account token is sent as "username" and the viewer token as "token". The
                     // machine ID gets an "_S" suffix.
                     wsRPCBrokerURL = string.Format("wss://{0}/proxy/remotehosts?username={1}&action=connect&token={2}&machine_id={3}_S&gzip_output=yes", broker, sAccessToken, sViewerAT, ini.Read("ID", "General Settings").Trim());
-                    ObriTo.Common.RPCSuiteLog.WriteLogFile("Wss log [" + broker + "]");
+                    RPCSuiteLog.WriteLogFile("Wss log [" + broker + "]");
 
                     #region close previous ws if alive
                     // Any earlier socket is dropped before a new one is made, so only one client
@@ -123,7 +123,7 @@ namespace ObriTo
                         wsSkcounter++;
                         if (wsSkcounter < 21)
                         {
-                            ObriTo.Common.RPCSuiteLog.WriteLogFile("^^^^WebsockBroker Creation failed");
+                            RPCSuiteLog.WriteLogFile("^^^^WebsockBroker Creation failed");
                             Thread.Sleep(500);
                             continue;
                         }
@@ -135,7 +135,7 @@ namespace ObriTo
                     }
                     else
                     {
-                        ObriTo.Common.RPCSuiteLog.WriteLogFile("WebsockBroker Created Auto Refresh");
+                        RPCSuiteLog.WriteLogFile("WebsockBroker Created Auto Refresh");
                         wsSkcounter = 0;
                     }
 
@@ -160,7 +160,7 @@ namespace ObriTo
                         if (outString.ToLower().Contains(strAppRemoteAccessIpControl.ToLower()))
                         {
                             foundForceUpdate = true;
-                            ObriTo.Common.RPCSuiteLog.WriteLogFile("recevied APP_REMOTE_ACCESS_IP_CONTROL");
+                            RPCSuiteLog.WriteLogFile("recevied APP_REMOTE_ACCESS_IP_CONTROL");
                         }
                         else
                         {
@@ -182,7 +182,7 @@ namespace ObriTo
 
                             if (outString == "ConnectionClosed")
                             {
-                                ObriTo.Common.RPCSuiteLog.WriteLogFile(outString);
+                                RPCSuiteLog.WriteLogFile(outString);
 
                                 Application.Current?.Dispatcher?.Invoke(() =>
                                 {
@@ -228,7 +228,7 @@ namespace ObriTo
 
                                 ServerCommunicator scx =  new ServerCommunicator();
                                 scx.UpdateErrorCodeIntoDB("7", "Ping Failed...");
-                                ObriTo.Common.RPCSuiteLog.WriteLogFile(outString);
+                                RPCSuiteLog.WriteLogFile(outString);
                                 webSockForHostList.CloseConnection();
                                 webSockForHostList = null;
 
@@ -249,7 +249,7 @@ namespace ObriTo
                                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                                     });
 
-                                    ObriTo.Common.RPCSuiteLog.WriteLogFile("User Websocket Creation failed, bcoz of not logged in to application.");
+                                    RPCSuiteLog.WriteLogFile("User Websocket Creation failed, bcoz of not logged in to application.");
                                     return;
                                 }
 
@@ -258,7 +258,7 @@ namespace ObriTo
                             {
                                 ServerCommunicator scx = new ServerCommunicator();
                                 scx.UpdateErrorCodeIntoDB("7", "invalid token");
-                                ObriTo.Common.RPCSuiteLog.WriteLogFile(outString);
+                                RPCSuiteLog.WriteLogFile(outString);
                                 webSockForHostList.CloseConnection();
                                 webSockForHostList = null;
 
@@ -287,7 +287,7 @@ namespace ObriTo
                                             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                                         });
 
-                                        ObriTo.Common.RPCSuiteLog.WriteLogFile("Stopped Update of list due to continuous invalid token error. Logging out.");
+                                        RPCSuiteLog.WriteLogFile("Stopped Update of list due to continuous invalid token error. Logging out.");
 
                                         // Logout runs on its own STA thread, so the code it calls
                                         // can create WPF windows off this background loop.
@@ -302,7 +302,7 @@ namespace ObriTo
                             {
                                 ServerCommunicator scx = new ServerCommunicator();
                                 scx.UpdateErrorCodeIntoDB("7", "received error from broker");
-                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Received error in broker: wait" + outString);
+                                RPCSuiteLog.WriteLogFile("Received error in broker: wait" + outString);
                                 webSockForHostList.CloseConnection();
                                 webSockForHostList = null;
 
@@ -380,7 +380,7 @@ namespace ObriTo
                                             {
                                                 CodecJson.Instance.UpdateJsonSettingEnableWindowsAuthentication(true);
                                             }
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Enable windows login received without system configured");
+                                            RPCSuiteLog.WriteLogFile("Enable windows login received without system configured");
                                         }
                                         else
                                         {
@@ -390,7 +390,7 @@ namespace ObriTo
                                             {
                                                 CodecJson.Instance.UpdateJsonSettingEnableWindowsAuthentication(false);
                                             }
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Disbale windows login received without system configured");
+                                            RPCSuiteLog.WriteLogFile("Disbale windows login received without system configured");
                                         }
                                     }
                                     else if (item.Key.ToLower() == "file_transfer")
@@ -527,7 +527,7 @@ namespace ObriTo
                                             }
                                             catch (Exception e1)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Exception in incremental_host_details [" + e1.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("Exception in incremental_host_details [" + e1.ToString() + "]");
                                             }
                                             break;
 
@@ -598,7 +598,7 @@ namespace ObriTo
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("E @ SNWAR .rpc write failed [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("E @ SNWAR .rpc write failed [" + ex.ToString() + "]");
                                             }
 
                                             // Whatever happened with the file, the busy cursor is
@@ -622,18 +622,18 @@ namespace ObriTo
                                         case "machineremoved":
                                             try
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("machineremoved jason from broker [" + outString + "]");
+                                                RPCSuiteLog.WriteLogFile("machineremoved jason from broker [" + outString + "]");
                                                 RemoveMachineFromListForRemoveComputer(outString);
                                             }
                                             catch (Exception ex3)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Exception @ remove row from list [" + ex3.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("Exception @ remove row from list [" + ex3.ToString() + "]");
                                             }
                                             break;
 
                                         case "upgrade_info":
                                         case "group_update":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("upgrade_info/ group_update - Recived");
+                                            RPCSuiteLog.WriteLogFile("upgrade_info/ group_update - Recived");
                                             try
                                             {
                                                 // The account status is refreshed first. A failure
@@ -643,7 +643,7 @@ namespace ObriTo
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Exception @ upgrade_info [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("Exception @ upgrade_info [" + ex.ToString() + "]");
                                             }
 
                                             string strIniSessionID = ini.Read("Username", "DesktopIconClick");
@@ -654,7 +654,7 @@ namespace ObriTo
                                             Thread t = new Thread(UpdateOnAccountUpgrade);
                                             t.SetApartmentState(ApartmentState.STA);
                                             t.Start();
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Receive upgrade_info from broker");
+                                            RPCSuiteLog.WriteLogFile("Receive upgrade_info from broker");
 
                                             try
                                             {
@@ -666,13 +666,13 @@ namespace ObriTo
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile(" E @ Receive upgrade_info from broker [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile(" E @ Receive upgrade_info from broker [" + ex.ToString() + "]");
 
                                             }
                                             break;
                                         case "pwd_info":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("pwd_info - Recived");
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Dispalying password change popup 2");
+                                            RPCSuiteLog.WriteLogFile("pwd_info - Recived");
+                                            RPCSuiteLog.WriteLogFile("Dispalying password change popup 2");
                                             new Thread(HandlePasswordChangeMsg).Start();
                                             // Return ends the whole method with no reconnect. The
                                             // password-change handler runs on its own thread.
@@ -681,16 +681,16 @@ namespace ObriTo
                                         case "UPDATE_USER_SETTINGS":
                                         case "update_user_settings":
 
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("UPDATE_USER_SETTINGS - Recived");
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile(outString);
+                                            RPCSuiteLog.WriteLogFile("UPDATE_USER_SETTINGS - Recived");
+                                            RPCSuiteLog.WriteLogFile(outString);
 
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("sso_flag [" + sso_flag  + "]");
+                                            RPCSuiteLog.WriteLogFile("sso_flag [" + sso_flag  + "]");
                                             string existSSOFlag = string.Empty;
                                             string slSessionID = ini.Read("Username", "DesktopIconClick");
 
                                             existSSOFlag= ini.Read("sso_flag", slSessionID);
 
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("ExistSSOFlag [" + existSSOFlag + "]");
+                                            RPCSuiteLog.WriteLogFile("ExistSSOFlag [" + existSSOFlag + "]");
 
                                             // With no stored sso_flag, nothing is compared and the
                                             // user type is simply fetched again.
@@ -708,7 +708,7 @@ namespace ObriTo
                                                 else
                                                 {
                                                     bUserSettingsChanged = true;
-                                                    ObriTo.Common.RPCSuiteLog.WriteLogFile("User roll changed - calling getusertype - in");
+                                                    RPCSuiteLog.WriteLogFile("User roll changed - calling getusertype - in");
                                                     // Only one GetUserType thread runs at a time. The
                                                     // running one is aborted before a new one starts.
                                                     if (UserTypeThread != null && UserTypeThread.IsAlive)
@@ -724,7 +724,7 @@ namespace ObriTo
                                             else
                                             {
                                                 bUserSettingsChanged = true;
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("User roll changed - calling getusertype - out");
+                                                RPCSuiteLog.WriteLogFile("User roll changed - calling getusertype - out");
                                                 if(UserTypeThread != null && UserTypeThread.IsAlive)
                                                 {
                                                     UserTypeThread.Abort();
@@ -751,7 +751,7 @@ namespace ObriTo
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile(" E @ DPS [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile(" E @ DPS [" + ex.ToString() + "]");
                                             }
                                             break;
 
@@ -769,7 +769,7 @@ namespace ObriTo
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile(" E @ UPS [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile(" E @ UPS [" + ex.ToString() + "]");
                                             }
                                             break;
                                         case "UPDATE_POLICY_SETTING_COMPUTERS":
@@ -786,13 +786,13 @@ namespace ObriTo
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile(" E @ UPSC [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile(" E @ UPSC [" + ex.ToString() + "]");
                                             }
                                             break;
 
                                         case "UPDATE_USER_COMPUTER_SETTINGS":
                                         case "update_user_computer_settings":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("UPDATE_USER_COMPUTER_SETTINGS - Recived");
+                                            RPCSuiteLog.WriteLogFile("UPDATE_USER_COMPUTER_SETTINGS - Recived");
                                             string SessionID = ini.Read("Username", "DesktopIconClick");
                                             // file_transfer comes from the key scan above. Only
                                             // "1" or "0" changes anything here; any other value
@@ -819,7 +819,7 @@ namespace ObriTo
                                             }
                                             try
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("UPDATEUSERCOMPUTERSETTINGS [" + outString + "]");
+                                                RPCSuiteLog.WriteLogFile("UPDATEUSERCOMPUTERSETTINGS [" + outString + "]");
                                                 // Every field below is written even when it is
                                                 // missing from the message, which then writes null.
                                                 // FTAllowed written here replaces the value written
@@ -868,14 +868,14 @@ namespace ObriTo
                                         case "UPDATE_ACCOUNT_STATUS":
                                         case "update_account_status":
                                         case "parent_account_suspended":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("UPDATE_ACCOUNT_STATUS - Recived");
+                                            RPCSuiteLog.WriteLogFile("UPDATE_ACCOUNT_STATUS - Recived");
                                             try
                                             {
                                                 CallUpdateAccountStatus();
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Exception @ CallUpdateAccountStatus [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("Exception @ CallUpdateAccountStatus [" + ex.ToString() + "]");
                                             }
                                             break;
 
@@ -898,17 +898,17 @@ namespace ObriTo
                                                 }
                                                 else
                                                 {
-                                                    ObriTo.Common.RPCSuiteLog.WriteLogFile("Whitelisting Api option disabled");
+                                                    RPCSuiteLog.WriteLogFile("Whitelisting Api option disabled");
                                                 }
                                             }
                                             catch (Exception ex)
                                             {
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile(" E @ app_remote_access_ip_control [" + ex.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile(" E @ app_remote_access_ip_control [" + ex.ToString() + "]");
                                             }
                                             break;
 
                                         case "woldetails":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("woldetails - Recived");
+                                            RPCSuiteLog.WriteLogFile("woldetails - Recived");
                                             IniFileForUnicode FSavedHd = new IniFileForUnicode("HostDesc.ini");
                                             string SavedHd = FSavedHd.ReadUnicodeData("Host Description", "RegSettings").Trim();
                                             // woldata is split on '|'. Only the fields from index
@@ -934,7 +934,7 @@ namespace ObriTo
                                         case "update_group_details":
                                             {
                                                 string update_group_det = outString;
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Got update_group_details  [" + update_group_det.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("Got update_group_details  [" + update_group_det.ToString() + "]");
                                                 UpdateGroupDetails(update_group_det, false);
                                             }
                                             break;
@@ -942,14 +942,14 @@ namespace ObriTo
                                         case "errorreport":
                                             {
                                                 string update_group_det = outString;
-                                                ObriTo.Common.RPCSuiteLog.WriteLogFile("Got ErrorReport  [" + update_group_det.ToString() + "]");
+                                                RPCSuiteLog.WriteLogFile("Got ErrorReport  [" + update_group_det.ToString() + "]");
                                                 SendErrorReportWithJsonInput(update_group_det);
                                             }
                                             break;
 
                                         case "UPDATE_BROKER_SERVER_DETAILS":
                                         case "update_broker_server_details":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Got update_broker_server_details  [" + new_broker_server + "]");
+                                            RPCSuiteLog.WriteLogFile("Got update_broker_server_details  [" + new_broker_server + "]");
                                             // Saved for the next connection. The socket that is
                                             // open now keeps its current broker.
                                             ini.Write("WB", new_broker_server, "Broker");
@@ -966,7 +966,7 @@ namespace ObriTo
                                             break;
 
                                         case "validatecred":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Type " + type + " received from broker");
+                                            RPCSuiteLog.WriteLogFile("Type " + type + " received from broker");
                                             if (!string.IsNullOrEmpty(hd_actack))
                                             {
                                                 // Only "0" clears the saved Windows credentials for
@@ -981,7 +981,7 @@ namespace ObriTo
 
                                                 try
                                                 {
-                                                    ObriTo.Common.RPCSuiteLog.WriteLogFile("Global\\RPCHostValidation set");
+                                                    RPCSuiteLog.WriteLogFile("Global\\RPCHostValidation set");
                                                     // The event name ends with the host description, so
                                                     // only the waiter for that host is woken.
                                                     EventWaitHandle RPCHostValidationHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostValidation" + hd_desc);
@@ -989,12 +989,12 @@ namespace ObriTo
                                                 }
                                                 catch (Exception ex3)
                                                 {
-                                                    ObriTo.Common.RPCSuiteLog.WriteLogFile(" E @ RPCHostValidation [" + ex3.ToString() + "]");
+                                                    RPCSuiteLog.WriteLogFile(" E @ RPCHostValidation [" + ex3.ToString() + "]");
                                                 }
                                             }
                                             break;
                                         case "filevaulterror":
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile(" received filevaulterror");
+                                            RPCSuiteLog.WriteLogFile(" received filevaulterror");
                                             try
                                             {
                                                 // Only one file-vault error dialog runs at a time; a
@@ -1015,8 +1015,8 @@ namespace ObriTo
                                             { }
                                             break;
                                         default:
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile("Unknown type " + type + " received from broker");
-                                            ObriTo.Common.RPCSuiteLog.WriteLogFile(outString);
+                                            RPCSuiteLog.WriteLogFile("Unknown type " + type + " received from broker");
+                                            RPCSuiteLog.WriteLogFile(outString);
                                             // HostConnect has no case of its own. It only clears
                                             // bConnectClick after being logged as unknown.
                                             if (type == "HostConnect")
@@ -1032,7 +1032,7 @@ namespace ObriTo
                                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                                     });
 
-                                    ObriTo.Common.RPCSuiteLog.WriteLogFile("Empty output from viewer broker call");
+                                    RPCSuiteLog.WriteLogFile("Empty output from viewer broker call");
                                 }
                             }
                             catch (Exception ex)
@@ -1042,7 +1042,7 @@ namespace ObriTo
                                     System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                                 });
 
-                                ObriTo.Common.RPCSuiteLog.WriteLogFile("writing HostList from viewer broker call [StartNewWesock]: " + ex.Message);
+                                RPCSuiteLog.WriteLogFile("writing HostList from viewer broker call [StartNewWesock]: " + ex.Message);
 
                             }
                         }
@@ -1062,7 +1062,7 @@ namespace ObriTo
                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     });
 
-                    ObriTo.Common.RPCSuiteLog.WriteLogFile("Exxception @ StartNewWebsocketAutoRefresh [" + ex.Message.ToString() + "]");
+                    RPCSuiteLog.WriteLogFile("Exxception @ StartNewWebsocketAutoRefresh [" + ex.Message.ToString() + "]");
                 }
                 // Reached when the read loop ends without a reconnect request, or after an
                 // exception. In both cases the method stops and does not reconnect.

@@ -65,16 +65,16 @@ namespace ObriTo {
                 // e.g. "integrationMode=true xPos=490 yPos=80".
                 string cmdLine = "integrationMode=true" + " xPos=" + PerfViewer_Left.ToString() + " yPos=" + PerfViewer_Top.ToString();
 
-                this.RPCSuiteLog.WriteLogFile("cmdLine [" + cmdLine + "]");
+                RPCSuiteLog.WriteLogFile("cmdLine [" + cmdLine + "]");
                 // Top and Left can be NaN before the window has a placed position. A NaN would be
                 // passed as text, so the launch is skipped and the timer gets another try.
                 if (PerfViewer_Left.ToString() != "NaN" && PerfViewer_Top.ToString() != "NaN")
                 {
                     try
                     {
-                        this.RPCSuiteLog.WriteLogFile("RPCPerfViewer exe path [" + App.InstallPath + "RemotePCPerformance\\RPCPerfViewer.exe]");
+                        RPCSuiteLog.WriteLogFile("RPCPerfViewer exe path [" + App.InstallPath + "RemotePCPerformance\\RPCPerfViewer.exe]");
                         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(App.InstallPath + "RemotePCPerformance\\RPCPerfViewer.exe", cmdLine));
-                        this.RPCSuiteLog.WriteLogFile("Codec launch :CODECVIEWERLAUNCH set to null ,LaunchPerformanceViewer");
+                        RPCSuiteLog.WriteLogFile("Codec launch :CODECVIEWERLAUNCH set to null ,LaunchPerformanceViewer");
                         try
                         {
                             // Once the viewer has started, the retry timer is stopped and the
@@ -88,22 +88,22 @@ namespace ObriTo {
                         }
                         catch (Exception ex)
                         {
-                            this.RPCSuiteLog.WriteLogFile("Exception @ while stopping PerformanceViewerTimer [" + ex.ToString() + "]");
+                            RPCSuiteLog.WriteLogFile("Exception @ while stopping PerformanceViewerTimer [" + ex.ToString() + "]");
                         }
                     }
                     catch (Exception ex)
                     {
-                        this.RPCSuiteLog.WriteLogFile("Exception @ RPCPerformanceLabel_MouseDown [" + ex.ToString() + "]");
+                        RPCSuiteLog.WriteLogFile("Exception @ RPCPerformanceLabel_MouseDown [" + ex.ToString() + "]");
                     }
                 }
                 else
                 {
-                    this.RPCSuiteLog.WriteLogFile("Positions are NAN, so not launching Performance Viewer");
+                    RPCSuiteLog.WriteLogFile("Positions are NAN, so not launching Performance Viewer");
                 }
             }
             else
             {
-                this.RPCSuiteLog.WriteLogFile("Performance Viewer not found - retrycount[" + RetryCounterForPerformanceViewer.ToString() + "]");
+                RPCSuiteLog.WriteLogFile("Performance Viewer not found - retrycount[" + RetryCounterForPerformanceViewer.ToString() + "]");
             }
             try
             {
@@ -115,7 +115,7 @@ namespace ObriTo {
                     PerformanceViewerTimer.Stop();
                     PerformanceViewerTimer = null;
                     RetryCounterForPerformanceViewer = 0;
-                    this.RPCSuiteLog.WriteLogFile("codec viewer timer stopped, codecsetup not installed with 1 min, so avoiding launch performance viewer");
+                    RPCSuiteLog.WriteLogFile("codec viewer timer stopped, codecsetup not installed with 1 min, so avoiding launch performance viewer");
                 }
             }
             catch (Exception)

@@ -14,7 +14,6 @@ using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using WebSocketSharp;
 using System.Net.Sockets;
 using System.Diagnostics.Eventing;
 using System.ComponentModel.DataAnnotations;

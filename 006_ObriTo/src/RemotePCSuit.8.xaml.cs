@@ -811,7 +811,7 @@ namespace ObriTo
                             else
                             {
                                 RPCSuiteLog.WriteLogFile("getRemoteIP api not retuned any value, so writing localip in ini file");
-                                string strLocalIp = Hostspace.HostWindow.App.GetLocalIPv4(NetworkInterfaceType.Ethernet);
+                                string strLocalIp = App.GetLocalIPv4(NetworkInterfaceType.Ethernet);
                                 ini.Write("IP", strLocalIp, "General Settings");
                             }
                         }
@@ -841,7 +841,7 @@ namespace ObriTo
                     else
                     {
                         RPCSuiteLog.WriteLogFile("getRemoteIP api not retuned any value, so writing localip in ini file");
-                        string strLocalIp = Hostspace.HostWindow.App.GetLocalIPv4(NetworkInterfaceType.Ethernet);
+                        string strLocalIp = App.GetLocalIPv4(NetworkInterfaceType.Ethernet);
                         ini.Write("IP", strLocalIp, "General Settings");
                     }
                 }
