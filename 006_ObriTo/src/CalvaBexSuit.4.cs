@@ -2,6 +2,7 @@ using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using ObriTo.Common;
 using System;
+using GalviRio;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,7 @@
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using System;
+using GalviRio;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;

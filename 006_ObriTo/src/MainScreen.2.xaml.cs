@@ -1,6 +1,7 @@
 namespace ObriTo
 {
     using System;
+    using GalviRio;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Diagnostics;
@@ -621,7 +622,7 @@ namespace ObriTo
             bool CredExits = false;
             try
             {
-                List<SessionSettings> SessionSettingList = new List<SessionSettings>();
+                List<PerformanceViewerSessionSettingsDetails> SessionSettingList = new List<PerformanceViewerSessionSettingsDetails>();
                 SessionSettingList = PromptForHostKey.GetSessionSettingList();
                 if (SessionSettingList != null && SessionSettingList.Count > 0)
                 {

@@ -1,4 +1,3 @@
-using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using ObriTo.Common;
 using System;
@@ -196,7 +195,7 @@ namespace ObriTo
                     }
                 }
 
-                IWshShortcut objWSHShell = (IWshShortcut)wsh.CreateShortcut(strShortcutPath1);
+                dynamic objWSHShell = wsh.CreateShortcut(strShortcutPath1);
                 var s = Assembly.GetExecutingAssembly().Location.ToString();
 
                 // The shortcut targets RemotePCShortcut.exe in the folder of the running assembly.

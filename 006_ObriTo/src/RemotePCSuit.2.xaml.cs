@@ -191,11 +191,11 @@ namespace ObriTo
         private string SelectedGroupInfo = string.Empty;
         public bool bShowDefaultGroup = true;
         public List<string> GroupNamesList = new List<string>();
-        private VisualTreeExtensions.NonUIDebounceDispatcher GetUserTypedebounceTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
-        private VisualTreeExtensions.DebounceDispatcher SearchdebounceTimer = new VisualTreeExtensions.DebounceDispatcher();
-        private VisualTreeExtensions.NonUIDebounceDispatcher PolicydebounceTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
-        private VisualTreeExtensions.NonUIDebounceDispatcher IPdebounceTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
-        private VisualTreeExtensions.NonUIDebounceDispatcher debounceGroupApiTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher GetUserTypedebounceTimer = new GalviRio.NonUIDebounceDispatcher();
+        private GalviRio.DebounceDispatcher SearchdebounceTimer = new GalviRio.DebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher PolicydebounceTimer = new GalviRio.NonUIDebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher IPdebounceTimer = new GalviRio.NonUIDebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher debounceGroupApiTimer = new GalviRio.NonUIDebounceDispatcher();
 
         private bool _instantAccessButtonEnabled = true;
         private string _noListContent = string.Empty;

@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using ObriTo.Common;
 using ObriTo.Properties;
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -88,7 +89,7 @@ namespace ObriTo {
 												+ DateTime.Now.Minute.ToString()
 												+ DateTime.Now.Second.ToString();
 												bool bResult_ = false;
-												ini.Write("UnattendedFTLaunch", Template, Common.Utilities.ConvertToBase64(UnattendedCommand_, ref bResult_));
+												ini.Write("UnattendedFTLaunch", Template, Utilities.ConvertToBase64(UnattendedCommand_, ref bResult_));
 												try {
 													// Signalling this named global event closes the
 													// shortcut window for this machine, even when the
@@ -141,7 +142,7 @@ namespace ObriTo {
 										#region SessionSettingList
 										//Check HostAddress Book details saved in SessionSetting.xml
 										try {
-											List<SessionSettings> _list = new List<SessionSettings>();
+											List<PerformanceViewerSessionSettingsDetails> _list = new List<PerformanceViewerSessionSettingsDetails>();
 											_list = PromptForHostKey.GetSessionSettingList();
 											if (_list != null && _list.Count > 0) {
 												// This copies any matching saved session settings

@@ -1,6 +1,7 @@
 namespace ObriTo
 {
     using System;
+    using GalviRio;
     using System.ComponentModel;
     using System.Data;
     using System.Linq;

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -757,7 +758,7 @@ namespace ObriTo
         /// <summary>
         /// Returns null if the settings file can't be read, so callers must check for null.
         /// </summary>
-        public static List<SessionSettings> GetSessionSettingsList()
+        public static List<PerformanceViewerSessionSettingsDetails> GetSessionSettingsList()
         {
             try
             {

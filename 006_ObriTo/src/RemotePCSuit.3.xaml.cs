@@ -1081,7 +1081,7 @@ namespace ObriTo
                 string FolderName = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                 dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
                 string linkpath = FolderName + "\\" + Hostname + ".lnk";
-                IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(linkpath);
+                dynamic shortcut = shell.CreateShortcut(linkpath);
                 // Cutting the path after the last backslash gives the install folder. For example,
                 // "C:\Suite\RemotePCSuite.exe" becomes "C:\Suite\", and the target becomes
                 // "C:\Suite\RemotePCShortcut.exe".

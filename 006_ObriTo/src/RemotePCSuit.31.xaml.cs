@@ -555,7 +555,7 @@ namespace ObriTo
                                 {
                                     try
                                     {
-                                        _result = await _moveComputer.MoveComputer(_hostMoveId, _newGroupInfoNumber);
+                                        _result = await _moveComputer.MoveComputer(_hostMoveId, _newGroupInfoNumber.ToString());
                                         if (_result == null && Application.Current != null)
                                         {
                                             Thread.Sleep(1000 * 10);

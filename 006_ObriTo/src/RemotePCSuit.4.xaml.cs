@@ -1,5 +1,6 @@
 namespace ObriTo
 {
+    using GalviRio;
     using Microsoft.Web.WebView2.Core;
     using Microsoft.Win32;
     using Newtonsoft.Json;

@@ -1,4 +1,5 @@
 using System;
+using GalviRio;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -840,7 +841,7 @@ namespace ObriTo
                                                 else
                                                     ini.Write(SessionID, "0", "AWL");
 
-                                                userComputerSettings o = new userComputerSettings();
+                                                PerformanceViewerUserComputerSettingsDetails o = new PerformanceViewerUserComputerSettingsDetails();
                                                 o.file_transfer = json.file_transfer;
                                                 o.remote_reboot = json.remote_reboot;
                                                 o.sys_auth = json.sys_auth;

@@ -107,7 +107,7 @@ namespace ObriTo
         private bool OnlineGridExpanded;
         private bool OverRide_AlwayaON_Disable;
         private bool PreferenceLoading;
-        private bool ScreenshotNCloseTimer;
+        private DispatcherTimer ScreenshotNCloseTimer;
         private bool ToastPopUpAlreadyDisplayed;
         private bool ViewerLoggedIn;
         private bool _IsDragging;

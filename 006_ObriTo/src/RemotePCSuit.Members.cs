@@ -1,4 +1,5 @@
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
@@ -41,7 +42,7 @@ namespace ObriTo
     /// listeners of the Global events that the service and the window's own handlers set, the
     /// preference writers, the service switches and the launch helpers.
     /// </summary>
-    public partial class RemotePCSuit
+    public partial class RemotePCSuit : IVideoChatWindowOwner
     {
         #region Win32
 
@@ -348,12 +349,12 @@ namespace ObriTo
             try
             {
                 string user = ini.Read("Username", "DesktopIconClick");
-                userTypeInfo info = new userTypeInfo();
+                PerformanceViewerUserTypeDetails info = new PerformanceViewerUserTypeDetails();
                 info.topic = ini.Read(user, "AT");
                 info.first_name = ini.Read("first_name", user);
                 info.plan_desc = ini.Read("plan_desc", user);
                 info.userType = App.IsSuperAdmin ? "super admin" : App.IsSubAdmin ? "admin sub user" : App.IsSubUser ? "sub user" : "user";
-                PerformanceCodecJson.Instance.UpdateJsonSettinguserTypeInfo(info, new userComputerSettings());
+                PerformanceCodecJson.Instance.UpdateJsonSettinguserTypeInfo(info, new PerformanceViewerUserComputerSettingsDetails());
             }
             catch (Exception ex)
             {
@@ -603,7 +604,7 @@ namespace ObriTo
             {
                 if (item.MachineID == machineId)
                 {
-                    item.MachineStatus = online ? (int)MachineStatus.On : (int)MachineStatus.Off;
+                    item.MachineStatus = online ? 1 : 0;
                     item.IsOnline = online;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
