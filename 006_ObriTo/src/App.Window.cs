@@ -4,7 +4,7 @@ namespace ObriTo
 {
     /// <summary>
     /// The App's part that needs the window: the update windows it keeps, and the start that opens
-    /// RemotePCSuit, signs the remembered account in and listens for the service's hide-tray event.
+    /// RemotePCSuit, signs the remembered account in and listens for the service's hide- and show-tray events.
     /// </summary>
     public partial class App
     {
@@ -24,6 +24,10 @@ namespace ObriTo
             Thread hideTray = new Thread(window.HideTrayEvent);
             hideTray.IsBackground = true;
             hideTray.Start();
+            // The service's show-tray event, the other half of the pair.
+            Thread showTray = new Thread(window.ShowTrayEvent);
+            showTray.IsBackground = true;
+            showTray.Start();
         }
     }
 }

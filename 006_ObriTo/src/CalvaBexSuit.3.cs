@@ -621,7 +621,7 @@ namespace ObriTo
                                     if (((Dictionary<string, object>)(values)).TryGetValue("status", out obj))
                                     {
                                         status1 = obj.ToString();
-                                        var data = jss.Deserialize<RootObject>(error);
+                                        var data = jss.Deserialize<Login2FAuthentication.RootObject>(error);
                                         description = data.errors.FirstOrDefault()?.description;
                                     }
                                 }

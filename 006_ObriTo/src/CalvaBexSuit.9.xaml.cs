@@ -454,7 +454,7 @@ namespace ObriTo
                                     // If parsing fails, sStatus stays empty and the switch falls
                                     // to the default case, which only logs.
                                     sStatus = s1.ToString();
-                                    RootObject Data = javaScriptSerializer.Deserialize<RootObject>(strResponse);
+                                    Login2FAuthentication.RootObject Data = javaScriptSerializer.Deserialize<Login2FAuthentication.RootObject>(strResponse);
                                     //T: To save error description
                                     errorDesc = Data.errors.FirstOrDefault()?.description;
                                 }

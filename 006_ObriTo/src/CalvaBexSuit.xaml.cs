@@ -187,7 +187,7 @@ namespace ObriTo
                                     if (bIsStatus)
                                     {
                                         string statusVal = status.ToString();
-                                        var data = ser.Deserialize<RootObject>(response);
+                                        var data = ser.Deserialize<Login2FAuthentication.RootObject>(response);
                                         if (data != null)
                                         {
                                             strErrorDescription = data.errors.FirstOrDefault()?.description;

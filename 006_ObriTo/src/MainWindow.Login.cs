@@ -987,7 +987,7 @@ namespace ObriTo
                                         {
                                             strStatus = objStatus.ToString();
 
-                                            RootObject root = objJavaScriptSerializer.Deserialize<RootObject>(strException);
+                                            Login2FAuthentication.RootObject root = objJavaScriptSerializer.Deserialize<Login2FAuthentication.RootObject>(strException);
                                             strErrorDescription = root.errors.FirstOrDefault()?.description;
                                         }
 

@@ -473,7 +473,7 @@ namespace ObriTo
         }
 
         // This event is invoked by RPCService to show notification icon
-        private void ShowTrayEvent()
+        public void ShowTrayEvent()
         {
             // Listener loop for Global\RPCShowTray, the counterpart of HideTrayEvent. Both restart
             // the same UserTypeThread field.

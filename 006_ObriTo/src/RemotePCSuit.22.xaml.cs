@@ -638,7 +638,7 @@ namespace ObriTo
 									{
 										responseStatus = responseValue.ToString();
 										// Read error description.
-										responseError = serializer.Deserialize<RootObject>(sErrorResult).errors.FirstOrDefault()?.description;
+										responseError = serializer.Deserialize<Login2FAuthentication.RootObject>(sErrorResult).errors.FirstOrDefault()?.description;
 									}
 								}
 								else

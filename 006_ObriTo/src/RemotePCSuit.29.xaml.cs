@@ -183,7 +183,7 @@ namespace ObriTo
                                 if (((Dictionary<string, object>)res).TryGetValue("status", out obj))
                                 {
                                     sv = obj.ToString();
-                                    var oError = serializer.Deserialize<RootObject>(sres);
+                                    var oError = serializer.Deserialize<Login2FAuthentication.RootObject>(sres);
                                     sdes = oError.errors.FirstOrDefault()?.description;
                                 }
                             }

@@ -671,7 +671,7 @@ namespace ObriTo
                                 if (errorData.TryGetValue("status", out obj2))
                                 {
                                     errorStatus = obj2.ToString();
-                                    Error firstError = javaScriptSerializer2.Deserialize<RootObject>(text6).errors.FirstOrDefault();
+                                    Login2FAuthentication.Error firstError = javaScriptSerializer2.Deserialize<Login2FAuthentication.RootObject>(text6).errors.FirstOrDefault();
                                     text5 = firstError?.description;
                                 }
                             }
