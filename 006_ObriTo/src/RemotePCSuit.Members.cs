@@ -523,6 +523,17 @@ namespace ObriTo
             ShowPreferenceWindow();
         }
 
+        /// <summary>Back from the configure view to the computer list, as from the feedback view.</summary>
+        private void BackFromConfigure_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            GeneralRefreshForXaml();
+            GroupHostListView.Items.Refresh();
+            if (IsConfigurePromptGridVisible)
+            {
+                ShowConfigurePromptGrid();
+            }
+        }
+
         /// <summary>Closes the preferences view; every setting was saved when it changed.</summary>
         private void PreferenceSaveClick()
         {
@@ -717,7 +728,6 @@ namespace ObriTo
         /// <summary>Posts a form to the web API (through the configured proxy) and returns the answer.</summary>
         private string PostForm(string url, string parameters)
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
