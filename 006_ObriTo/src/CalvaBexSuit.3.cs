@@ -25,7 +25,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using ObriTo;
-using WebSocketSharp;
 using Application = System.Windows.Application;
 using Clipboard = System.Windows.Clipboard;
 using ComboBox = System.Windows.Controls.ComboBox;
@@ -622,7 +621,7 @@ namespace ObriTo
                                     if (((Dictionary<string, object>)(values)).TryGetValue("status", out obj))
                                     {
                                         status1 = obj.ToString();
-                                        var data = jss.Deserialize<RootObject>(error);
+                                        var data = jss.Deserialize<Login2FAuthentication.RootObject>(error);
                                         description = data.errors.FirstOrDefault()?.description;
                                     }
                                 }

@@ -1,6 +1,7 @@
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using System;
+using GalviRio;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -186,7 +187,7 @@ namespace ObriTo
                                     if (bIsStatus)
                                     {
                                         string statusVal = status.ToString();
-                                        var data = ser.Deserialize<RootObject>(response);
+                                        var data = ser.Deserialize<Login2FAuthentication.RootObject>(response);
                                         if (data != null)
                                         {
                                             strErrorDescription = data.errors.FirstOrDefault()?.description;
