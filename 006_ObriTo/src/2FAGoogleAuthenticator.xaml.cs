@@ -159,7 +159,7 @@ namespace ObriTo
             }
             string usrName = string.Empty;
             string passwd = string.Empty;
-            CryptLib Rcrypt = new CryptLib();
+            GalviRio.CryptLib Rcrypt = new GalviRio.CryptLib();
             usrName = Rcrypt.encrypt(uname, CommunicatorObj.AESKey256, MacID);
             passwd = Rcrypt.encrypt(pwd, CommunicatorObj.AESKey256, MacID);
 

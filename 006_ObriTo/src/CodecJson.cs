@@ -1420,7 +1420,7 @@ namespace ObriTo
             string encrypted = string.Empty;
             try
             {
-                CryptLib cryptLib = new CryptLib();
+                GalviRio.CryptLib cryptLib = new GalviRio.CryptLib();
                 IniFile ini = new IniFile("RPCSettings.ini");
                 byte[] keyBytes = Convert.FromBase64String(ini.Read("SeaPerformance", "General Settings"));
                 string key = System.Text.Encoding.ASCII.GetString(keyBytes);

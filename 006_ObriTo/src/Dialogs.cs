@@ -378,4 +378,83 @@ namespace ObriTo
             }
         }
     }
+
+    /// <summary>
+    /// The note a connected viewer leaves on this computer: the header names the viewer, the
+    /// text can be edited while a viewer is connected, and closing raises closeStickyNote.
+    /// </summary>
+    public class StickyNote : Window
+    {
+        public event EventHandler closeStickyNote;
+        public string StickycomputerName;
+        public readonly TextBlock Header = new TextBlock { FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 6) };
+        public readonly TextBox StickyTextBox = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, MinHeight = 150, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+
+        public StickyNote(string viewerName)
+        {
+            StickycomputerName = viewerName;
+            Title = App.ProductName;
+            Width = 300;
+            SizeToContent = SizeToContent.Height;
+            Topmost = true;
+            SourceInitialized += WindowIconHelper.RemoveIcon;
+            if (!string.IsNullOrEmpty(viewerName) && !viewerName.Contains("@RPCWeb"))
+            {
+                Header.Text = (viewerName.Length > 15 ? viewerName.Substring(0, 15) + "..." : viewerName) + "'s Note";
+                Header.ToolTip = viewerName;
+            }
+            else
+            {
+                Header.Text = "Sticky Note";
+            }
+            Button close = new Button { Content = "Close", MinWidth = 80, Margin = new Thickness(0, 8, 0, 0), HorizontalAlignment = HorizontalAlignment.Right };
+            close.Click += (s, e) => closeStickyNote?.Invoke(this, EventArgs.Empty);
+            StackPanel panel = new StackPanel { Margin = new Thickness(12) };
+            panel.Children.Add(Header);
+            panel.Children.Add(StickyTextBox);
+            panel.Children.Add(close);
+            Content = panel;
+            Loaded += (s, e) => StickyTextBox.Focus();
+        }
+
+        public void StartEditing()
+        {
+            StickyTextBox.IsReadOnly = false;
+        }
+
+        public void StopEditing()
+        {
+            StickyTextBox.IsReadOnly = true;
+        }
+    }
+
+    /// <summary>
+    /// The comments of a computer: shows them and saves an edited text through the service's
+    /// comment call (the address the sibling client, part 003, uses, on this part's web1 host).
+    /// </summary>
+    public class Comments : SimpleDialog
+    {
+        private const string AddCommentsURL = "https://web1.service.example/rpcnew/api/computer/addComments";
+
+        public Comments(GroupListDataModel host, RemotePCSuit owner) : base(host?.MachineName)
+        {
+            AddText("Comments");
+            TextBox text = AddField(new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, MinHeight = 120, MaxLength = 500, Text = host?.Comments ?? string.Empty });
+            AddButton("Save", (s, e) =>
+            {
+                string description;
+                if (GroupApi.Post(AddCommentsURL, GroupApi.Form("machine_id", host?.MachineID, "note_comment", text.Text), out description))
+                {
+                    if (host != null)
+                        host.Comments = text.Text;
+                    Answer(true);
+                }
+                else
+                {
+                    ShowError(description);
+                }
+            }, isDefault: true);
+            AddButton("Cancel", (s, e) => Answer(false), isCancel: true);
+        }
+    }
 }

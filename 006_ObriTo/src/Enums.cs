@@ -61,6 +61,8 @@ namespace ObriTo
         FTUStarted, FTUClosed, ClassicConnection
     }
 
+    public enum DevicePage2Status { Online = 1 }
+
     public enum UnitInfoBackgroundColor { Default }
 
     public enum ConnectingImageState { Default }
@@ -68,4 +70,36 @@ namespace ObriTo
     public delegate void NoArgDelegate();
 
     public delegate void OnSentMail(bool result);
+
+    /// <summary>The state a connection's progress sets on the window bound to a host (file-transfer page).</summary>
+    public class CodecProgressHandler
+    {
+        public UnitInfoBackgroundColor BGColor { get; private set; }
+        public ConnectingImageState ConnectingImageState { get; private set; }
+        public bool WindowVisiblity { get; private set; }
+        public string WindowBoundPropertyID { get; private set; }
+
+        public CodecProgressHandler SetBGColor(UnitInfoBackgroundColor color) { BGColor = color; return this; }
+        public CodecProgressHandler SetConnectingImageState(ConnectingImageState state) { ConnectingImageState = state; return this; }
+        public CodecProgressHandler SetWindowVisiblity(bool visible) { WindowVisiblity = visible; return this; }
+        public CodecProgressHandler SetWindowBoundPropertyID(string machineId) { WindowBoundPropertyID = machineId; return this; }
+        public CodecProgressEventArgs ToEventArgs() { return new CodecProgressEventArgs(this); }
+    }
+
+    public class CodecProgressEventArgs : System.EventArgs
+    {
+        public CodecProgressEventArgs(CodecProgressHandler progress) { Progress = progress; }
+        public CodecProgressHandler Progress { get; private set; }
+    }
+
+    /// <summary>Hands progress events to the windows that subscribe to EventPublished.</summary>
+    public static class EventDispatcher
+    {
+        public static event System.EventHandler<System.EventArgs> EventPublished;
+
+        public static void PublishEvent(System.EventArgs args)
+        {
+            EventPublished?.Invoke(null, args);
+        }
+    }
 }

@@ -110,8 +110,8 @@ namespace ObriTo
             set { _showFTButton = value; NotifyPropertyChanged("ShowFTButton"); }
         }
 
-        int _gridHeight;
-        public int GridHeight
+        double _gridHeight;
+        public double GridHeight
         {
             get { return _gridHeight; }
             set { _gridHeight = value; NotifyPropertyChanged("GridHeight"); }
@@ -250,8 +250,8 @@ namespace ObriTo
             set { _flag5 = value; NotifyPropertyChanged("Flag5"); }
         }
 
-        int _renameComputerGridHeight;
-        public int RenameComputerGridHeight
+        double _renameComputerGridHeight;
+        public double RenameComputerGridHeight
         {
             get { return _renameComputerGridHeight; }
             set { _renameComputerGridHeight = value; NotifyPropertyChanged("RenameComputerGridHeight"); }
@@ -586,8 +586,8 @@ namespace ObriTo
             set { _machineId = value; NotifyPropertyChanged("MachineId"); }
         }
 
-        int _selfComputerGridHeight;
-        public int SelfComputerGridHeight
+        double _selfComputerGridHeight;
+        public double SelfComputerGridHeight
         {
             get { return _selfComputerGridHeight; }
             set { _selfComputerGridHeight = value; NotifyPropertyChanged("SelfComputerGridHeight"); }
@@ -663,8 +663,8 @@ namespace ObriTo
             set { _viewerComputerPanel3 = value; NotifyPropertyChanged("ViewerComputerPanel3"); }
         }
 
-        int _selfComputerOuterGridHeight;
-        public int SelfComputerOuterGridHeight
+        double _selfComputerOuterGridHeight;
+        public double SelfComputerOuterGridHeight
         {
             get { return _selfComputerOuterGridHeight; }
             set { _selfComputerOuterGridHeight = value; NotifyPropertyChanged("SelfComputerOuterGridHeight"); }
@@ -900,6 +900,21 @@ namespace ObriTo
         public Visibility GetShowConnectButton
         {
             get { return ShowConnectButton; }
+        }
+
+        /// <summary>The highest index among a group's hosts (0 for none); a host added to the group takes the next one.</summary>
+        public int MaxElementCount
+        {
+            get { return Children == null || Children.Count == 0 ? 0 : Children.Max(x => x.index); }
+        }
+
+        /// <summary>Shows a host of this group as offline.</summary>
+        public void MakeOffline(GroupListDataModel host)
+        {
+            if (host == null)
+                return;
+            host.MachineStatus = (int)MACHINE_STATUS.OFFLINE;
+            host.IsOnline = false;
         }
 
         /// <summary>

@@ -18,24 +18,6 @@ namespace ObriTo
         public List<GroupNameID> message { get; set; }
     }
 
-    /// <summary>GetVersionEx's OSVERSIONINFOEX (wProductType tells a server from a workstation).</summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-    public struct OSVERSIONINFOEX
-    {
-        public int dwOSVersionInfoSize;
-        public int dwMajorVersion;
-        public int dwMinorVersion;
-        public int dwBuildNumber;
-        public int dwPlatformId;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-        public string szCSDVersion;
-        public short wServicePackMajor;
-        public short wServicePackMinor;
-        public short wSuiteMask;
-        public byte wProductType;
-        public byte wReserved;
-    }
-
     /// <summary>Host list values: MachineOS 1 Windows, 6 Linux; MachineStatus 0 offline, 1 online.</summary>
     public static class Constants
     {

@@ -25,6 +25,7 @@ namespace ObriTo
         private readonly RemotePCSuit owner;
         private readonly ToolStripMenuItem openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, upgradeItem, endSessionItem, whiteboardItem, exitItem;
         private readonly ToolStripSeparator insessionSeparator = new ToolStripSeparator();
+        private readonly ToolStripSeparator exitSeparator = new ToolStripSeparator();
         private int state;
 
         public NotifyIcon(int state, RemotePCSuit owner)
@@ -42,7 +43,7 @@ namespace ObriTo
 
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.AddRange(new ToolStripItem[] { openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, upgradeItem,
-                insessionSeparator, endSessionItem, whiteboardItem, new ToolStripSeparator(), exitItem });
+                insessionSeparator, endSessionItem, whiteboardItem, exitSeparator, exitItem });
             trayIcon.ContextMenuStrip = menu;
             trayIcon.DoubleClick += (s, e) => openEvent?.Invoke(this, e);
             trayIcon.Icon = LoadIcon();
@@ -99,6 +100,15 @@ namespace ObriTo
         }
 
         public void ShowNotifyIcon() { trayIcon.Visible = true; }
+
+        /// <summary>Collapsed hides the tray icon, Visible shows it.</summary>
+        public System.Windows.Visibility Visibility
+        {
+            get { return trayIcon.Visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed; }
+            set { trayIcon.Visible = value == System.Windows.Visibility.Visible; }
+        }
+
+        public void HideSeparator() { exitSeparator.Visible = false; }
         public void HideNotifyIcon() { trayIcon.Visible = false; }
 
         /// <summary>After sign-out only open and exit stay.</summary>

@@ -272,12 +272,17 @@ namespace ObriTo
             return result == 3 ? 1 : 0;
         }
 
-        /// <summary>Signs in and returns the account's answer (its host list) in the first ref.</summary>
+        /// <summary>
+        /// Signs in and hands back the account's answer, which carries the host list; each of the
+        /// three refs gets the whole answer, and the RPCViewer methods read their part from it.
+        /// </summary>
         public bool GetHostList(string accessToken, string userName, string password, ref string hostList, ref string changeList, ref string changeListRoomsAndRequests)
         {
             string postData = GetAESGCMEncryption(ini.Read("ID", "General Settings"), userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty) + "&" + Field("token", accessToken);
-            string error = string.Empty;
-            return Post(LoginURL, postData, ref hostList, ref error);
+            string answer = string.Empty, error = string.Empty;
+            bool sent = Post(LoginURL, postData, ref answer, ref error);
+            hostList = changeList = changeListRoomsAndRequests = sent ? answer : error;
+            return sent;
         }
 
         /// <summary>Reports a viewer-side error code to the service's error log.</summary>
