@@ -108,26 +108,26 @@ namespace ObriTo
                     // Every sub-object is created, not left null, so update methods that write
                     // through registration, sessionSettings and the rest can dereference them
                     // without checks.
-                    PerformanceViewerSettingsJsonDetails PerformanceViewerSettingsJsonDetails = new PerformanceViewerSettingsJsonDetails();
-                    PerformanceViewerSettingsJsonDetails.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
-                    PerformanceViewerSettingsJsonDetails.registration = new PerformanceViewerRegistrationDetails();
-                    PerformanceViewerSettingsJsonDetails.userTypeInfo = new PerformanceViewerUserTypeDetails();
-                    PerformanceViewerSettingsJsonDetails.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
-                    PerformanceViewerSettingsJsonDetails.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
+                    PerformanceViewerSettingsJsonDetails PerformanceSettingsJsonData = new PerformanceViewerSettingsJsonDetails();
+                    PerformanceSettingsJsonData.sessionSettings = new List<PerformanceViewerSessionSettingsDetails>();
+                    PerformanceSettingsJsonData.registration = new PerformanceViewerRegistrationDetails();
+                    PerformanceSettingsJsonData.userTypeInfo = new PerformanceViewerUserTypeDetails();
+                    PerformanceSettingsJsonData.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
+                    PerformanceSettingsJsonData.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
 
                     // Both branches write the same default object. They differ only in whether the
                     // folder has to be created first, and CreateJsonPerformanceSettingFiles checks
                     // the folder again anyway.
                     if (Directory.Exists(pathForPVCodecJson))
                     {
-                        CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails);
+                        CreateJsonPerformanceSettingFiles(PerformanceSettingsJsonData);
 
                         RPCSuiteLog.WriteLogFile("Performance Codec-JsonForCodecSettings Create New File");
                     }
                     else
                     {
                         Directory.CreateDirectory(pathForPVCodecJson);
-                        CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails);
+                        CreateJsonPerformanceSettingFiles(PerformanceSettingsJsonData);
 
                         RPCSuiteLog.WriteLogFile("Performance Codec-JsonForCodecSettings Create New Dir/File");
                     }
@@ -149,7 +149,7 @@ namespace ObriTo
         /// file, so every caller must pass the full settings object, not a partial one. The static
         /// lock serialises writes from every method that reaches this point.
         /// </summary>
-        private void CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails PerformanceViewerSettingsJsonDetails)
+        private void CreateJsonPerformanceSettingFiles(PerformanceViewerSettingsJsonDetails PerformanceSettingsJsonData)
         {
             try
             {
@@ -164,7 +164,7 @@ namespace ObriTo
                     using (StreamWriter file = new StreamWriter(Settings_PVCodecpath))
                     {
                         JsonSerializer serializer = new JsonSerializer();
-                        serializer.Serialize(file, PerformanceViewerSettingsJsonDetails);
+                        serializer.Serialize(file, PerformanceSettingsJsonData);
                         file.Flush();
                         file.Close();
                     }
