@@ -118,17 +118,9 @@ namespace ObbeZa
             RPCFTLog.WriteLogFile("ObbeZa started : connType [" + connType + "] host OS [" + hostOsType + "] host version [" + hostVersion + "]");
 
             IsFTUIOpen = true;
-            OpenMainWindow();
-            // Without the window in the build there is nothing to wait for (the application shuts
-            // down explicitly).
-            if (MainWindow == null)
-            {
-                Shutdown();
-            }
+            MainWindow = new Browser();
+            MainWindow.Show();
         }
-
-        /// <summary>Opens the file-transfer window (App.Window.cs, built together with the window).</summary>
-        partial void OpenMainWindow();
 
         /// <summary>Whether the host answers a ping within 3 seconds.</summary>
         public static bool PingHost(string host)

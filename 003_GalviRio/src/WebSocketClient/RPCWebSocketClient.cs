@@ -375,5 +375,51 @@ namespace WebSocketClient
             isConnected = false;
         }
 
+        /// <summary>
+        /// isBroker false: the connection carries a file transfer, whose binary messages are the
+        /// host's own bytes and go to the binary queue for RecieveDataAsBinary; a broker's binary
+        /// messages are zipped text, as for the other constructor.
+        /// </summary>
+        public RPCWebSocketClient(string url, string urlProxy, string username, string password, bool isBroker) : this(url, urlProxy, username, password)
+        {
+            if (!isBroker && ws != null)
+            {
+                ws.OnMessage -= ws_OnMessage;
+                ws.OnMessage += (sender, e) =>
+                {
+                    if (e.IsBinary)
+                    {
+                        lock (_handle)
+                        {
+                            _binaryMessageQueue.Enqueue(e.RawData);
+                        }
+                    }
+                    else
+                    {
+                        ws_OnMessage(sender, e);
+                    }
+                };
+            }
+        }
+
+        /// <summary>
+        /// Blocks until the broker's next text message arrives, as RecieveDataAsString does; returns an
+        /// empty string when the socket is not open (the caller sets isConnected itself) or closes, or
+        /// when no ping is seen for about two minutes.
+        /// </summary>
+        public string ReceiveDataForBroker()
+        {
+            if (ws.ReadyState != WebSocketState.Open)
+            {
+                return string.Empty;
+            }
+            string strData = RecieveDataAsString();
+            if (strData == "ConnectionClosed" || strData == "Ping Failed...")
+            {
+                return string.Empty;
+            }
+            return strData;
+        }
+
     }
 }

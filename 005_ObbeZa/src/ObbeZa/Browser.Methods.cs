@@ -122,7 +122,7 @@ namespace ObbeZa
                 string hostAT = iniPath.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token;
-                webSock = new RPCWebSocketClient(url, iniPath.Read("proxyip", "Proxy Settings"), iniPath.Read("proxyusername", "Proxy Settings"), iniPath.Read("proxypassword", "Proxy Settings"));
+                webSock = new RPCWebSocketClient(url, iniPath.Read("proxyip", "Proxy Settings"), iniPath.Read("proxyusername", "Proxy Settings"), iniPath.Read("proxypassword", "Proxy Settings"), false);
                 IsWSConnSuccess = webSock.isConnected;
                 if (IsWSConnSuccess)
                 {
