@@ -8,6 +8,7 @@ using Xunit;
 
 namespace ObbeZa.Tests
 {
+    [Collection("SocketCommunication")]
     public class SocketCommunicationTests
     {
         [Fact]
