@@ -51,6 +51,10 @@ namespace ObbeZa
             PopulateFolders("Computer");
             FTGridDisable();
             ConnectingGrid.Visibility = Visibility.Visible;
+            // Cancel's Yes sets the stop event; this thread stops the running transfer on it.
+            Thread stopListener = new Thread(StopFileTransferEvent);
+            stopListener.IsBackground = true;
+            stopListener.Start();
             Thread start = new Thread(() =>
             {
                 initializeGeneralFlow();
@@ -774,6 +778,7 @@ namespace ObbeZa
                 }
                 H2VBackupList.Clear();
                 FileSizeArray.Clear();
+                ExistingItemDictionary.Clear();
                 TotalBackupSetSize = 0;
                 while (true)
                 {
@@ -792,6 +797,8 @@ namespace ObbeZa
                     long size = BitConverter.ToInt64(sizeBytes, 0);
                     H2VBackupList.Add(new KeyValuePair<string, long>(path, size));
                     FileSizeArray[path] = size;
+                    // StartH2VBackup asks before a file that is already in the local folder is overwritten.
+                    ExistingItemDictionary[path] = File.Exists(LocalPathOf(path));
                     TotalBackupSetSize += size;
                 }
                 TotalBackupFileCount = H2VBackupList.Count;
@@ -817,8 +824,7 @@ namespace ObbeZa
         /// </summary>
         private bool ReceiveCommandFromHost(ref Stopwatch watch, string strPath, int con)
         {
-            string relative = strPath.Substring(Math.Min(RPCConstants.RightSourcePath.TrimEnd('\\').Length, strPath.Length)).TrimStart('\\', '/');
-            string localPath = Path.Combine(RPCConstants.LeftSourcePath, relative.Replace('/', '\\'));
+            string localPath = LocalPathOf(strPath);
             byte[] sizeBytes = new byte[8];
             SocketCommunication.GetInstance.Receive(ref sizeBytes, 8, -1, con, true);
             long fileSize = BitConverter.ToInt64(sizeBytes, 0);
@@ -847,6 +853,13 @@ namespace ObbeZa
                 }
             }
             return done >= fileSize;
+        }
+
+        /// <summary>Where a remote file lands: its path below the remote folder, under the local folder.</summary>
+        private static string LocalPathOf(string strPath)
+        {
+            string relative = strPath.Substring(Math.Min(RPCConstants.RightSourcePath.TrimEnd('\\').Length, strPath.Length)).TrimStart('\\', '/');
+            return Path.Combine(RPCConstants.LeftSourcePath, relative.Replace('/', '\\'));
         }
 
         #endregion
