@@ -106,13 +106,14 @@ namespace ObbeZa
         }
 
         /// <summary>
-        /// Asks the broker to send the host to this viewer (the same request the print flow makes);
-        /// count is the attempt number.
+        /// Asks the broker to send the host to this viewer (the same request the print flow makes),
+        /// then waits for the broker's answer naming the proxy (App.proxy) the data connection goes
+        /// through; count is the attempt number.
         /// </summary>
         private bool WebsockBroker(int count)
         {
             RPCFTLog.WriteLogFile("WebsockBroker attempt : " + count);
-            return WebsockBrokerForRemotePrinting();
+            return WebsockBrokerForRemotePrinting() && GentrateBestProxyUsingWebSocketCall();
         }
 
         /// <summary>
@@ -134,6 +135,11 @@ namespace ObbeZa
                     App.connType = Constants.HTTPS_HTML5_WEBSOCKET;
                     Connectionestablished = true;
                     UpdateConnectionStatus("");
+                    if (reconnection && ViewerToHost)
+                    {
+                        // The running upload takes the new link.
+                        StartFTV2HForResume();
+                    }
                 }
                 RPCFTLog.WriteLogFile("initializeClientSocketForWebSocket : reconnection [" + reconnection + "] connected [" + IsWSConnSuccess + "]");
             }
