@@ -61,6 +61,9 @@ namespace GalviRio
                             LogFs.Seek(-(readLenInKB * 1024), SeekOrigin.End);                          // go to last readLenInKB byte
                             //walk back to the start of a line
                             char ch = Convert.ToChar(LogFs.ReadByte());
+                            // Back on the byte just read, so a break right at the seek point is
+                            // stepped over by the Seek(1) below like any other.
+                            LogFs.Seek(-1, SeekOrigin.Current);
                             // Each pass moves one byte back net, so this stops at the nearest '\r'
                             // or '\n' at or before the seek point.
                             while (ch != '\n' && ch != '\r')

@@ -95,5 +95,36 @@ namespace GalviRio.Tests
                 File.Delete(path);
             }
         }
+
+        // The tail starts on the line after the break even when the break is the very byte the
+        // read starts at.
+        [Fact]
+        public void ErrorReportTailKeepsTheWholeFirstLineWhenTheCutFallsOnALineBreak()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "GalviRioTests_" + Guid.NewGuid().ToString("N") + ".log");
+            // 64 lines of 32 bytes and a last line of 31 bytes without a break: the byte 1024 from
+            // the end is the break that ends line 32.
+            StringBuilder log = new StringBuilder();
+            for (int i = 0; i < 64; i++)
+            {
+                log.Append("line " + i.ToString("D2") + " .......................\n");
+            }
+            log.Append("line 64 .......................");
+            File.WriteAllText(path, log.ToString());
+            try
+            {
+                string tail;
+                using (ReadFilesParallel reader = new ReadFilesParallel())
+                {
+                    tail = reader.ReadLogFile(path, 1);
+                }
+
+                Assert.StartsWith("line 33 ", tail);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
