@@ -74,5 +74,44 @@ namespace GalviRio.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+
+        // Job: computer names in any language are kept Base64 in the list and shown decoded.
+        [Fact]
+        public void ComputerNamesWithSpecialCharactersRoundTripThroughBase64()
+        {
+            Type utilityType = typeof(IPSubnet).Assembly.GetType("GalviRio.UnicodeConversionUtility");
+            object utility = utilityType.GetProperty("GetInstance").GetValue(null);
+            MethodInfo toBase64 = utilityType.GetMethod("ConvertToBase64");
+            MethodInfo fromBase64 = utilityType.GetMethod("ConvertFromBase64");
+
+            string stored = (string)toBase64.Invoke(utility, new object[] { "Büro-PC" });
+            Assert.NotEqual("Büro-PC", stored);
+            Assert.Equal("Büro-PC", fromBase64.Invoke(utility, new object[] { stored, "1" }));
+            Assert.Equal("Office PC", toBase64.Invoke(utility, new object[] { "Office PC" }));
+            Assert.Equal("Office PC", fromBase64.Invoke(utility, new object[] { "Office PC", "0" }));
+        }
+
+        // Job: host-list messages from the websocket (typed) and from the other program (text)
+        // wait in one queue; each wakes the listing thread once.
+        [Fact]
+        public void HostListQueueKeepsOrderAndWakesOncePerMessage()
+        {
+            ObriTo.Common.CQJson queue = ObriTo.Common.CQJson.GetInstance;
+            queue.ClearJson();
+            while (ObriTo.Common.CQJson.semaphore.WaitOne(0)) { }
+
+            queue.EnqueJson(new CQJsonData { jsontype = CQType.IncrementalRefreshForList, jsondata = "{\"a\":1}" });
+            queue.EnqueJson("{\"b\":2}");
+
+            Assert.True(ObriTo.Common.CQJson.semaphore.WaitOne(0));
+            Assert.True(ObriTo.Common.CQJson.semaphore.WaitOne(0));
+            Assert.False(ObriTo.Common.CQJson.semaphore.WaitOne(0));
+            CQJsonData first = queue.DequeJson();
+            Assert.Equal(CQType.IncrementalRefreshForList, first.jsontype);
+            Assert.Equal("{\"a\":1}", first.jsondata);
+            string second = queue.DequeJson();
+            Assert.Equal("{\"b\":2}", second);
+        }
     }
 }
