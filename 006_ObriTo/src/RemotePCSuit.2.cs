@@ -1,4 +1,3 @@
-using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using ObriTo.Common;
 using System;
@@ -172,7 +171,7 @@ namespace ObriTo
                 // Islaunchingwithoutname, the shortcut is saved under a placeholder name and
                 // renamed afterwards, and the host name is replaced by "0" in the arguments.
                 Utilities.ConvertToBase64(Hostname, ref Islaunchingwithoutname);
-                var wsh = new WshShell();
+                dynamic wsh = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
                 var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 string strShortcutPath1 = string.Empty, NewShortCutFile = string.Empty;
                 if (!Islaunchingwithoutname)
@@ -196,7 +195,7 @@ namespace ObriTo
                     }
                 }
 
-                IWshShortcut objWSHShell = (IWshShortcut)wsh.CreateShortcut(strShortcutPath1);
+                dynamic objWSHShell = wsh.CreateShortcut(strShortcutPath1);
                 var s = Assembly.GetExecutingAssembly().Location.ToString();
 
                 // The shortcut targets RemotePCShortcut.exe in the folder of the running assembly.

@@ -25,7 +25,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WebSocketSharp;
 using System.Windows.Media.Animation;
 
 namespace ObriTo
@@ -192,11 +191,11 @@ namespace ObriTo
         private string SelectedGroupInfo = string.Empty;
         public bool bShowDefaultGroup = true;
         public List<string> GroupNamesList = new List<string>();
-        private VisualTreeExtensions.NonUIDebounceDispatcher GetUserTypedebounceTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
-        private VisualTreeExtensions.DebounceDispatcher SearchdebounceTimer = new VisualTreeExtensions.DebounceDispatcher();
-        private VisualTreeExtensions.NonUIDebounceDispatcher PolicydebounceTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
-        private VisualTreeExtensions.NonUIDebounceDispatcher IPdebounceTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
-        private VisualTreeExtensions.NonUIDebounceDispatcher debounceGroupApiTimer = new VisualTreeExtensions.NonUIDebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher GetUserTypedebounceTimer = new GalviRio.NonUIDebounceDispatcher();
+        private GalviRio.DebounceDispatcher SearchdebounceTimer = new GalviRio.DebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher PolicydebounceTimer = new GalviRio.NonUIDebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher IPdebounceTimer = new GalviRio.NonUIDebounceDispatcher();
+        private GalviRio.NonUIDebounceDispatcher debounceGroupApiTimer = new GalviRio.NonUIDebounceDispatcher();
 
         private bool _instantAccessButtonEnabled = true;
         private string _noListContent = string.Empty;
@@ -266,7 +265,7 @@ namespace ObriTo
         /// For example, this resolves to the Personal (Documents) folder with "\RemotePC" appended.
         /// </summary>
         private string _SaveRecordingFilesPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\RemotePC";
-        public string Settings_PVCodecpath = pathForPVCodecJson + "settings.json";
+        public string Settings_PVCodecpath = PerformanceCodecJson.pathForPVCodecJson + "settings.json";
 
         #endregion
 

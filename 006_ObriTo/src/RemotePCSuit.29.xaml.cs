@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -82,12 +83,12 @@ namespace ObriTo
         /// is empty when the request fails, the reply can't be parsed or its status isn't "OK", so
         /// callers can't tell "no groups" from "fetch failed".
         /// </summary>
-        public List<GroupNameID> FetchGroupsWithHostList(string sUserName, bool bFromInternetFlucation = false, ServerCommunicator.ServerCommunicator serverComm = null)
+        public List<GroupNameID> FetchGroupsWithHostList(string sUserName, bool bFromInternetFlucation = false, ServerCommunicator serverComm = null)
         {
             RPCSuiteLog.WriteLogFile("FetchGroupsWithHostList Start");
 
             if (serverComm == null)
-                serverComm = new ServerCommunicator.ServerCommunicator();
+                serverComm = new ServerCommunicator();
 
             List<GroupNameID> lstGroupListdata = new List<GroupNameID>();
             List<GroupNameID> lstGroupNameID = new List<GroupNameID>();
@@ -182,7 +183,7 @@ namespace ObriTo
                                 if (((Dictionary<string, object>)res).TryGetValue("status", out obj))
                                 {
                                     sv = obj.ToString();
-                                    var oError = serializer.Deserialize<RootObject>(sres);
+                                    var oError = serializer.Deserialize<Login2FAuthentication.RootObject>(sres);
                                     sdes = oError.errors.FirstOrDefault()?.description;
                                 }
                             }
@@ -757,7 +758,7 @@ namespace ObriTo
         /// <summary>
         /// Returns null if the settings file can't be read, so callers must check for null.
         /// </summary>
-        public static List<SessionSettings> GetSessionSettingsList()
+        public static List<PerformanceViewerSessionSettingsDetails> GetSessionSettingsList()
         {
             try
             {
