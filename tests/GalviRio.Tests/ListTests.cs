@@ -113,5 +113,22 @@ namespace GalviRio.Tests
             string second = queue.DequeJson();
             Assert.Equal("{\"b\":2}", second);
         }
+
+
+        // Job: an enterprise policy's deployment flags travel as the compact flag12 JSON that the
+        // host list's Flag12 is read back from.
+        [Fact]
+        public void PolicyFlagsMakeTheFlag12JsonTheListReads()
+        {
+            string flag12 = EnterPrisePolicySettings.GetInstance.CreateAndRetrieveFlag12Json("1", "0", "1", "0", "1");
+
+            Flag12Class read = Newtonsoft.Json.JsonConvert.DeserializeObject<Flag12Class>(flag12);
+            Assert.DoesNotContain(" ", flag12);
+            Assert.Equal("1", read.bhs);
+            Assert.Equal("0", read.rs);
+            Assert.Equal("1", read.ft);
+            Assert.Equal("0", read.ls);
+            Assert.Equal("1", read.bri);
+        }
     }
 }
