@@ -1,10 +1,12 @@
 using System.ComponentModel;
+using Newtonsoft.Json;
 
 namespace GalviRio
 {
     /// <summary>
-    /// One computer of the host list as the broker sends it (host_details); RemoteHostModel adds the
-    /// view state. Every setter raises PropertyChanged so the list redraws the row.
+    /// One computer of the host list as the broker sends it (host_details, under the broker's field
+    /// names); RemoteHostModel adds the view state. Every setter raises PropertyChanged so the list
+    /// redraws the row.
     /// </summary>
     public class HostJsonModel : INotifyPropertyChanged
     {
@@ -16,6 +18,7 @@ namespace GalviRio
         }
 
         private string _machineID = string.Empty;
+        [JsonProperty("machine_id")]
         public string MachineID
         {
             get { return _machineID; }
@@ -23,6 +26,7 @@ namespace GalviRio
         }
 
         private string _hostName = string.Empty;
+        [JsonProperty("host_name")]
         public string HostName
         {
             get { return _hostName; }
@@ -30,6 +34,7 @@ namespace GalviRio
         }
 
         private string _groupInfo = string.Empty;
+        [JsonProperty("group_info")]
         public string GroupInfo
         {
             get { return _groupInfo; }
@@ -37,6 +42,7 @@ namespace GalviRio
         }
 
         private int _hostOS;
+        [JsonProperty("host_os")]
         public int HostOS
         {
             get { return _hostOS; }
@@ -44,6 +50,7 @@ namespace GalviRio
         }
 
         private int _hostStatus;
+        [JsonProperty("host_status")]
         public int HostStatus
         {
             get { return _hostStatus; }
@@ -51,6 +58,7 @@ namespace GalviRio
         }
 
         private string _userName = string.Empty;
+        [JsonProperty("username")]
         public string UserName
         {
             get { return _userName; }
@@ -65,6 +73,7 @@ namespace GalviRio
         }
 
         private string _hostOSVersion = string.Empty;
+        [JsonProperty("host_os_version")]
         public string HostOSVersion
         {
             get { return _hostOSVersion; }
@@ -86,6 +95,7 @@ namespace GalviRio
         }
 
         private string _wakeOnLan = string.Empty;
+        [JsonProperty("wol")]
         public string WakeOnLan
         {
             get { return _wakeOnLan; }
@@ -93,6 +103,7 @@ namespace GalviRio
         }
 
         private string _blockMessage = string.Empty;
+        [JsonProperty("block")]
         public string BlockMessage
         {
             get { return _blockMessage; }
@@ -100,6 +111,7 @@ namespace GalviRio
         }
 
         private string _hostIPAddress = string.Empty;
+        [JsonProperty("host_ip")]
         public string HostIPAddress
         {
             get { return _hostIPAddress; }
@@ -107,6 +119,7 @@ namespace GalviRio
         }
 
         private string _remotedataStatus = string.Empty;
+        [JsonProperty("remotedata_status")]
         public string RemotedataStatus
         {
             get { return _remotedataStatus; }
@@ -114,6 +127,7 @@ namespace GalviRio
         }
 
         private string _viewerLastSessionTime = string.Empty;
+        [JsonProperty("viewer_last_session_time")]
         public string ViewerLastSessionTime
         {
             get { return _viewerLastSessionTime; }
