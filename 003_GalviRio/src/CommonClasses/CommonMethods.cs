@@ -933,10 +933,13 @@ namespace GalviRio
             SendEmailAlert(EmailAlertsCommand.MoveComputer, computerNames, string.Empty, groupName);
         }
 
-        /// <summary>Alert that this computer was disabled (by the user, a sign-out or an exit).</summary>
+        /// <summary>
+        /// Alert that this computer was disabled (by the user, a sign-out or an exit; the alert
+        /// is the same). Sent before returning, because an exit follows.
+        /// </summary>
         public void DisableComputerEmailAlert(string computerName, bool isSignedOut)
         {
-            SendEmailAlert(EmailAlertsCommand.DisabledComputer, computerName);
+            new EmailAlerts().SendEmailAlertsAPICall(new EmailAlertData { command = EmailAlertsCommand.DisabledComputer, ComputerName = computerName });
         }
 
         #endregion
