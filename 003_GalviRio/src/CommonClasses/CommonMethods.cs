@@ -455,6 +455,7 @@ namespace GalviRio
 
         #region Network
 
+        /// <summary>This computer's public IP as the suite's server sees it ({"remoteIp": ...}); empty on failure.</summary>
         public string GetPublicIP()
         {
             string publicIP = string.Empty;
@@ -462,7 +463,9 @@ namespace GalviRio
             {
                 using (WebClient client = new WebClient())
                 {
-                    publicIP = client.DownloadString(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.PublicIP)).Trim();
+                    string reply = client.DownloadString(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.PublicIP));
+                    NetWorkMonitor.PublicIPResultParser result = Newtonsoft.Json.JsonConvert.DeserializeObject<NetWorkMonitor.PublicIPResultParser>(reply);
+                    publicIP = result?.remoteIp?.Trim() ?? string.Empty;
                 }
             }
             catch (Exception ex)
