@@ -566,29 +566,25 @@ namespace GalviRio
 
         #region Machine and OS
 
-        /// <summary>Tells whether an audio output device is present (kept in the settings as IsAudioDevice).</summary>
+        [DllImport("winmm.dll")]
+        private static extern uint waveOutGetNumDevs();
+
+        /// <summary>
+        /// Keeps in the settings (AudioDevice "1"/"0") whether an audio output device is present,
+        /// for the viewers that play the host's sound.
+        /// </summary>
         public void CheckForAudioDevice()
         {
+            bool isAudioDevice = false;
             try
             {
-                bool isAudioDevice = false;
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SoundDevice"))
-                {
-                    foreach (ManagementObject device in searcher.Get())
-                    {
-                        if (Convert.ToString(device["Status"]) == "OK")
-                        {
-                            isAudioDevice = true;
-                            break;
-                        }
-                    }
-                }
-                ConfigurationIniFile.GetInstance.Write("IsAudioDevice", isAudioDevice ? "1" : "0", "General Settings");
+                isAudioDevice = waveOutGetNumDevs() > 0;
             }
             catch (Exception ex)
             {
                 Log.WriteLogFile("E @ CheckForAudioDevice : " + ex.ToString());
             }
+            ConfigurationIniFile.GetInstance.Write("AudioDevice", isAudioDevice ? "1" : "0", "General Settings");
         }
 
         /// <summary>Sleep-after time of the active power scheme in seconds; 0 means never.</summary>
