@@ -540,21 +540,64 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Keeps the MAC addresses of the physical adapters in the settings (AllAdapterMacAddress,
-        /// "|"-separated), the list Wake-on-LAN uses to know this computer.
+        /// Serial numbers of the machine's disks, letters and digits only, joined by '|'.
         /// </summary>
-        public void UpdateSystemMacIDWithSerialNumber(bool isUpdate)
+        private static string HardDiskSerialNumber()
+        {
+            StringBuilder serials = new StringBuilder();
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_DiskDrive"))
+                {
+                    foreach (ManagementObject disk in searcher.Get())
+                    {
+                        string serial = System.Text.RegularExpressions.Regex.Replace(Convert.ToString(disk["SerialNumber"]).Trim(), @"[^A-Za-z0-9]", "");
+                        if (!string.IsNullOrEmpty(serial))
+                        {
+                            if (serials.Length > 0)
+                            {
+                                serials.Append("|");
+                            }
+                            serials.Append(serial);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("E @ HardDiskSerialNumber : " + ex.ToString());
+            }
+            return serials.ToString();
+        }
+
+        /// <summary>
+        /// Tells a cloned machine from its original: the machine ID ([General Settings] ID,
+        /// "&lt;mac&gt;[_&lt;serial&gt;]") gets the first disk serial (10 characters at most) when, at
+        /// login on a machine not configured as a host, none of the stored disk serials is among
+        /// the machine's. The serials are stored each time for the next comparison.
+        /// </summary>
+        public void UpdateSystemMacIDWithSerialNumber(bool isDuringLogin)
         {
             try
             {
-                string macAddresses = string.Join("|", NetworkInterface.GetAllNetworkInterfaces()
-                    .Where(x => x.NetworkInterfaceType == NetworkInterfaceType.Ethernet || x.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
-                    .Select(x => x.GetPhysicalAddress().ToString())
-                    .Where(x => !string.IsNullOrEmpty(x)));
-                if (isUpdate || string.IsNullOrEmpty(ConfigurationIniFile.GetInstance.Read("AllAdapterMacAddress", "General Settings")))
+                string serialNumbers = HardDiskSerialNumber();
+                if (isDuringLogin && !RemotePCMainUI.GetInstance.IsMachineConfigured() && !string.IsNullOrEmpty(serialNumbers) && serialNumbers != "0")
                 {
-                    ConfigurationIniFile.GetInstance.Write("AllAdapterMacAddress", macAddresses, "General Settings");
+                    string storedSerialNumbers = ConfigurationIniFile.GetInstance.Read("SerialNumber", "General Settings").Trim();
+                    if (!string.IsNullOrEmpty(storedSerialNumbers) && !serialNumbers.Split('|').Any(x => storedSerialNumbers.Split('|').Contains(x)))
+                    {
+                        string firstSerialNumber = serialNumbers.Split('|').FirstOrDefault(x => !string.IsNullOrEmpty(x)) ?? string.Empty;
+                        if (firstSerialNumber.Length > 10)
+                        {
+                            firstSerialNumber = firstSerialNumber.Substring(0, 10);
+                        }
+                        string machineId = ConfigurationIniFile.GetInstance.Read("ID", "General Settings").Trim().Split('_')[0] + "_" + firstSerialNumber;
+                        ConfigurationIniFile.GetInstance.Write("ID", machineId, "General Settings");
+                        PerformanceHostJson.GetInstance.UpdateJsonSettingForMacidWithSerialNumber(machineId);
+                        Log.WriteLogFile("MACIDWithSerialNumber: " + machineId);
+                    }
                 }
+                ConfigurationIniFile.GetInstance.Write("SerialNumber", serialNumbers, "General Settings");
             }
             catch (Exception ex)
             {
