@@ -2,7 +2,9 @@
 // suite calls, handing the work on to System.Windows.Forms.NotifyIcon.
 using System;
 using System.Windows;
+using System.Runtime.InteropServices;
 using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
 
 namespace Hardcodet.Wpf.TaskbarNotification
 {
@@ -13,6 +15,9 @@ namespace Hardcodet.Wpf.TaskbarNotification
     public partial class TaskbarIcon : FrameworkElement, IDisposable
     {
         private readonly System.Windows.Forms.NotifyIcon notifyIcon = new System.Windows.Forms.NotifyIcon();
+
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
 
         public event RoutedEventHandler TrayLeftMouseDown;
         public event RoutedEventHandler TrayRightMouseDown;
@@ -33,6 +38,12 @@ namespace Hardcodet.Wpf.TaskbarNotification
                     {
                         ContextMenu.Placement = PlacementMode.MousePoint;
                         ContextMenu.IsOpen = true;
+                        // The menu's window takes the foreground, so a click elsewhere closes it.
+                        HwndSource source = PresentationSource.FromVisual(ContextMenu) as HwndSource;
+                        if (source != null)
+                        {
+                            SetForegroundWindow(source.Handle);
+                        }
                     }
                 }
             };
