@@ -769,7 +769,7 @@ namespace GalviRio
                     }
                     break;
                 case 10:
-                    return GetWindowsOSInfo().fullName.Contains("Windows 11") ? "Windows 11" : "Windows 10";
+                    return "Windows 10";
             }
             return Environment.OSVersion.ToString();
         }
