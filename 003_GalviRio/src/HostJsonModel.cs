@@ -42,19 +42,35 @@ namespace GalviRio
         }
 
         private int _hostOS;
-        [JsonProperty("host_os")]
+        [JsonIgnore]
         public int HostOS
         {
             get { return _hostOS; }
             set { _hostOS = value; OnPropertyChanged("HostOS"); }
         }
 
+        /// <summary>The broker sends host_os as text ("1"); text that is no number reads as 0.</summary>
+        [JsonProperty("host_os")]
+        private string HostOSText
+        {
+            get { return HostOS.ToString(); }
+            set { int number; int.TryParse(value, out number); HostOS = number; }
+        }
+
         private int _hostStatus;
-        [JsonProperty("host_status")]
+        [JsonIgnore]
         public int HostStatus
         {
             get { return _hostStatus; }
             set { _hostStatus = value; OnPropertyChanged("HostStatus"); }
+        }
+
+        /// <summary>The broker sends host_status as text ("1"); text that is no number reads as 0.</summary>
+        [JsonProperty("host_status")]
+        private string HostStatusText
+        {
+            get { return HostStatus.ToString(); }
+            set { int number; int.TryParse(value, out number); HostStatus = number; }
         }
 
         private string _userName = string.Empty;
