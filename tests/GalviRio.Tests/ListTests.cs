@@ -74,5 +74,82 @@ namespace GalviRio.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+
+        // Job: computer names in any language are kept Base64 in the list and shown decoded.
+        [Fact]
+        public void ComputerNamesWithSpecialCharactersRoundTripThroughBase64()
+        {
+            Type utilityType = typeof(IPSubnet).Assembly.GetType("GalviRio.UnicodeConversionUtility");
+            object utility = utilityType.GetProperty("GetInstance").GetValue(null);
+            MethodInfo toBase64 = utilityType.GetMethod("ConvertToBase64");
+            MethodInfo fromBase64 = utilityType.GetMethod("ConvertFromBase64");
+
+            string stored = (string)toBase64.Invoke(utility, new object[] { "Büro-PC" });
+            Assert.NotEqual("Büro-PC", stored);
+            Assert.Equal("Büro-PC", fromBase64.Invoke(utility, new object[] { stored, "1" }));
+            Assert.Equal("Office PC", toBase64.Invoke(utility, new object[] { "Office PC" }));
+            Assert.Equal("Office PC", fromBase64.Invoke(utility, new object[] { "Office PC", "0" }));
+        }
+
+        // Job: host-list messages from the websocket (typed) and from the other program (text)
+        // wait in one queue; each wakes the listing thread once.
+        [Fact]
+        public void HostListQueueKeepsOrderAndWakesOncePerMessage()
+        {
+            ObriTo.Common.CQJson queue = ObriTo.Common.CQJson.GetInstance;
+            queue.ClearJson();
+            while (ObriTo.Common.CQJson.semaphore.WaitOne(0)) { }
+
+            queue.EnqueJson(new CQJsonData { jsontype = CQType.IncrementalRefreshForList, jsondata = "{\"a\":1}" });
+            queue.EnqueJson("{\"b\":2}");
+
+            Assert.True(ObriTo.Common.CQJson.semaphore.WaitOne(0));
+            Assert.True(ObriTo.Common.CQJson.semaphore.WaitOne(0));
+            Assert.False(ObriTo.Common.CQJson.semaphore.WaitOne(0));
+            CQJsonData first = queue.DequeJson();
+            Assert.Equal(CQType.IncrementalRefreshForList, first.jsontype);
+            Assert.Equal("{\"a\":1}", first.jsondata);
+            string second = queue.DequeJson();
+            Assert.Equal("{\"b\":2}", second);
+        }
+
+
+        // Job: an enterprise policy's deployment flags travel as the compact flag12 JSON that the
+        // host list's Flag12 is read back from.
+        [Fact]
+        public void PolicyFlagsMakeTheFlag12JsonTheListReads()
+        {
+            string flag12 = EnterPrisePolicySettings.GetInstance.CreateAndRetrieveFlag12Json("1", "0", "1", "0", "1");
+
+            Flag12Class read = Newtonsoft.Json.JsonConvert.DeserializeObject<Flag12Class>(flag12);
+            Assert.DoesNotContain(" ", flag12);
+            Assert.Equal("1", read.bhs);
+            Assert.Equal("0", read.rs);
+            Assert.Equal("1", read.ft);
+            Assert.Equal("0", read.ls);
+            Assert.Equal("1", read.bri);
+        }
+
+
+        // Job: a computer of the broker's host list is read with its id, name, group, OS and state.
+        [Fact]
+        public void BrokerHostRecordBecomesAHostEntry()
+        {
+            string json = "{\"machine_id\":\"MID7\",\"host_name\":\"Office\",\"group_info\":\"12\",\"host_os\":\"2\",\"host_status\":\"1\","
+                + "\"username\":\"topic7\",\"version\":\"7.6.25\",\"flag5\":\"0\",\"wol\":\"AA|BB\"}";
+
+            HostJsonModel host = Newtonsoft.Json.JsonConvert.DeserializeObject<HostJsonModel>(json);
+
+            Assert.Equal("MID7", host.MachineID);
+            Assert.Equal("Office", host.HostName);
+            Assert.Equal("12", host.GroupInfo);
+            Assert.Equal((int)OSType.Mac, host.HostOS);
+            Assert.Equal((int)MachineStatus.ONLINE, host.HostStatus);
+            Assert.Equal("topic7", host.UserName);
+            Assert.Equal("7.6.25", host.Version);
+            Assert.Equal("AA|BB", host.WakeOnLan);
+            Assert.Equal(0, Newtonsoft.Json.JsonConvert.DeserializeObject<HostJsonModel>("{\"host_os\":\"\"}").HostOS);
+        }
     }
 }

@@ -455,6 +455,7 @@ namespace GalviRio
 
         #region Network
 
+        /// <summary>This computer's public IP as the suite's server sees it ({"remoteIp": ...}); empty on failure.</summary>
         public string GetPublicIP()
         {
             string publicIP = string.Empty;
@@ -462,7 +463,9 @@ namespace GalviRio
             {
                 using (WebClient client = new WebClient())
                 {
-                    publicIP = client.DownloadString(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.PublicIP)).Trim();
+                    string reply = client.DownloadString(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.PublicIP));
+                    NetWorkMonitor.PublicIPResultParser result = Newtonsoft.Json.JsonConvert.DeserializeObject<NetWorkMonitor.PublicIPResultParser>(reply);
+                    publicIP = result?.remoteIp?.Trim() ?? string.Empty;
                 }
             }
             catch (Exception ex)
@@ -537,21 +540,64 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Keeps the MAC addresses of the physical adapters in the settings (AllAdapterMacAddress,
-        /// "|"-separated), the list Wake-on-LAN uses to know this computer.
+        /// Serial numbers of the machine's disks, letters and digits only, joined by '|'.
         /// </summary>
-        public void UpdateSystemMacIDWithSerialNumber(bool isUpdate)
+        private static string HardDiskSerialNumber()
+        {
+            StringBuilder serials = new StringBuilder();
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_DiskDrive"))
+                {
+                    foreach (ManagementObject disk in searcher.Get())
+                    {
+                        string serial = System.Text.RegularExpressions.Regex.Replace(Convert.ToString(disk["SerialNumber"]).Trim(), @"[^A-Za-z0-9]", "");
+                        if (!string.IsNullOrEmpty(serial))
+                        {
+                            if (serials.Length > 0)
+                            {
+                                serials.Append("|");
+                            }
+                            serials.Append(serial);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLogFile("E @ HardDiskSerialNumber : " + ex.ToString());
+            }
+            return serials.ToString();
+        }
+
+        /// <summary>
+        /// Tells a cloned machine from its original: the machine ID ([General Settings] ID,
+        /// "&lt;mac&gt;[_&lt;serial&gt;]") gets the first disk serial (10 characters at most) when, at
+        /// login on a machine not configured as a host, none of the stored disk serials is among
+        /// the machine's. The serials are stored each time for the next comparison.
+        /// </summary>
+        public void UpdateSystemMacIDWithSerialNumber(bool isDuringLogin)
         {
             try
             {
-                string macAddresses = string.Join("|", NetworkInterface.GetAllNetworkInterfaces()
-                    .Where(x => x.NetworkInterfaceType == NetworkInterfaceType.Ethernet || x.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
-                    .Select(x => x.GetPhysicalAddress().ToString())
-                    .Where(x => !string.IsNullOrEmpty(x)));
-                if (isUpdate || string.IsNullOrEmpty(ConfigurationIniFile.GetInstance.Read("AllAdapterMacAddress", "General Settings")))
+                string serialNumbers = HardDiskSerialNumber();
+                if (isDuringLogin && !RemotePCMainUI.GetInstance.IsMachineConfigured() && !string.IsNullOrEmpty(serialNumbers) && serialNumbers != "0")
                 {
-                    ConfigurationIniFile.GetInstance.Write("AllAdapterMacAddress", macAddresses, "General Settings");
+                    string storedSerialNumbers = ConfigurationIniFile.GetInstance.Read("SerialNumber", "General Settings").Trim();
+                    if (!string.IsNullOrEmpty(storedSerialNumbers) && !serialNumbers.Split('|').Any(x => storedSerialNumbers.Split('|').Contains(x)))
+                    {
+                        string firstSerialNumber = serialNumbers.Split('|').FirstOrDefault(x => !string.IsNullOrEmpty(x)) ?? string.Empty;
+                        if (firstSerialNumber.Length > 10)
+                        {
+                            firstSerialNumber = firstSerialNumber.Substring(0, 10);
+                        }
+                        string machineId = ConfigurationIniFile.GetInstance.Read("ID", "General Settings").Trim().Split('_')[0] + "_" + firstSerialNumber;
+                        ConfigurationIniFile.GetInstance.Write("ID", machineId, "General Settings");
+                        PerformanceHostJson.GetInstance.UpdateJsonSettingForMacidWithSerialNumber(machineId);
+                        Log.WriteLogFile("MACIDWithSerialNumber: " + machineId);
+                    }
                 }
+                ConfigurationIniFile.GetInstance.Write("SerialNumber", serialNumbers, "General Settings");
             }
             catch (Exception ex)
             {
@@ -563,29 +609,25 @@ namespace GalviRio
 
         #region Machine and OS
 
-        /// <summary>Tells whether an audio output device is present (kept in the settings as IsAudioDevice).</summary>
+        [DllImport("winmm.dll")]
+        private static extern uint waveOutGetNumDevs();
+
+        /// <summary>
+        /// Keeps in the settings (AudioDevice "1"/"0") whether an audio output device is present,
+        /// for the viewers that play the host's sound.
+        /// </summary>
         public void CheckForAudioDevice()
         {
+            bool isAudioDevice = false;
             try
             {
-                bool isAudioDevice = false;
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_SoundDevice"))
-                {
-                    foreach (ManagementObject device in searcher.Get())
-                    {
-                        if (Convert.ToString(device["Status"]) == "OK")
-                        {
-                            isAudioDevice = true;
-                            break;
-                        }
-                    }
-                }
-                ConfigurationIniFile.GetInstance.Write("IsAudioDevice", isAudioDevice ? "1" : "0", "General Settings");
+                isAudioDevice = waveOutGetNumDevs() > 0;
             }
             catch (Exception ex)
             {
                 Log.WriteLogFile("E @ CheckForAudioDevice : " + ex.ToString());
             }
+            ConfigurationIniFile.GetInstance.Write("AudioDevice", isAudioDevice ? "1" : "0", "General Settings");
         }
 
         /// <summary>Sleep-after time of the active power scheme in seconds; 0 means never.</summary>
@@ -727,7 +769,7 @@ namespace GalviRio
                     }
                     break;
                 case 10:
-                    return GetWindowsOSInfo().fullName.Contains("Windows 11") ? "Windows 11" : "Windows 10";
+                    return "Windows 10";
             }
             return Environment.OSVersion.ToString();
         }
@@ -933,10 +975,13 @@ namespace GalviRio
             SendEmailAlert(EmailAlertsCommand.MoveComputer, computerNames, string.Empty, groupName);
         }
 
-        /// <summary>Alert that this computer was disabled (by the user, a sign-out or an exit).</summary>
+        /// <summary>
+        /// Alert that this computer was disabled (by the user, a sign-out or an exit; the alert
+        /// is the same). Sent before returning, because an exit follows.
+        /// </summary>
         public void DisableComputerEmailAlert(string computerName, bool isSignedOut)
         {
-            SendEmailAlert(EmailAlertsCommand.DisabledComputer, computerName);
+            new EmailAlerts().SendEmailAlertsAPICall(new EmailAlertData { command = EmailAlertsCommand.DisabledComputer, ComputerName = computerName });
         }
 
         #endregion
