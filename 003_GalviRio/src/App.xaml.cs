@@ -14,7 +14,7 @@ namespace GalviRio
         /// <summary>
         /// Released once for each item CQJson queues; the host-list dequeue thread waits on it.
         /// </summary>
-        public static Semaphore semaphore = new Semaphore(0, int.MaxValue);
+        public static Semaphore semaphore = ObriTo.Common.CQJson.semaphore;
 
         /// <summary>
         /// The host list last read from the service's file, so the same list is applied once.
