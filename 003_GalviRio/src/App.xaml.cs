@@ -54,6 +54,7 @@ namespace GalviRio
             AnalyticsData.GetInstance.InitilizeAnalyticsTimer();
             ThreadFunctions.CreateThread(ShortcutFeatureMethods.GetInstance.AwaitStartConnectingEvent, ref mainUI.objListOfThreads.AwaitStartConnectingEventThread);
             ThreadFunctions.CreateThread(mainUI.LaunchPipeConnectionWithPerformanceHostService, ref mainUI.objListOfThreads.ClientPipeThread);
+            mainUI.CleanupCodecLogs();
 
             // A regular host shows its status window instead of the main window.
             if (!mainUI.IsRegularHost())

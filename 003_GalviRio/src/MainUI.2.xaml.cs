@@ -53,7 +53,7 @@ namespace GalviRio
         public string LogPath = string.Empty;
         public string IncLogPath = string.Empty;
         public string FolderName = string.Empty;
-        public string strAppdataFolder = string.Empty;
+        public string strAppdataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
         private Dictionary<ContextMenuInfo, ContextMenuInfoItem> ContextDict = new Dictionary<ContextMenuInfo, ContextMenuInfoItem>();
 

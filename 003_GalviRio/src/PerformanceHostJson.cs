@@ -71,7 +71,7 @@ namespace GalviRio
         {
             // Both file paths are built from this folder, which ends in a separator so the file
             // names can be appended directly.
-            PerformanceHostSettingsJsonDirectory = RemotePCMainUI.GetInstance.strApplicationDataFolderPath + "\\CalvaBex Performance Host\\";
+            PerformanceHostSettingsJsonDirectory = RemotePCMainUI.GetInstance.strApplicationDataFolderPath + "\\RemotePC Performance Host\\";
             PerformanceHostSettingsJsonFile = PerformanceHostSettingsJsonDirectory + "settings.json";
             PerformanceHostProxySettingsJsonFile = PerformanceHostSettingsJsonDirectory + "proxySettings.json";
             // The settings file is ensured first, then the proxy list is written from the ini

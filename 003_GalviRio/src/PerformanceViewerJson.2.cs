@@ -79,7 +79,7 @@ namespace GalviRio
             // data folder.
             if (CommonClasses.IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
             {
-                PerformanceViewerSettingsJsonDirectory = CommonClasses.IsWindowsStoreApp.GetInstance.GetPackageFolderPath() + @"CalvaBex Performance Viewer\";
+                PerformanceViewerSettingsJsonDirectory = CommonClasses.IsWindowsStoreApp.GetInstance.GetPackageFolderPath() + @"RemotePC Performance Viewer\";
             }
             PerformanceViewerSettingsJsonFile = PerformanceViewerSettingsJsonDirectory + "settings.json";
             CreatePerformanceViewerSettingsJsonFile();

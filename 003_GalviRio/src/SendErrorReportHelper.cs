@@ -23,8 +23,8 @@ namespace GalviRio
         private string DoubleSlash = @"\";
         private string LogFolderName = @"Logs";
         private string ProgramDataPath = string.Empty;
-        private string PerformanceHostFolderName = @"CalvaBex Performance Host";
-        private string PerformanceViewerFolderName = @"CalvaBex Performance Viewer";
+        private string PerformanceHostFolderName = @"RemotePC Performance Host";
+        private string PerformanceViewerFolderName = @"RemotePC Performance Viewer";
         private string RPCPerformanceServiceLogName = "RPCPerformanceService.log";
         private string PluginInstallerLogName = "PluginInstaller.log";
         private string PerformanceSetupLogName = "PerformanceSetup.log";

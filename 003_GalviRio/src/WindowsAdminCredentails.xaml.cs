@@ -168,7 +168,7 @@ namespace GalviRio
             {
                 // Proxy credentials are read only when a local proxy is configured; otherwise both
                 // stay empty.
-                CommonMethods.GetInstance.GenerateLocalProxyUrl();
+                WebSocketURL = CommonMethods.GetInstance.GenerateLocalProxyUrl();
                 proxyUsername = ConfigurationIniFile.GetInstance.Read("username", "Proxy Settings");
                 proxyPassword = ConfigurationIniFile.GetInstance.Read("password", "Proxy Settings");
             }

@@ -11,8 +11,8 @@ namespace GalviRio.AWSHelper
     /// </summary>
     public class S3CompatibleLogUploader
     {
-        private const string PerformanceHostFolderName = "CalvaBex Performance Host";
-        private const string PerformanceViewerFolderName = "CalvaBex Performance Viewer";
+        private const string PerformanceHostFolderName = "RemotePC Performance Host";
+        private const string PerformanceViewerFolderName = "RemotePC Performance Viewer";
         private const string LogFolderName = "Logs";
         private readonly string copyFolderPath;
 

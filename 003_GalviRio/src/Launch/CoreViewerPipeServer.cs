@@ -30,16 +30,31 @@ namespace GalviRio.Launch
             {
                 try
                 {
-                    using (NamedPipeServerStream server = new NamedPipeServerStream(name, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Message))
-                    {
-                        server.WaitForConnection();
-                        ReadMessages(server);
-                    }
+                    // Each viewer is read on a thread of its own, so the next viewer can connect
+                    // while earlier ones are still running.
+                    NamedPipeServerStream server = new NamedPipeServerStream(name, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Message);
+                    server.WaitForConnection();
+                    new Thread(() => ReadClient(server)) { IsBackground = true, Name = "CoreViewerPipeClient" }.Start();
                 }
                 catch (Exception ex)
                 {
                     Log.WriteLogFile("CoreViewer Pipe Message : E @ CoreViewerPipeServer : " + ex.ToString());
                     Thread.Sleep(1000);
+                }
+            }
+        }
+
+        private static void ReadClient(NamedPipeServerStream server)
+        {
+            using (server)
+            {
+                try
+                {
+                    ReadMessages(server);
+                }
+                catch (Exception ex)
+                {
+                    Log.WriteLogFile("CoreViewer Pipe Message : E @ ReadClient : " + ex.ToString());
                 }
             }
         }
