@@ -24,6 +24,10 @@ namespace GalviRio
             InitializeComponent();
             txtLoginTitle.Text = string.Format(Properties.strings.String_SignInRPC, ProductInfo.Name);
             txtUsername.Text = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+            // As on the single sign-on panel: an unset value counts as ticked. A sign-in that is
+            // not remembered ends when the window goes to the tray.
+            string rememberMe = ConfigurationIniFile.GetInstance.Read("RememberMe", "General Settings");
+            chkRememberMe.IsChecked = string.IsNullOrWhiteSpace(rememberMe) || rememberMe == "1";
 
             if (data != null && data.Count > 0)
             {
@@ -169,6 +173,16 @@ namespace GalviRio
                     UpdateLoginErrorMessage(errorMessage);
                 }
             }
+        }
+
+        private void RememberMe_Checked(object sender, RoutedEventArgs e)
+        {
+            ConfigurationIniFile.GetInstance.Write("RememberMe", "1", "General Settings");
+        }
+
+        private void RememberMe_Unchecked(object sender, RoutedEventArgs e)
+        {
+            ConfigurationIniFile.GetInstance.Write("RememberMe", "0", "General Settings");
         }
 
         private void ForgotPassword_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
