@@ -351,8 +351,9 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Reads the system proxy for the web API and keeps it in the proxy settings as a detected
-        /// proxy (type "1"); false when the API is reached directly.
+        /// Reads the system proxy for the web API: the proxy's address goes to the proxy settings,
+        /// and Is_LocalProxy_Automated tells whether the requests go through it ("1") or directly
+        /// ("0"); false when the API is reached directly.
         /// </summary>
         public bool FetchConfiguredProxyDetails()
         {
@@ -363,9 +364,10 @@ namespace GalviRio
                 Uri proxyUri = systemProxy.GetProxy(target);
                 if (proxyUri == null || proxyUri == target || systemProxy.IsBypassed(target))
                 {
+                    ConfigurationIniFile.GetInstance.Write("Is_LocalProxy_Automated", "0", "General Settings");
                     return false;
                 }
-                ConfigurationIniFile.GetInstance.Write("proxytype", "1", "Proxy Settings");
+                ConfigurationIniFile.GetInstance.Write("Is_LocalProxy_Automated", "1", "General Settings");
                 ConfigurationIniFile.GetInstance.Write("proxyip", proxyUri.Host, "Proxy Settings");
                 ConfigurationIniFile.GetInstance.Write("proxyport", proxyUri.Port.ToString(), "Proxy Settings");
                 return true;
