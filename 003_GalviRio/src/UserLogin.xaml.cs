@@ -141,6 +141,20 @@ namespace GalviRio
                 {
                     RemotePCMainUI.GetInstance.DisplayLowerBanner(BannerTypes.TrustedBanner);
                 }
+                else if (desc == "2fa pref enabled")
+                {
+                    // As on the single sign-on panel: the account asks for two-step set-up on the web.
+                    Dispatcher.Invoke(() =>
+                    {
+                        TwoFactorVerificationWindow twoFactorWindow = new TwoFactorVerificationWindow();
+                        Window currentWindow = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
+                        if (currentWindow != null && currentWindow.IsVisible)
+                        {
+                            twoFactorWindow.Owner = currentWindow;
+                        }
+                        twoFactorWindow.ShowDialogExtention();
+                    });
+                }
                 else if (desc == "2fa email enabled" || desc == "2fa sms enabled")
                 {
                     // The same seven values the two-step panel reads; "false": not a single
