@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using System.Windows.Interop;
 using Newtonsoft.Json;
 using System;
+using ObriTo.RPC_Components;
 using System.IO;
 using System.Collections.ObjectModel;
 using System.Linq;

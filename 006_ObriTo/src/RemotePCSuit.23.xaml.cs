@@ -400,7 +400,7 @@ namespace ObriTo
             if (!string.IsNullOrEmpty(logfolderpath) && Directory.Exists(logfolderpath))
             {
                 AWSUploadLogs aWSUploadLogs = new AWSUploadLogs();
-                aWSUploadLogs.UploadZipLogsToDrive( UniqueID, logfolderpath, sdate );
+                aWSUploadLogs.UploadZipLogsToDrive( UniqueID, logfolderpath, sdate, string.Empty );
             }
         }
 
