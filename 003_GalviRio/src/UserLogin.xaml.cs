@@ -24,6 +24,10 @@ namespace GalviRio
             InitializeComponent();
             txtLoginTitle.Text = string.Format(Properties.strings.String_SignInRPC, ProductInfo.Name);
             txtUsername.Text = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+            // As on the single sign-on panel: an unset value counts as ticked. A sign-in that is
+            // not remembered ends when the window goes to the tray.
+            string rememberMe = ConfigurationIniFile.GetInstance.Read("RememberMe", "General Settings");
+            chkRememberMe.IsChecked = string.IsNullOrWhiteSpace(rememberMe) || rememberMe == "1";
 
             if (data != null && data.Count > 0)
             {
@@ -137,6 +141,20 @@ namespace GalviRio
                 {
                     RemotePCMainUI.GetInstance.DisplayLowerBanner(BannerTypes.TrustedBanner);
                 }
+                else if (desc == "2fa pref enabled")
+                {
+                    // As on the single sign-on panel: the account asks for two-step set-up on the web.
+                    Dispatcher.Invoke(() =>
+                    {
+                        TwoFactorVerificationWindow twoFactorWindow = new TwoFactorVerificationWindow();
+                        Window currentWindow = RemotePCMainUI.GetInstance.GetCurrentParrentWindow();
+                        if (currentWindow != null && currentWindow.IsVisible)
+                        {
+                            twoFactorWindow.Owner = currentWindow;
+                        }
+                        twoFactorWindow.ShowDialogExtention();
+                    });
+                }
                 else if (desc == "2fa email enabled" || desc == "2fa sms enabled")
                 {
                     // The same seven values the two-step panel reads; "false": not a single
@@ -169,6 +187,16 @@ namespace GalviRio
                     UpdateLoginErrorMessage(errorMessage);
                 }
             }
+        }
+
+        private void RememberMe_Checked(object sender, RoutedEventArgs e)
+        {
+            ConfigurationIniFile.GetInstance.Write("RememberMe", "1", "General Settings");
+        }
+
+        private void RememberMe_Unchecked(object sender, RoutedEventArgs e)
+        {
+            ConfigurationIniFile.GetInstance.Write("RememberMe", "0", "General Settings");
         }
 
         private void ForgotPassword_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
