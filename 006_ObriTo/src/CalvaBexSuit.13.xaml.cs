@@ -1,5 +1,6 @@
 using ObriTo.Common;
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;

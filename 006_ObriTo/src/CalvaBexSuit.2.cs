@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using ObriTo.Common;
 using ObriTo.Properties;
 using System;
+using GalviRio;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
