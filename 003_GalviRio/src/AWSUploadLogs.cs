@@ -18,7 +18,7 @@ namespace GalviRio
     /// Zips local logs, settings and performance files and uploads them to an S3-compatible bucket.
     /// Dispose only sets a flag; the S3 client is disposed inside the upload loop instead.
     /// </summary>
-    class AWSUploadLogs : IDisposable
+    public class AWSUploadLogs : IDisposable
     {
         #region Variables/Constants
         private bool disposedValue;

@@ -10,7 +10,7 @@ namespace ObriTo
     /// https://docs.microsoft.com/en-us/windows/win32/api/winnt/ns-winnt-osversioninfoexw
     /// http://pinvoke.net/default.aspx/kernel32.groupproductinfo
     /// </summary>
-    internal static class WindowsOperatingSystemHelper
+    public static class WindowsOperatingSystemHelper
     {
         /// <summary>
         /// https://docs.microsoft.com/en-us/windows/win32/api/sysinfoapi/nf-sysinfoapi-getproductinfo
