@@ -307,7 +307,7 @@ namespace ObriTo
             {
                 // A host counts as shared with the user when its shared-by context menu is
                 // collapsed and it is not the user's own computer; GetFinalDic uses the same test.
-                shareAccessedhosts = CompleteHostList.Where(x => x.SharedByHideContextMenu == Visibility.Collapsed && x.SelfComputer != SELFCOMPUTER.YES).ToList();
+                shareAccessedhosts = CompleteHostList.Where(x => x.SharedByHideContextMenu == Visibility.Collapsed && x.SelfComputer != Visibility.Visible).ToList();
             }
             catch (Exception exp)
             {
@@ -412,12 +412,12 @@ namespace ObriTo
             Dictionary<string, List<GroupListDataModel>> tempList = new Dictionary<string, List<GroupListDataModel>>();
             try
             {
-                List<GroupListDataModel> ShareComputers = ComputersList.Where(x => x.SharedByHideContextMenu == Visibility.Collapsed && x.SelfComputer != SELFCOMPUTER.YES).ToList();
+                List<GroupListDataModel> ShareComputers = ComputersList.Where(x => x.SharedByHideContextMenu == Visibility.Collapsed && x.SelfComputer != Visibility.Visible).ToList();
                 ShareComputers.ForEach(x => x.group_info = "-2");
                 // Shared computers are tagged on the caller's list items as well as on the
                 // ShareComputers copy, so the same hosts never also land in a named group or the
                 // default group below.
-                ComputersList.Where(x => x.SharedByHideContextMenu == Visibility.Collapsed && x.SelfComputer != SELFCOMPUTER.YES).ToList().
+                ComputersList.Where(x => x.SharedByHideContextMenu == Visibility.Collapsed && x.SelfComputer != Visibility.Visible).ToList().
                                                         ForEach(x => x.group_info = "-2");
                 // Hosts whose group_info is "-1", empty or "-2" are left out here; every other
                 // value becomes its own dictionary key, so a group is keyed by its group_info

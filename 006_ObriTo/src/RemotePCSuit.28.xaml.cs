@@ -468,7 +468,7 @@ namespace ObriTo
                                     Item.ShowConnectButton = Visibility.Collapsed;
                                     Item.ShowFTButton = Visibility.Collapsed;
                                     Item.ShowKeyButton = Visibility.Collapsed;
-                                    if (Item.SelfComputer != SELFCOMPUTER.SELFCOMPUTER)
+                                    if (Item.SelfComputer != Visibility.Visible)
                                         Item.ShowOldEndSession = System.Windows.Visibility.Visible;
                                 }
 
@@ -487,7 +487,7 @@ namespace ObriTo
 
                             // The computer running this client never offers connect, file transfer
                             // or key to itself.
-                            if (Item.SelfComputer == SELFCOMPUTER.SELFCOMPUTER)
+                            if (Item.SelfComputer == Visibility.Visible)
                             {
                                 Item.ShowConnectButton = Visibility.Collapsed;
                                 Item.ShowFTButton = Visibility.Collapsed;
@@ -510,7 +510,7 @@ namespace ObriTo
                                     (Item.MachineOS == (int)GUZOSTYPE.Mac && MachineVersion >= 7710) ||
                                     (Item.MachineOS == (int)GUZOSTYPE.Linux && MachineVersion >= 460))
                                 {
-                                    if (Item.SelfComputer != SELFCOMPUTER.SELFCOMPUTER)
+                                    if (Item.SelfComputer != Visibility.Visible)
                                     {
                                         Item.ShowOldEndSession = System.Windows.Visibility.Collapsed;
                                         if (string.IsNullOrEmpty(Item.ConnectionStatus))
@@ -538,7 +538,7 @@ namespace ObriTo
                                 }
                                 else//enable end session for Old versions which does not support..
                                 {
-                                    if (Item.SelfComputer != SELFCOMPUTER.SELFCOMPUTER)
+                                    if (Item.SelfComputer != Visibility.Visible)
                                         Item.ShowOldEndSession = System.Windows.Visibility.Visible;
                                 }
 
@@ -562,12 +562,12 @@ namespace ObriTo
                             // This repeats the remote-host button setup for in-session hosts and
                             // re-applies the version rule. The final state therefore comes from
                             // this block rather than the earlier one.
-                            if (Item.SelfComputer == SELFCOMPUTER.SELFCOMPUTER)
+                            if (Item.SelfComputer == Visibility.Visible)
                             {
                                 Item.ShowEndSession = Visibility.Collapsed;
                                 RPCSuiteLog.WriteLogFile("EndSession Button Collapsed, since it' a selfcomputer");
                             }
-                            else if (string.IsNullOrEmpty(Item.ConnectionStatus) && Item.SelfComputer != SELFCOMPUTER.SELFCOMPUTER)//enable connect,FT button only for remote computers alone.
+                            else if (string.IsNullOrEmpty(Item.ConnectionStatus) && Item.SelfComputer != Visibility.Visible)//enable connect,FT button only for remote computers alone.
                             {
                                 Item.ShowConnectButton = Visibility.Visible;
                                 Item.ShowFTButton = Visibility.Visible;
@@ -604,7 +604,7 @@ namespace ObriTo
                                         Item.ShowConnectButton = Visibility.Collapsed;
                                         Item.ShowFTButton = Visibility.Collapsed;
                                         Item.ShowKeyButton = Visibility.Collapsed;
-                                        if (Item.SelfComputer != SELFCOMPUTER.SELFCOMPUTER)
+                                        if (Item.SelfComputer != Visibility.Visible)
                                             Item.ShowOldEndSession = System.Windows.Visibility.Visible;
                                     }
                                 }
@@ -629,13 +629,13 @@ namespace ObriTo
                         // These two checks both reveal the arrow for the online self computer. The
                         // second ignores connection status, so the first changes nothing on its
                         // own.
-                        if (Item.MachineStatus == (int)MACHINE_STATUS.ONLINE && Item.SelfComputer == SELFCOMPUTER.SELFCOMPUTER && string.IsNullOrEmpty(Item.ConnectionStatus) && Item.ContextMenuArrowButton == Visibility.Collapsed)
+                        if (Item.MachineStatus == (int)MACHINE_STATUS.ONLINE && Item.SelfComputer == Visibility.Visible && string.IsNullOrEmpty(Item.ConnectionStatus) && Item.ContextMenuArrowButton == Visibility.Collapsed)
                         {
                             Item.ContextMenuArrowButton = Visibility.Visible;
                         }
 
 
-                        if (Item.MachineStatus == (int)MACHINE_STATUS.ONLINE && Item.SelfComputer == SELFCOMPUTER.SELFCOMPUTER && Item.ContextMenuArrowButton == Visibility.Collapsed)
+                        if (Item.MachineStatus == (int)MACHINE_STATUS.ONLINE && Item.SelfComputer == Visibility.Visible && Item.ContextMenuArrowButton == Visibility.Collapsed)
                         {
                             Item.ContextMenuArrowButton = Visibility.Visible;
                         }
@@ -835,7 +835,7 @@ namespace ObriTo
                         string MachineID = ContextMenuClickedItem.MachineID;
                         string group_info = ContextMenuClickedItem.group_info;
 
-                        if (ContextMenuClickedItem.SelfComputer == SELFCOMPUTER.SELFCOMPUTER)
+                        if (ContextMenuClickedItem.SelfComputer == Visibility.Visible)
                         { bIsSelfComputer = true; }
 
                         string MachineOSVersion = ContextMenuClickedItem.HostVersion.Replace(".", "");
@@ -967,7 +967,7 @@ namespace ObriTo
                                     bbIsCommonSeparator = false;
                                 }
 
-                                if (ContextMenuClickedItem.SelfComputer == SELFCOMPUTER.SELFCOMPUTER)
+                                if (ContextMenuClickedItem.SelfComputer == Visibility.Visible)
                                     bbIsCommonSeparator = false;
 
                                 // Comments are withheld for shared computers and the "-2" group.
