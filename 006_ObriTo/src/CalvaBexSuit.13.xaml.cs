@@ -283,7 +283,7 @@ namespace ObriTo
                         string guesturl = string.Empty;
                         try
                         {
-                            VideoChatJsonHelper vClass = new JavaScriptSerializer() { MaxJsonLength = Int32.MaxValue }.Deserialize<VideoChatJsonHelper>(strResult);
+                            VideoChatAPIResponse vClass = new JavaScriptSerializer() { MaxJsonLength = Int32.MaxValue }.Deserialize<VideoChatAPIResponse>(strResult);
                             hosturl = vClass.message.meetingInfo.host_url;
                             guesturl = vClass.message.meetingInfo.guest_url;
                            

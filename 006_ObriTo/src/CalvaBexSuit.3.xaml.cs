@@ -205,7 +205,7 @@ namespace ObriTo
                                     // "Unable to get Attended Access Host Details".
                                     if (!stringReceived.Contains("host_details\":[]") && !string.IsNullOrEmpty(stringReceived.Trim()))
                                     {
-                                        OTARoot resultHost = JsonConvert.DeserializeObject<OTARoot>(stringReceived);
+                                        AttendedSessionIDDetails resultHost = JsonConvert.DeserializeObject<AttendedSessionIDDetails>(stringReceived);
                                         Machine_ID = string.Empty;
                                         string hostIP = string.Empty;
                                         string IsCASHost = string.Empty;
@@ -743,7 +743,7 @@ namespace ObriTo
                                         // status is ignored.
                                         if (!stringReceived.Contains("incremental_host_details\":[]") && !string.IsNullOrEmpty(stringReceived.Trim()) && !string.IsNullOrEmpty(stringReceived))
                                         {
-                                            if (JsonConvert.DeserializeObject<OTARoot>(stringReceived).host_details[0].host_status == "2")
+                                            if (JsonConvert.DeserializeObject<AttendedSessionIDDetails>(stringReceived).host_details[0].host_status == "2")
                                             {
                                                 try
                                                 {

@@ -71,7 +71,7 @@ namespace ObriTo
                             // machine. The request is handed to a background service through the
                             // settings file and a named event, and nothing is written to the local
                             // RegSettings key.
-                            if (ContextMenuClickedItem.SelfComputer != default(CommonUtilityFunctions.ComputerHost))
+                            if (ContextMenuClickedItem.SelfComputer != Visibility.Visible)
                             {
                                 string Json = string.Empty;
                                 bool IsUnicode = false;
@@ -364,7 +364,7 @@ namespace ObriTo
 
                 // A default SelfComputer means this app's own host. It is renamed through the
                 // server first and then stored locally. Other machines are only sent a message.
-                if (ContextMenuClickedItem.SelfComputer == default(CommonUtilityFunctions.ComputerHost))
+                if (ContextMenuClickedItem.SelfComputer == Visibility.Visible)
                 {
                     string hostAt = string.Empty;
                     hostAt = ini.Read("HostAT", ini.Read("Username", "DesktopIconClick"));
@@ -696,7 +696,7 @@ namespace ObriTo
 
                 string formattedData = string.Empty;
 
-                if (ContextMenuClickedItem.SelfComputer == default(CommonUtilityFunctions.ComputerHost))
+                if (ContextMenuClickedItem.SelfComputer == Visibility.Visible)
                 {
                     string hostAt = string.Empty;
                     hostAt = ini.Read("HostAT", ini.Read("Username", "DesktopIconClick"));
