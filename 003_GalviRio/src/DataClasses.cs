@@ -528,6 +528,7 @@ namespace GalviRio
     public class VideoChatHostJson
     {
         public string guest_url { get; set; }
+        public string viewername { get; set; }
     }
 
     /// <summary>Answer of the free-trial days API.</summary>
