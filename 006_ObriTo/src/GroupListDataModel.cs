@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Management;
@@ -705,8 +706,9 @@ namespace ObriTo
             set { _connectionStatusTP = value; NotifyPropertyChanged("ConnectionStatusTP"); }
         }
 
-        bool _commussionedMachineIds;
-        public bool CommussionedMachineIds
+        List<string> _commussionedMachineIds = new List<string>();
+        /// <summary>The machine ids that stand for this host as well (a shortcut may name any of them).</summary>
+        public List<string> CommussionedMachineIds
         {
             get { return _commussionedMachineIds; }
             set { _commussionedMachineIds = value; NotifyPropertyChanged("CommussionedMachineIds"); }
