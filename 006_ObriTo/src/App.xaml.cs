@@ -79,13 +79,14 @@ namespace ObriTo
 
         // Viewer and connection
         public static int bDeep;
-        public static bool bCertfailed;
+        /// <summary>Set by the websocket client when the server's certificate fails.</summary>
+        public static bool bCertfailed { get { return WebSocketClient.RPCWebSocketClient.bCertfailed; } set { WebSocketClient.RPCWebSocketClient.bCertfailed = value; } }
         public static bool IsPerformancePipeConnectionSuccess;
         public static Dictionary<string, string> ProxyFullList = new Dictionary<string, string>();
         public static Dictionary<string, string> ProxyRtt = new Dictionary<string, string>();
 
         /// <summary>Lets the JSON queue's consumer through once for each message put in.</summary>
-        public static Semaphore semaphore = new Semaphore(0, int.MaxValue);
+        public static Semaphore semaphore = ObriTo.Common.CQJson.semaphore;
 
         protected override void OnStartup(StartupEventArgs e)
         {

@@ -69,12 +69,6 @@ namespace ObriTo
             return settings?.sessionSettings ?? new List<PerformanceViewerSessionSettingsDetails>();
         }
 
-        /// <summary>Saves a computer's key or Windows credentials: CommonUtilityFunctions.AddToHostDescriptionXML does it.</summary>
-        public static void AddToHostDescriptionXML(string hostDesc, string password, string winUser, string winPass)
-        {
-            CommonUtilityFunctions.AddToHostDescriptionXML(hostDesc, password, winUser, winPass);
-        }
-
         /// <summary>
         /// Stores the "remember" flag of a computer for the signed-in user in HostDescRM.xml
         /// (the file CommonUtilityFunctions.ReadHostDescRMXML reads), replacing an older entry.

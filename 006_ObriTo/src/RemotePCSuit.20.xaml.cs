@@ -157,13 +157,13 @@ namespace ObriTo {
 															if (!string.IsNullOrEmpty(x.authentication.userName) || !string.IsNullOrEmpty(x.authentication.password)) {
 																string userName = AESDecrypted(x.authentication.userName);
 																string password = AESDecrypted(x.authentication.password);
-																PromptForHostKey.AddToHostDescriptionXML(selectedGroupListItem.MachineName, null, userName, password);
+																CommonUtilityFunctions.AddToHostDescriptionXML(selectedGroupListItem.MachineName, null, userName, password);
 															}
 
 															//Personal Key
 															string decryptPersonalKeyV2 = PerformanceV2.Instance.decryptV2(x.authentication.personalKeyV2);
 															if (!string.IsNullOrEmpty(decryptPersonalKeyV2)) {
-																PromptForHostKey.AddToHostDescriptionXML(selectedGroupListItem.MachineName, decryptPersonalKeyV2, null, null);
+																CommonUtilityFunctions.AddToHostDescriptionXML(selectedGroupListItem.MachineName, decryptPersonalKeyV2, null, null);
 															} else {
 																string decryptPersonalKey = AESDecrypted(x.authentication.personalKey);
 																if (!string.IsNullOrEmpty(x.authentication.personalKey)) {
@@ -172,7 +172,7 @@ namespace ObriTo {
 																	// remember flag is not written either.
 																	Utilities.ConvertToBase64ForPK(decryptPersonalKey, ref bIsWindowPasswordConverted);
 																	if (!bIsWindowPasswordConverted) {
-																		PromptForHostKey.AddToHostDescriptionXML(selectedGroupListItem.MachineName, decryptPersonalKey, null, null);
+																		CommonUtilityFunctions.AddToHostDescriptionXML(selectedGroupListItem.MachineName, decryptPersonalKey, null, null);
 																	}
 																}
 															}

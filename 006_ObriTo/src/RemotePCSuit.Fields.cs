@@ -169,7 +169,7 @@ namespace ObriTo
         internal static object textlockFunction = new object();
         public event EventHandler PartnerUpgradeForHost;
         public event EventHandler PartnerUpgradeMessage;
-        public static Dictionary<string, WhiteBoardToolbar> ViewerWhiteboardToolbarThreadDict = new Dictionary<string, WhiteBoardToolbar>();
+        public static Dictionary<string, WhiteBoardToolbar> ViewerWhiteboardToolbarThreadDict { get { return WhiteBoardToolbar.ViewerWhiteboardToolbarThreadDict; } }
         public static Dictionary<string, int> instantSessionIds = new Dictionary<string, int>();
         public static Dictionary<string, string> OnlineHoststryingConnection = new Dictionary<string, string>();
         public static string Searchtext = string.Empty;
