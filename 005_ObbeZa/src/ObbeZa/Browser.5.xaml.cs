@@ -635,7 +635,7 @@ namespace ObbeZa
         {
             try
             {
-                IniFileForUnicode IniUnicode = new IniFileForUnicode("HostDesc.ini");
+                ObriTo.IniFileForUnicode IniUnicode = new ObriTo.IniFileForUnicode("HostDesc.ini");
                 // For a host flagged as a server machine, the remote path is cleared and the local
                 // path is not saved.
                 if (iniPath.Read("IsHostServerMachine", App.hostMacID) == "1")

@@ -55,37 +55,4 @@ namespace ObbeZa
             }
         }
     }
-
-    /// <summary>
-    /// An INI file in the data folder that keeps Unicode values: the file is created as UTF-16 so the
-    /// system's profile functions write the text unchanged.
-    /// </summary>
-    public class IniFileForUnicode
-    {
-        private readonly string Path;
-
-        public IniFileForUnicode(string IniPath)
-        {
-            Path = System.IO.Path.Combine(IniFile.DataPath, IniPath);
-        }
-
-        [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool WritePrivateProfileString(string Section, string Key, string Value, string FilePath);
-
-        public void WriteUnicode(string Key, string Value, string Section)
-        {
-            try
-            {
-                if (!File.Exists(Path))
-                {
-                    File.WriteAllText(Path, string.Empty, Encoding.Unicode);
-                }
-                WritePrivateProfileString(Section, Key, Value, Path);
-            }
-            catch (Exception ex)
-            {
-                RPCFTLog.WriteLogFile("IniFileForUnicode.WriteUnicode : " + ex.Message);
-            }
-        }
-    }
 }
