@@ -669,15 +669,18 @@ namespace ObriTo
             }
         }
 
-        /// <summary>Stores this computer's MAC address (General Settings/MACID) for the login and enable requests.</summary>
+        /// <summary>Keeps this computer's machine ID (MACID, General Settings/ID) for the login and enable requests.</summary>
         private void PopulateSystemMACID()
         {
             try
             {
-                NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces()
-                    .FirstOrDefault(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
-                if (nic != null)
-                    ini.Write("MACID", nic.GetPhysicalAddress().ToString(), "General Settings");
+                MACID = ini.Read("ID", "General Settings").Trim();
+                if (string.IsNullOrEmpty(MACID))
+                {
+                    MACID = GetMACAddress(MACID);
+                    if (!string.IsNullOrEmpty(MACID))
+                        ini.Write("ID", MACID, "General Settings");
+                }
             }
             catch (Exception ex)
             {
@@ -693,7 +696,7 @@ namespace ObriTo
                 ini.Write("IsWin7", "1", "General Settings");
         }
 
-        /// <summary>Stores the local IPv4 address (General Settings/IPAddress) that the host list and WOL use.</summary>
+        /// <summary>Stores the local IPv4 address (General Settings/HostLocalIP) that the host list and WOL use.</summary>
         private void GetLocalIPAddress()
         {
             try
@@ -702,7 +705,7 @@ namespace ObriTo
                 if (string.IsNullOrEmpty(ip))
                     ip = App.GetLocalIPv4(NetworkInterfaceType.Wireless80211);
                 if (!string.IsNullOrEmpty(ip))
-                    ini.Write("LocalIPAddress", ip, "General Settings");
+                    ini.Write("HostLocalIP", ip, "General Settings");
             }
             catch (Exception ex)
             {

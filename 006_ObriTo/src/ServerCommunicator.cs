@@ -242,7 +242,7 @@ namespace ObriTo
 
         /// <summary>
         /// Asks the service whether this computer may be enabled for remote access under the
-        /// account. 1 = it may; 3 = the server refused it (host limit or plan); 0 = no answer.
+        /// account. 1 = it may; 3 = the server refused it (host limit or plan); 0 = no answer from the server.
         /// </summary>
         public int CheckIfThisHostCanBeEnabled(string machineId, string accessToken, string userName, string password, string hostDesc, ref string message, ref string hostGUID, ref bool isNewUser, ref bool isBillingDone)
         {
@@ -250,17 +250,14 @@ namespace ObriTo
                 + HttpUtility.UrlEncode("host_description") + "=" + HttpUtility.UrlEncode(hostDesc, Encoding.UTF8) + "&" + Field("version", App.Version);
             string response = string.Empty, error = string.Empty;
             if (!Post(ConfigureHostURL, postData, ref response, ref error))
-            {
-                message = error;
-                return string.IsNullOrEmpty(error) ? 0 : 3;
-            }
+                response = error;
             int code = 0;
             if (ReadCode(response, ref code, ref message))
             {
                 hostGUID = machineId;
                 return 1;
             }
-            return 3;
+            return code == 0 ? 0 : 3;
         }
 
         /// <summary>1 when the account may not add this computer (host limit reached), else 0.</summary>
