@@ -628,15 +628,13 @@ namespace ObriTo
             DisplayGeneralMessage(Properties.strings.String_UnableToConnectTry + " [" + hostDescription + "]", true);
         }
 
-        /// <summary>The remote user opened the chat from the toast: start the chat with that host.</summary>
+        /// <summary>The chat button of the in-session toast: the service opens the host's chat (Global\RPCChatOpenFromHost, as the sibling client's tray does).</summary>
         private void StartChat(object sender, EventArgs e)
         {
             try
             {
-                string hostDesc = ini.Read("ChatHost", "General Settings");
-                EventWaitHandle chatEvent = GlobalEvents.GetInstance.GetGlobalEventHandle("Global\\RPCVideoChatToHost");
-                RPCSuiteLog.WriteLogFile("StartChat [" + hostDesc + "]");
-                chatEvent.Set();
+                RPCSuiteLog.WriteLogFile("StartChat");
+                GlobalEvents.GetInstance.SetGlobalEvent("Global\\RPCChatOpenFromHost");
             }
             catch (Exception ex)
             {
