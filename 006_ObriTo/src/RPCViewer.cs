@@ -40,7 +40,7 @@ namespace ObriTo.RPC_Components
         {
             string answer = string.Empty, unused1 = string.Empty, unused2 = string.Empty;
             ServerCommunicator sc = serverCommunicator ?? new ServerCommunicator(owner);
-            bool sent = sc.GetHostList(ini.Read("ViewerAT", "AT"), userName, password, ref answer, ref unused1, ref unused2);
+            bool sent = sc.GetHostList(ini.Read("ViewerAT", "AT"), userName, password, ref answer, ref unused1, ref unused2, sso);
             currentHostList = answer;
             if (!sent && string.IsNullOrEmpty(answer))
                 return -1;

@@ -271,11 +271,14 @@ namespace ObriTo
 
         /// <summary>
         /// Signs in and hands back the account's answer, which carries the host list; each of the
-        /// three refs gets the whole answer, and the RPCViewer methods read their part from it.
+        /// three refs gets the whole answer, and the RPCViewer methods read their part from it. An SSO
+        /// account signs in with the SSO form, as the two-step login does.
         /// </summary>
-        public bool GetHostList(string accessToken, string userName, string password, ref string hostList, ref string changeList, ref string changeListRoomsAndRequests)
+        public bool GetHostList(string accessToken, string userName, string password, ref string hostList, ref string changeList, ref string changeListRoomsAndRequests, bool sso = false)
         {
-            string postData = GetAESGCMEncryption(ini.Read("ID", "General Settings"), userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty) + "&" + Field("token", accessToken);
+            string machineId = ini.Read("ID", "General Settings");
+            string postData = (sso ? GetAESGCMEncryptionForSSO(machineId, userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty)
+                : GetAESGCMEncryption(machineId, userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty)) + "&" + Field("token", accessToken);
             string answer = string.Empty, error = string.Empty;
             bool sent = Post(LoginURL, postData, ref answer, ref error);
             hostList = changeList = changeListRoomsAndRequests = sent ? answer : error;
