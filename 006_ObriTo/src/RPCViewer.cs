@@ -60,6 +60,18 @@ namespace ObriTo.RPC_Components
                 string accountStatus = (string)json.SelectToken("message.account_status");
                 return accountStatus == "S" ? -10 : -4;
             }
+            // The web API and websocket calls read the account's tokens back: the access token
+            // (AT/ViewerAT) and the proxy topic under the user name (AT/<user>).
+            JToken message = json["message"];
+            if (message != null && message.Type == JTokenType.String && message.ToString().TrimStart().StartsWith("{"))
+                message = JToken.Parse(message.ToString());
+            if (message != null && message.Type == JTokenType.Object)
+            {
+                if (!string.IsNullOrEmpty((string)message["access_token"]))
+                    ini.Write("ViewerAT", (string)message["access_token"], "AT");
+                if (!string.IsNullOrEmpty((string)message["proxy_topic"]))
+                    ini.Write(userName, (string)message["proxy_topic"], "AT");
+            }
             List<GroupListDataModel> complete = new List<GroupListDataModel>();
             bool selfOnline = false, selfInsession = false;
             Dictionary<string, string> changes = new Dictionary<string, string>();
