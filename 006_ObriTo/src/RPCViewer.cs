@@ -65,6 +65,28 @@ namespace ObriTo.RPC_Components
             JToken message = json["message"];
             if (message != null && message.Type == JTokenType.String && message.ToString().TrimStart().StartsWith("{"))
                 message = JToken.Parse(message.ToString());
+            // Signed in only at desc "success" with error 0; the two-step accounts pass their
+            // verification window first ("0" back in App.sRetun2FA), the trusted-device offer is -6.
+            string desc = message != null && message.Type == JTokenType.Object ? ((string)message["desc"] ?? "success").ToLower() : "success";
+            if (desc == "display_trusted_device_info")
+                return -6;
+            if (desc.StartsWith("2fa"))
+            {
+                App.sRetun2FA = string.Empty;
+                App.oReturn2FA = null;
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    if (desc == "2fa google authenticator")
+                        new _2FAGoogleAuthenticator(machineId, userName, password, uName, uPassword).ShowDialog();
+                    else
+                        new Login2FAuthentication(machineId, userName, password, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
+                }));
+                if (App.sRetun2FA != "0" || App.oReturn2FA == null)
+                    return -7;
+                message = JObject.FromObject(App.oReturn2FA);
+            }
+            else if (desc != "success" || (message != null && message.Type == JTokenType.Object && ((int?)message["error"] ?? 0) != 0))
+                return -4;
             if (message != null && message.Type == JTokenType.Object)
             {
                 if (!string.IsNullOrEmpty((string)message["access_token"]))
