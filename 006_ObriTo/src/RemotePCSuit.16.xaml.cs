@@ -212,7 +212,7 @@ namespace ObriTo
             }
             else
             {
-                Webconnect.GetHostList(ViewerAT, ssousername.Text, password.Password, ref m_tLstMachineDetails, ref m_tLstUserDetails, ref m_YoutubeNotify);
+                Webconnect.GetHostList(ViewerAT, ssousername.Text, password.Password, ref m_tLstMachineDetails, ref m_tLstUserDetails, ref m_YoutubeNotify, sso: true);
             }
             bool allMachinesSameName = false;
 
