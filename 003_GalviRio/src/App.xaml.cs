@@ -39,6 +39,9 @@ namespace GalviRio
                 return;
             }
 
+            // The websocket client signals a refused certificate on the event this suite waits on.
+            WebSocketClient.RPCWebSocketClient.CertErrorEventName = PredefinedGlobalEvents.GetInstance.EVENT_LOGOUT_FOR_CERT_ERROR;
+
             RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
             MainWindow = mainUI;
             if (ConfigurationIniFile.GetInstance.Read("CurrentTheme", "General Settings") == "Dark")

@@ -30,6 +30,11 @@ namespace WebSocketClient
         /// <summary>Set when a server certificate was refused; the program's App reads it.</summary>
         public static bool bCertfailed;
         /// <summary>
+        /// The named event a refused certificate signals. ObriTo listens on this default; a program
+        /// whose listener waits on another name sets it at start.
+        /// </summary>
+        public static string CertErrorEventName = "Global\\LogoutforcertError";
+        /// <summary>
         /// Accepts a clean certificate, or chain errors where every failing status is an untrusted
         /// root on a self-signed certificate; any other error type is rejected.
         /// </summary>
@@ -98,7 +103,7 @@ namespace WebSocketClient
                 System.Threading.EventWaitHandle e1;
                 // The Global prefix makes the named event visible across sessions; ManualReset
                 // keeps it signalled until something resets it.
-                e1 = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset, "Global\\LogoutforcertError");
+                e1 = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset, CertErrorEventName);
 
                 e1.Set();
 
