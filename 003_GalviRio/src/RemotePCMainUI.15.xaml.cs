@@ -367,6 +367,8 @@ namespace GalviRio
                 ThreadFunctions.CreateThread(UpdateFlag6, ref objListOfThreads.AwaitForFlag6UpdateEventThread);
 
                 ThreadFunctions.CreateThread(WaitForBriveDor360TrayLaunchEventFromDownloader, ref objListOfThreads.WaitForBriveDor360TrayLaunchEventThread);
+                ThreadFunctions.CreateThread(WaitForEnableWindowsLoginEvent, ref objListOfThreads.EnableWindowsLoginFromServiceThread);
+                ThreadFunctions.CreateThread(WaitForDisableWindowsLoginEvent, ref objListOfThreads.DisableWindowsLoginFromServiceThread);
             }
             catch (Exception e)
             {

@@ -395,6 +395,8 @@ namespace GalviRio
             ThreadFunctions.CreateThread(WaitForVirtualDriverModifiedEventFromViewerService, ref objListOfThreads.WaitForVirtualDriverModifiedThread);
             ThreadFunctions.CreateThread(UpdateFlag6, ref objListOfThreads.AwaitForFlag6UpdateEventThread);
             ThreadFunctions.CreateThread(WaitForBriveDor360TrayLaunchEventFromDownloader, ref objListOfThreads.WaitForBriveDor360TrayLaunchEventThread);
+            ThreadFunctions.CreateThread(WaitForEnableWindowsLoginEvent, ref objListOfThreads.EnableWindowsLoginFromServiceThread);
+            ThreadFunctions.CreateThread(WaitForDisableWindowsLoginEvent, ref objListOfThreads.DisableWindowsLoginFromServiceThread);
             Log.WriteLogFile("Update Loaded Threads");
         }
 
