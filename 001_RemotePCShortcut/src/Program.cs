@@ -44,14 +44,6 @@ namespace RemotePCShortcut
             {
                 IniFile ini = new IniFile("RPCSettings.ini");
                 WriteLog("RemotePCShortcut: settings [" + ini.Jsonpath() + "]");
-                // The suite drops a request while it is not logged in.
-                if (ini.Read("Login", "DesktopIconClick") != "true")
-                {
-                    WriteLog("RemotePCShortcut: the suite is not logged in; log in and click the shortcut again");
-                    return 1;
-                }
-                string username = ini.Read("Username", "DesktopIconClick");
-
                 // ObriTo listens on Global\StartConnecting, GalviRio on Global\RPCStartConnecting; the
                 // one that is open tells which names the replies use.
                 string prefix = "";
@@ -65,6 +57,31 @@ namespace RemotePCShortcut
                         return 1;
                     }
                 }
+
+                // The suite drops a request while it is not logged in. ObriTo's sign-in reads the
+                // [ShortCutHost] keys while ShortcutLaunch is 1 and then sets Global\RPCStartShortcut,
+                // or RPCHostNotInLoggedInAccount<mid> when the shortcut is of another account.
+                if (ini.Read("Login", "DesktopIconClick") != "true")
+                {
+                    if (prefix != "")
+                    {
+                        WriteLog("RemotePCShortcut: the suite is not logged in; log in and click the shortcut again");
+                        return 1;
+                    }
+                    ini.Write("ShortCutMachineID", request.MachineId, "ShortCutHost");
+                    ini.Write("ShortCutProxyTopic", request.ProxyTopic, "ShortCutHost");
+                    ini.Write("ShortcutLaunch", "1", "General Settings");
+                    WriteLog("RemotePCShortcut: the suite is not logged in; waiting for its sign-in");
+                    EventWaitHandle[] signIn = { new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCStartShortcut"),
+                        new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostNotInLoggedInAccount" + request.MachineId) };
+                    if (WaitHandle.WaitAny(signIn) != 0)
+                    {
+                        WriteLog("RemotePCShortcut: RPCHostNotInLoggedInAccount [" + request.MachineId + "]");
+                        return 1;
+                    }
+                    signIn[0].Reset();
+                }
+                string username = ini.Read("Username", "DesktopIconClick");
 
                 // The suite passes this window's handle to the viewer in place of its own.
                 Form window = new Form();
