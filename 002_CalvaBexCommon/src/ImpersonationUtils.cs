@@ -226,9 +226,15 @@ namespace GalviRio
             return envBlock;
         }
 
-        /// <summary>Launches ExeName from this program's folder with cmdLine as the user's process.</summary>
+        /// <summary>
+        /// Launches ExeName from this program's folder with cmdLine as the user's process. The new
+        /// process reads its arguments after its own name, so a cmdLine that holds only the
+        /// arguments (the service's "LFVS") gets the exe name in front, as the other callers write it.
+        /// </summary>
         public static int LaunchAsCurrentUser(string cmdLine, string ExeName)
         {
+            if (!cmdLine.StartsWith(ExeName))
+                cmdLine = ExeName + " " + cmdLine;
             return LaunchAsCurrentUser(cmdLine, ExeName, AppDomain.CurrentDomain.BaseDirectory + ExeName);
         }
 
