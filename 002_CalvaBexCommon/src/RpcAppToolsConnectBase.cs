@@ -20,14 +20,16 @@ namespace CalvaBex.Common
 
     /// <summary>
     /// What the chat and file transfer launchers share: where the helper programs are, the user
-    /// session they start in, and the helper processes started so far, by reference id.
+    /// session they start in, and the helper processes each has started so far, by reference id.
     /// </summary>
     public abstract class RpcAppToolsConnectBase
     {
         [DllImport("kernel32.dll")]
         private static extern int WTSGetActiveConsoleSessionId();
 
-        private static readonly Dictionary<string, ActiveProcessInfo> activeProcesses = new Dictionary<string, ActiveProcessInfo>();
+        // Each launcher keeps its own helpers: chat and file transfer use the same reference ids,
+        // and the file transfer server's restart kills what its list holds for the machine.
+        private readonly Dictionary<string, ActiveProcessInfo> activeProcesses = new Dictionary<string, ActiveProcessInfo>();
 
         public abstract string ServerName { get; }
 

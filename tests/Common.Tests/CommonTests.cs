@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using CalvaBex.Common;
 using GalviRio;
 using Xunit;
@@ -71,6 +72,35 @@ namespace Common.Tests
             Assert.False(v.fromString("1.2.3"));
             Assert.True(v.fromString("4.3.2.1"));
             Assert.Equal("4.3.2", v.toString('.', 3));
+        }
+    }
+
+    public class HelperProcessTests
+    {
+        class ChatLauncher : RpcAppChatConnect
+        {
+            public Process Start(string referenceId)
+            {
+                AddtoActiveProcessList(referenceId, new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
+                return GetActiveProcess(referenceId).Instance;
+            }
+        }
+
+        [Fact]
+        public void FileTransferServerRestartLeavesTheChatOfTheSameMachineRunning()
+        {
+            Process chat = new ChatLauncher().Start("m1");
+            try
+            {
+                new RpcAppFTUConnect().CheckMutexAndSendCloseEvent("m1");
+
+                Assert.False(chat.HasExited);
+            }
+            finally
+            {
+                if (!chat.HasExited)
+                    chat.Kill();
+            }
         }
     }
 }
