@@ -153,7 +153,7 @@ namespace GalviRio
             return connectionType;
         }
 
-        private bool CheckForSoundSupport(int version, int osType)
+        public static bool CheckForSoundSupport(int version, int osType)
         {
             bool isSupporTail = false;
 

@@ -23,8 +23,9 @@ namespace ObriTo.RPC_Components
             this.owner = owner;
         }
 
-        // The list offers these features on every host version it shows.
-        public bool CheckForSoundSupport(int version, int hostOS) { return true; }
+        // Integrated sound follows the viewer's host-version rule (GalviRio RemotePCMainUI).
+        public bool CheckForSoundSupport(int version, int hostOS) { return GalviRio.RemotePCMainUI.CheckForSoundSupport(version, hostOS); }
+        // The list offers rename on every host version it shows.
         public bool CheckForRenameSupport(int version, int hostOS) { return true; }
 
         /// <summary>The end-session button of an in-session row.</summary>
