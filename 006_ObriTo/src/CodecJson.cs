@@ -22,7 +22,7 @@ namespace ObriTo
         /// <summary>
         /// Both JSON files live in this folder, which sits two levels above the data path.
         /// </summary>
-        public static string pathForCodecJson = pathForCodec + "\\CalvaBex Performance Host\\";
+        public static string pathForCodecJson = pathForCodec + "\\RemotePC Performance Host\\";
 
         private static object lockMethodCreateJsonSettingFiles = new object();
         private static object lockMethodCreateJsonProxySettingFiles = new object();
