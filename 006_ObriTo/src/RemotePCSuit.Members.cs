@@ -366,13 +366,13 @@ namespace ObriTo
         private void MonitorAccountCredentialChanges()
         {
             string user = ini.Read("Username", "DesktopIconClick");
-            string last = ini.Read("HostKey", "RegSettings") + "|" + ini.Read("ViewerAT", "AT");
+            string last = ini.Read("Access Password", "RegSettings") + "|" + ini.Read("ViewerAT", "AT");
             while (true)
             {
                 try
                 {
                     Thread.Sleep(30000);
-                    string now = ini.Read("HostKey", "RegSettings") + "|" + ini.Read("ViewerAT", "AT");
+                    string now = ini.Read("Access Password", "RegSettings") + "|" + ini.Read("ViewerAT", "AT");
                     if (now != last)
                     {
                         last = now;
