@@ -164,12 +164,12 @@ namespace ObriTo
             WaitForGlobalEvent("Global\\RPCAccountStatusChange", "WaitForAccountStatusChangeEvent", () => CallUpdateAccountStatus());
         }
 
-        /// <summary>The service wrote the cloud backup details of the user: apply them.</summary>
+        /// <summary>The service wrote the cloud backup details under the host's registered user (RegSettings): apply them.</summary>
         private void WaitForBackupActivateEvent()
         {
             WaitForGlobalEvent("Global\\RPC_cloud_backup_details", "WaitForBackupActivateEvent", () =>
             {
-                string details = ini.Read("cloud_backup_details", ini.Read("Username", "DesktopIconClick"));
+                string details = ini.Read("cloud_backup_details", ini.Read("Username", "RegSettings"));
                 if (!string.IsNullOrEmpty(details))
                     UPDATEIDRIVE360DETAILS(details);
             });
