@@ -89,6 +89,9 @@ namespace ObbeZa
         private Dictionary<string, List<string>> RightListingCache = new Dictionary<string, List<string>>();
         private Stack<string> PreviousRemoteFolderPaths = new Stack<string>();
         private string sPreviousRemoteQueuePath = string.Empty, previouspath = string.Empty, RemotefolderNewName = string.Empty;
+        // The local pane's Back history, kept as the remote one is.
+        private Stack<string> PreviousLocalFolderPaths = new Stack<string>();
+        private string sPreviousLocalQueuePath = string.Empty;
         private FolderItem LeftCurrentContextItem, RightCurrentContextItem;
         private int m_iLeftListIndex = -1, m_iRightListIndex = -1;
         private bool m_bIsDragSingle;

@@ -488,6 +488,7 @@ namespace ObbeZa
                 LeftHeader.Text = Properties.strings.Header_Computer;
                 RPCConstants.LeftSourcePath = path;
                 ItemsCountMessage = LeftFolderList.Count + " " + Properties.strings.Text_Folders;
+                UpdatePreviousPathToLocalQueue(path);
             }));
         }
 
@@ -499,7 +500,77 @@ namespace ObbeZa
                 RefreshFolderListing(path);
                 RPCConstants.LeftSourcePath = path;
                 LeftHeader.Text = path;
+                // Inside a folder Home, Up and New Folder act again (the drive list disables them).
+                LocalHome.IsEnabled = true;
+                LocalHome.Opacity = 1d;
+                LocalFolderUp.IsEnabled = true;
+                LocalFolderUp.Opacity = 1d;
+                LeftTopPanelCreateNewFolderBtn.IsEnabled = true;
+                LeftTopPanelCreateNewFolderBtn.Opacity = 1d;
+                UpdatePreviousPathToLocalQueue(path);
             }));
+        }
+
+        /// <summary>
+        /// Goes back one entry in the local history, as RemoteFolderPrevious_Click does on the remote
+        /// side; a folder that no longer exists is not opened.
+        /// </summary>
+        private void LocalFolderPrevious_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (PreviousLocalFolderPaths.Count > 0)
+                {
+                    string sPreviousPath = PreviousLocalFolderPaths.Pop();
+                    if (sPreviousPath == "Computer" || Directory.Exists(sPreviousPath))
+                    {
+                        // Tracked before the listing, so going back pushes nothing.
+                        sPreviousLocalQueuePath = sPreviousPath;
+                        if (sPreviousPath == "Computer")
+                        {
+                            LocalHome_Click(sender, e);
+                        }
+                        else
+                        {
+                            EnumerateFolder(sPreviousPath);
+                        }
+                    }
+                    else
+                    {
+                        UpdateMultipleTransferLogsUI("Folder path " + sPreviousPath + " does not exist at local computer");
+                        CommonUtilityFunctions.ShowMsgBox(this, "'" + sPreviousPath + "' is unavaiable", 1, Strings.ERROR);
+                    }
+                }
+                UpdatePreviousLocalFolderButtonUI();
+            }
+            catch (Exception ex)
+            {
+                RPCFTLog.WriteLogFile("Exception in LocalFolderPrevious_Click " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// The local back stack: the folder shown is pushed only when a different one replaces it, as
+        /// UpdatePreviousPathToRemoteQueue does.
+        /// </summary>
+        private void UpdatePreviousPathToLocalQueue(string sFolderpath)
+        {
+            if (!string.IsNullOrEmpty(sFolderpath) && sFolderpath != sPreviousLocalQueuePath)
+            {
+                if (!string.IsNullOrEmpty(sPreviousLocalQueuePath))
+                {
+                    PreviousLocalFolderPaths.Push(sPreviousLocalQueuePath);
+                }
+                sPreviousLocalQueuePath = sFolderpath;
+            }
+            UpdatePreviousLocalFolderButtonUI();
+        }
+
+        /// <summary>Back is enabled while the local history has entries, greyed at 0.5 when it is empty.</summary>
+        private void UpdatePreviousLocalFolderButtonUI()
+        {
+            LocalFolderPrevious.IsEnabled = PreviousLocalFolderPaths.Count > 0;
+            LocalFolderPrevious.Opacity = LocalFolderPrevious.IsEnabled ? 1d : 0.5;
         }
 
         /// <summary>
