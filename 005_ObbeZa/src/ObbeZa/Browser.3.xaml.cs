@@ -105,6 +105,13 @@ namespace ObbeZa
                 while (newWebSockBroker.isConnected)
                 {
                     string BrokerData = newWebSockBroker.ReceiveDataForBroker();
+                    // A logged-off host gets no proxy: the broker answers with its error instead,
+                    // and initializeGeneralFlow stops asking on IsHostLogOffState.
+                    IsHostLogOffState = HostlogoffState(BrokerData);
+                    if (IsHostLogOffState)
+                    {
+                        break;
+                    }
                     if (!string.IsNullOrEmpty(BrokerData))
                     {
                         try
