@@ -437,6 +437,21 @@ namespace ObbeZa
             }));
         }
 
+        /// <summary>
+        /// A selection in either pane decides what its buttons can do: the transfer buttons
+        /// (UpdateArrow), and inside a folder the pane's Delete, which stays disabled until an item
+        /// is selected.
+        /// </summary>
+        private void FolderListing_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            UpdateArrow();
+            bool bLeft = sender == LeftFolderListing;
+            Button deleteBtn = bLeft ? LeftTopPanelDeleteBtn : RightTopPanelDeleteBtn;
+            bool bInFolder = bLeft ? RPCConstants.LeftSourcePath != "Computer" && RPCConstants.LeftSourcePath != @"" : IsRemoteNotInRoot;
+            deleteBtn.IsEnabled = bInFolder && (bLeft ? LeftFolderListing.SelectedItems.Count : RightFolderListing.SelectedItems.Count) > 0;
+            deleteBtn.Opacity = deleteBtn.IsEnabled ? 1d : 0.5;
+        }
+
         /// <summary>Lists the current remote folder again (after an upload).</summary>
         public void UpdateRemoteList(bool wait)
         {
