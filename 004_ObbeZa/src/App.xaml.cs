@@ -45,9 +45,10 @@ namespace ObbeZa
         public static bool H2VStop;
         public static bool abortInsufficientSpace;
         public static bool CheckForInsufficientSpace;
-        public static bool IsWebSocket1Free = true;
-        public static bool IsWebSocket2Free = true;
         public static Dictionary<int, bool> IsWebSocketFreeDic = new Dictionary<int, bool> { { 0, true }, { 1, true } };
+        // The older pieces name the slots of IsWebSocketFreeDic so: one busy flag for each connection.
+        public static bool IsWebSocket1Free { get { return IsWebSocketFreeDic[0]; } set { IsWebSocketFreeDic[0] = value; } }
+        public static bool IsWebSocket2Free { get { return IsWebSocketFreeDic[1]; } set { IsWebSocketFreeDic[1] = value; } }
         public static bool IsUdpSocket1Free = true;
         public static bool IsUdpSocket2Free = true;
         public static bool IsUdpConnection;
