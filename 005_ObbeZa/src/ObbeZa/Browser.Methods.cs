@@ -65,6 +65,13 @@ namespace ObbeZa
                     // The same exchange initializeGeneralFlow makes after a reconnection.
                     SendViewerVer_GetHostVer();
                     SendViewer_OSType();
+                    if (App.connType == 2 || App.connType == 4)
+                    {
+                        // The websocket link's keep-alive, as worker_DoWork starts it.
+                        WebSockDummyThread = new Thread(DummyThreadForWebsocket1);
+                        WebSockDummyThread.IsBackground = true;
+                        WebSockDummyThread.Start();
+                    }
                     Dispatcher.Invoke(new Action(() =>
                     {
                         FTGrid.IsEnabled = true;
