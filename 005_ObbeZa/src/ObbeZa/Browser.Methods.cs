@@ -141,6 +141,9 @@ namespace ObbeZa
                     SocketCommunication.GetInstance.SetWebSocketObject(webSock);
                     App.connType = Constants.HTTPS_HTML5_WEBSOCKET;
                     Connectionestablished = true;
+                    // The reconnection is over, as initializeGeneralFlow's LAN branch marks it, so a
+                    // later loss starts another.
+                    App.SuiteReconnect = false;
                     UpdateConnectionStatus("");
                     if (reconnection && ViewerToHost)
                     {
