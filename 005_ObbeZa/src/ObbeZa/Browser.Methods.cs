@@ -48,7 +48,9 @@ namespace ObbeZa
             hostos = App.hostOsType;
             LocalComputerName.Text = Environment.MachineName;
             RemoteComputerName.Text = App.decodedhostdesc;
-            PopulateFolders("Computer");
+            // The local folder SaveDirectory kept for this host, or the nearest one that still exists
+            // (the drive list when there is none).
+            EnumerateExistingFolders(new IniFileForUnicode("HostDesc.ini").ReadUnicodeData("FTLocalPath", App.hostMacID));
             FTGridDisable();
             ConnectingGrid.Visibility = Visibility.Visible;
             // Cancel's Yes sets the stop event; this thread stops the running transfer on it.
