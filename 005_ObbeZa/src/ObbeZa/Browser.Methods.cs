@@ -486,6 +486,7 @@ namespace ObbeZa
             Dispatcher.Invoke(new Action(() =>
             {
                 LeftFolderList.Clear();
+                LeftFolderListing.ItemsSource = LeftFolderList;
                 localDropDownDict.Clear();
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {

@@ -76,6 +76,8 @@ namespace ObbeZa
                 }
 
                 LeftFolderList.Clear();
+                // CreateNewDirectory leaves the pane on a copy of the list; a refresh shows LeftFolderList again.
+                LeftFolderListing.ItemsSource = LeftFolderList;
                 int ItemCount = 0;
                 int FileCount = 0;
 
