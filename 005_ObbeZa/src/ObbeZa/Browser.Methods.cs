@@ -79,7 +79,17 @@ namespace ObbeZa
                         FTGrid.IsEnabled = true;
                         FTGrid.Opacity = 1;
                     }));
-                    PopulateRemoteFolders("Computer");
+                    // The remote folder SaveDirectory kept for this host, when the host takes it
+                    // (SendInitialPath); else the remote drives.
+                    string remotePath = new IniFileForUnicode("HostDesc.ini").ReadUnicodeData("FTRemotePath", App.hostMacID);
+                    if (!string.IsNullOrEmpty(remotePath) && remotePath != "Computer" && SendInitialPath(remotePath))
+                    {
+                        PopulateRemoteFolders(remotePath);
+                    }
+                    else
+                    {
+                        PopulateRemoteFolders("Computer");
+                    }
                 }
             });
             start.SetApartmentState(ApartmentState.STA);
