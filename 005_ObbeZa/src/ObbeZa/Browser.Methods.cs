@@ -526,6 +526,13 @@ namespace ObbeZa
                 LeftHeader.Text = Properties.strings.Header_Computer;
                 RPCConstants.LeftSourcePath = path;
                 ItemsCountMessage = LeftFolderList.Count + " " + Properties.strings.Text_Folders;
+                // At the drive list there is nothing to go up to or create in, as LocalHome_Click sets it.
+                LocalHome.IsEnabled = false;
+                LocalHome.Opacity = 0.5;
+                LocalFolderUp.IsEnabled = false;
+                LocalFolderUp.Opacity = 0.5;
+                LeftTopPanelCreateNewFolderBtn.IsEnabled = false;
+                LeftTopPanelCreateNewFolderBtn.Opacity = 0.5;
                 UpdatePreviousPathToLocalQueue(path);
             }));
         }
