@@ -48,7 +48,9 @@ namespace ObbeZa
             hostos = App.hostOsType;
             LocalComputerName.Text = Environment.MachineName;
             RemoteComputerName.Text = App.decodedhostdesc;
-            PopulateFolders("Computer");
+            // The local folder SaveDirectory kept for this host, or the nearest one that still exists
+            // (the drive list when there is none).
+            EnumerateExistingFolders(new IniFileForUnicode("HostDesc.ini").ReadUnicodeData("FTLocalPath", App.hostMacID));
             FTGridDisable();
             ConnectingGrid.Visibility = Visibility.Visible;
             // Cancel's Yes sets the stop event; this thread stops the running transfer on it.
@@ -65,12 +67,29 @@ namespace ObbeZa
                     // The same exchange initializeGeneralFlow makes after a reconnection.
                     SendViewerVer_GetHostVer();
                     SendViewer_OSType();
+                    if (App.connType == 2 || App.connType == 4)
+                    {
+                        // The websocket link's keep-alive, as worker_DoWork starts it.
+                        WebSockDummyThread = new Thread(DummyThreadForWebsocket1);
+                        WebSockDummyThread.IsBackground = true;
+                        WebSockDummyThread.Start();
+                    }
                     Dispatcher.Invoke(new Action(() =>
                     {
                         FTGrid.IsEnabled = true;
                         FTGrid.Opacity = 1;
                     }));
-                    PopulateRemoteFolders("Computer");
+                    // The remote folder SaveDirectory kept for this host, when the host takes it
+                    // (SendInitialPath); else the remote drives.
+                    string remotePath = new IniFileForUnicode("HostDesc.ini").ReadUnicodeData("FTRemotePath", App.hostMacID);
+                    if (!string.IsNullOrEmpty(remotePath) && remotePath != "Computer" && SendInitialPath(remotePath))
+                    {
+                        PopulateRemoteFolders(remotePath);
+                    }
+                    else
+                    {
+                        PopulateRemoteFolders("Computer");
+                    }
                 }
             });
             start.SetApartmentState(ApartmentState.STA);
@@ -134,6 +153,9 @@ namespace ObbeZa
                     SocketCommunication.GetInstance.SetWebSocketObject(webSock);
                     App.connType = Constants.HTTPS_HTML5_WEBSOCKET;
                     Connectionestablished = true;
+                    // The reconnection is over, as initializeGeneralFlow's LAN branch marks it, so a
+                    // later loss starts another.
+                    App.SuiteReconnect = false;
                     UpdateConnectionStatus("");
                     if (reconnection && ViewerToHost)
                     {
@@ -437,6 +459,21 @@ namespace ObbeZa
             }));
         }
 
+        /// <summary>
+        /// A selection in either pane decides what its buttons can do: the transfer buttons
+        /// (UpdateArrow), and inside a folder the pane's Delete, which stays disabled until an item
+        /// is selected.
+        /// </summary>
+        private void FolderListing_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            UpdateArrow();
+            bool bLeft = sender == LeftFolderListing;
+            Button deleteBtn = bLeft ? LeftTopPanelDeleteBtn : RightTopPanelDeleteBtn;
+            bool bInFolder = bLeft ? RPCConstants.LeftSourcePath != "Computer" && RPCConstants.LeftSourcePath != @"" : IsRemoteNotInRoot;
+            deleteBtn.IsEnabled = bInFolder && (bLeft ? LeftFolderListing.SelectedItems.Count : RightFolderListing.SelectedItems.Count) > 0;
+            deleteBtn.Opacity = deleteBtn.IsEnabled ? 1d : 0.5;
+        }
+
         /// <summary>Lists the current remote folder again (after an upload).</summary>
         public void UpdateRemoteList(bool wait)
         {
@@ -459,6 +496,7 @@ namespace ObbeZa
             Dispatcher.Invoke(new Action(() =>
             {
                 LeftFolderList.Clear();
+                LeftFolderListing.ItemsSource = LeftFolderList;
                 localDropDownDict.Clear();
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {
@@ -488,6 +526,14 @@ namespace ObbeZa
                 LeftHeader.Text = Properties.strings.Header_Computer;
                 RPCConstants.LeftSourcePath = path;
                 ItemsCountMessage = LeftFolderList.Count + " " + Properties.strings.Text_Folders;
+                // At the drive list there is nothing to go up to or create in, as LocalHome_Click sets it.
+                LocalHome.IsEnabled = false;
+                LocalHome.Opacity = 0.5;
+                LocalFolderUp.IsEnabled = false;
+                LocalFolderUp.Opacity = 0.5;
+                LeftTopPanelCreateNewFolderBtn.IsEnabled = false;
+                LeftTopPanelCreateNewFolderBtn.Opacity = 0.5;
+                UpdatePreviousPathToLocalQueue(path);
             }));
         }
 
@@ -499,7 +545,77 @@ namespace ObbeZa
                 RefreshFolderListing(path);
                 RPCConstants.LeftSourcePath = path;
                 LeftHeader.Text = path;
+                // Inside a folder Home, Up and New Folder act again (the drive list disables them).
+                LocalHome.IsEnabled = true;
+                LocalHome.Opacity = 1d;
+                LocalFolderUp.IsEnabled = true;
+                LocalFolderUp.Opacity = 1d;
+                LeftTopPanelCreateNewFolderBtn.IsEnabled = true;
+                LeftTopPanelCreateNewFolderBtn.Opacity = 1d;
+                UpdatePreviousPathToLocalQueue(path);
             }));
+        }
+
+        /// <summary>
+        /// Goes back one entry in the local history, as RemoteFolderPrevious_Click does on the remote
+        /// side; a folder that no longer exists is not opened.
+        /// </summary>
+        private void LocalFolderPrevious_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (PreviousLocalFolderPaths.Count > 0)
+                {
+                    string sPreviousPath = PreviousLocalFolderPaths.Pop();
+                    if (sPreviousPath == "Computer" || Directory.Exists(sPreviousPath))
+                    {
+                        // Tracked before the listing, so going back pushes nothing.
+                        sPreviousLocalQueuePath = sPreviousPath;
+                        if (sPreviousPath == "Computer")
+                        {
+                            LocalHome_Click(sender, e);
+                        }
+                        else
+                        {
+                            EnumerateFolder(sPreviousPath);
+                        }
+                    }
+                    else
+                    {
+                        UpdateMultipleTransferLogsUI("Folder path " + sPreviousPath + " does not exist at local computer");
+                        CommonUtilityFunctions.ShowMsgBox(this, "'" + sPreviousPath + "' is unavaiable", 1, Strings.ERROR);
+                    }
+                }
+                UpdatePreviousLocalFolderButtonUI();
+            }
+            catch (Exception ex)
+            {
+                RPCFTLog.WriteLogFile("Exception in LocalFolderPrevious_Click " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// The local back stack: the folder shown is pushed only when a different one replaces it, as
+        /// UpdatePreviousPathToRemoteQueue does.
+        /// </summary>
+        private void UpdatePreviousPathToLocalQueue(string sFolderpath)
+        {
+            if (!string.IsNullOrEmpty(sFolderpath) && sFolderpath != sPreviousLocalQueuePath)
+            {
+                if (!string.IsNullOrEmpty(sPreviousLocalQueuePath))
+                {
+                    PreviousLocalFolderPaths.Push(sPreviousLocalQueuePath);
+                }
+                sPreviousLocalQueuePath = sFolderpath;
+            }
+            UpdatePreviousLocalFolderButtonUI();
+        }
+
+        /// <summary>Back is enabled while the local history has entries, greyed at 0.5 when it is empty.</summary>
+        private void UpdatePreviousLocalFolderButtonUI()
+        {
+            LocalFolderPrevious.IsEnabled = PreviousLocalFolderPaths.Count > 0;
+            LocalFolderPrevious.Opacity = LocalFolderPrevious.IsEnabled ? 1d : 0.5;
         }
 
         /// <summary>
