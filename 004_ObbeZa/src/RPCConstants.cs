@@ -93,18 +93,23 @@ namespace ObbeZa
         public const string ERROR = "Error";
     }
 
-    /// <summary>Commands and replies of the upload protocol (sent as one byte or as a 4-byte int).</summary>
+    /// <summary>
+    /// Commands and replies of the upload protocol (sent as one byte or as a 4-byte int). The engine's
+    /// own logs give the chunk size ("File less than 50KB"), the resume command ("sending 35") and the
+    /// UDP switch length ("-50 Len Sent"); the parallel-connection command is the 231 the download and
+    /// the reconnection send before the second connection.
+    /// </summary>
     public class NegAckResponse
     {
-        public const int CHUNK_SIZE = 64 * 1024;
+        public const int CHUNK_SIZE = 50 * 1024;
         public const int RPC_FT_CMD_UPLOAD = 21;
         public const int RPC_FT_CMD_UPLOAD_ACK = 22;
         public const int RPC_FT_CMD_UPLOAD_ACK_END = 23;
         public const int RPC_FT_CMD_SKIPITEM = 24;
-        public const int RPC_FT_CMD_PATH_SEND_UPLOAD_DATA = 25;
-        public const int RPC_FT_CMD_Parallel_Connection = 26;
+        public const int RPC_FT_CMD_PATH_SEND_UPLOAD_DATA = -50;
+        public const int RPC_FT_CMD_Parallel_Connection = 231;
         public const int RPC_FT_CMD_LOOP_COMPLETE_V2H = 27;
-        public const int RPC_FT_CMD_V2H_RESUME_FILE = 28;
+        public const int RPC_FT_CMD_V2H_RESUME_FILE = 35;
         public const int RPC_FT_CMD_V2H_SENDING_STOPPED = -2;
         public const int RPC_FT_CMD_V2H_COMPRESSION_ABORTED = -3;
     }
@@ -120,9 +125,10 @@ namespace ObbeZa
         NAK_STOP_TRANSFER = 43,
     }
 
+    /// <summary>The 172 the download sends in the same places (end of connection 1 over UDP, UDP switch).</summary>
     public enum PDU
     {
-        PDU_Ready_To_Close_Socket_Con2 = 44,
+        PDU_Ready_To_Close_Socket_Con2 = 172,
     }
 
     public enum ConnectionType
