@@ -146,7 +146,7 @@ namespace ObbeZa
                 string hostAT = iniPath.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token;
-                webSock = new RPCWebSocketClient(url, iniPath.Read("proxyip", "Proxy Settings"), iniPath.Read("proxyusername", "Proxy Settings"), iniPath.Read("proxypassword", "Proxy Settings"), false);
+                webSock = new RPCWebSocketClient(url, webSockProxy[0], webSockProxy[1], webSockProxy[2], false);
                 IsWSConnSuccess = webSock.isConnected;
                 if (IsWSConnSuccess)
                 {
@@ -184,7 +184,7 @@ namespace ObbeZa
                 string hostAT = iniPath.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token + "&con=2";
-                webSock2 = new RPCWebSocketClient_Con2(url, iniPath.Read("proxyip", "Proxy Settings"), iniPath.Read("proxyusername", "Proxy Settings"), iniPath.Read("proxypassword", "Proxy Settings"));
+                webSock2 = new RPCWebSocketClient_Con2(url, webSockProxy[0], webSockProxy[1], webSockProxy[2]);
                 if (webSock2.isConnected_Con2)
                 {
                     SocketCommunication.GetInstance.SetWebSocketObject(webSock2);
@@ -399,18 +399,31 @@ namespace ObbeZa
             }));
         }
 
-        /// <summary>Progress of the running file: name, percentage and rate.</summary>
-        public void UpdateComment(string path, long bytesDone, long fileSize, TimeSpan elapsed, int con, Action<string, long, string, int> progress = null)
+        // Bytes of the running file on each connection, as its chunks are reported.
+        private readonly string[] progressPath = new string[2];
+        private readonly long[] progressBytes = new long[2];
+
+        /// <summary>
+        /// Progress of the running file: the engine reports the bytes of each chunk, which add up per
+        /// connection until another file (or the same one again) starts; the bar (0-100) and the text
+        /// show the percentage of the file.
+        /// </summary>
+        public void UpdateComment(string path, long chunkBytes, long fileSize, TimeSpan elapsed, int con, Action<string, long, string, int> progress = null)
         {
-            long rate = elapsed.TotalSeconds > 0 ? (long)(bytesDone / elapsed.TotalSeconds) : 0;
-            string percentage = fileSize > 0 ? ((bytesDone * 100) / fileSize).ToString() : "100";
+            if (progressPath[con] != path || progressBytes[con] >= fileSize)
+            {
+                progressPath[con] = path;
+                progressBytes[con] = 0;
+            }
+            progressBytes[con] += chunkBytes;
+            long percentage = fileSize > 0 ? Math.Min(100, (progressBytes[con] * 100) / fileSize) : 100;
             if (progress != null)
             {
-                progress(path, rate, percentage, con);
+                progress(path, percentage, percentage + "%", con);
             }
             else
             {
-                OnProgressBarStatusChanged(path, rate, percentage, con);
+                OnProgressBarStatusChanged(path, percentage, percentage + "%", con);
             }
         }
 
@@ -942,7 +955,8 @@ namespace ObbeZa
         /// <summary>
         /// Receives the file the host sends after a download request: its 8-byte size, then chunks
         /// (4-byte count + data) until a 0 count; written under the local folder with the path it has
-        /// below the remote folder. True when the file is complete.
+        /// below the remote folder. Always true: Download_File takes false as a switch to UDP, which
+        /// this build does not open; a file that ends short marks the download partial instead.
         /// </summary>
         private bool ReceiveCommandFromHost(ref Stopwatch watch, string strPath, int con)
         {
@@ -967,14 +981,18 @@ namespace ObbeZa
                     SocketCommunication.GetInstance.Receive(ref chunk, len, 0, con, true);
                     fs.Write(chunk, 0, len);
                     done += len;
-                    UpdateComment(strPath, done, fileSize, watch.Elapsed, con);
+                    UpdateComment(strPath, len, fileSize, watch.Elapsed, con);
                     if (App.stopFT || App.abortFT || App.H2VStop)
                     {
                         break;
                     }
                 }
             }
-            return done >= fileSize;
+            if (done < fileSize && !(App.stopFT || App.abortFT || App.H2VStop))
+            {
+                App.H2VPartialTransferFailure = true;
+            }
+            return true;
         }
 
         /// <summary>Where a remote file lands: its path below the remote folder, under the local folder.</summary>
