@@ -216,6 +216,7 @@ namespace ObbeZa
                         proxyUri = "http://" + proxyIP + ":" + httpPort;
                     }
                 }
+                webSockProxy = new[] { proxyUri, proxyUserName, proxyPassword };
                 if (App.TestingLogEnable)
                 {
                     RPCFTLog.WriteLogFile("App.proxyTopic [" + App.proxyTopic + "] App.hostdesc [" + App.hostdesc + "]");

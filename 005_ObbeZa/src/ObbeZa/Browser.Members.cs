@@ -43,6 +43,9 @@ namespace ObbeZa
         private System.Threading.Timer timelan;
         private readonly object _lockWebsockStringSendObject = new object();
         public string OwnerTopicID = string.Empty;
+        // The proxy (URI, user, password) WebsockBrokerForRemotePrinting reads for the broker; the data
+        // websockets go through the same.
+        private string[] webSockProxy = { string.Empty, string.Empty, string.Empty };
         private string hostos = string.Empty;
         private int proxyretrycount;
         private int iRPCVersionNo;
