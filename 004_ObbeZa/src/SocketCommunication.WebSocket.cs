@@ -1,5 +1,6 @@
 using System;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using WebSocketClient;
 using WebSocketClient_Con2;
 
@@ -80,12 +81,18 @@ namespace ObbeZa
             {
                 if (m_pending[con] == null || m_pendingOffset[con] >= m_pending[con].Length)
                 {
-                    bool connected = con == 0 ? m_webSock1.isConnected : m_webSock2.isConnected_Con2;
-                    if (!connected)
+                    // RecieveDataAsBinary waits for a message even after the link is gone, so the wait
+                    // is watched here: a closed link fails the read as a closed socket does.
+                    RPCWebSocketClient webSock = con == 0 ? m_webSock1 : m_webSock2;
+                    Task<byte[]> next = Task.Run(() => webSock.RecieveDataAsBinary());
+                    while (!next.Wait(200))
                     {
-                        throw new SocketException((int)SocketError.ConnectionReset);
+                        if (!webSock.isConnected)
+                        {
+                            throw new SocketException((int)SocketError.ConnectionReset);
+                        }
                     }
-                    m_pending[con] = con == 0 ? m_webSock1.RecieveDataAsBinary() : m_webSock2.RecieveDataAsBinary();
+                    m_pending[con] = next.Result;
                     m_pendingOffset[con] = 0;
                     continue;
                 }

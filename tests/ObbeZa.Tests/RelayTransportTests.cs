@@ -43,17 +43,8 @@ namespace ObbeZa.Tests
         [Fact]
         public void A_request_over_the_relay_reaches_the_host_on_either_connection_and_its_answer_comes_back_whole()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            // The client reaches the relay over TLS 1.2 only (wss).
-            WebSocketServer relay = new WebSocketServer(IPAddress.Loopback, port, true);
-            relay.SslConfiguration.ServerCertificate = SelfSignedCertificate();
-            relay.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-            relay.AddWebSocketService<Host>("/proxy/remotehosts");
-            relay.Start();
-            string url = "wss://127.0.0.1:" + port + "/proxy/remotehosts?machine_id=M-1";
+            string url;
+            WebSocketServer relay = StartRelay(out url);
             // The window's two transfer connections (Browser.initializeClientSocketForWebSocket, StartParallel_SecTCPConnection).
             RPCWebSocketClient webSock = new RPCWebSocketClient(url, null, null, null, false);
             RPCWebSocketClient_Con2 webSock2 = new RPCWebSocketClient_Con2(url + "&con=2", null, null, null);
@@ -78,6 +69,53 @@ namespace ObbeZa.Tests
                 webSock2.CloseConnection();
                 relay.Stop();
             }
+        }
+
+        [Fact]
+        public void A_read_waiting_on_the_relay_fails_as_a_closed_socket_does_when_the_link_goes()
+        {
+            string url;
+            WebSocketServer relay = StartRelay(out url);
+            RPCWebSocketClient webSock = new RPCWebSocketClient(url, null, null, null, false);
+            try
+            {
+                Assert.True(webSock.isConnected);
+                SocketCommunication.GetInstance.SetWebSocketObject(webSock);
+                // Waits for an answer the host never sends, as a transfer waits for the next chunk.
+                Task read = Task.Run(() =>
+                {
+                    byte[] answer = new byte[4];
+                    SocketCommunication.GetInstance.Receive(ref answer, 4, -1, 0);
+                });
+                Assert.NotSame(read, Task.WhenAny(read, Task.Delay(1000)).Result);
+                relay.Stop();
+
+                // The retry loops catch a SocketException and reconnect; a read that kept waiting would never get there.
+                Assert.Same(read, Task.WhenAny(read, Task.Delay(10000)).Result);
+                Assert.IsAssignableFrom<SocketException>(read.Exception.InnerException);
+            }
+            finally
+            {
+                SocketCommunication.GetInstance.SetWebSocketObject((RPCWebSocketClient)null);
+                webSock.CloseConnection();
+                relay.Stop();
+            }
+        }
+
+        /// <summary>The relay on 127.0.0.1, reached over TLS 1.2 only (wss), with Host behind it.</summary>
+        private static WebSocketServer StartRelay(out string url)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            WebSocketServer relay = new WebSocketServer(IPAddress.Loopback, port, true);
+            relay.SslConfiguration.ServerCertificate = SelfSignedCertificate();
+            relay.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+            relay.AddWebSocketService<Host>("/proxy/remotehosts");
+            relay.Start();
+            url = "wss://127.0.0.1:" + port + "/proxy/remotehosts?machine_id=M-1";
+            return relay;
         }
 
         // A self-signed certificate for CN=127.0.0.1 made for this test (openssl req -x509, RSA 2048, 100 years;
