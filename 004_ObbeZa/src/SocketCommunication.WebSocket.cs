@@ -45,6 +45,11 @@ namespace ObbeZa
             return false;
         }
 
+        partial void WebSocketConnected(int con, ref bool connected)
+        {
+            connected = con == 0 ? CheckIfWebSock1Connected() : m_webSock2 != null && m_webSock2.isConnected_Con2;
+        }
+
         partial void SendOnWebSocket(byte[] buffer, int len, int con, ref bool sent)
         {
             if (con == 0 && m_webSock1 != null && m_webSock1.isConnected)

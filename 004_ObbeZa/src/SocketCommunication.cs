@@ -99,15 +99,22 @@ namespace ObbeZa
             }
         }
 
-        /// <summary>Whether the main connection is still open (a readable socket with no data is closed).</summary>
+        /// <summary>
+        /// Whether the main connection is still open, over whichever carries it: its websocket, or its
+        /// socket (a readable socket with no data is closed).
+        /// </summary>
         public bool CheckIfConnected()
         {
-            return IsOpen(m_sockets[0]);
+            bool webSock = false;
+            WebSocketConnected(0, ref webSock);
+            return webSock || IsOpen(m_sockets[0]);
         }
 
         public bool checkIfConnectedForCon2()
         {
-            return IsOpen(m_sockets[1]);
+            bool webSock = false;
+            WebSocketConnected(1, ref webSock);
+            return webSock || IsOpen(m_sockets[1]);
         }
 
         private static bool IsOpen(Socket sock)
@@ -125,6 +132,7 @@ namespace ObbeZa
         // Filled in by the websocket half when a websocket carries connection con.
         partial void SendOnWebSocket(byte[] buffer, int len, int con, ref bool sent);
         partial void ReceiveOnWebSocket(byte[] buffer, int len, int con, ref bool received);
+        partial void WebSocketConnected(int con, ref bool connected);
 
         private Socket GetSocket(int con)
         {

@@ -88,11 +88,14 @@ namespace ObbeZa.Tests
                     SocketCommunication.GetInstance.Receive(ref answer, 4, -1, 0);
                 });
                 Assert.NotSame(read, Task.WhenAny(read, Task.Delay(1000)).Result);
+                // The window's checks of the link (e.g. before opening a remote folder) see the relay link.
+                Assert.True(SocketCommunication.GetInstance.CheckIfConnected());
                 relay.Stop();
 
                 // The retry loops catch a SocketException and reconnect; a read that kept waiting would never get there.
                 Assert.Same(read, Task.WhenAny(read, Task.Delay(10000)).Result);
                 Assert.IsAssignableFrom<SocketException>(read.Exception.InnerException);
+                Assert.False(SocketCommunication.GetInstance.CheckIfConnected());
             }
             finally
             {
