@@ -188,7 +188,6 @@ namespace ObbeZa
                 if (webSock2.isConnected_Con2)
                 {
                     SocketCommunication.GetInstance.SetWebSocketObject(webSock2);
-                    Flag_NeedWebSock2 = false;
                 }
             }
             catch (Exception ex)
