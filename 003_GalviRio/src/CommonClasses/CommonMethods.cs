@@ -967,7 +967,11 @@ namespace GalviRio
             SendEmailAlert(EmailAlertsCommand.RemoveComputer, computerName);
         }
 
-        public void RenameComputerEmailAlert(string newComputerName, string oldComputerName)
+        /// <summary>
+        /// The caller passes the name the list still shows, then the description stored after the
+        /// update (the new name).
+        /// </summary>
+        public void RenameComputerEmailAlert(string oldComputerName, string newComputerName)
         {
             SendEmailAlert(EmailAlertsCommand.RenameComputer, oldComputerName, newComputerName);
         }
