@@ -10,12 +10,14 @@ namespace IWshRuntimeLibrary
 {
     /// <summary>
     /// Local COM definition of the shell shortcut object; TypeIdentifier lets it stand in for the
-    /// interop type by GUID so no separate interop assembly has to be deployed.
+    /// interop type by GUID so no separate interop assembly has to be deployed. It declares only
+    /// some of the object's members, so it is called through IDispatch by the DispIds below.
     /// </summary>
     [ComImport]
     [DefaultMember("FullName")]
     [TypeIdentifier]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshShortcut
     {
         /// <summary>

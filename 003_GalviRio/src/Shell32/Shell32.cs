@@ -8,7 +8,7 @@ namespace Shell32 {
     /// Type-embedded COM interop view of the Shell folder items collection; GUID and DispIds must
     /// match the Shell type library.
     /// </summary>
-    [ComImport, Guid("744129E0-CBE5-11CE-8350-444553540000"), TypeIdentifier]
+    [ComImport, Guid("744129E0-CBE5-11CE-8350-444553540000"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItems : System.Collections.IEnumerable {
         /// <summary>
         /// Index is passed as a VARIANT, so either a position or a name can be given.
@@ -22,7 +22,7 @@ namespace Shell32 {
     /// <summary>
     /// Reading the default member (Name) through late binding resolves to DispId 0.
     /// </summary>
-    [ComImport, DefaultMember("Name"), Guid("FAC32C80-CBE4-11CE-8350-444553540000"), TypeIdentifier]
+    [ComImport, DefaultMember("Name"), Guid("FAC32C80-CBE4-11CE-8350-444553540000"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItem {
         [DispId(0x00000000)]
         string Name {
@@ -56,7 +56,7 @@ namespace Shell32 {
     /// Only the members this program calls are declared; each DispId must still match the Shell
     /// type library.
     /// </summary>
-    [ComImport, Guid("BBCBDE60-C3FF-11CE-8350-444553540000"), TypeIdentifier, DefaultMember("Title")]
+    [ComImport, Guid("BBCBDE60-C3FF-11CE-8350-444553540000"), TypeIdentifier, DefaultMember("Title"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Folder {
         [DispId(0x00000000)]
         string Title {
