@@ -22,6 +22,17 @@ namespace GalviRio.Tests
             Assert.False(subnet.Contains("2001:db8::1"));
         }
 
+        // Job: a Performance connection shows the host's permission answer and a cancelled
+        // re-authentication on the host's row: the suite hands these codes to its own handler,
+        // which reads them as ConnectionProgressStatus.
+        [Fact]
+        public void PerformanceAuthenticationCodesReachTheStatesTheRowHandles()
+        {
+            Assert.Equal(ConnectionProgressStatus.WaitingforthePermission, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.WaitingForHostPermission);
+            Assert.Equal(ConnectionProgressStatus.PermissionDenied, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.UserRejectConnection);
+            Assert.Equal(ConnectionProgressStatus.AuthenticationCancelled, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.VerificationFailed);
+        }
+
         // Job: Wake-on-LAN sends the magic packet: six 0xFF bytes, then the MAC sixteen times.
         [Fact]
         public void WakeOnLanMagicPacketRepeatsTheMacSixteenTimes()

@@ -164,9 +164,14 @@ namespace GalviRio
         ReconnectionAttempt,
         ProxyIndex,
         ShowPopup,
-        VerificationFailed,
-        WaitingForHostPermission,
-        UserRejectConnection
+        /// <summary>
+        /// The suite sends these three to itself (OnPipeMessageReceivedFromPerfViewer, which reads
+        /// the number as a ConnectionProgressStatus), so they carry the numbers of the states
+        /// handled there: cancelled, waiting for the remote user, refused.
+        /// </summary>
+        VerificationFailed = AuthenticationCancelled,
+        WaitingForHostPermission = WaitingforthePermission,
+        UserRejectConnection = PermissionDenied
     }
 
     internal enum Command
