@@ -10,12 +10,14 @@ namespace IWshRuntimeLibrary
 {
     /// <summary>
     /// Local COM definition of the shell shortcut object; TypeIdentifier lets it stand in for the
-    /// interop type by GUID so no separate interop assembly has to be deployed.
+    /// interop type by GUID so no separate interop assembly has to be deployed. It declares only
+    /// some of the object's members, so it is called through IDispatch by the DispIds below.
     /// </summary>
     [ComImport]
     [DefaultMember("FullName")]
     [TypeIdentifier]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWshShortcut
     {
         /// <summary>
@@ -162,9 +164,14 @@ namespace GalviRio
         ReconnectionAttempt,
         ProxyIndex,
         ShowPopup,
-        VerificationFailed,
-        WaitingForHostPermission,
-        UserRejectConnection
+        /// <summary>
+        /// The suite sends these three to itself (OnPipeMessageReceivedFromPerfViewer, which reads
+        /// the number as a ConnectionProgressStatus), so they carry the numbers of the states
+        /// handled there: cancelled, waiting for the remote user, refused.
+        /// </summary>
+        VerificationFailed = AuthenticationCancelled,
+        WaitingForHostPermission = WaitingforthePermission,
+        UserRejectConnection = PermissionDenied
     }
 
     internal enum Command
