@@ -79,7 +79,6 @@ namespace ObriTo
     {
         public const string AddGroupURL = "https://web1.service.example/rpcnew/api/v1/computer/addGroup";
         public const string RenameGroupURL = "https://web1.service.example/rpcnew/api/v1/computer/renameGroup";
-        public const string DeleteGroupURL = "https://www.service.example/rpcnew/api/v1/computer/deleteGroup";
 
         /// <summary>The account's tokens and the given fields as a form body.</summary>
         public static string Form(params string[] nameValues)
@@ -206,11 +205,12 @@ namespace ObriTo
             AddText("Are you sure you want to delete the group \"" + groupName + "\"? Its computers move to the default group.");
             AddButton("Yes", (s, e) =>
             {
-                string description;
-                if (GroupApi.Post(GroupApi.DeleteGroupURL, GroupApi.Form("group_name", groupName), out description))
+                // The window's delete call posts it, shows the group toast and drops the name from GroupNamesList.
+                owner.Deletegroup(groupName);
+                if (!owner.GroupNamesList.Contains(groupName))
                     Answer(true);
                 else
-                    ShowError(description);
+                    ShowError(Properties.strings.String_TemporaryIssueTry);
             }, isDefault: true);
             AddButton("No", (s, e) => Answer(false), isCancel: true);
         }
@@ -227,7 +227,7 @@ namespace ObriTo
         }
     }
 
-    /// <summary>Picks the group the selected computers move to (NewlySelectedGroup, MoveMacIds).</summary>
+    /// <summary>Picks the group the selected computers move to (NewlySelectedGroup, MoveMacIds) and moves them through the service.</summary>
     public class AssignGroup : SimpleDialog
     {
         public string NewlySelectedGroup = string.Empty;
@@ -249,6 +249,13 @@ namespace ObriTo
                 }
                 NewlySelectedGroup = groupBox.SelectedItem.ToString();
                 MoveMacIds = hosts.Select(x => x.MachineID).Distinct().ToList();
+                // The service moves them (group_name and the ids in mch); the window then redraws the list.
+                Tuple<bool, int, string> result = System.Threading.Tasks.Task.Run(() => MoveComputers.GetInstance.MoveComputer(string.Join(",", MoveMacIds), NewlySelectedGroup)).Result;
+                if (result == null || !result.Item1)
+                {
+                    ShowError(result == null ? Properties.strings.String_TemporaryIssueTry : result.Item3);
+                    return;
+                }
                 Answer(true);
             }, isDefault: true);
             AddButton("Cancel", (s, e) => Answer(false), isCancel: true);

@@ -489,7 +489,7 @@ namespace ObriTo
                             {
                                 try
                                 {
-                                    _result = await _moveComputer.MoveComputer(_hostMoveId, _groupListData._groupid);
+                                    _result = await _moveComputer.MoveComputer(_hostMoveId, _groupListData.group_name);
                                     if (_result == null && Application.Current != null)
                                     {
                                         // Thread.Sleep blocks a pool thread for the 10 second
@@ -545,6 +545,8 @@ namespace ObriTo
 
                         var _moveComputer = ObriTo.Common.MoveComputers.GetInstance;
                         Tuple<bool, int, string> _result = null;
+                        // The service takes the group by name: the name of the group node with that number.
+                        string _newGroupName = Ent_ObsColGrpHostListData.FirstOrDefault(x => x.IsGroup && x.Groupinfonumber == _newGroupInfoNumber)?.group_name;
                         SelectedNodes.Clear();
 
                         await Task.Run(async () =>
@@ -555,7 +557,7 @@ namespace ObriTo
                                 {
                                     try
                                     {
-                                        _result = await _moveComputer.MoveComputer(_hostMoveId, _newGroupInfoNumber.ToString());
+                                        _result = await _moveComputer.MoveComputer(_hostMoveId, _newGroupName);
                                         if (_result == null && Application.Current != null)
                                         {
                                             Thread.Sleep(1000 * 10);
