@@ -711,6 +711,8 @@ namespace ObriTo
 
         private void UpgradeRemotePC(object sender, EventArgs args)
         {
+            // Asked from the tray: GetRemotePCVersion also says when the installed version is the latest.
+            App.bFromtray = true;
             Thread th = new Thread(new ThreadStart(GetRemotePCVersion));
             th.SetApartmentState(ApartmentState.STA);
             th.Start();

@@ -628,6 +628,11 @@ namespace ObriTo
             AudioThread.SetApartmentState(ApartmentState.STA);
             AudioThread.Start();
 
+            // The blank-host-screen helper starts when the service sets Global\LaunchRemotepcBHS.
+            Thread BHSLaunchThread = new Thread(WaitForBHSEvent);
+            BHSLaunchThread.SetApartmentState(ApartmentState.STA);
+            BHSLaunchThread.Start();
+
             #region Threads to handle reboot events
 
             // Thread to take care of reboot services incase of client app exit
