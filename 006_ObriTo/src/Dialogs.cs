@@ -151,6 +151,7 @@ namespace ObriTo
         public string strNewGroupName = string.Empty;
         private readonly List<string> existingNames;
         private readonly string currentName;
+        private readonly RemotePCSuit owner;
         private readonly TextBox nameBox = new TextBox { MaxLength = 50 };
 
         public CreateGroup(List<string> existingGroupNames, string currentName, RemotePCSuit owner)
@@ -158,6 +159,7 @@ namespace ObriTo
         {
             existingNames = existingGroupNames ?? new List<string>();
             this.currentName = currentName;
+            this.owner = owner;
             AddText("Group name");
             AddField(nameBox).Text = currentName ?? string.Empty;
             AddButton("OK", (s, e) => Save(), isDefault: true);
@@ -193,6 +195,13 @@ namespace ObriTo
                 return;
             }
             strNewGroupName = name;
+            // As the group editor does: the list is refreshed (Global\RPCRefresh), and the window's group toast reads the names under "Group Name".
+            GlobalEvents.GetInstance.SetGlobalEvent("Global\\RPCRefresh");
+            IniFile ini = new IniFile("RPCSettings.ini");
+            ini.Write("Old Group Name", HttpUtility.UrlEncode(string.IsNullOrEmpty(currentName) ? name : currentName), "Group Name");
+            if (!string.IsNullOrEmpty(currentName))
+                ini.Write("New Group Name", HttpUtility.UrlEncode(name), "Group Name");
+            owner?.ShowGroupCreateToastMessage(string.IsNullOrEmpty(currentName) ? "1" : "2", name, currentName ?? string.Empty);
             Answer(true);
         }
     }
