@@ -633,6 +633,9 @@ namespace ObriTo
             BHSLaunchThread.SetApartmentState(ApartmentState.STA);
             BHSLaunchThread.Start();
 
+            // The trial days and banner are read again every 24 hours while signed in.
+            LaunchFreetrailGridTimer();
+
             #region Threads to handle reboot events
 
             // Thread to take care of reboot services incase of client app exit
