@@ -387,6 +387,10 @@ namespace ObriTo
                             RPCSuiteLog.WriteLogFile("Shortcut profile [" + ShortcutProfile + "] and current profiles[" + Environment.UserName + "] both are same so initiated connection.");
                             string shortcuthandle = ini.Read("ShortCutHandle", username);
                             RPCSuiteLog.WriteLogFile("ShortCutMachineID [" + ShortCutMachineID + "]");
+                            // The shortcut cancels its request through Global\CancelConnection<id>: one listener for each machine.
+                            string cancelMachineID = ShortCutMachineID;
+                            if (ShortcutCancelListeners.Add(cancelMachineID))
+                                new Thread(() => WaitForCloseFromShortcutEvent(cancelMachineID)) { IsBackground = true }.Start();
                             if (shortcutType == "FT")
                             {
                                 // Sub-users and sub-admins are checked against the host's

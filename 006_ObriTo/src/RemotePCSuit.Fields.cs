@@ -150,6 +150,7 @@ namespace ObriTo
         internal DispatcherTimer timerHostClose;
         internal GroupListDataModel lastHeldItem;
         internal Queue<string> ChangeListQueue = new Queue<string>();
+        internal HashSet<string> ShortcutCancelListeners = new HashSet<string>();
         internal Window DownloadCompleted;
         internal Window NotificationforScreenshot;
         internal bool bInternet = true;
