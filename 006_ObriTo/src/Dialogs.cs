@@ -79,7 +79,6 @@ namespace ObriTo
     {
         public const string AddGroupURL = "https://web1.service.example/rpcnew/api/v1/computer/addGroup";
         public const string RenameGroupURL = "https://web1.service.example/rpcnew/api/v1/computer/renameGroup";
-        public const string DeleteGroupURL = "https://www.service.example/rpcnew/api/v1/computer/deleteGroup";
 
         /// <summary>The account's tokens and the given fields as a form body.</summary>
         public static string Form(params string[] nameValues)
@@ -152,6 +151,7 @@ namespace ObriTo
         public string strNewGroupName = string.Empty;
         private readonly List<string> existingNames;
         private readonly string currentName;
+        private readonly RemotePCSuit owner;
         private readonly TextBox nameBox = new TextBox { MaxLength = 50 };
 
         public CreateGroup(List<string> existingGroupNames, string currentName, RemotePCSuit owner)
@@ -159,6 +159,7 @@ namespace ObriTo
         {
             existingNames = existingGroupNames ?? new List<string>();
             this.currentName = currentName;
+            this.owner = owner;
             AddText("Group name");
             AddField(nameBox).Text = currentName ?? string.Empty;
             AddButton("OK", (s, e) => Save(), isDefault: true);
@@ -194,6 +195,13 @@ namespace ObriTo
                 return;
             }
             strNewGroupName = name;
+            // As the group editor does: the list is refreshed (Global\RPCRefresh), and the window's group toast reads the names under "Group Name".
+            GlobalEvents.GetInstance.SetGlobalEvent("Global\\RPCRefresh");
+            IniFile ini = new IniFile("RPCSettings.ini");
+            ini.Write("Old Group Name", HttpUtility.UrlEncode(string.IsNullOrEmpty(currentName) ? name : currentName), "Group Name");
+            if (!string.IsNullOrEmpty(currentName))
+                ini.Write("New Group Name", HttpUtility.UrlEncode(name), "Group Name");
+            owner?.ShowGroupCreateToastMessage(string.IsNullOrEmpty(currentName) ? "1" : "2", name, currentName ?? string.Empty);
             Answer(true);
         }
     }
@@ -206,11 +214,12 @@ namespace ObriTo
             AddText("Are you sure you want to delete the group \"" + groupName + "\"? Its computers move to the default group.");
             AddButton("Yes", (s, e) =>
             {
-                string description;
-                if (GroupApi.Post(GroupApi.DeleteGroupURL, GroupApi.Form("group_name", groupName), out description))
+                // The window's delete call posts it, shows the group toast and drops the name from GroupNamesList.
+                owner.Deletegroup(groupName);
+                if (!owner.GroupNamesList.Contains(groupName))
                     Answer(true);
                 else
-                    ShowError(description);
+                    ShowError(Properties.strings.String_TemporaryIssueTry);
             }, isDefault: true);
             AddButton("No", (s, e) => Answer(false), isCancel: true);
         }
@@ -227,7 +236,7 @@ namespace ObriTo
         }
     }
 
-    /// <summary>Picks the group the selected computers move to (NewlySelectedGroup, MoveMacIds).</summary>
+    /// <summary>Picks the group the selected computers move to (NewlySelectedGroup, MoveMacIds) and moves them through the service.</summary>
     public class AssignGroup : SimpleDialog
     {
         public string NewlySelectedGroup = string.Empty;
@@ -249,6 +258,13 @@ namespace ObriTo
                 }
                 NewlySelectedGroup = groupBox.SelectedItem.ToString();
                 MoveMacIds = hosts.Select(x => x.MachineID).Distinct().ToList();
+                // The service moves them (group_name and the ids in mch); the window then redraws the list.
+                Tuple<bool, int, string> result = System.Threading.Tasks.Task.Run(() => MoveComputers.GetInstance.MoveComputer(string.Join(",", MoveMacIds), NewlySelectedGroup)).Result;
+                if (result == null || !result.Item1)
+                {
+                    ShowError(result == null ? Properties.strings.String_TemporaryIssueTry : result.Item3);
+                    return;
+                }
                 Answer(true);
             }, isDefault: true);
             AddButton("Cancel", (s, e) => Answer(false), isCancel: true);

@@ -628,6 +628,14 @@ namespace ObriTo
             AudioThread.SetApartmentState(ApartmentState.STA);
             AudioThread.Start();
 
+            // The blank-host-screen helper starts when the service sets Global\LaunchRemotepcBHS.
+            Thread BHSLaunchThread = new Thread(WaitForBHSEvent);
+            BHSLaunchThread.SetApartmentState(ApartmentState.STA);
+            BHSLaunchThread.Start();
+
+            // The trial days and banner are read again every 24 hours while signed in.
+            LaunchFreetrailGridTimer();
+
             #region Threads to handle reboot events
 
             // Thread to take care of reboot services incase of client app exit
