@@ -57,7 +57,7 @@ namespace ObriTo
 
                                         int retCode1_ = 0;
                                         string errorMessage1_ = string.Empty;
-                                        // Only a non-empty error message is acted on, and it is
+                                        // Only a non-empty name kept by the server is acted on, and it is
                                         // written into the computer-name box. The return code is
                                         // not examined.
                                         helper.UpdateHostInfoScript(false, HostAt, hostHostDesc.Text, ref retCode1_, ref errorMessage1_);

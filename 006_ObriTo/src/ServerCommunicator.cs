@@ -199,7 +199,8 @@ namespace ObriTo
 
         /// <summary>
         /// Sends this host's description; true when the server answers code 200. The code and the
-        /// server's message come back through the refs.
+        /// description the server kept (message.host_description, which may differ from the one
+        /// sent; empty when it gives none) come back through the refs: the callers show and store it.
         /// </summary>
         public bool UpdateHostInfoScript(bool isOnline, string token, string hostDesc, ref int code, ref string message)
         {
@@ -209,7 +210,15 @@ namespace ObriTo
                 + Field("host_status", isOnline ? "0" : "1") + "&" + Field("machine_id", ini.Read("ID", "General Settings"));
             string response = string.Empty, error = string.Empty;
             bool sent = Post(UpdateHostInfoURL, postData, ref response, ref error);
-            return ReadCode(sent ? response : error, ref code, ref message);
+            bool updated = ReadCode(sent ? response : error, ref code, ref message);
+            message = string.Empty;
+            try
+            {
+                if (updated)
+                    message = (string)JObject.Parse(response).SelectToken("message.host_description") ?? string.Empty;
+            }
+            catch (Exception) { }
+            return updated;
         }
 
         /// <summary>Reads "code" and "message" (text, or "message.message") of a JSON answer.</summary>
@@ -232,7 +241,8 @@ namespace ObriTo
         /// <summary>Removes the host <paramref name="hostDesc"/> from the account.</summary>
         public bool DeleteHostInfoJsp(string machineId, string userName, string password, string hostDesc, ref string responseText)
         {
-            string postData = Field("token", ini.Read("ViewerAT", "AT")) + "&" + Field("proxy_topic", ini.Read(userName, "AT")) + "&" + Field("host_desc", hostDesc) + "&" + Field("machine_id", machineId);
+            // The removed host goes by its description alone: machineId is this computer's own id.
+            string postData = Field("token", ini.Read("ViewerAT", "AT")) + "&" + Field("proxy_topic", ini.Read(userName, "AT")) + "&" + Field("host_desc", hostDesc);
             string error = string.Empty;
             int code = 0;
             string message = string.Empty;
@@ -241,22 +251,47 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Asks the service whether this computer may be enabled for remote access under the
-        /// account. 1 = it may; 3 = the server refused it (host limit or plan); 0 = no answer from the server.
+        /// Enables this computer for remote access under the account, with the form and answer of
+        /// the sibling client's host configuration (GalviRio ConfigureAlwaysON). 1 = enabled, and
+        /// the host token and topic are kept under the user (HostAT, HostId, HostPT) for the host's
+        /// later calls; 2 = the description is taken; 3 = the server refused it (host limit or
+        /// plan); 0 = no answer from the server. The manual enable passes no token: the viewer's is sent.
         /// </summary>
         public int CheckIfThisHostCanBeEnabled(string machineId, string accessToken, string userName, string password, string hostDesc, ref string message, ref string hostGUID, ref bool isNewUser, ref bool isBillingDone)
         {
-            string postData = Field("token", accessToken) + "&" + Field("proxy_topic", ini.Read(userName, "AT")) + "&" + Field("machine_id", machineId) + "&"
-                + HttpUtility.UrlEncode("host_description") + "=" + HttpUtility.UrlEncode(hostDesc, Encoding.UTF8) + "&" + Field("version", App.Version);
+            if (string.IsNullOrEmpty(accessToken))
+                accessToken = ini.Read("ViewerAT", "AT");
+            string postData = Field("token", accessToken) + "&" + Field("topic_id", ini.Read(userName, "AT")) + "&" + Field("app_pwd", password) + "&" + Field("id", machineId) + "&"
+                + HttpUtility.UrlEncode("host_description") + "=" + HttpUtility.UrlEncode(hostDesc, Encoding.UTF8) + "&"
+                + Field("os", Environment.OSVersion.ToString()) + "&" + Field("version", ini.Read("ProductVersion", "General Settings"));
             string response = string.Empty, error = string.Empty;
             if (!Post(ConfigureHostURL, postData, ref response, ref error))
                 response = error;
             int code = 0;
             if (ReadCode(response, ref code, ref message))
             {
-                hostGUID = machineId;
-                return 1;
+                // Enabled when the answer's message (a JSON text) carries error 0.
+                JToken result = null;
+                try
+                {
+                    result = JObject.Parse(response)["message"];
+                    if (result != null && result.Type == JTokenType.String)
+                        result = JToken.Parse(result.ToString());
+                }
+                catch (Exception) { }
+                if (result != null && result.Type == JTokenType.Object && (int?)result["error"] == 0)
+                {
+                    ini.Write("HostAT", (string)result["access_token"], userName);
+                    ini.Write("HostId", (string)result["access_token"], userName);
+                    ini.Write("HostPT", (string)result["proxy_topic"], userName);
+                    hostGUID = machineId;
+                    return 1;
+                }
+                if (result != null && result.Type == JTokenType.Object)
+                    message = (string)result["message"] ?? message;
             }
+            if (response.Contains("A host with this host_description already exists"))
+                return 2;
             return code == 0 ? 0 : 3;
         }
 
