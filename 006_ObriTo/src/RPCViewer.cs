@@ -82,7 +82,20 @@ namespace ObriTo.RPC_Components
                     else
                         new Login2FAuthentication(machineId, userName, password, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
                 }));
-                if (App.sRetun2FA != "0" || App.oReturn2FA == null)
+                // The window's result, told apart as the login thread (StartLoginThread) reports them;
+                // a closed window or any other result is -7.
+                switch (App.sRetun2FA)
+                {
+                    case "0": break;
+                    case "NO INTERNET": return -1;
+                    case "Invalid username or password": return -4;
+                    case "2FA Status has been changed.": return -9;
+                    case "Canceled User": return -10;
+                    case "timeout": return -11;
+                    case "2FA Disabled": return -13;
+                    default: return -7;
+                }
+                if (App.oReturn2FA == null)
                     return -7;
                 message = JObject.FromObject(App.oReturn2FA);
             }
