@@ -784,11 +784,18 @@ namespace ObriTo
             ConnectToSelectedHost(item);
         }
 
-        /// <summary>SSO sign-in: the login runs the SSO way (bSSOLogin) with the SSO user name.</summary>
+        /// <summary>
+        /// SSO sign-in: the login runs the SSO way (bSSOLogin) with the SSO user name, which the
+        /// login reads from the username box as it does for every account (StartLogin, PopulateUsername).
+        /// </summary>
         private void InitiateSSOLogin()
         {
             bSSOLogin = true;
-            this.Dispatcher.Invoke(new Action(StartLogin));
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                username.Text = App.SSO_User_Name;
+                StartLogin();
+            }));
         }
 
         /// <summary>Attended access: connects to the session id the other side gave.</summary>
