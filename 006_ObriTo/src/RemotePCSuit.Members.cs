@@ -565,13 +565,14 @@ namespace ObriTo
 
         #region Window and tray
 
+        /// <summary>The tray follows MinimizeTray, which its callers set first, as in ShowHideNotifyIcon.</summary>
         private void ShowTrayORHide()
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
                 if (notifyIcon == null)
                     return;
-                if (ini.Read("hideTray", ini.Read("Username", "DesktopIconClick")) == "1")
+                if (ini.Read("MinimizeTray", "General Settings") == "1")
                     notifyIcon.HideNotifyIcon();
                 else
                     notifyIcon.ShowNotifyIcon();
