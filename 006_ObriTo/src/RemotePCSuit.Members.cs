@@ -285,6 +285,9 @@ namespace ObriTo
                 JObject root = JObject.Parse(response);
                 JToken message = root["message"];
                 JToken info = message?["user_type_info"] ?? message;
+                // user_type_info is a JSON text inside the message (NewUserTypeMessageJson).
+                if (info != null && info.Type == JTokenType.String)
+                    info = JToken.Parse(info.ToString());
                 if (info == null)
                     return;
                 UserTypeMessage userType = info.ToObject<UserTypeMessage>();
