@@ -288,7 +288,7 @@ namespace ObriTo
                     return 1;
                 }
                 if (result != null && result.Type == JTokenType.Object)
-                    message = (string)result["message"] ?? message;
+                    message = result["message"]?.ToString() ?? message;
             }
             if (response.Contains("A host with this host_description already exists"))
                 return 2;
