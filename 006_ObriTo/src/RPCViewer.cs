@@ -71,6 +71,9 @@ namespace ObriTo.RPC_Components
             string desc = message != null && message.Type == JTokenType.Object ? ((string)message["desc"] ?? "success").ToLower() : "success";
             if (desc == "display_trusted_device_info")
                 return -6;
+            // The account asks for two-step set-up on the web: a message, not a code window (-8).
+            if (desc == "2fa pref enabled")
+                return -8;
             if (desc.StartsWith("2fa"))
             {
                 App.sRetun2FA = string.Empty;
