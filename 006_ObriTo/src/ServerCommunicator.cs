@@ -198,9 +198,10 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Sends this host's description; true when the server answers code 200. The code and the
-        /// description the server kept (message.host_description, which may differ from the one
-        /// sent; empty when it gives none) come back through the refs: the callers show and store it.
+        /// Sends this host's description; true when the server answers code 200. The code (2 when
+        /// the description is taken) and the description the server kept (message.host_description,
+        /// which may differ from the one sent; empty when it gives none) come back through the refs:
+        /// the callers show and store it.
         /// </summary>
         public bool UpdateHostInfoScript(bool isOnline, string token, string hostDesc, ref int code, ref string message)
         {
@@ -211,6 +212,9 @@ namespace ObriTo
             string response = string.Empty, error = string.Empty;
             bool sent = Post(UpdateHostInfoURL, postData, ref response, ref error);
             bool updated = ReadCode(sent ? response : error, ref code, ref message);
+            // The callers take code 2 as "the name is taken", the server's "Host Description not available".
+            if (!updated && (sent ? response : error).Contains("Host Description not available"))
+                code = 2;
             message = string.Empty;
             try
             {
