@@ -258,8 +258,8 @@ namespace ObriTo
         /// Enables this computer for remote access under the account, with the form and answer of
         /// the sibling client's host configuration (GalviRio ConfigureAlwaysON). 1 = enabled, and
         /// the host token and topic are kept under the user (HostAT, HostId, HostPT) for the host's
-        /// later calls; 2 = the description is taken; 3 = the server refused it (host limit or
-        /// plan); 0 = no answer from the server. The manual enable passes no token: the viewer's is sent.
+        /// later calls; 2 = the description is taken; 7 = the account is cancelled; 3 = the server
+        /// refused it (host limit or plan); 0 = no answer from the server. The manual enable passes no token: the viewer's is sent.
         /// </summary>
         public int CheckIfThisHostCanBeEnabled(string machineId, string accessToken, string userName, string password, string hostDesc, ref string message, ref string hostGUID, ref bool isNewUser, ref bool isBillingDone)
         {
@@ -296,6 +296,8 @@ namespace ObriTo
             }
             if (response.Contains("A host with this host_description already exists"))
                 return 2;
+            if (response.Contains("Error: Canceled User"))
+                return 7;
             return code == 0 ? 0 : 3;
         }
 
