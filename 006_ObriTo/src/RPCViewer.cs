@@ -71,6 +71,9 @@ namespace ObriTo.RPC_Components
             string desc = message != null && message.Type == JTokenType.Object ? ((string)message["desc"] ?? "success").ToLower() : "success";
             if (desc == "display_trusted_device_info")
                 return -6;
+            // The account asks for two-step set-up on the web: a message, not a code window (-8).
+            if (desc == "2fa pref enabled")
+                return -8;
             if (desc.StartsWith("2fa"))
             {
                 App.sRetun2FA = string.Empty;
@@ -82,7 +85,20 @@ namespace ObriTo.RPC_Components
                     else
                         new Login2FAuthentication(machineId, userName, password, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
                 }));
-                if (App.sRetun2FA != "0" || App.oReturn2FA == null)
+                // The window's result, told apart as the login thread (StartLoginThread) reports them;
+                // a closed window or any other result is -7.
+                switch (App.sRetun2FA)
+                {
+                    case "0": break;
+                    case "NO INTERNET": return -1;
+                    case "Invalid username or password": return -4;
+                    case "2FA Status has been changed.": return -9;
+                    case "Canceled User": return -10;
+                    case "timeout": return -11;
+                    case "2FA Disabled": return -13;
+                    default: return -7;
+                }
+                if (App.oReturn2FA == null)
                     return -7;
                 message = JObject.FromObject(App.oReturn2FA);
             }

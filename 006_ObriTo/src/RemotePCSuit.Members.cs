@@ -285,6 +285,9 @@ namespace ObriTo
                 JObject root = JObject.Parse(response);
                 JToken message = root["message"];
                 JToken info = message?["user_type_info"] ?? message;
+                // user_type_info is a JSON text inside the message (NewUserTypeMessageJson).
+                if (info != null && info.Type == JTokenType.String)
+                    info = JToken.Parse(info.ToString());
                 if (info == null)
                     return;
                 UserTypeMessage userType = info.ToObject<UserTypeMessage>();
@@ -565,13 +568,14 @@ namespace ObriTo
 
         #region Window and tray
 
+        /// <summary>The tray follows MinimizeTray, which its callers set first, as in ShowHideNotifyIcon.</summary>
         private void ShowTrayORHide()
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
                 if (notifyIcon == null)
                     return;
-                if (ini.Read("hideTray", ini.Read("Username", "DesktopIconClick")) == "1")
+                if (ini.Read("MinimizeTray", "General Settings") == "1")
                     notifyIcon.HideNotifyIcon();
                 else
                     notifyIcon.ShowNotifyIcon();
@@ -784,11 +788,18 @@ namespace ObriTo
             ConnectToSelectedHost(item);
         }
 
-        /// <summary>SSO sign-in: the login runs the SSO way (bSSOLogin) with the SSO user name.</summary>
+        /// <summary>
+        /// SSO sign-in: the login runs the SSO way (bSSOLogin) with the SSO user name, which the
+        /// login reads from the username box as it does for every account (StartLogin, PopulateUsername).
+        /// </summary>
         private void InitiateSSOLogin()
         {
             bSSOLogin = true;
-            this.Dispatcher.Invoke(new Action(StartLogin));
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                username.Text = App.SSO_User_Name;
+                StartLogin();
+            }));
         }
 
         /// <summary>Attended access: connects to the session id the other side gave.</summary>
