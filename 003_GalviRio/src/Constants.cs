@@ -14,7 +14,7 @@ namespace GalviRio
             public const string DESKTOP_ICON_CLICK = "DesktopIconClick";
             public const string DISABLE_AERO = "DisableAero";
             public const string ENABLE_LAN = "EnableLan";
-            public const string FONT_SMOOTHING = "FontSmoothing";
+            public const string FONT_SMOOTHING = "FontSmothing";
             public const string FT = "FT";
             public const string HOST_DESCRIPTION = "Host Description";
             public const string INACTIVITY = "Inactivity";
@@ -50,7 +50,9 @@ namespace GalviRio
 
         public static class CustomizeSettings
         {
-            public const string DEFAULT_TIMEOUT_IN_MINS = "30";
+            // The value the preferences store for an inactivity timeout of Off (sent as 0 to the
+            // viewer's settings, as the first-use defaults do beside it).
+            public const string DEFAULT_TIMEOUT_IN_MINS = "1440";
         }
     }
 

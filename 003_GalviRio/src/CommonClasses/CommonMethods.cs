@@ -967,7 +967,11 @@ namespace GalviRio
             SendEmailAlert(EmailAlertsCommand.RemoveComputer, computerName);
         }
 
-        public void RenameComputerEmailAlert(string newComputerName, string oldComputerName)
+        /// <summary>
+        /// The rename caller passes the row's name from before the rename, then the name the server
+        /// kept (read back from the settings after the update).
+        /// </summary>
+        public void RenameComputerEmailAlert(string oldComputerName, string newComputerName)
         {
             SendEmailAlert(EmailAlertsCommand.RenameComputer, oldComputerName, newComputerName);
         }
