@@ -48,6 +48,8 @@ namespace GalviRio
             {
                 mainUI.SwitchTheme("Dark");
             }
+            // With the system theme chosen in the preferences, the window follows Windows' theme.
+            mainUI.IsSystemThemeEnabled();
 
             ThreadFunctions.CreateThread(WaitForOpenSuiteEvent, ref mainUI.objListOfThreads.UIOpenThread);
             ThreadFunctions.CreateThread(NetWorkMonitor.GetInstance.NetworkMonitor, ref mainUI.objListOfThreads.NetworkMonitorThread);

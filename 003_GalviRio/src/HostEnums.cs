@@ -36,8 +36,9 @@ namespace GalviRio
     /// <summary>Command codes of the access-details pipe of the performance service.</summary>
     public enum RPCAcessDetailsCommandCodes { SHOW_HOST_STATUS = 1 }
 
-    /// <summary>Message codes the core viewer sends back to the suite over its pipe.</summary>
-    public enum PipeMessageFromViewerToRemotePc { CancelPerformanceHostSession = 1 }
+    /// <summary>Command codes written to the performance service's access-details pipe; ending the
+    /// performance sessions of this host is command 7 ("7|&lt;viewer id&gt;|...").</summary>
+    public enum PipeMessageFromViewerToRemotePc { CancelPerformanceHostSession = 7 }
 
     public class CalvaBexSchedulerPerformance
     {

@@ -231,6 +231,12 @@ namespace GalviRio
                             UpdateClassicHostsUI(receivedCoreViewerMessageList, (hostItem) =>
                             {
                                 bool isAccessedFromGroupSearch = hostItem.GroupInfo == "-2";
+                                // The block the viewer reports is kept for the host, so the check
+                                // below and the next connect or file transfer click see its window.
+                                if (iBlockTime > 0)
+                                {
+                                    SaveBlockTimeDetails(hostItem, iBlockTime);
+                                }
                                 // blockTimeValue is captured by the lambda and shared across all
                                 // matching rows. Once the first row sets it, later rows skip both
                                 // fallbacks and reuse the same message. The stored window is read
