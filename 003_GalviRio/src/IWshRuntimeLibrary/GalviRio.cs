@@ -10,9 +10,12 @@ namespace IWshRuntimeLibrary
 {
     /// <summary>
     /// Local COM definition of the shell shortcut object; TypeIdentifier lets it stand in for the
-    /// interop type by GUID so no separate interop assembly has to be deployed.
+    /// interop type by GUID so no separate interop assembly has to be deployed. It lists only the
+    /// members the code uses, so they are reached through IDispatch by their DispId (the object's
+    /// vtable holds members in between that are not declared here).
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("FullName")]
     [TypeIdentifier]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
