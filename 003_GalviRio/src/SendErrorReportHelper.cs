@@ -1270,15 +1270,15 @@ namespace GalviRio
                 switch (setuptype)
                 {
                     case ("FullSuite"):
-                        LogFolderUploadName = "CalvaBex";
+                        LogFolderUploadName = "RemotePC";
                         break;
                     case ("Viewer"):
                     case ("StoreApp"):
-                        LogFolderUploadName = "CalvaBex Viewer";
+                        LogFolderUploadName = "RemotePC Viewer";
                         break;
                     case ("EntHost"):
                     case ("RegularHost"):
-                        LogFolderUploadName = "CalvaBex Host";
+                        LogFolderUploadName = "RemotePC Host";
                         break;
                     case ("RDFullSuite"):
                         LogFolderUploadName = "RemoteDesktop Client";

@@ -126,5 +126,19 @@ namespace GalviRio.Tests
                 File.Delete(path);
             }
         }
+
+        // Job: an error report uploads the log folder of the installed setup, the ProgramData
+        // folder where that setup keeps its settings and logs.
+        [Fact]
+        public void ErrorReportUploadsTheDataFolderOfTheSetup()
+        {
+            MethodInfo getLogFolderName = typeof(SendErrorReportHelper).GetMethod("GetLogFolderName", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (SendErrorReportHelper helper = new SendErrorReportHelper())
+            {
+                Assert.Equal("RemotePC", getLogFolderName.Invoke(helper, new object[] { "FullSuite" }));
+                Assert.Equal("RemotePC Viewer", getLogFolderName.Invoke(helper, new object[] { "Viewer" }));
+                Assert.Equal("RemotePC Host", getLogFolderName.Invoke(helper, new object[] { "RegularHost" }));
+            }
+        }
     }
 }
