@@ -565,6 +565,11 @@ namespace ObriTo
             }
 
             string receiveSound = ini.Read("ReceiveSound", "General Settings");
+            if (receiveSound == "1")
+            {
+                PreferenceLoading = true;
+                RemoteSound.IsChecked = true;
+            }
             string show_notification = ini.Read("Notify", "General Settings");
             if (show_notification == "1")
             {
