@@ -45,7 +45,7 @@ namespace ObriTo
             menu.Items.AddRange(new ToolStripItem[] { openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, upgradeItem,
                 insessionSeparator, endSessionItem, whiteboardItem, exitSeparator, exitItem });
             trayIcon.ContextMenuStrip = menu;
-            trayIcon.DoubleClick += (s, e) => openEvent?.Invoke(this, e);
+            trayIcon.DoubleClick += (s, e) => { App.IsDoubleClick = true; openEvent?.Invoke(this, e); };
             trayIcon.Icon = LoadIcon();
             addComputersItem.Visible = false;
             upgradeItem.Visible = false;
