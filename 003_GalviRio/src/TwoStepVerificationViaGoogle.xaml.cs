@@ -76,6 +76,11 @@ namespace GalviRio
                     RemotePCMainUI.GetInstance.ValidateCurrentUserSameAsPrevious(loginMessage.username);
                     RemotePCMainUI.GetInstance.UpdateLoginResultToINI(loginMessage);
                     ThreadFunctions.CreateBoolParameterThread(RemotePCMainUI.GetInstance.LoginSuccess, ref RemotePCMainUI.GetInstance.objListOfThreads.LoginSucessThread, false);
+                    // As on the e-mail/SMS two-step panel: a single sign-on user signs in again by single sign-on.
+                    if (strSSOuser == "true")
+                    {
+                        ConfigurationIniFile.GetInstance.Write("IsSSOuser", "true", ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick"));
+                    }
                 }
                 else
                 {
