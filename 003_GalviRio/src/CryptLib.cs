@@ -19,7 +19,13 @@ namespace GalviRio
             return bytes;
         }
 
-        private static RijndaelManaged CreateAes(string key, string iv)
+        /// <summary>
+        /// The IV of the personal-key encryption, the one ObriTo's PerformanceV2 gives it
+        /// (PKencryptDecrypt, and V2 with the same SeaPerformance key); the callers pass no iv.
+        /// </summary>
+        private static readonly byte[] PKIV = { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88 };
+
+        private static RijndaelManaged CreateAes(string key, byte[] iv)
         {
             return new RijndaelManaged
             {
@@ -28,11 +34,16 @@ namespace GalviRio
                 KeySize = 256,
                 BlockSize = 128,
                 Key = FitBytes(key, 32),
-                IV = FitBytes(iv, 16)
+                IV = iv
             };
         }
 
         public string encrypt(string plainText, string key, string iv)
+        {
+            return Encrypt(plainText, key, FitBytes(iv, 16));
+        }
+
+        private static string Encrypt(string plainText, string key, byte[] iv)
         {
             using (RijndaelManaged aes = CreateAes(key, iv))
             using (ICryptoTransform encryptor = aes.CreateEncryptor())
@@ -43,6 +54,11 @@ namespace GalviRio
         }
 
         public string decrypt(string cipherText, string key, string iv)
+        {
+            return Decrypt(cipherText, key, FitBytes(iv, 16));
+        }
+
+        private static string Decrypt(string cipherText, string key, byte[] iv)
         {
             using (RijndaelManaged aes = CreateAes(key, iv))
             using (ICryptoTransform decryptor = aes.CreateDecryptor())
@@ -55,12 +71,12 @@ namespace GalviRio
         /// <summary>Encrypts the performance host's personal key with the stored key.</summary>
         public string PKencrypt(string plainText, string key, string iv)
         {
-            return encrypt(plainText, key, iv);
+            return Encrypt(plainText, key, PKIV);
         }
 
         public string PKdecrypt(string cipherText, string key, string iv)
         {
-            return decrypt(cipherText, key, iv);
+            return Decrypt(cipherText, key, PKIV);
         }
     }
 }
