@@ -269,7 +269,9 @@ namespace GalviRio
     {
         public bool showAccessDetails { get; set; }
         public bool enableHideWallPaper { get; set; }
-        public bool enableFileTransfer { get; set; }
+        // As in ObriTo's SettingsData for the same file: file transfer, block input and remote
+        // sound are on unless the file or a policy turns them off.
+        public bool enableFileTransfer { get; set; } = true;
         public bool enableRecording { get; set; }
         public bool enableChat { get; set; }
         public bool enableUDP { get; set; }
@@ -278,11 +280,11 @@ namespace GalviRio
         public bool enableClipboard { get; set; }
         public bool enableRestart { get; set; }
         public bool enableBHS { get; set; }
-        public bool enable_RemoteSound { get; set; }
+        public bool enable_RemoteSound { get; set; } = true;
         public bool Idle_timeout_status { get; set; }
         public int Idle_timeout_minute { get; set; }
         public bool Lock_on_session_end { get; set; }
-        public bool enableBlockInput { get; set; }
+        public bool enableBlockInput { get; set; } = true;
         public string policy_unique_id { get; set; } = string.Empty;
         public string deployement_id { get; set; } = string.Empty;
     }

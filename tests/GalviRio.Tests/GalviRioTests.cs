@@ -151,5 +151,18 @@ namespace GalviRio.Tests
                 Assert.Equal("RemotePC Host", getLogFolderName.Invoke(helper, new object[] { "RegularHost" }));
             }
         }
+
+        // Job: the performance host's settings file that the suite reads and writes back keeps
+        // file transfer, block input and remote sound on where it leaves them out, as ObriTo's
+        // SettingsData reads the same file.
+        [Fact]
+        public void PerformanceHostSettingsLeftOutKeepFileTransferBlockInputAndSoundOn()
+        {
+            PerformanceHostSettingsJsonDetails settings = JsonConvert.DeserializeObject<PerformanceHostSettingsJsonDetails>("{\"features\":{\"enableChat\":true}}");
+            Assert.True(settings.features.enableFileTransfer);
+            Assert.True(settings.features.enableBlockInput);
+            Assert.True(settings.features.enable_RemoteSound);
+            Assert.False(settings.features.enableRecording);
+        }
     }
 }
