@@ -126,8 +126,9 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Shows a message in a small window at the bottom right of the screen; with autoClose it
-        /// closes itself after the given seconds.
+        /// Shows a message in a small window at the bottom right of the screen that closes itself
+        /// after the given seconds; the callers give the seconds with either flag (a session notice
+        /// stays up for 15 with false), so the flag does not keep the window open.
         /// </summary>
         public void DisplayNotification(string message, bool autoClose = true, int seconds = 5)
         {
@@ -153,12 +154,9 @@ namespace GalviRio
                         notification.Left = SystemParameters.WorkArea.Right - notification.ActualWidth - 8;
                         notification.Top = SystemParameters.WorkArea.Bottom - notification.ActualHeight - 8;
                     };
-                    if (autoClose)
-                    {
-                        DispatcherTimer closeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
-                        closeTimer.Tick += (s, e) => { closeTimer.Stop(); notification.Close(); };
-                        closeTimer.Start();
-                    }
+                    DispatcherTimer closeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
+                    closeTimer.Tick += (s, e) => { closeTimer.Stop(); notification.Close(); };
+                    closeTimer.Start();
                     notification.Show();
                 }));
             }
