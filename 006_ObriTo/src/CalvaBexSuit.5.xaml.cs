@@ -739,7 +739,7 @@ namespace ObriTo
         /// 14:07:09" becomes "20210305140709". Empty text, whitespace-only text and text that does
         /// not parse all give "00000000000000", which sorts first. A null argument throws on Trim.
         /// </summary>
-        private string GetFormattedDateTime(string dateTimeString)
+        internal string GetFormattedDateTime(string dateTimeString)
         {
             string formattedDateValue = string.Empty;
             if (!string.IsNullOrEmpty(dateTimeString.Trim()))
@@ -769,7 +769,7 @@ namespace ObriTo
         /// Parses with the current culture. When the text is empty or cannot be parsed, it returns
         /// default(DateTime), which is 0001-01-01 00:00:00.
         /// </summary>
-        private DateTime GetDateFormateForHRATime(string strRecentAccessTime)
+        internal DateTime GetDateFormateForHRATime(string strRecentAccessTime)
         {
             DateTime dateTime = new DateTime();
             if (!string.IsNullOrEmpty(strRecentAccessTime.Trim()))

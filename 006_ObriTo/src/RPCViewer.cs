@@ -227,7 +227,7 @@ namespace ObriTo.RPC_Components
                 MachineID = host.machine_id,
                 MachineName = host.host_name,
                 MachineStatus = status,
-                IsOnline = status != 0,
+                IsOnline = status == 1,
                 MachineOS = host.ihost_os,
                 HostVersion = host.version,
                 iHostVersion = host.iversion,
@@ -252,6 +252,14 @@ namespace ObriTo.RPC_Components
                 AllowRename = CheckForRenameSupport(host.iversion, host.ihost_os),
                 ShowEndSession = status == 2 ? CheckForEndSession(host.iversion, host.ihost_os) : Visibility.Collapsed,
                 GridBgColour = "#FFFFFF",
+                // As the incremental refresh sets them: the share label, which the share menu's header reads;
+                ShowShareLabel = owner.CheckForShareComputer(host.username, host.flag9, host.group_info),
+                // the hidden menu of a computer shared by another user, which puts it in the shared group (-2);
+                SharedByHideContextMenu = owner.HideContextMenuForSharedByComputer(host.username, host.flag9),
+                // the last session's times, which the computer's details and the Recently Accessed group read.
+                HostLastAccessStartTime = owner.GetFormattedDateTime(host.viewer_last_session_time ?? string.Empty),
+                HostLastAccessEndTime = owner.GetFormattedDateTime(host.viewer_session_close_time ?? string.Empty),
+                HostRecentAccessTime = owner.GetDateFormateForHRATime(host.viewer_last_session_time ?? string.Empty),
             };
         }
     }
