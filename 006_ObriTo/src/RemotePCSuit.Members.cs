@@ -611,17 +611,19 @@ namespace ObriTo
                 item.IsItemSelected = false;
         }
 
-        /// <summary>Puts this computer in the list as online right after remote access was enabled.</summary>
-        private void ShowSelfMachineQuickly(bool online)
+        /// <summary>
+        /// Puts this computer in the list as online right after remote access was enabled, in the
+        /// groups' hosts as the configure view's MakeSelfMachineOfflineQuickly takes it offline; the
+        /// enterprise configure view passes true, as GalviRio's ShowSelfMachineOnlineQuickly takes it.
+        /// </summary>
+        private void ShowSelfMachineQuickly(bool isEnterpriseUser)
         {
             string machineId = ini.Read("ID", "General Settings").Trim();
-            foreach (GroupListDataModel item in Ent_ObsColGrpHostListData.ToList())
+            foreach (GroupListDataModel item in Ent_ObsColGrpHostListData.ToList().SelectMany(x => x.Children.ToList()).Where(y => y.MachineID == machineId).ToList())
             {
-                if (item.MachineID == machineId)
-                {
-                    item.MachineStatus = online ? 1 : 0;
-                    item.IsOnline = online;
-                }
+                item.MachineStatus = 1;
+                item.IsOnline = true;
+                UpdateEntAndClonedList(item);
             }
             GroupHostListView.Items.Refresh();
         }
