@@ -902,7 +902,7 @@ namespace GalviRio
 
                             // For file transfer, SubUser and SubAdmin accounts are matched against
                             // the loaded hosts by machine id, and the FT permission for that host
-                            // is checked. Other account types pass the empty item.
+                            // is checked. Other account types start the shortcut connection directly.
                             if (strOperation == Constants.ConfigIni.FT)
                             {
                                 if (ObjUt.SubUser || ObjUt.SubAdmin)

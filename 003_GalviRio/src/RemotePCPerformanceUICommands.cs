@@ -21,7 +21,8 @@ namespace GalviRio {
         CancelConnection,
         SendErrorReport,
         CancelFTConnection,
-        ExitApplication
+        // RPCPerformancePipe sends the exit under this name; the viewer's exit code is ExitApp (1018).
+        ExitApplication = ExitApp
     }
 
     /// <summary>

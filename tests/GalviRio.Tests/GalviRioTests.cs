@@ -33,6 +33,14 @@ namespace GalviRio.Tests
             Assert.Equal(ConnectionProgressStatus.AuthenticationCancelled, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.VerificationFailed);
         }
 
+        // Job: closing the suite's Performance viewer sends the viewer its exit code over the
+        // deep-integration pipe: 1018, the code ObriTo's pipe sends for the same exit.
+        [Fact]
+        public void PerformanceViewerExitSendsTheViewersExitCode()
+        {
+            Assert.Equal(1018, (int)RemotePCPerformanceCommand.ExitApplication);
+        }
+
         // Job: Wake-on-LAN sends the magic packet: six 0xFF bytes, then the MAC sixteen times.
         [Fact]
         public void WakeOnLanMagicPacketRepeatsTheMacSixteenTimes()
