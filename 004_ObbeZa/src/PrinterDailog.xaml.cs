@@ -14,6 +14,8 @@ namespace ObbeZa
         public PrinterDailog()
         {
             InitializeComponent();
+            // Closed from its title bar the dialog runs neither button: it is a cancel, not the last print's answer.
+            App.bContinue = false;
             foreach (string printer in PrinterSettings.InstalledPrinters)
             {
                 PrinterList.Items.Add(printer);
