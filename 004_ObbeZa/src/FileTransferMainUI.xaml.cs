@@ -22,7 +22,7 @@ using System.Windows.Markup;
 namespace ObbeZa
 {
     /// <summary>
-    /// Interaction logic for FileTransferMainUI.xaml
+    /// Interaction logic for Browser.xaml
     /// </summary>
     public partial class Browser : Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {
