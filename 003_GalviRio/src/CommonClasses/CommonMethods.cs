@@ -78,12 +78,6 @@ namespace GalviRio
         [DllImport("user32.dll", SetLastError = true)]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
         [DllImport("user32.dll")]
-        private static extern bool IsIconic(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern bool ShowWindowAsync(IntPtr hWnd, int nCmdShow);
-        [DllImport("user32.dll")]
-        private static extern bool SetForegroundWindow(IntPtr hWnd);
-        [DllImport("user32.dll")]
         private static extern IntPtr MonitorFromWindow(IntPtr hwnd, uint dwFlags);
         [DllImport("user32.dll")]
         private static extern bool GetMonitorInfo(IntPtr hMonitor, ref MONITORINFO lpmi);
@@ -97,7 +91,6 @@ namespace GalviRio
         private static Guid GUID_SLEEP_SUBGROUP = new Guid("238C9FA8-0AAD-41ED-83F4-97BE242C8F20");
         private static Guid GUID_SLEEP_AFTER = new Guid("29F6C1DB-86DA-48C5-9FDB-F2B67B1F44DA");
         private const uint MONITOR_DEFAULTTONEAREST = 2;
-        private const int SW_RESTORE = 9;
 
         #region Message boxes and notifications
 
@@ -200,16 +193,8 @@ namespace GalviRio
 
         private static bool BringFront(IntPtr handle)
         {
-            if (handle == IntPtr.Zero)
-            {
-                return false;
-            }
-            if (IsIconic(handle))
-            {
-                ShowWindowAsync(handle, SW_RESTORE);
-            }
-            SetForegroundWindow(handle);
-            return true;
+            StaticElements.BringWindowForeground(handle);
+            return handle != IntPtr.Zero;
         }
 
         /// <summary>Main window of a running process of the given exe whose title contains the text.</summary>
