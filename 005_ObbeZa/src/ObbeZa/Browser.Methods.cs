@@ -539,14 +539,17 @@ namespace ObbeZa
                 RPCConstants.LeftSourcePath = path;
                 ItemsCountMessage = LeftFolderList.Count + " " + Properties.strings.Text_Folders;
                 // At the drive list there is nothing to go up to or create in, as LocalHome_Click sets it.
-                LocalHome.IsEnabled = false;
-                LocalHome.Opacity = 0.5;
-                LocalFolderUp.IsEnabled = false;
-                LocalFolderUp.Opacity = 0.5;
-                LeftTopPanelCreateNewFolderBtn.IsEnabled = false;
-                LeftTopPanelCreateNewFolderBtn.Opacity = 0.5;
+                EnableLocalFolderButtons(false);
                 UpdatePreviousPathToLocalQueue(path);
             }));
+        }
+
+        /// <summary>Home, Up and New Folder of the local pane, greyed while disabled.</summary>
+        private void EnableLocalFolderButtons(bool enabled)
+        {
+            double opacity = enabled ? 1d : 0.5;
+            LocalHome.IsEnabled = LocalFolderUp.IsEnabled = LeftTopPanelCreateNewFolderBtn.IsEnabled = enabled;
+            LocalHome.Opacity = LocalFolderUp.Opacity = LeftTopPanelCreateNewFolderBtn.Opacity = opacity;
         }
 
         /// <summary>Opens a local folder: its contents in the pane and its path in the header.</summary>
@@ -558,12 +561,7 @@ namespace ObbeZa
                 RPCConstants.LeftSourcePath = path;
                 LeftHeader.Text = path;
                 // Inside a folder Home, Up and New Folder act again (the drive list disables them).
-                LocalHome.IsEnabled = true;
-                LocalHome.Opacity = 1d;
-                LocalFolderUp.IsEnabled = true;
-                LocalFolderUp.Opacity = 1d;
-                LeftTopPanelCreateNewFolderBtn.IsEnabled = true;
-                LeftTopPanelCreateNewFolderBtn.Opacity = 1d;
+                EnableLocalFolderButtons(true);
                 UpdatePreviousPathToLocalQueue(path);
             }));
         }
