@@ -15,6 +15,15 @@ namespace ObbeZa
         /// <summary>Current folder of the local (left) pane.</summary>
         public static string LeftSourcePath = string.Empty;
 
+        /// <summary>
+        /// Whether a pane's path is a folder: "", "\" and "Computer" (with or without a closing '\')
+        /// stand for the drive list, as the transfer buttons test it.
+        /// </summary>
+        public static bool IsFolderPath(string path)
+        {
+            return path != "\\" && path.TrimEnd('\\') != "Computer" && path != "";
+        }
+
         /// <summary>Transfer states reported in the transfer log payload.</summary>
         public const string FT_SUCCESS = "success";
         public const string FT_ABORTED = "aborted";

@@ -23,14 +23,14 @@ namespace ObbeZa
     // Methods of the file-transfer window that its pieces call and that no piece defined, written from
     // their callers. Command bytes marked "assumed" are not in the checkout (the host's table is not
     // here); they are this viewer's choice, next to the ones the code sends as literals (17, 40, 41, 42,
-    // 43, 52, 54, 55, 56, 91, 94, 171, 172, 231).
+    // 43, 45, 52, 54, 55, 56, 90, 91, 94, 171, 172, 231).
     public partial class Browser
     {
         private const byte CMD_LIST = 50;              // assumed: list a folder, binary entries
         private const byte CMD_LIST_JSON = 51;         // assumed: list a folder, JSON entries
         private const byte CMD_DELETE_FILE = 47;       // assumed
         private const byte CMD_DELETE_FOLDER = 48;     // assumed
-        private const byte CMD_BACKUP_LIST = 45;       // assumed: expand a selection into files and sizes
+        private const byte CMD_BACKUP_LIST = 49;       // assumed: expand a selection into files and sizes
         private const byte CMD_VIEWER_OSTYPE = 95;     // assumed: next to 94 (version exchange)
         private const byte CMD_AUTHENTICATION = 96;    // assumed
         private const byte CMD_SESSION_END = 97;       // assumed
@@ -481,7 +481,7 @@ namespace ObbeZa
             UpdateArrow();
             bool bLeft = sender == LeftFolderListing;
             Button deleteBtn = bLeft ? LeftTopPanelDeleteBtn : RightTopPanelDeleteBtn;
-            bool bInFolder = bLeft ? RPCConstants.LeftSourcePath != "Computer" && RPCConstants.LeftSourcePath != @"" : IsRemoteNotInRoot;
+            bool bInFolder = bLeft ? RPCConstants.IsFolderPath(RPCConstants.LeftSourcePath) : IsRemoteNotInRoot;
             deleteBtn.IsEnabled = bInFolder && (bLeft ? LeftFolderListing.SelectedItems.Count : RightFolderListing.SelectedItems.Count) > 0;
             deleteBtn.Opacity = deleteBtn.IsEnabled ? 1d : 0.5;
         }
