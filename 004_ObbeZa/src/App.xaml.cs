@@ -111,11 +111,11 @@ namespace ObbeZa
             hostOSUser = args.HostOSUser;
             hostOSPass = args.HostOSPass;
 
-            // The launcher writes the host's OS and name encoding under the host's machine id.
-            IniFile ini = new IniFile("RPCSettings.ini");
-            hostOsType = ini.Read("HostOS", hostMacID);
+            // The host's OS and name encoding, where the launcher wrote them.
+            args.ReadHostSettings(new IniFile("RPCSettings.ini").Read);
+            hostOsType = args.HostOS;
             ISHostMAC = hostOsType == ((int)RPCConstants.OsType.MacOs).ToString();
-            bunicode = ini.Read("UnicodeHD", hostMacID) == "1";
+            bunicode = args.UnicodeHostName;
             RPCFTLog.WriteLogFile("ObbeZa started : connType [" + connType + "] host OS [" + hostOsType + "] host version [" + hostVersion + "]");
 
             IsFTUIOpen = true;

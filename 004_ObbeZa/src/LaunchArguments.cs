@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace ObbeZa
 {
@@ -26,6 +27,9 @@ namespace ObbeZa
         public string AccessToken = string.Empty;
         public string HostOSUser = string.Empty;
         public string HostOSPass = string.Empty;
+        /// <summary>The host's OS code and whether its name is Unicode, from RPCSettings.ini (ReadHostSettings).</summary>
+        public string HostOS = string.Empty;
+        public bool UnicodeHostName;
 
         /// <summary>
         /// Reads the arguments; returns null when fewer than the 12 required are given or one of the
@@ -63,6 +67,29 @@ namespace ObbeZa
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Reads HostOS and UnicodeHD (read(key, section)) where the launchers write them: under the
+        /// host's machine id, else under the host's name section, the name itself or, when it has
+        /// characters beyond letters, digits, '_', ''', '-' and space, Base64 of its UTF-8. GalviRio
+        /// writes UnicodeHD only there, and ObriTo's Flag5 launch HostOS only there.
+        /// </summary>
+        public void ReadHostSettings(Func<string, string, string> read)
+        {
+            HostOS = ReadHostValue(read, "HostOS");
+            UnicodeHostName = ReadHostValue(read, "UnicodeHD") == "1";
+        }
+
+        private string ReadHostValue(Func<string, string, string> read, string key)
+        {
+            string value = read(key, HostMachineID);
+            if (string.IsNullOrEmpty(value) && HostDescription != "")
+            {
+                string section = Regex.IsMatch(HostDescription, "^[a-zA-Z0-9_ '-]+$") ? HostDescription : Convert.ToBase64String(Encoding.UTF8.GetBytes(HostDescription));
+                value = read(key, section);
+            }
+            return value;
         }
 
         private static string Decode(string arg)
