@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ObbeZa;
@@ -47,6 +48,27 @@ namespace ObbeZa.Tests
             string[] garbled = SuiteArgs();
             garbled[3] = "not*base64";
             Assert.Null(LaunchArguments.Parse(garbled));
+        }
+
+        [Fact]
+        public void Host_OS_and_Unicode_name_are_read_where_each_launcher_writes_them()
+        {
+            // GalviRio: HostOS under the name and the machine id, UnicodeHD only under the Base64 name.
+            string[] args = SuiteArgs();
+            args[6] = Enc("Büro PC");
+            LaunchArguments a = LaunchArguments.Parse(args);
+            string b64 = Enc("Büro PC");
+            var ini = new Dictionary<string, string> { { b64 + "/HostOS", "2" }, { "MID-42/HostOS", "2" }, { b64 + "/UnicodeHD", "1" } };
+            a.ReadHostSettings((key, section) => ini.TryGetValue(section + "/" + key, out string v) ? v : "");
+            Assert.Equal("2", a.HostOS);
+            Assert.True(a.UnicodeHostName);
+
+            // ObriTo's Flag5 branch: HostOS only under the name (a plain name stays as it is), UnicodeHD under the id.
+            a = LaunchArguments.Parse(SuiteArgs());
+            ini = new Dictionary<string, string> { { "Desk PC/HostOS", "6" }, { "MID-42/UnicodeHD", "1" } };
+            a.ReadHostSettings((key, section) => ini.TryGetValue(section + "/" + key, out string v) ? v : "");
+            Assert.Equal("6", a.HostOS);
+            Assert.True(a.UnicodeHostName);
         }
     }
 }
