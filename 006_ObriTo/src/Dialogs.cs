@@ -96,6 +96,14 @@ namespace ObriTo
         /// <summary>True when the service answers status OK, code 200; else the service's text in <paramref name="description"/>.</summary>
         public static bool Post(string url, string body, out string description)
         {
+            JObject json;
+            return Post(url, body, out description, out json);
+        }
+
+        /// <summary>As above; <paramref name="json"/> is the service's answer (null when it is none).</summary>
+        public static bool Post(string url, string body, out string description, out JObject json)
+        {
+            json = null;
             description = Properties.strings.String_TemporaryIssueTry;
             string answer = string.Empty;
             try
@@ -129,7 +137,7 @@ namespace ObriTo
             }
             try
             {
-                JObject json = JObject.Parse(answer);
+                json = JObject.Parse(answer);
                 if ((string)json["status"] == "OK" && (int?)json["code"] == 200)
                     return true;
                 JToken message = json["message"];
@@ -186,15 +194,29 @@ namespace ObriTo
                 return;
             }
             string description;
+            JObject answer;
             bool done = string.IsNullOrEmpty(currentName)
-                ? GroupApi.Post(GroupApi.AddGroupURL, GroupApi.Form("group_name", name, "mch", string.Empty), out description)
-                : GroupApi.Post(GroupApi.RenameGroupURL, GroupApi.Form("oldgroup_name", currentName, "newgroup_name", name, "mch", string.Empty), out description);
+                ? GroupApi.Post(GroupApi.AddGroupURL, GroupApi.Form("group_name", name, "mch", string.Empty), out description, out answer)
+                : GroupApi.Post(GroupApi.RenameGroupURL, GroupApi.Form("oldgroup_name", currentName, "newgroup_name", name, "mch", string.Empty), out description, out answer);
             if (!done)
             {
                 ShowError(description);
                 return;
             }
             strNewGroupName = name;
+            // As the group editor does, the window's group lists take the group the service answers
+            // (message.group_info), a rename dropping the old name: the next "already exists" check reads them.
+            if (owner != null)
+            {
+                JObject info = (answer["message"] as JObject)?["group_info"] as JObject;
+                if (!string.IsNullOrEmpty(currentName))
+                {
+                    owner.lstGroupNameID.RemoveAll(x => x.team_name == currentName);
+                    owner.GroupNamesList.Remove(currentName);
+                }
+                owner.lstGroupNameID.Add(new GroupNameID { team_id = (string)info?["team_id"], team_name = (string)info?["team_name"] ?? name, team_user = (string)info?["team_user"], team_computer = (string)info?["team_computer"] });
+                owner.GroupNamesList.Add(name);
+            }
             // As the group editor does: the list is refreshed (Global\RPCRefresh), and the window's group toast reads the names under "Group Name".
             GlobalEvents.GetInstance.SetGlobalEvent("Global\\RPCRefresh");
             IniFile ini = new IniFile("RPCSettings.ini");
