@@ -679,7 +679,7 @@ namespace ObriTo
         /// <summary>
         /// Flag7 "3" is the only value that shows the button. Null and everything else collapse it.
         /// </summary>
-        private Visibility CheckForBackupButtonVisibilty(string Flag7)
+        internal Visibility CheckForBackupButtonVisibilty(string Flag7)
         {
             try
             {

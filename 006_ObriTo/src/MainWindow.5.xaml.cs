@@ -674,6 +674,10 @@ namespace ObriTo
                                         }
                                     }
                                 }
+                                // Every host's backup state (flag7), as the full list sets it (RPCViewer.ToModel):
+                                // "3" shows the row's Manage backup button.
+                                HostMachine.Flag7 = LocalExecuteOnj.flag7;
+                                HostMachine.ShowManageBackupButton = CheckForBackupButtonVisibilty(LocalExecuteOnj.flag7);
                             }
                         }
                     }

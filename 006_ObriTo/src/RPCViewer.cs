@@ -222,6 +222,7 @@ namespace ObriTo.RPC_Components
         {
             int status;
             int.TryParse(host.host_status, out status);
+            Visibility share = owner.CheckForShareComputer(host.username, host.flag9, host.group_info);
             return new GroupListDataModel
             {
                 MachineID = host.machine_id,
@@ -253,13 +254,21 @@ namespace ObriTo.RPC_Components
                 ShowEndSession = status == 2 ? CheckForEndSession(host.iversion, host.ihost_os) : Visibility.Collapsed,
                 GridBgColour = "#FFFFFF",
                 // As the incremental refresh sets them: the share label, which the share menu's header reads;
-                ShowShareLabel = owner.CheckForShareComputer(host.username, host.flag9, host.group_info),
+                ShowShareLabel = share,
                 // the hidden menu of a computer shared by another user, which puts it in the shared group (-2);
                 SharedByHideContextMenu = owner.HideContextMenuForSharedByComputer(host.username, host.flag9),
                 // the last session's times, which the computer's details and the Recently Accessed group read.
                 HostLastAccessStartTime = owner.GetFormattedDateTime(host.viewer_last_session_time ?? string.Empty),
                 HostLastAccessEndTime = owner.GetFormattedDateTime(host.viewer_session_close_time ?? string.Empty),
                 HostRecentAccessTime = owner.GetDateFormateForHRATime(host.viewer_last_session_time ?? string.Empty),
+                // The icon of its state (1 online, 2 in session, 3 offline), the shared one for a computer shared with the user;
+                MachineIcon = share == Visibility.Visible ? owner.GetShareMachineIcon(host.MachineType, status == 1 ? 1 : status == 2 ? 2 : 3) : owner.GetMachineIcon(host.MachineType, status == 1 ? 1 : status == 2 ? 2 : 3),
+                // an offline computer with a wake-on-LAN set-up (wol) gets its Wake-On-LAN button (TriggerWOL_Click reads WOLString);
+                WOLEnabled = host.host_status == "0" && !string.IsNullOrEmpty(host.wol?.Trim()) ? Visibility.Visible : Visibility.Collapsed,
+                WOLString = host.wol ?? string.Empty,
+                // the backup state (flag7), "3" showing Manage backup.
+                Flag7 = host.flag7 ?? string.Empty,
+                ShowManageBackupButton = owner.CheckForBackupButtonVisibilty(host.flag7),
             };
         }
     }
