@@ -759,10 +759,46 @@ namespace ObriTo
         public void GetPipeData(string statusID, string hostDesc, string msg, string color, string hostUserName, string unicodeHD)
         {
             RPCSuiteLog.WriteLogFile("GetPipeData [" + statusID + "][" + hostDesc + "][" + msg + "][" + hostUserName + "][" + unicodeHD + "]");
-            if (instantSessionIds.ContainsKey(hostDesc) && updateCon != null)
+            // The host of this line, which the status handlers read to close its whiteboard toolbar and prompts.
+            Pipe_HostDesc = hostDesc;
+            // The viewer asks for the host's Windows administrator credentials (ReConnectAsAdmin):
+            // the admin box reads machine id and topic from the line itself (code|machine id|topic).
+            if (statusID == "87983")
+                this.Dispatcher.Invoke(new Action(() => LaunchAdminAuthBox(msg)));
+            // The viewer's print-screen prompt (ShowPrintScreenPopup): host, prompt type.
+            else if (statusID == "2024")
+                ShowPrintScreenPopup(hostDesc, msg);
+            else if (instantSessionIds.ContainsKey(hostDesc) && updateCon != null)
                 this.Dispatcher.Invoke(updateCon, statusID, msg, hostDesc);
             else
                 UpdateOnlineList(statusID, hostDesc, msg, color);
+        }
+
+        /// <summary>
+        /// Asks where the host's screenshot goes, in the message box the window keeps per host
+        /// (printscreentypeMessagebox, closed when the session ends at 1018): type "1", the Print
+        /// key was pressed, takes it on the remote or the local computer; "2", a screenshot was
+        /// taken, saves it as a file or copies it.
+        /// </summary>
+        private void ShowPrintScreenPopup(string hostDesc, string printScreenType)
+        {
+            GroupListDataModel host = CompleteHostList?.FirstOrDefault(x => x.MachineName == hostDesc);
+            if (host == null || (printScreenType != "1" && printScreenType != "2"))
+            {
+                RPCSuiteLog.WriteLogFile("ShowPrintScreenPopup : no prompt for [" + hostDesc + "][" + printScreenType + "]");
+                return;
+            }
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                RPCMessageBox box;
+                if (printscreentypeMessagebox.TryGetValue(hostDesc, out box) && box != null)
+                    box.Close();
+                box = printScreenType == "1"
+                    ? new RPCMessageBox(Properties.strings.String_PrintScreenKey, 4, Properties.strings.String_PrintScreen, host.MachineID)
+                    : new RPCMessageBox(Properties.strings.String_ScreenShotCaptured, 5, Properties.strings.String_PrintScreen, host.MachineID);
+                printscreentypeMessagebox[hostDesc] = box;
+                box.Show();
+            }));
         }
 
         #endregion
