@@ -10,7 +10,9 @@ namespace ObriTo
     /// The suite's tray icon and its menu. States (UpdateNotifyIcon): 0 remote access off,
     /// 1 remote access on, 2 someone is connected to this computer, 3 signed out, 4 remote access
     /// off after a desktop-icon sign-in. The menu entries raise the events the main window
-    /// handles; the in-session entries signal the session's named events.
+    /// handles (Check updates: UpdateEvent, the version check); Upgrade opens the window's
+    /// upgrade page; Add Computers has no handler in the window; the in-session entries signal
+    /// the session's named events.
     /// </summary>
     public class NotifyIcon
     {
@@ -23,7 +25,7 @@ namespace ObriTo
 
         private readonly System.Windows.Forms.NotifyIcon trayIcon = new System.Windows.Forms.NotifyIcon();
         private readonly RemotePCSuit owner;
-        private readonly ToolStripMenuItem openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, upgradeItem, endSessionItem, whiteboardItem, exitItem;
+        private readonly ToolStripMenuItem openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, updateItem, upgradeItem, endSessionItem, whiteboardItem, exitItem;
         private readonly ToolStripSeparator insessionSeparator = new ToolStripSeparator();
         private readonly ToolStripSeparator exitSeparator = new ToolStripSeparator();
         private int state;
@@ -33,16 +35,17 @@ namespace ObriTo
             this.owner = owner;
             openItem = new ToolStripMenuItem("Open " + App.ProductName, null, (s, e) => openEvent?.Invoke(this, e));
             enableDisableItem = new ToolStripMenuItem("Enable Remote Access", null, (s, e) => enableDisableRPCEvent?.Invoke(this, e));
-            addComputersItem = new ToolStripMenuItem("Add Computers", null, (s, e) => UpdateEvent?.Invoke(this, e));
+            addComputersItem = new ToolStripMenuItem("Add Computers");
             preferenceItem = new ToolStripMenuItem("Preferences", null, (s, e) => PreferenceRPCEvent?.Invoke(this, e));
             sendErrorItem = new ToolStripMenuItem("Send Error Report", null, (s, e) => SendErrorRPCEvent?.Invoke(this, e));
-            upgradeItem = new ToolStripMenuItem("Upgrade", null, (s, e) => UpdateEvent?.Invoke(this, e));
+            updateItem = new ToolStripMenuItem(Properties.strings.String_CheckUpdates, null, (s, e) => UpdateEvent?.Invoke(this, e));
+            upgradeItem = new ToolStripMenuItem("Upgrade", null, (s, e) => owner?.Upgrade_Click(owner, null));
             endSessionItem = new ToolStripMenuItem("End Session", null, (s, e) => SetEvent("Global\\RPCEndSessionEvent"));
             whiteboardItem = new ToolStripMenuItem("Whiteboard", null, (s, e) => SetEvent("Global\\RPCOpenWhiteBoardEvent"));
             exitItem = new ToolStripMenuItem("Exit", null, (s, e) => closeEvent?.Invoke(this, e));
 
             ContextMenuStrip menu = new ContextMenuStrip();
-            menu.Items.AddRange(new ToolStripItem[] { openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, upgradeItem,
+            menu.Items.AddRange(new ToolStripItem[] { openItem, enableDisableItem, addComputersItem, preferenceItem, sendErrorItem, updateItem, upgradeItem,
                 insessionSeparator, endSessionItem, whiteboardItem, exitSeparator, exitItem });
             trayIcon.ContextMenuStrip = menu;
             trayIcon.DoubleClick += (s, e) => { App.IsDoubleClick = true; openEvent?.Invoke(this, e); };

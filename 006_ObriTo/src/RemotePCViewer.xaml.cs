@@ -783,7 +783,7 @@ namespace ObriTo
                 RPCSuiteLog.WriteLogFile("Wallpaper : Exception \n+" + ex.Message);
             }
         }
-        private void Upgrade_Click(object sender, RoutedEventArgs e)
+        internal void Upgrade_Click(object sender, RoutedEventArgs e)
         {
             try
             {
