@@ -67,20 +67,25 @@ namespace GalviRio
                 mainUI.Show();
             }
 
-            // A user who stayed signed in goes straight back to the session; anyone else signs in.
+            // A user who stayed signed in goes straight back to the session, on a worker thread as
+            // every sign-in runs LoginSuccess; anyone else signs in on the panel of the way they
+            // signed in last (as LogoutRememberMeUntick picks it), with the sign-up banner below.
             if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
             {
-                mainUI.CallAutoLogin();
+                ThreadFunctions.CreateThread(mainUI.CallAutoLogin, ref mainUI.objListOfThreads.AutoLoginThread);
             }
             else
             {
-                mainUI.DisplayUserControl(UserControlTypes.UserLogin, null, true);
+                bool isSSOUser = ConfigurationIniFile.GetInstance.Read("IsSSOuser", mainUI.GetUsername()) == "true";
+                mainUI.DisplayUserControl(isSSOUser ? UserControlTypes.SingleSignON : UserControlTypes.UserLogin, null, true);
+                mainUI.DisplayLowerBanner(BannerTypes.SignUpNow);
                 mainUI.ToggleNotifyIconVisibility();
             }
         }
 
         /// <summary>
-        /// Runs for the life of the process: each later start of the suite opens the window.
+        /// Runs for the life of the process: each later start of the suite opens the window, on
+        /// the window's thread.
         /// </summary>
         private void WaitForOpenSuiteEvent()
         {
@@ -88,7 +93,8 @@ namespace GalviRio
             {
                 openSuiteEvent.WaitOne();
                 Log.WriteLogFile("Open suite event received");
-                RemotePCMainUI.GetInstance.OpenMainUI(true);
+                RemotePCMainUI mainUI = RemotePCMainUI.GetInstance;
+                mainUI.Dispatcher.Invoke(() => mainUI.OpenMainUI(true));
             }
         }
     }

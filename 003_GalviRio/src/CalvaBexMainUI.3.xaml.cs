@@ -774,7 +774,10 @@ namespace GalviRio
                 {
                     RemoteHostObsColData = mappedItems;
                     RemoteHostListTreeView.UpdateLayout();
-                    MainWindowBackgroundControl = UserControlTypes.NoUserControl;
+                    // The loaded list takes the loading view's place; a panel or sign-in screen
+                    // recorded over it stays recorded, so raising the window keeps it.
+                    if (MainWindowBackgroundControl == UserControlTypes.ComputerLoading)
+                        MainWindowBackgroundControl = UserControlTypes.NoUserControl;
 
                     if (!isRAEmptyAndSchNotEmptyList)
                     {
@@ -798,7 +801,8 @@ namespace GalviRio
                 {
                     RemoteHostObsColDataScheduler = scheduleMappedItems;
                     RemoteHostListSchedulerTreeView.UpdateLayout();
-                    MainWindowBackgroundControl = UserControlTypes.NoUserControl;
+                    if (MainWindowBackgroundControl == UserControlTypes.ComputerLoading)
+                        MainWindowBackgroundControl = UserControlTypes.NoUserControl;
                     if (isRemoteAccessEmptyList && RemoteHostObsColDataScheduler.Count > 0)
                     {
                         IsSchedulerUIVisible = true;

@@ -30,10 +30,12 @@ namespace GalviRio
     /// <summary>Result of the Wake-on-LAN calls of CWolClient.</summary>
     public enum enumWOLRetVal { SUCCESSFULL = 0, FAILURE = 1 }
 
-    /// <summary>Message codes sent to the performance viewer's transfer pipe.</summary>
+    /// <summary>Message codes the Performance connect hands to the suite's own viewer-message
+    /// handler (OnPipeMessageReceivedFromPerfViewer). Assumed: no source gives these numbers.</summary>
     public enum TransferActions { SHOW_AUTH_POPUP = 1, CloseAuthPopupSwitchClassicAccordingly = 2 }
 
-    /// <summary>Command codes of the access-details pipe of the performance service.</summary>
+    /// <summary>Command codes of the access-details pipe of the performance service. Assumed: no
+    /// source gives this number.</summary>
     public enum RPCAcessDetailsCommandCodes { SHOW_HOST_STATUS = 1 }
 
     /// <summary>Command codes written to the performance service's access-details pipe; ending the

@@ -139,18 +139,21 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Turns the settings icon by the given number of quarter turns; 0 sets it straight.
+        /// Turns the settings icon to the given angle in degrees; -1, which the preferences' Back
+        /// passes, puts it back at rest.
         /// </summary>
-        public void RotateSettingIcon(int quarterTurns)
+        public void RotateSettingIcon(int angle)
         {
-            rtSettingIcon.Angle = quarterTurns == 0 ? 0 : (rtSettingIcon.Angle + 90 * quarterTurns) % 360;
+            rtSettingIcon.Angle = Math.Max(0, angle);
         }
         #endregion
 
         #region Panels
         /// <summary>
         /// Shows a panel in the main area, or the list, its loading text or its empty-list text.
-        /// The login screens are remembered as LoginPanel, so raising the window keeps them.
+        /// A panel is recorded as the window's background control under its own type, the login
+        /// screens as LoginPanel and the list (NoUserControl) as NoUserControl, so that OpenMainUI
+        /// raises the window with it; the list's own views leave the record as it is.
         /// </summary>
         public void DisplayUserControl(UserControlTypes userControlType, List<string> data = null, bool bReleaseUserControl = false, bool byMsg = false)
         {
@@ -168,6 +171,15 @@ namespace GalviRio
                         ToShowTreeView = Visibility.Collapsed;
                         ToShowSchedulerTreeView = Visibility.Collapsed;
                         tbEmptyListMessage.Visibility = Visibility.Collapsed;
+                        return;
+                    }
+
+                    // Asked again for the recorded panel that is on screen (OpenMainUI raising the
+                    // window), the panel stays with what the user entered; on a hidden window it is
+                    // made anew.
+                    if (data == null && userControlType == MainWindowBackgroundControl && IsVisible
+                        && LoadDynamicUserControl.Content != null && !IsDifferenetCurrentUserControl(userControlType))
+                    {
                         return;
                     }
 
@@ -218,6 +230,7 @@ namespace GalviRio
                             return;
                         case UserControlTypes.NoUserControl:
                         case UserControlTypes.EchoNodeControl:
+                            MainWindowBackgroundControl = UserControlTypes.NoUserControl;
                             UpdateUIView();
                             return;
                         case UserControlTypes.ComputerLoading:
@@ -243,6 +256,7 @@ namespace GalviRio
                         ToShowTreeView = Visibility.Collapsed;
                         ToShowSchedulerTreeView = Visibility.Collapsed;
                         LoadDynamicUserControl.Content = panel;
+                        MainWindowBackgroundControl = userControlType;
                     }
 
                     if (userControlType == UserControlTypes.UserLogin || userControlType == UserControlTypes.SingleSignON
@@ -267,7 +281,8 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Puts back a panel that was shown before (the error report's way back).
+        /// Puts back a panel that was shown before (the error report's way back to the sign-in
+        /// screen it was opened over), recorded as LoginPanel as DisplayUserControl records it.
         /// </summary>
         public void UpdateDisplayUserControl(object userControlObject)
         {
@@ -276,6 +291,11 @@ namespace GalviRio
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
                     LoadDynamicUserControl.Content = userControlObject;
+                    if (userControlObject is UserLogin || userControlObject is SingleSignON
+                        || userControlObject is TwoStepVerification || userControlObject is TwoStepVerificationViaGoogle)
+                    {
+                        MainWindowBackgroundControl = UserControlTypes.LoginPanel;
+                    }
                 });
             }
             catch (Exception ex)
@@ -327,7 +347,9 @@ namespace GalviRio
 
         /// <summary>
         /// Shows one banner below the list in place of the ones there; NoBanner removes them. The
-        /// trusted-device banner goes after the two fixed children of the banner container.
+        /// sign-up and configure-now banners go in the banner list, the reactivate, upgrade and
+        /// trusted-device banners after the two fixed children of the banner container, where
+        /// ReleaseLowerBannerUserControlObject takes each out.
         /// </summary>
         public void DisplayLowerBanner(BannerTypes bannerType, List<string> data = null)
         {
@@ -343,10 +365,12 @@ namespace GalviRio
                             lstLowerBanners.Items.Add(new SignUpNowBanner());
                             break;
                         case BannerTypes.ReActivate:
-                            lstLowerBanners.Items.Add(new ReActivate(data));
+                            wrpBannersContainer.Children.Add(new ReActivate(data));
+                            LowerWrapItemCount = wrpBannersContainer.Children.Count;
                             break;
                         case BannerTypes.UpGrade:
-                            lstLowerBanners.Items.Add(new Upgrade(data));
+                            wrpBannersContainer.Children.Add(new Upgrade(data));
+                            LowerWrapItemCount = wrpBannersContainer.Children.Count;
                             break;
                         case BannerTypes.ConfigureNow:
                             lstLowerBanners.Items.Add(new ConfigureNow());

@@ -21,6 +21,7 @@ namespace GalviRio
         public Thread ThridPartyLoginThread;
         public Thread ThridPartyLoginAbortThread;
         public Thread LoginSucessThread;
+        public Thread AutoLoginThread;
         public Thread NetworkMonitorThread;
         public Thread ServiceCPUMonitorThread;
         public Thread AttendedAccessThread;

@@ -95,7 +95,10 @@ namespace GalviRio
         Failed,
         Closed,
         LoadedSavedCred,
-        No
+        /// <summary>
+        /// Nothing was asked: VerifyAuthentication reports it as None.
+        /// </summary>
+        No = None
     }
 
     public enum BannerTypes
@@ -163,7 +166,12 @@ namespace GalviRio
         RTT,
         ReconnectionAttempt,
         ProxyIndex,
-        ShowPopup,
+        /// <summary>
+        /// A number of its own, above every member of this enum and of ConnectionProgressStatus:
+        /// the suite sends it only to its own handler (OnPipeMessageReceivedFromPerfViewer), which
+        /// has no step for it. Assumed: no source gives it.
+        /// </summary>
+        ShowPopup = 1100,
         /// <summary>
         /// The suite sends these three to itself (OnPipeMessageReceivedFromPerfViewer, which reads
         /// the number as a ConnectionProgressStatus), so they carry the numbers of the states
