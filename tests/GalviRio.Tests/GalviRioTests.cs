@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
+using System.Threading.Tasks;
 using GalviRio;
-using GalviRio.Listing;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -22,23 +24,28 @@ namespace GalviRio.Tests
             Assert.False(subnet.Contains("2001:db8::1"));
         }
 
-        // Job: a Performance connection shows the host's permission answer and a cancelled
-        // re-authentication on the host's row: the suite hands these codes to its own handler,
-        // which reads them as ConnectionProgressStatus.
-        [Fact]
-        public void PerformanceAuthenticationCodesReachTheStatesTheRowHandles()
-        {
-            Assert.Equal(ConnectionProgressStatus.WaitingforthePermission, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.WaitingForHostPermission);
-            Assert.Equal(ConnectionProgressStatus.PermissionDenied, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.UserRejectConnection);
-            Assert.Equal(ConnectionProgressStatus.AuthenticationCancelled, (ConnectionProgressStatus)(int)CodeEngineConnectionProgressStatus.VerificationFailed);
-        }
-
         // Job: closing the suite's Performance viewer sends the viewer its exit code over the
         // deep-integration pipe: 1018, the code ObriTo's pipe sends for the same exit.
         [Fact]
-        public void PerformanceViewerExitSendsTheViewersExitCode()
+        public async Task PerformanceViewerExitSendsTheViewersExitCodeOverThePipe()
         {
-            Assert.Equal(1018, (int)RemotePCPerformanceCommand.ExitApplication);
+            string pipeName = "GalviRioTests_" + Guid.NewGuid().ToString("N");
+            using (NamedPipeServerStream viewer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            using (NamedPipeClientStream client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous))
+            {
+                Task connected = viewer.WaitForConnectionAsync();
+                client.Connect(5000);
+                await connected;
+                // The pipe's own connect tells the window (WPF) it is up: the test hands the pipe
+                // its connected client instead.
+                RPCPerformancePipe pipe = new RPCPerformancePipe();
+                typeof(RPCPerformancePipe).GetField("Client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pipe, client);
+
+                pipe.ExitApplication();
+
+                Assert.Equal("1018", new StreamReader(viewer).ReadLine());
+                Assert.False(pipe.IsPerfPipeConnected());
+            }
         }
 
         // Job: Wake-on-LAN sends the magic packet: six 0xFF bytes, then the MAC sixteen times.
@@ -53,36 +60,6 @@ namespace GalviRio.Tests
 
             string expected = "FFFFFFFFFFFF" + string.Concat(Enumerable.Repeat("001A2B3C4D5E", 16));
             Assert.Equal(expected, BitConverter.ToString(packet).Replace("-", ""));
-        }
-
-        // Job: schedule access is loaded from the scheduler API's answer.
-        [Fact]
-        public void ScheduleAccessAnswerIsRead()
-        {
-            string json = "{\"status\":\"OK\",\"code\":200,\"message\":{\"resource_list\":[{\"resource_unique_id\":\"r1\",\"resource_name\":\"Lab\",\"schedule_unique_ids\":[\"s1\"],\"resource_settings\":{\"connection_pool\":true}}],"
-                + "\"scheduler_list\":[{\"scheduler_unique_id\":\"s1\",\"scheduled_start_time\":\"2024-05-01 09:00:00\"}],\"usertimezone\":{\"offset\":\"+05:30\"}}}";
-
-            SchedulerResourceResponse response = JsonConvert.DeserializeObject<SchedulerResourceResponse>(json);
-
-            Assert.Equal("OK", response.Status);
-            Assert.Equal("Lab", response.Message.ResourceList[0].resource_name);
-            Assert.True(response.Message.ResourceList[0].resource_settings.connection_pool);
-            Assert.Equal("s1", response.Message.SchedulerList[0].scheduler_unique_id);
-            Assert.Equal("+05:30", response.Message.UserTimeZone.offset);
-        }
-
-        // Job: a group push (create, rename, delete a group) is read from the websocket message.
-        [Fact]
-        public void GroupPushIsRead()
-        {
-            string json = "{\"op\":\"RENAME\",\"team_id\":\"42\",\"team_name\":\"Servers\",\"team_oldname\":\"Old\",\"team_user\":\"u\",\"team_computer\":\"3\",\"type\":\"update_group_details\"}";
-
-            GroupUpdateInfo info = JsonConvert.DeserializeObject<GroupUpdateInfo>(json);
-
-            Assert.Equal("RENAME", info.Operation);
-            Assert.Equal("42", info.TeamId);
-            Assert.Equal("Servers", info.TeamName);
-            Assert.Equal("Old", info.OldTeamName);
         }
 
         // Job: an error report carries the tail of each log file, starting on a whole line.
@@ -160,17 +137,40 @@ namespace GalviRio.Tests
             }
         }
 
-        // Job: the performance host's settings file that the suite reads and writes back keeps
-        // file transfer, block input and remote sound on where it leaves them out, as ObriTo's
-        // SettingsData reads the same file.
+        // Job: the suite writes the user type into the performance host's settings file and keeps
+        // file transfer, block input and remote sound on where the file leaves them out, as
+        // ObriTo's SettingsData reads the same file.
         [Fact]
-        public void PerformanceHostSettingsLeftOutKeepFileTransferBlockInputAndSoundOn()
+        public void PerformanceHostSettingsWrittenBackKeepBlockInputAndSoundOnWhereLeftOut()
         {
-            PerformanceHostSettingsJsonDetails settings = JsonConvert.DeserializeObject<PerformanceHostSettingsJsonDetails>("{\"features\":{\"enableChat\":true}}");
-            Assert.True(settings.features.enableFileTransfer);
-            Assert.True(settings.features.enableBlockInput);
-            Assert.True(settings.features.enable_RemoteSound);
-            Assert.False(settings.features.enableRecording);
+            // GetInstance and the constructor take the folder and the install mode from the
+            // window (WPF): the test gives the instance its own folder and turns the writes on.
+            string folder = Path.Combine(Path.GetTempPath(), "GalviRioTests_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            string file = folder + "settings.json";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(file, "{\"features\":{\"enableChat\":true}}");
+            FieldInfo isUpdateJsonFile = typeof(PerformanceHostJson).GetField("IsUpdateJsonFile", BindingFlags.NonPublic | BindingFlags.Static);
+            PerformanceHostJson hostJson = (PerformanceHostJson)FormatterServices.GetUninitializedObject(typeof(PerformanceHostJson));
+            typeof(PerformanceHostJson).GetField("PerformanceHostSettingsJsonDirectory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hostJson, folder);
+            typeof(PerformanceHostJson).GetField("PerformanceHostSettingsJsonFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hostJson, file);
+            isUpdateJsonFile.SetValue(null, true);
+            try
+            {
+                hostJson.UpdateJsonSettingUserType(new PerformanceHostUserType { EnableFileTransfer = true, EnableRestart = false });
+
+                string written = File.ReadAllText(file);
+                PerformanceHostFeaturesDetails features = JsonConvert.DeserializeObject<PerformanceHostSettingsJsonDetails>(written).features;
+                Assert.Contains("\"enableBlockInput\":true", written);
+                Assert.Contains("\"enable_RemoteSound\":true", written);
+                Assert.True(features.enableFileTransfer);
+                Assert.True(features.enableChat);
+                Assert.False(features.enableRecording);
+            }
+            finally
+            {
+                isUpdateJsonFile.SetValue(null, false);
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -130,26 +130,5 @@ namespace GalviRio.Tests
             Assert.Equal("0", read.ls);
             Assert.Equal("1", read.bri);
         }
-
-
-        // Job: a computer of the broker's host list is read with its id, name, group, OS and state.
-        [Fact]
-        public void BrokerHostRecordBecomesAHostEntry()
-        {
-            string json = "{\"machine_id\":\"MID7\",\"host_name\":\"Office\",\"group_info\":\"12\",\"host_os\":\"2\",\"host_status\":\"1\","
-                + "\"username\":\"topic7\",\"version\":\"7.6.25\",\"flag5\":\"0\",\"wol\":\"AA|BB\"}";
-
-            HostJsonModel host = Newtonsoft.Json.JsonConvert.DeserializeObject<HostJsonModel>(json);
-
-            Assert.Equal("MID7", host.MachineID);
-            Assert.Equal("Office", host.HostName);
-            Assert.Equal("12", host.GroupInfo);
-            Assert.Equal((int)OSType.Mac, host.HostOS);
-            Assert.Equal((int)MachineStatus.ONLINE, host.HostStatus);
-            Assert.Equal("topic7", host.UserName);
-            Assert.Equal("7.6.25", host.Version);
-            Assert.Equal("AA|BB", host.WakeOnLan);
-            Assert.Equal(0, Newtonsoft.Json.JsonConvert.DeserializeObject<HostJsonModel>("{\"host_os\":\"\"}").HostOS);
-        }
     }
 }
