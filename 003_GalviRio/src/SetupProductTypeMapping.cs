@@ -7,7 +7,7 @@ namespace GalviRio
     /// Holds per-edition names keyed by product type; each getter looks up ProductInfo.ProductType
     /// at call time, so the same call can return a different name if the product type changes.
     /// </summary>
-    class SetupProductTypeMapping
+    public class SetupProductTypeMapping
     {
         #region Singleton
         private static object _lockSetupProductTypeMappingObject = new object();

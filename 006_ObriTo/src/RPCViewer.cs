@@ -34,17 +34,24 @@ namespace ObriTo.RPC_Components
         /// <summary>
         /// Signs in through the service and fills the lists. 1 = signed in; -1 = no answer
         /// (no internet); -4 = the service refused the user name or password; -10 = the account
-        /// is cancelled (status "S"). The answer is kept in <paramref name="currentHostList"/>.
+        /// is cancelled (status "S"); an SSO account's own codes come from its sign-in
+        /// (ServerCommunicator.SSOLogin). A refused sign-in comes out as the WebException, which
+        /// the login thread reads. The answer is kept in <paramref name="currentHostList"/>.
         /// </summary>
         public int LoginAndDisplayHostList(string machineId, string userName, string password, ref List<GroupListDataModel> onlineList, ref List<GroupListDataModel> insessionList,
             ref List<GroupListDataModel> offlineList, ref bool isNewAccount, ref string currentHostList, string uName, string uPassword, bool deep, bool sso, ServerCommunicator serverCommunicator)
         {
-            string answer = string.Empty, unused1 = string.Empty, unused2 = string.Empty;
+            string answer = string.Empty;
             ServerCommunicator sc = serverCommunicator ?? new ServerCommunicator(owner);
-            bool sent = sc.GetHostList(ini.Read("ViewerAT", "AT"), userName, password, ref answer, ref unused1, ref unused2, sso);
+            if (sso)
+            {
+                int ssoResult = sc.SSOLogin(machineId, userName, ref answer);
+                if (ssoResult != 1)
+                    return ssoResult;
+            }
+            else
+                answer = sc.Login(ini.Read("ViewerAT", "AT"), userName, password);
             currentHostList = answer;
-            if (!sent && string.IsNullOrEmpty(answer))
-                return -1;
             JObject json;
             try
             {
@@ -85,20 +92,9 @@ namespace ObriTo.RPC_Components
                     else
                         new Login2FAuthentication(machineId, userName, password, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
                 }));
-                // The window's result, told apart as the login thread (StartLoginThread) reports them;
-                // a closed window or any other result is -7.
-                switch (App.sRetun2FA)
-                {
-                    case "0": break;
-                    case "NO INTERNET": return -1;
-                    case "Invalid username or password": return -4;
-                    case "2FA Status has been changed.": return -9;
-                    case "Canceled User": return -10;
-                    case "timeout": return -11;
-                    case "2FA Disabled": return -13;
-                    default: return -7;
-                }
-                if (App.oReturn2FA == null)
+                // The window's Window_Closed leaves "0" (verified) or CLOSE_2FA_WIN: anything but
+                // "0" is the closed window (-7).
+                if (App.sRetun2FA != "0" || App.oReturn2FA == null)
                     return -7;
                 message = JObject.FromObject(App.oReturn2FA);
             }

@@ -212,7 +212,7 @@ namespace ObriTo
             }
             else
             {
-                Webconnect.GetHostList(ViewerAT, ssousername.Text, password.Password, ref m_tLstMachineDetails, ref m_tLstUserDetails, ref m_YoutubeNotify, sso: true);
+                Webconnect.GetHostList(ViewerAT, ssousername.Text, password.Password, ref m_tLstMachineDetails, ref m_tLstUserDetails, ref m_YoutubeNotify);
             }
             bool allMachinesSameName = false;
 

@@ -20,6 +20,8 @@ namespace ObriTo
         private const string RemoveHostURL = "https://web1.service.example/rpcnew/api/host/remove";
         private const string ConfigureHostURL = "https://web1.service.example/rpcnew/api/config/v1/configureClients";
         private const string CaptureAppErrorsURL = "https://web1.service.example/rpcnew/api/captureAppErrors?";
+        // The address GetAllowedHostCout asks the allowed host count of (action 4).
+        private const string AuthenticateURL = "https://auth.example/cgi-bin/rpc/v1/Authenticate_new.cgi";
         private const int HTTPTIMEOUT = 30000;
 
         public string m_proxyName = "";
@@ -30,16 +32,15 @@ namespace ObriTo
         public string AGENT = "RemotePC Windows:";
         public string AESKey256 = "AES_256_KEY_PLACEHOLDER";
 
-        private RemotePCSuit owner;
         private IniFile ini = new IniFile("RPCSettings.ini");
 
         public ServerCommunicator()
         {
         }
 
+        /// <summary>The window's form of the constructor: every request here reads the settings, not the window.</summary>
         public ServerCommunicator(RemotePCSuit owner)
         {
-            this.owner = owner;
         }
 
         #region Proxy
@@ -101,6 +102,27 @@ namespace ObriTo
         #endregion
 
         /// <summary>
+        /// Sends a form body and returns the answer; a refusal or a lost connection comes out as
+        /// the WebException (the server's status and error description in its response).
+        /// </summary>
+        private string Send(string url, string postData, int timeout)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.Timeout = timeout;
+            request.Method = "POST";
+            CheckProxy(ref request);
+            byte[] buffer = Encoding.ASCII.GetBytes(postData);
+            request.ContentType = "application/x-www-form-urlencoded";
+            request.ContentLength = buffer.Length;
+            request.UserAgent = AGENT + App.Version;
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(buffer, 0, buffer.Length);
+            using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
+            using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
+        /// <summary>
         /// Posts a form body; true with the answer in <paramref name="response"/>, or false with
         /// the error text (the server's body for an HTTP error) in <paramref name="error"/>.
         /// </summary>
@@ -108,19 +130,7 @@ namespace ObriTo
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.Timeout = HTTPTIMEOUT;
-                request.Method = "POST";
-                CheckProxy(ref request);
-                byte[] buffer = Encoding.ASCII.GetBytes(postData);
-                request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = buffer.Length;
-                request.UserAgent = AGENT + App.Version;
-                using (Stream stream = request.GetRequestStream())
-                    stream.Write(buffer, 0, buffer.Length);
-                using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
-                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
-                    response = reader.ReadToEnd();
+                response = Send(url, postData, HTTPTIMEOUT);
                 return true;
             }
             catch (WebException ex)
@@ -258,8 +268,9 @@ namespace ObriTo
         /// Enables this computer for remote access under the account, with the form and answer of
         /// the sibling client's host configuration (GalviRio ConfigureAlwaysON). 1 = enabled, and
         /// the host token and topic are kept under the user (HostAT, HostId, HostPT) for the host's
-        /// later calls; 2 = the description is taken; 7 = the account is cancelled; 3 = the server
-        /// refused it (host limit or plan); 0 = no answer from the server. The manual enable passes no token: the viewer's is sent.
+        /// later calls; 2 = the description is taken; 7 = the account is cancelled; 3 = refused while
+        /// the account's host limit is reached (HasMaxHostReached); 0 = refused for any other reason
+        /// or no answer. The manual enable passes no token: the viewer's is sent.
         /// </summary>
         public int CheckIfThisHostCanBeEnabled(string machineId, string accessToken, string userName, string password, string hostDesc, ref string message, ref string hostGUID, ref bool isNewUser, ref bool isBillingDone)
         {
@@ -271,6 +282,26 @@ namespace ObriTo
             string response = string.Empty, error = string.Empty;
             if (!Post(ConfigureHostURL, postData, ref response, ref error))
                 response = error;
+            string hostToken = string.Empty, proxyTopic = string.Empty, limitMessage = string.Empty;
+            int result = ReadEnableAnswer(response, () => HasMaxHostReached(accessToken, userName, hostDesc, ref limitMessage) == 1, ref message, ref hostToken, ref proxyTopic);
+            if (result == 1)
+            {
+                ini.Write("HostAT", hostToken, userName);
+                ini.Write("HostId", hostToken, userName);
+                ini.Write("HostPT", proxyTopic, userName);
+                hostGUID = machineId;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The result of a host-configuration answer (see CheckIfThisHostCanBeEnabled). A refusal is
+        /// the host limit (3) only when <paramref name="isHostLimitReached"/> says so; the paid plan's
+        /// rule takes 3 as an enable, so no other refusal may give it.
+        /// </summary>
+        public static int ReadEnableAnswer(string response, Func<bool> isHostLimitReached, ref string message, ref string hostToken, ref string proxyTopic)
+        {
+            response = response ?? string.Empty;
             int code = 0;
             if (ReadCode(response, ref code, ref message))
             {
@@ -285,10 +316,8 @@ namespace ObriTo
                 catch (Exception) { }
                 if (result != null && result.Type == JTokenType.Object && (int?)result["error"] == 0)
                 {
-                    ini.Write("HostAT", (string)result["access_token"], userName);
-                    ini.Write("HostId", (string)result["access_token"], userName);
-                    ini.Write("HostPT", (string)result["proxy_topic"], userName);
-                    hostGUID = machineId;
+                    hostToken = (string)result["access_token"];
+                    proxyTopic = (string)result["proxy_topic"];
                     return 1;
                 }
                 if (result != null && result.Type == JTokenType.Object)
@@ -298,32 +327,160 @@ namespace ObriTo
                 return 2;
             if (response.Contains("Error: Canceled User"))
                 return 7;
-            return code == 0 ? 0 : 3;
-        }
-
-        /// <summary>1 when the account may not add this computer (host limit reached), else 0.</summary>
-        public int HasMaxHostReached(string accessToken, string userName, string hostDesc, ref string message)
-        {
-            string hostGUID = string.Empty;
-            bool isNewUser = false, isBillingDone = false;
-            int result = CheckIfThisHostCanBeEnabled(ini.Read("ID", "General Settings"), accessToken, userName, string.Empty, hostDesc, ref message, ref hostGUID, ref isNewUser, ref isBillingDone);
-            return result == 3 ? 1 : 0;
+            return code != 0 && isHostLimitReached() ? 3 : 0;
         }
 
         /// <summary>
-        /// Signs in and hands back the account's answer, which carries the host list; each of the
-        /// three refs gets the whole answer, and the RPCViewer methods read their part from it. An SSO
-        /// account signs in with the SSO form, as the two-step login does.
+        /// 1 when the account may not bring another computer online (its host limit is reached),
+        /// else 0. It asks what the first commit's own checks ask, and enables nothing: the allowed
+        /// count comes from the authenticate address (action 4, as GetAllowedHostCout asks it), the
+        /// computers counted are the account's others online or in session in the last host list
+        /// (GetHostList), and only a "Free User" with account type "1" is limited
+        /// (HasMaxHostCountReached).
         /// </summary>
-        public bool GetHostList(string accessToken, string userName, string password, ref string hostList, ref string changeList, ref string changeListRoomsAndRequests, bool sso = false)
+        public int HasMaxHostReached(string accessToken, string userName, string hostDesc, ref string message)
+        {
+            string hostList = string.Empty, unused1 = string.Empty, unused2 = string.Empty;
+            GetHostList(accessToken, userName, string.Empty, ref unused1, ref unused2, ref hostList);
+            bool noNetworkFlag = false;
+            if (string.IsNullOrEmpty(hostDesc))
+                hostDesc = Environment.MachineName;
+            string postData = Field("token", accessToken) + "&" + Field("action", "4") + "&" + HttpUtility.UrlEncode("host_description") + "=" + Utilities.ConvertToBase64(hostDesc, ref noNetworkFlag);
+            string allowedAnswer = string.Empty;
+            Post(AuthenticateURL, postData, ref allowedAnswer, ref message);
+            bool reached = IsMaxHostCountReached(ini.Read("PlanType", "General Settings"), ini.Read("Account_type", userName).Trim(), allowedAnswer, hostList, ini.Read("ID", "General Settings").Trim());
+            RPCSuiteLog.WriteLogFile("HasMaxHostReached [" + reached + "] allowed answer [" + allowedAnswer + "]");
+            return reached ? 1 : 0;
+        }
+
+        /// <summary>
+        /// The free plan's host limit: a "Free User" with account type "1" has reached it when the
+        /// account's other computers online or in session in <paramref name="hostList"/> (status 1
+        /// or 2, as GetAllowedHostCout counts them) are as many as it is allowed. The allowed count
+        /// is the answer's &amp;NUMHOSTSALLOWED=; an answer that refuses or carries no count leaves
+        /// the one computer HasMaxHostCountReached allows such an account.
+        /// </summary>
+        public static bool IsMaxHostCountReached(string planType, string accountType, string allowedAnswer, string hostList, string selfMachineId)
+        {
+            if (planType != "Free User" || accountType != "1")
+                return false;
+            int allowed = 1, count;
+            allowedAnswer = allowedAnswer ?? string.Empty;
+            int index = allowedAnswer.IndexOf("&NUMHOSTSALLOWED=");
+            if (index != -1 && (!allowedAnswer.Contains("ERROR") || allowedAnswer.Contains("ERROR=NO_HOSTS_FOUND"))
+                && int.TryParse(allowedAnswer.Substring(index + 17).Trim(), out count))
+                allowed = count;
+            int active = 0;
+            try
+            {
+                JToken hosts = string.IsNullOrEmpty(hostList) ? null : JObject.Parse(hostList)["host_details"];
+                if (hosts != null && hosts.Type == JTokenType.Array)
+                    foreach (JToken host in hosts)
+                    {
+                        string status = ((string)host["host_status"] ?? string.Empty).Trim();
+                        if ((status == "1" || status == "2") && ((string)host["machine_id"] ?? string.Empty).Trim() != selfMachineId)
+                            active++;
+                    }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("E @ IsMaxHostCountReached : " + ex.Message);
+            }
+            return active >= allowed;
+        }
+
+        /// <summary>
+        /// The account's last host list, as the broker refresh that follows sign-in wrote it for the
+        /// user (the window's websocket refresh or the service, &lt;Base64 of the user name&gt;.rpc in
+        /// the data folder); each of the three refs gets it, and the RPCViewer methods read their part.
+        /// No login is posted: false when no list has been written yet, and the refresh brings it.
+        /// </summary>
+        public bool GetHostList(string accessToken, string userName, string password, ref string hostList, ref string changeList, ref string changeListRoomsAndRequests)
+        {
+            string answer = string.Empty;
+            try
+            {
+                string file = App.dataPath + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName ?? string.Empty)) + ".rpc";
+                lock (ObriTo.Common.CommonUtilityFunctions._lockObjectForRPCFileReadAndWrite)
+                {
+                    if (File.Exists(file))
+                        answer = File.ReadAllText(file).Trim();
+                }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("E @ GetHostList : " + ex.Message);
+            }
+            hostList = changeList = changeListRoomsAndRequests = answer;
+            return !string.IsNullOrEmpty(answer);
+        }
+
+        /// <summary>
+        /// Signs in with the user's credentials and returns the account's answer (its tokens and
+        /// host list). A refusal comes out as the WebException, which the login thread reads
+        /// (StartLoginThread: parent trial expired or suspended, ip blocked, ...).
+        /// </summary>
+        public string Login(string accessToken, string userName, string password)
         {
             string machineId = ini.Read("ID", "General Settings");
-            string postData = (sso ? GetAESGCMEncryptionForSSO(machineId, userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty)
-                : GetAESGCMEncryption(machineId, userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty)) + "&" + Field("token", accessToken);
-            string answer = string.Empty, error = string.Empty;
-            bool sent = Post(LoginURL, postData, ref answer, ref error);
-            hostList = changeList = changeListRoomsAndRequests = sent ? answer : error;
-            return sent;
+            string postData = GetAESGCMEncryption(machineId, userName, password, string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty) + "&" + Field("token", accessToken);
+            return Send(LoginURL, postData, HTTPTIMEOUT);
+        }
+
+        /// <summary>
+        /// Single sign-on, in the steps of GalviRio's SingleSignON.StartLogin through GalviRio's
+        /// web API: the SSO token for the e-mail (GetSSOToken), the identity provider opened in the
+        /// browser with it (SSOIDP), then the sign-in posted with the token (SSOLogin), which waits
+        /// up to 120 s while the user signs in there. 1 with the account's answer in
+        /// <paramref name="answer"/>; else the login thread's code: -6 trusted device, -8 two-step
+        /// set-up, -10 cancelled account, -14 parent trial expired, -12 not an SSO account, -1 no
+        /// answer, -4 refused. A
+        /// refused sign-in comes out as the WebException, as for the password login.
+        /// </summary>
+        public int SSOLogin(string machineId, string userName, ref string answer)
+        {
+            SetupProductTypeMapping urls = SetupProductTypeMapping.GetInstance;
+            string encryptedUser;
+            string result = string.Empty, httpError = string.Empty;
+            bool found;
+            using (WEBAPI webApi = new WEBAPI(30000))
+            {
+                encryptedUser = new CryptLib().encrypt(userName, AESKey256, webApi.GetAESIV256(machineId));
+                string query = HttpUtility.UrlEncode(encryptedUser) + "&" + Field("id", machineId) + "&" + Field("os", "1") + "&" + Field("device_name", Environment.MachineName) + urls.AppendProductCode();
+                found = webApi.ExecuteGetUrl(urls.GetWebUrl(WebUrlEnum.GetSSOToken), query, ref result, ref httpError, RemotePCMainUI.SubscribeBy.GetSSOToken);
+            }
+            RPCSuiteLog.WriteLogFile("SSO token [" + found + "][" + httpError + "]");
+            if (result.Contains("DISPLAY_TRUSTED_DEVICE_INFO"))
+                return -6;
+            if (result.Contains("2FA Pref Enabled"))
+                return -8;
+            if (result == "canceled user")
+                return -10;
+            if (string.IsNullOrWhiteSpace(result))
+            {
+                if (string.IsNullOrEmpty(httpError))
+                    return -1;
+                if (httpError.Contains("Parent account free trail expired"))
+                    return -14;
+                if (httpError.Contains("NON_SSO_USER"))
+                    return -12;
+                return -4;
+            }
+            string token = null;
+            try
+            {
+                JObject json = JObject.Parse(result);
+                if (((string)json["status"] ?? string.Empty).ToLower() == "ok" && (int?)json["code"] == 200)
+                    token = (string)json.SelectToken("message.ssoToken");
+            }
+            catch (Exception) { }
+            if (!found || string.IsNullOrWhiteSpace(token))
+                return -4;
+            System.Diagnostics.Process.Start(urls.GetWebUrl(WebUrlEnum.SSOIDP) + token);
+            string postData = Field("username", encryptedUser) + "&" + Field("verify_2fa", "0") + "&" + Field("passcode", string.Empty) + "&" + Field("id", machineId) + "&"
+                + Field("device_name", Environment.MachineName) + "&" + Field("os", "1") + urls.AppendProductCode();
+            answer = Send(urls.GetWebUrl(WebUrlEnum.SSOLogin) + token, postData, 120000);
+            return 1;
         }
 
         /// <summary>Reports a viewer-side error code to the service's error log.</summary>
