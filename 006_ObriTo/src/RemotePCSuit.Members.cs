@@ -290,6 +290,14 @@ namespace ObriTo
                     info = JToken.Parse(info.ToString());
                 if (info == null)
                     return;
+                // The backup flags and the parent's topic sit beside user_type_info (NewUserTypeMessageJson),
+                // written as GalviRio's GetUserInformation writes them: the backup button and checks read them.
+                if (message != null && message.Type == JTokenType.Object && message["user_type_info"] != null)
+                {
+                    ini.Write("Backup_Plan_Activated", (string)message["is_backup_plan_activated"] ?? string.Empty, user);
+                    ini.Write("Backup_User_Registered", (string)message["is_backup_user_registered"] ?? string.Empty, user);
+                    ini.Write("Parent_pt", (string)message["parent_pt"] ?? string.Empty, user);
+                }
                 UserTypeMessage userType = info.ToObject<UserTypeMessage>();
                 string type = (userType.userType ?? string.Empty).ToLower();
                 ini.Write("User", type == "user" ? "1" : "0", user);
@@ -298,9 +306,11 @@ namespace ObriTo
                 ini.Write("SuperAdmin", type == "super admin" ? "1" : "0", user);
                 if (!string.IsNullOrEmpty(userType.plan_desc))
                     ini.Write("plan_desc", userType.plan_desc.ToLower(), user);
-                if (userType.account_status != null)
-                    ini.Write("AccountStatus", userType.account_status, "General Settings");
+                // Every answer writes the status ("S" suspended or expired) and the e-commerce flag, as
+                // GalviRio's GetUserInformation does: the banners and UpgradeBox read them.
+                ini.Write("AccountStatus", userType.account_status ?? string.Empty, "General Settings");
                 ini.Write("PlanType", (userType.paid_subscription ?? string.Empty).ToLower() == "yes" ? "Paid User" : "Free User", "General Settings");
+                ini.Write("ecomflag", userType.ecomFlag ?? string.Empty, user);
                 App.UserPlantype = ini.Read("PlanType", "General Settings");
                 App.UserTypePlanDescription = userType.plan_desc ?? string.Empty;
                 AssigneUserType();
@@ -658,14 +668,30 @@ namespace ObriTo
 
         #region Machine details and network
 
-        /// <summary>Reads the saved host descriptions and keys (HostDescriptions.xml) for the connect dialogs.</summary>
+        /// <summary>
+        /// Reads back the session IDs and user names that the sign-in and the session-ID panel save
+        /// in StoredValues.xml (Data/SessionIDs/sessionID, Data/Usernames/Username) into the lists
+        /// their suggestions show.
+        /// </summary>
         private void ReadStoredValuesxml()
         {
             try
             {
-                string path = App.dataPath + "HostDescriptions.xml";
-                if (File.Exists(path))
-                    RPCSuiteLog.WriteLogFile("Stored host descriptions [" + System.Xml.Linq.XDocument.Load(path).Root.Elements().Count() + "]");
+                string path = App.dataPath + "StoredValues.xml";
+                if (!File.Exists(path))
+                    return;
+                System.Xml.Linq.XElement data = System.Xml.Linq.XElement.Load(path);
+                List<string> sessionIds = data.Descendants("sessionID").Select(x => x.Value).ToList();
+                List<string> usernames = data.Descendants("Username").Select(x => x.Value).ToList();
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    foreach (string id in sessionIds)
+                        if (!StoredSessionIDCompleteList.Contains(id))
+                            StoredSessionIDCompleteList.Add(id);
+                    foreach (string name in usernames)
+                        if (!StoredUsernameCompleteList.Contains(name))
+                            StoredUsernameCompleteList.Add(name);
+                }));
             }
             catch (Exception ex)
             {
@@ -792,7 +818,8 @@ namespace ObriTo
 
         /// <summary>
         /// SSO sign-in: the login runs the SSO way (bSSOLogin) with the SSO user name, which the
-        /// login reads from the username box as it does for every account (StartLogin, PopulateUsername).
+        /// login reads from the username box as it does for every account (StartLogin, PopulateUsername);
+        /// its sign-in takes the single sign-on steps (ServerCommunicator.SSOLogin).
         /// </summary>
         private void InitiateSSOLogin()
         {

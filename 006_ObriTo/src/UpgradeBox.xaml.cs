@@ -38,7 +38,7 @@ namespace ObriTo
                 InitializeComponent();
                 SourceInitialized += Common.WindowIconHelper.RemoveIcon;
 
-                IniFile ini = new IniFile("JALVERASettings.ini");
+                IniFile ini = new IniFile("RPCSettings.ini");
                 string sPlanType = ini.Read("PlanType", "General Settings");
                 string accountStatus = ini.Read("AccountStatus", "General Settings");
                 string username = ini.Read("Username", "DesktopIconClick");
@@ -96,7 +96,7 @@ namespace ObriTo
         {
             try
             {
-                IniFile ini = new IniFile("JALVERASettings.ini");
+                IniFile ini = new IniFile("RPCSettings.ini");
                 if (ini.Read("Login", "DesktopIconClick") == "true")
                 {
                     string loginToken = ini.Read("ViewerAT", "AT");
