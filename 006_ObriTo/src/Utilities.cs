@@ -15,7 +15,7 @@ namespace ObriTo
         /// <summary>
         /// One shared settings reader, created on first use of the class.
         /// </summary>
-        static IniFile ini = new IniFile("JALVERASettings.ini");
+        static IniFile ini = new IniFile("RPCSettings.ini");
         public static bool IsUnicodeSpecialString = false;
 
         /// <summary>
