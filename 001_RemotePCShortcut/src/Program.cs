@@ -68,12 +68,13 @@ namespace RemotePCShortcut
                         WriteLog("RemotePCShortcut: the suite is not logged in; log in and click the shortcut again");
                         return 1;
                     }
+                    EventWaitHandle[] signIn = { new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCStartShortcut"),
+                        new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostNotInLoggedInAccount" + request.MachineId) };
+                    Array.ForEach(signIn, reply => reply.Reset());
                     ini.Write("ShortCutMachineID", request.MachineId, "ShortCutHost");
                     ini.Write("ShortCutProxyTopic", request.ProxyTopic, "ShortCutHost");
                     ini.Write("ShortcutLaunch", "1", "General Settings");
                     WriteLog("RemotePCShortcut: the suite is not logged in; waiting for its sign-in");
-                    EventWaitHandle[] signIn = { new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCStartShortcut"),
-                        new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostNotInLoggedInAccount" + request.MachineId) };
                     if (WaitHandle.WaitAny(signIn) != 0)
                     {
                         WriteLog("RemotePCShortcut: RPCHostNotInLoggedInAccount [" + request.MachineId + "]");
@@ -93,7 +94,8 @@ namespace RemotePCShortcut
                 ini.Write("ShortCutProxyTopic", request.HostProxyTopic, username);
                 ini.Write("ShortCutHandle", handle.ToString(), username);
 
-                // The reply events are made before the request goes out, so none is missed.
+                // The reply events are made and reset before the request goes out, so none is missed
+                // and none still set from an earlier click (the suite keeps its handles open) ends the wait.
                 List<string> names = new List<string>();
                 List<EventWaitHandle> replies = new List<EventWaitHandle>();
                 foreach (string name in ProgressEvents)
@@ -103,6 +105,7 @@ namespace RemotePCShortcut
                 names.AddRange(RPCEvents);
                 foreach (string name in names)
                     replies.Add(new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\" + name + request.MachineId));
+                replies.ForEach(reply => reply.Reset());
 
                 // Ctrl+C cancels the connection the suite is making for this machine.
                 Console.CancelKeyPress += delegate
