@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using CalvaBex.Common;
 using GalviRio;
@@ -77,6 +78,7 @@ namespace Common.Tests
 
     public class HelperProcessTests
     {
+        // Both launchers keep their helpers under the same reference ids.
         class ChatLauncher : RpcAppChatConnect
         {
             public Process Start(string referenceId)
@@ -86,18 +88,31 @@ namespace Common.Tests
             }
         }
 
-        [Fact]
-        public void FileTransferServerRestartLeavesTheChatOfTheSameMachineRunning()
+        class FileTransferLauncher : RpcAppFTUConnect
         {
+            public int Start(string referenceId)
+            {
+                AddtoActiveProcessList(referenceId, new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
+                return GetActiveProcess(referenceId).Instance.Id;
+            }
+        }
+
+        [Fact]
+        public void FileTransferServerRestartEndsItsOwnServerAndLeavesTheChatOfTheSameMachineRunning()
+        {
+            FileTransferLauncher fileTransfer = new FileTransferLauncher();
+            int server = fileTransfer.Start("m1");
             Process chat = new ChatLauncher().Start("m1");
             try
             {
-                new RpcAppFTUConnect().CheckMutexAndSendCloseEvent("m1");
+                fileTransfer.CheckMutexAndSendCloseEvent("m1");
 
+                Assert.Throws<ArgumentException>(() => Process.GetProcessById(server));
                 Assert.False(chat.HasExited);
             }
             finally
             {
+                try { Process.GetProcessById(server).Kill(); } catch (ArgumentException) { }
                 if (!chat.HasExited)
                     chat.Kill();
             }

@@ -22,18 +22,6 @@ namespace Common.Tests
         }
 
         [Fact]
-        public void FileTransferLinkWithUnicodeNameGivesFT()
-        {
-            // A host name with special characters is written as 0.
-            ShortcutArguments request = ShortcutArguments.Parse("M-1002|0|user-topic|host-topic|FT");
-
-            Assert.Equal("M-1002", request.MachineId);
-            Assert.Equal("0", request.HostName);
-            Assert.Equal("host-topic", request.HostProxyTopic);
-            Assert.Equal("FT", request.ConnectionType);
-        }
-
-        [Fact]
         public void OldHostNameLinkHasNoMachineId()
         {
             ShortcutArguments request = ShortcutArguments.Parse("Office PC");

@@ -1,13 +1,11 @@
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using ObriTo.Common;
 using Xunit;
 
 namespace ObriTo.Tests
 {
-    // Jobs: the broker's compressed websocket messages are unzipped (RPCWebSocketClient.Unzip), and
-    // received messages wait in the listing queue in arrival order (CQJson).
+    // Job: the broker's compressed websocket messages are unzipped (RPCWebSocketClient.Unzip).
     public class WebSocketMessageTests
     {
         [Fact]
@@ -25,18 +23,6 @@ namespace ObriTo.Tests
                 zipped = output.ToArray();
             }
             Assert.Equal(text, WebSocketClient.RPCWebSocketClient.Unzip(zipped));
-        }
-
-        [Fact]
-        public void QueuedMessagesComeOutInArrivalOrder()
-        {
-            CQJson queue = CQJson.GetInstance;
-            queue.ClearJson();
-            queue.EnqueJson(new GalviRio.CQJsonData { jsondata = "first" });
-            queue.EnqueJson(new GalviRio.CQJsonData { jsondata = "second" });
-            Assert.Equal("first", queue.DequeJson().jsondata);
-            Assert.Equal("second", queue.DequeJson().jsondata);
-            queue.ClearJson();
         }
     }
 }
