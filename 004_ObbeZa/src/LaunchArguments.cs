@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace ObbeZa
 {
@@ -71,8 +70,8 @@ namespace ObbeZa
 
         /// <summary>
         /// Reads HostOS and UnicodeHD (read(key, section)) where the launchers write them: under the
-        /// host's machine id, else under the host's name section, the name itself or, when it has
-        /// characters beyond letters, digits, '_', ''', '-' and space, Base64 of its UTF-8. GalviRio
+        /// host's machine id, else under the host's name section, named as the launchers name it
+        /// (ConvertToBase64: Base64 of its UTF-8 when it has special characters). GalviRio
         /// writes UnicodeHD only there, and ObriTo's Flag5 launch HostOS only there.
         /// </summary>
         public void ReadHostSettings(Func<string, string, string> read)
@@ -86,8 +85,8 @@ namespace ObbeZa
             string value = read(key, HostMachineID);
             if (string.IsNullOrEmpty(value) && HostDescription != "")
             {
-                string section = Regex.IsMatch(HostDescription, "^[a-zA-Z0-9_ '-]+$") ? HostDescription : Convert.ToBase64String(Encoding.UTF8.GetBytes(HostDescription));
-                value = read(key, section);
+                bool unicode = false;
+                value = read(key, GalviRio.ExtensionClass.ConvertToBase64(HostDescription, ref unicode));
             }
             return value;
         }
