@@ -709,8 +709,8 @@ namespace GalviRio
 
         private void Window_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            //F5 Button Usage: the list's refresh, so not on the sign-in screen
-            if (e.Key == Key.F5 && MainWindowBackgroundControl != UserControlTypes.LoginPanel)
+            //F5 Button Usage: the list's refresh, so only while signed in (the loaders' test)
+            if (e.Key == Key.F5 && ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
             {
                 RefreshList();
                 e.Handled = true;

@@ -286,7 +286,7 @@ namespace ObriTo
                                 // pair once.
                                 for (int j = 1; j < MediatorObj.wolString.Count(); j++)
                                 {
-                                    Ent_ObsColGrpHostListData.ToList().ForEach((x) =>
+                                    CompleteHostList.ToList().ForEach((x) =>
                                     {
                                         if (x.MachineID == MediatorObj.wolString[j])
                                         {
@@ -302,7 +302,7 @@ namespace ObriTo
                                             }
                                         }
                                     });
-                                    Ent_ObsColGrpHostListData.ToList().ForEach((x) =>
+                                    CompleteHostList.ToList().ForEach((x) =>
                                     {
                                         if (x.MachineKey == MediatorObj.wolString[j])
                                         {
@@ -318,7 +318,7 @@ namespace ObriTo
                                             }
                                         }
                                     });
-                                    Ent_ObsColGrpHostListData.ToList().ForEach((x) =>
+                                    CompleteHostList.ToList().ForEach((x) =>
                                     {
                                         // Contains is a substring test, so the inner loop narrows
                                         // it to fields that start with one of the host's own WOL

@@ -85,12 +85,14 @@ namespace ObriTo.RPC_Components
             {
                 App.sRetun2FA = string.Empty;
                 App.oReturn2FA = null;
+                // A single sign-on account verifies with the app password its answer carries.
+                string twoStepPassword = sso ? (string)message["app_password"] : password;
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     if (desc == "2fa google authenticator")
-                        new _2FAGoogleAuthenticator(machineId, userName, password, uName, uPassword).ShowDialog();
+                        new _2FAGoogleAuthenticator(machineId, userName, twoStepPassword, uName, uPassword).ShowDialog();
                     else
-                        new Login2FAuthentication(machineId, userName, password, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
+                        new Login2FAuthentication(machineId, userName, twoStepPassword, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
                 }));
                 // The window's Window_Closed leaves "0" (verified) or CLOSE_2FA_WIN: anything but
                 // "0" is the closed window (-7).
