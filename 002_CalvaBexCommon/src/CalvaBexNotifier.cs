@@ -191,6 +191,12 @@ namespace CalvaBex.Common
             if (!exit)
                 return true;
 
+            // wait for threads of an earlier run to end before starting new ones
+            if (statusCheckThread != null && statusCheckThread != Thread.CurrentThread)
+                statusCheckThread.Join();
+            if (featureStatusCheckThread != null && featureStatusCheckThread != Thread.CurrentThread)
+                featureStatusCheckThread.Join();
+
             if (!OpenRegistrationStatusUpdateEvent() && !CreateRegistrationStatusUpdateEvent())
                 return false;
 
