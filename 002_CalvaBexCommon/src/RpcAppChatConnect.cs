@@ -66,6 +66,7 @@ namespace CalvaBex.Common
             {
                 Mutex mut;
                 running = Mutex.TryOpenExisting(machineId, out mut);
+                if (mut != null) mut.Dispose();
             }
             catch { }
 
