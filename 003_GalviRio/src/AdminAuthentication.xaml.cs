@@ -118,6 +118,8 @@ namespace GalviRio
                         else
                         {
                             wsForAdminAuthByTechnician = null;
+                            Log.WriteLogFile("MessageTo failed: connection not available for SendAdminAuth ByTechinicain");
+                            return;
                         }
                     }
                 }
@@ -242,7 +244,7 @@ namespace GalviRio
                     {
                         recBufferFromWeb = wsForAdminAuthByTechnician.RecieveDataAsString();
                     }
-                    while (!recBufferFromWeb.Contains("\"type\":\"ValidateCred\""));
+                    while (!recBufferFromWeb.Contains("\"type\":\"ValidateCred\"") && recBufferFromWeb != "ConnectionClosed");
                     
                     Log.WriteLogFile("AdminAuth ByTechnician Response : " + recBufferFromWeb);
                     if (recBufferFromWeb == "ConnectionClosed")
