@@ -550,6 +550,7 @@ namespace GalviRio
                     }
                     break;
             }
+            CreateAnalyticsJson(ajc);
         }
         public void CaptureLoginClick(string strLoginStatus, string strDescription)
         {
