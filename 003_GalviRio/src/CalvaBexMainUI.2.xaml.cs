@@ -378,8 +378,8 @@ namespace GalviRio
                 if (isSkipAuth)
                     return true;
 
-                // When BlockMessage is "1", the suspension message is shown, but execution still
-                // falls through to return true. Only an unexpired block time returns false.
+                // When BlockMessage is "1", the suspension message is shown and false is returned.
+                // Otherwise an unexpired block time returns false.
                 if (hostItem.BlockMessage != "1")
                 {
                     try
@@ -404,6 +404,7 @@ namespace GalviRio
                 {
                     bool isEnable = hostItem.GroupInfo == "-2";
                     PopulateErrorMsgForHost(hostItem, GalviRio.Properties.strings.String_YourAccountHasBeenSuspendedMessage, isEnable);
+                    return false;
                 }
             }
             catch (Exception ex)
