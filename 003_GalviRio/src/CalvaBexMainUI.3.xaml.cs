@@ -488,7 +488,7 @@ namespace GalviRio
                                 {
                                     if (!string.IsNullOrEmpty(decryptedDomain))
                                     {
-                                        adminUser = decryptedDomain + "\\\\" + CommonMethods.AesHostKeyDecrypt(hostWinUsernameNode.Value);
+                                        adminUser = decryptedDomain + "\\" + CommonMethods.AesHostKeyDecrypt(hostWinUsernameNode.Value);
                                     }
                                     else
                                     {
