@@ -404,9 +404,8 @@ namespace GalviRio
                 string hostOsStr = ConfigurationIniFile.GetInstance.Read("HostOS", hostDescEncoded);
                 // Dots are stripped before parsing, so a stored version such as "7.6.94" becomes
                 // 7694 and can be compared with the thresholds in the version checks. A missing or
-                // non-numeric value throws here, and the catch below then skips every close step
-                // that follows.
-                int hostVersion = Convert.ToInt32(ConfigurationIniFile.GetInstance.Read("HostVersion", hostDescEncoded).Replace(".", ""));
+                // non-numeric value gives 0, which fails every version check.
+                int.TryParse(ConfigurationIniFile.GetInstance.Read("HostVersion", hostDescEncoded)?.Replace(".", ""), out int hostVersion);
                 // If HostOS cannot be parsed, TryParse sets hostOs to 0 and overwrites the default
                 // of 1. With 0, VersionCheckForWBRetention returns false, so the whiteboard popup
                 // is closed rather than kept for reconnection.
