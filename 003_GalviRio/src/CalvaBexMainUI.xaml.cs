@@ -191,7 +191,7 @@ namespace GalviRio
                 {
                     viewerPID = proc.Id;
                     Log.WriteLogFile("CoreViewer Launch : Launched in user mode with pid : " + viewerPID);
-                    Log.WriteLogFile("CoreViewer Launch : Launched cmdLine : " + cmdLine);
+                    Log.WriteLogFile("CoreViewer Launch : Launched cmdLine length : " + cmdLine.Length);
                 }
             }
             catch (Exception e)
@@ -691,7 +691,7 @@ namespace GalviRio
                     DirectoryInfo recordingDirectory = new DirectoryInfo(recordingPath);
 
                     // A file whose name holds both "Recording" and "SessionRecord" matches both
-                    // patterns, is listed twice and counted twice toward the total.
+                    // patterns, but is listed and counted only once.
                     FileSystemInfo[] classicFileSystemInfo = recordingDirectory.GetFileSystemInfos("*" + classicRecordingFileName + "*");
                     FileSystemInfo[] performanceFileSystemInfo = recordingDirectory.GetFileSystemInfos("*" + performanceRecordingFileName + "*");
 
@@ -732,6 +732,8 @@ namespace GalviRio
                             if (file.Extension == ".mp4")
                             {
                                 FileInfo recordingFile = (FileInfo)file;
+                                if (recordingFileList.Any(listed => listed.name == recordingFile.Name))
+                                    continue;
                                 recordingFileList.Add(new RecordingFilelist { name = recordingFile.Name, LastWrittenTime = recordingFile.LastWriteTime, location = (recordingPath + recordingFile.Name), size = recordingFile.Length });
                                 totalRecordingSpace += recordingFile.Length;
                             }
@@ -752,11 +754,11 @@ namespace GalviRio
                     // matching .mp4 files is over it, and at least one such file exists.
                     if (recordingLimitInBytes > 0 && totalRecordingSpace > recordingLimitInBytes && recordingFileListSorted.Any())
                     {
-                        // Deletes every file in oldest-first order except the newest, whatever the
-                        // limit: with five files of 300 MB each against a 1000 MB limit, the four
-                        // oldest go and one 300 MB file stays. The loop stops at Count - 1, so the
+                        // Deletes files in oldest-first order until the total is no longer over the
+                        // limit: with five files of 300 MB each against a 1000 MB limit, the two
+                        // oldest go. The loop stops at Count - 1, so the
                         // newest recording is never removed here.
-                        for (int recordingFile = 0; recordingFile < (recordingFileListSorted.Count() - 1); recordingFile++)
+                        for (int recordingFile = 0; recordingFile < (recordingFileListSorted.Count() - 1) && totalRecordingSpace > recordingLimitInBytes; recordingFile++)
                         {
                             try
                             {
@@ -764,6 +766,7 @@ namespace GalviRio
                                 {
                                     File.Delete(recordingFileListSorted[recordingFile].location);
                                 }
+                                totalRecordingSpace -= (long)recordingFileListSorted[recordingFile].size;
                             }
                             catch (Exception eT)
                             {
