@@ -168,7 +168,7 @@ namespace GalviRio
                 if (host.Comments != hostDetails.Comments)
                 {
                     hostDetails = host;
-                    lblDescription.Text = host.Comments.Trim().Replace("\n", " ").Replace("\r", " ").Replace("\r\n", " ");
+                    lblDescription.Text = (host.Comments ?? string.Empty).Trim().Replace("\n", " ").Replace("\r", " ").Replace("\r\n", " ");
                     lblDescription.Tag = host.Comments;
 
                     // If the editor is open, the incoming text replaces the user's text.
@@ -542,6 +542,16 @@ namespace GalviRio
                             }
                         }));
                     }                    
+                    else
+                    {
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (MethodInvoker)(() =>
+                        {
+                            txtComment.IsReadOnly = false;
+                            txtComment.Focus();
+                            Keyboard.Focus(txtComment);
+                            brdPleaseWait.Visibility = Visibility.Hidden;
+                        }));
+                    }
                 }
                 else
                 {
