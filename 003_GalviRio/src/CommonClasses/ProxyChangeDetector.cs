@@ -14,6 +14,7 @@ namespace GalviRio.CommonClasses
         private readonly string registryKeyPath;
         private Thread monitoringThread;
         private volatile bool isRunning;
+        private readonly ManualResetEvent stopEvent = new ManualResetEvent(false);
 
         private const uint HKEY_CURRENT_USER = 0x80000001;
         /// <summary>
@@ -42,6 +43,7 @@ namespace GalviRio.CommonClasses
         public void Start()
         {
             isRunning = true;
+            stopEvent.Reset();
             monitoringThread = new Thread(MonitorRegistryKey)
             {
                 IsBackground = true
@@ -51,6 +53,7 @@ namespace GalviRio.CommonClasses
         public void Stop()
         {
             isRunning = false;
+            stopEvent.Set();
             monitoringThread?.Join();
         }
         private void MonitorRegistryKey()
@@ -63,14 +66,18 @@ namespace GalviRio.CommonClasses
                 {
                     throw new InvalidOperationException("Failed to open registry key for monitoring.");
                 }
-                while (isRunning)
+                using (AutoResetEvent changeEvent = new AutoResetEvent(false))
                 {
-                    // Synchronous wait (no event, fAsynchronous false), so the call blocks until a
-                    // value changes. Re-checking isRunning keeps a change that arrives after Stop
-                    // from being raised.
-                    if (RegNotifyChangeKeyValue(registryKeyHandle, true, REG_NOTIFY_CHANGE_LAST_SET, IntPtr.Zero, false) == 0 && isRunning)
+                    while (isRunning)
                     {
-                        RegistryChanged?.Invoke(this, EventArgs.Empty);
+                        // Asynchronous registration signals changeEvent, and waiting on it together
+                        // with stopEvent lets Stop end the wait. Re-checking isRunning keeps a change
+                        // that arrives after Stop from being raised.
+                        if (RegNotifyChangeKeyValue(registryKeyHandle, true, REG_NOTIFY_CHANGE_LAST_SET, changeEvent.SafeWaitHandle.DangerousGetHandle(), true) == 0
+                            && WaitHandle.WaitAny(new WaitHandle[] { changeEvent, stopEvent }) == 0 && isRunning)
+                        {
+                            RegistryChanged?.Invoke(this, EventArgs.Empty);
+                        }
                     }
                 }
             }
@@ -190,11 +197,14 @@ namespace GalviRio.CommonClasses
                     }
                 }
 
-                registryWatcher.RegistryChanged += OnProxySettingsChanged;
             }
             catch (Exception ex)
             {
                 Log.WriteLogFile("Ex @ HPSChange [" + ex.ToString() + "]");
+            }
+            finally
+            {
+                registryWatcher.RegistryChanged += OnProxySettingsChanged;
             }
         }
 
