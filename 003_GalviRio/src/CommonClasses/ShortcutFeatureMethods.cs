@@ -29,6 +29,12 @@ namespace GalviRio.CommonClasses
 
         private static object _lockObject = new object();
         private static ShortcutFeatureMethods instance = null;
+        // One cancel listener per machine, proxy topic and scheduler ID. A newer listener for the
+        // same key replaces the older one.
+        private static readonly object _closeListenerLock = new object();
+        private static Dictionary<string, CancellationTokenSource> _closeListeners = new Dictionary<string, CancellationTokenSource>();
+        [ThreadStatic]
+        private static CancellationToken _closeListenerToken;
         private ShortcutFeatureMethods()
         {
 
@@ -542,7 +548,6 @@ namespace GalviRio.CommonClasses
                             Log.WriteLogFile("CalvaBexShortcut killed [" + machineId + "]");
                         }
                     }
-                    process.Kill();
                 }
             }
             catch (Exception ex)
@@ -855,8 +860,24 @@ namespace GalviRio.CommonClasses
                     }
                     // The cancel listener is started before the host search, so the shortcut can
                     // cancel while this thread is still retrying.
+                    CancellationTokenSource closeListenerCts = new CancellationTokenSource();
+                    lock (_closeListenerLock)
+                    {
+                        CancellationTokenSource previousCts;
+                        string listenerKey = ShortCutMachineID + "|" + ShortCutProxyTopic + "|" + resourceSchID;
+                        if (_closeListeners.TryGetValue(listenerKey, out previousCts))
+                        {
+                            previousCts.Cancel();
+                        }
+                        _closeListeners[listenerKey] = closeListenerCts;
+                    }
+                    CancellationToken closeListenerToken = closeListenerCts.Token;
                     Thread t = new Thread(() =>
-                    AwaitForCloseFromShortcutEvent(ShortCutMachineID, ShortCutProxyTopic, resourceSchID));
+                    {
+                        _closeListenerToken = closeListenerToken;
+                        AwaitForCloseFromShortcutEvent(ShortCutMachineID, ShortCutProxyTopic, resourceSchID);
+                    });
+                    t.IsBackground = true;
                     t.SetApartmentState(ApartmentState.STA);
                     t.Start();
                     int nRetryCount2 = 0;
@@ -1168,7 +1189,16 @@ namespace GalviRio.CommonClasses
                         try
                         {
                             Log.WriteLogFile("Await For Close From Shortcut Event Waiting : " + PredefinedGlobalEvents.GetInstance.EVENT_CANCEL_CONNECTION_FROM_SHORTCUT + ShortcutMacid);
-                            myEvent.WaitOne();
+                            int waitIndex = WaitEvent(myEvent, _closeListenerToken);
+                            if (waitIndex == -2)
+                            {
+                                myEvent.Close();
+                                return;
+                            }
+                            if (waitIndex != 0)
+                            {
+                                continue;
+                            }
                             Log.WriteLogFile("Await For Close From Shortcut Event Received : " + PredefinedGlobalEvents.GetInstance.EVENT_CANCEL_CONNECTION_FROM_SHORTCUT + ShortcutMacid);
                             myEvent.Reset();
                             Log.WriteLogFile("Going to cancel host macid [" + ShortcutMacid + "]");
