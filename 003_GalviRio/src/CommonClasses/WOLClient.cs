@@ -168,9 +168,21 @@ namespace GalviRio.CommonClasses
                 Log.WriteLogFile("rpc::WOL : Error: Invalid mac address");
                 return (int)enumWOLRetVal.FAILURE;
             }
-            // This call sits outside the try blocks, so a non-hex digit makes Convert.ToInt32
-            // throw a FormatException out of this method.
-            prepareMagicPacket();
+            // A non-hex digit makes Convert.ToInt32 throw, which is reported as FAILURE.
+            try
+            {
+                prepareMagicPacket();
+            }
+            catch (FormatException)
+            {
+                Log.WriteLogFile("rpc::WOL : Error: Invalid mac address");
+                return (int)enumWOLRetVal.FAILURE;
+            }
+            catch (ArgumentException)
+            {
+                Log.WriteLogFile("rpc::WOL : Error: Invalid mac address");
+                return (int)enumWOLRetVal.FAILURE;
+            }
 
             Socket sender = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             sender.EnableBroadcast = true;
