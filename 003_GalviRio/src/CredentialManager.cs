@@ -258,8 +258,9 @@ namespace GalviRio
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log.WriteLogFile("E @ PKEncryptDecryptV2 : " + ex.Message);
             }
 
             return result;
