@@ -125,9 +125,9 @@ namespace GalviRio
                                 {
                                     try
                                     {
-                                        ConfigurationIniFile.GetInstance.Write("policy_created_date", rpClass.message.policyInfo.created_date.ToString(), strProfile);
-                                        ConfigurationIniFile.GetInstance.Write("policy_modified_date", rpClass.message.policyInfo.modified_date.ToString(), strProfile);
-                                        ConfigurationIniFile.GetInstance.Write("policy_description", rpClass.message.policyInfo.policy_description.ToString(), strProfile);
+                                        ConfigurationIniFile.GetInstance.Write("policy_created_date", rpClass.message.policyInfo.created_date ?? string.Empty, strProfile);
+                                        ConfigurationIniFile.GetInstance.Write("policy_modified_date", rpClass.message.policyInfo.modified_date ?? string.Empty, strProfile);
+                                        ConfigurationIniFile.GetInstance.Write("policy_description", rpClass.message.policyInfo.policy_description ?? string.Empty, strProfile);
                                         ConfigurationIniFile.GetInstance.Write("policy_name", rpClass.message.policyInfo.policy_name.ToString(), strProfile);
                                         ConfigurationIniFile.GetInstance.Write("policy_unique_id", rpClass.message.policyInfo.policy_unique_id.ToString(), strProfile);
                                         policy_unique_id = rpClass.message.policyInfo.policy_unique_id.ToString();
