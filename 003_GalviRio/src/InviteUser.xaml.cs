@@ -227,9 +227,14 @@ namespace GalviRio
 
                     // The domain is the product name in lower case, e.g. "attended.<name>.com".
                     // Only the domain itself becomes the link: text before it in the same word is
-                    // dropped, and text after ".com" is handled below.
+                    // kept as plain text, and text after ".com" is handled below.
                     if (word.Contains("attended." + ProductInfo.Name.ToLower() + ".com"))
                     {
+                        int start = word.IndexOf("attended." + ProductInfo.Name.ToLower() + ".com", StringComparison.Ordinal);
+                        if (start > 0)
+                        {
+                            para.Inlines.Add(word.Substring(0, start));
+                        }
 
                         Span objSpan = new Span();
                         objSpan.IsEnabled = true;
@@ -241,14 +246,12 @@ namespace GalviRio
 
                         try
                         {
-                            int index = word.IndexOf(".com");
-                            // Index+5 skips ".com" plus one more character. For
-                            // "attended.x.com/abc" the index is 10, so the text from position 15
-                            // ("abc") is kept and the "/" is lost. A single character after ".com"
-                            // is dropped entirely.
-                            if (index >= 0 && index + 5 < word.Length)
+                            int index = word.IndexOf(".com", start, StringComparison.Ordinal);
+                            // Index+4 skips ".com" only. For "attended.x.com/abc" the index is
+                            // 10, so the text from position 14 ("/abc") is kept.
+                            if (index >= 0 && index + 4 < word.Length)
                             {
-                                para.Inlines.Add(word.Substring(index + 5));
+                                para.Inlines.Add(word.Substring(index + 4));
                             }
 
                         }
