@@ -811,7 +811,10 @@ namespace GalviRio.Listing
             // When the incoming host fails the search or status filter, the group can still be
             // shown if any other child matches; isHostMatched then stays false and the host is
             // kept out of the group.
-            isGroupMatched = groupRecordChildernList.Any(x => IsChildrensMatchSearchFilter(x, searchPattern, filterType));
+            bool isGroupNameMatched = !string.IsNullOrEmpty(searchPattern) &&
+                                      groupRecordName.IndexOf(searchPattern, StringComparison.OrdinalIgnoreCase) > -1;
+            isGroupMatched = groupRecordChildernList.Any(x =>
+                IsChildrensMatchSearchFilter(x, isGroupNameMatched ? string.Empty : searchPattern, filterType));
         }
 
         private bool IsChildrensMatchSearchFilter(RemoteHostModel childItem, string searchPattern, int filterType)
