@@ -401,9 +401,8 @@ namespace GalviRio.Listing
             // Skipped entirely when neither retain flag is set, avoiding the dictionary build.
             if (expandedGroups != null || selectedItemsSet != null)
             {
-                // ToDictionary throws on duplicate group ids; the outer catch then returns an
-                // empty list for the whole refresh.
-                Dictionary<string, RemoteHostModel> groupinfonumberToGroup = result.ToDictionary(g => g.GroupInfo, g => g);
+                // Duplicate group ids collapse to one entry, and the first group node wins.
+                Dictionary<string, RemoteHostModel> groupinfonumberToGroup = result.GroupBy(g => g.GroupInfo).ToDictionary(g => g.Key, g => g.First());
                 if (expandedGroups != null && expandedGroups.Count > 0)
                     ExpandGroups(expandedGroups, groupinfonumberToGroup);
                 if (selectedItemsSet != null && selectedItemsSet.Count > 0)
