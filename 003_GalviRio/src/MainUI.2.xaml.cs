@@ -508,9 +508,9 @@ namespace GalviRio
 
                         if (OpenedWindowObj is Comments)
                         {
-                            // The using block disposes the pane once the description has been
-                            // updated, so the pane object is not reused after this call.
-                            using (Comments objcom = (Comments)OpenedWindowObj)
+                            // The pane stays shown in the content area, so it is updated in
+                            // place and not disposed here.
+                            Comments objcom = (Comments)OpenedWindowObj;
                             {
                                 if (objcom != null)
                                 {
