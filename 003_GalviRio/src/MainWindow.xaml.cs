@@ -760,11 +760,11 @@ namespace GalviRio
             using (WEBAPI objWebApi = new WEBAPI(30000))
                 objWebApi.ExecutePostURL(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.ValidateBackupCloudId), postData, ref strResult, ref strResponse, true, SubscribeBy.Deafult);
 
-            // An empty result deserializes to null, so the status check below throws to the caller
-            // before the exception flag is set.
+            // An empty result deserializes to null, so the status check below is skipped and the
+            // exception flag is set afterwards.
             detailsResult = JsonConvert.DeserializeObject<ValidateBackupCloudID>(strResult);
 
-            if (detailsResult.status == "OK" && detailsResult.code == 200)
+            if (detailsResult != null && detailsResult.status == "OK" && detailsResult.code == 200)
             {
                 // The reply must also echo the same device id. A "device found" for a different id
                 // counts as no match.
