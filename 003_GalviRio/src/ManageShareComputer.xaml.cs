@@ -642,8 +642,11 @@ namespace GalviRio
                 if (!popupAvilableUserList.IsOpen)
                 {
                     BindingExpression be = txtSearchUser.GetBindingExpression(TextBox.TextProperty);
-                    be.UpdateSource();
-                    if (be.HasError)
+                    if (be != null)
+                    {
+                        be.UpdateSource();
+                    }
+                    if (be != null && be.HasError)
                     {
                         return;
                     }
@@ -699,6 +702,11 @@ namespace GalviRio
             {
                 m_availableListLoaded = false;
                 AvailableList.Clear();
+                txtSearchUser.IsEnabled = false;
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
+                {
+                    LoadData(selectditem.MachineID);
+                });
             }
         }
 
