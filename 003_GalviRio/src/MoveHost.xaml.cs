@@ -375,6 +375,7 @@ namespace GalviRio
                         // the same group again.
                         if (GroupsToDisplay.Contains(groupName))
                         {
+                            GroupsToDisplay = new List<string>(GroupsToDisplay);
                             GroupsToDisplay.Remove(groupName);
                             System.Windows.Application.Current?.Dispatcher.Invoke(delegate
                             {
