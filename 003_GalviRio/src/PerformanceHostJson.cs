@@ -629,11 +629,13 @@ namespace GalviRio
         private System.IO.Pipes.NamedPipeClientStream Client;
         private string ClientPipeName = string.Empty;
         private bool IsPipeThreadExit = false;
+        private volatile Thread CurrentPipeThread = null;
 
         public void StartAccessDetailPipeClient(string pipeName)
         {
             // Any earlier connection is closed first, so one object holds at most one client. An
-            // older reader thread may still be running and can reconnect.
+            // older reader thread is marked stale and stops instead of reconnecting.
+            CurrentPipeThread = null;
             ClosePipe();
             if (Client == null)
             {
@@ -645,6 +647,7 @@ namespace GalviRio
                     ConnectionPipe(pipeName);
                 })
                 { IsBackground = true };
+                CurrentPipeThread = PipeThread;
                 PipeThread.Start();
             }
         }
@@ -703,6 +706,8 @@ namespace GalviRio
                 {
                     try
                     {
+                        if (CurrentPipeThread != Thread.CurrentThread)
+                            break;
                         Log.WriteLogFile("Performance Host : Start Connecting pipe : " + notificationPipeName);
                         Client = new System.IO.Pipes.NamedPipeClientStream(".", notificationPipeName, System.IO.Pipes.PipeDirection.InOut, System.IO.Pipes.PipeOptions.Asynchronous);
                         // Times out after 5 s and throws, which leads to ClosePipe and the retry
@@ -718,7 +723,7 @@ namespace GalviRio
                                 // Blocks here until the connection drops or the exit flag is set.
                                 ReadPipe(notificationPipeName);
                             }
-                            else
+                            else if (CurrentPipeThread == Thread.CurrentThread)
                             {
                                 ClosePipe();
                             }
@@ -727,7 +732,8 @@ namespace GalviRio
                     catch (Exception ex)
                     {
                         Log.WriteLogFile(notificationPipeName + " -> Performance Host : Exception @ connectToPipe [" + ex.ToString() + "]");
-                        ClosePipe();
+                        if (CurrentPipeThread == Thread.CurrentThread)
+                            ClosePipe();
                     }
 
                     if (notificationPipeName != "AcessNotificationPipe")
@@ -806,7 +812,7 @@ namespace GalviRio
                 // The peer disconnected without a local exit. For the access-details pipe, the
                 // viewer list shown in the UI is cleared and the machine's own details are shown
                 // again.
-                if (!IsPipeThreadExit && Client != null && !Client.IsConnected)
+                if (!IsPipeThreadExit && CurrentPipeThread == Thread.CurrentThread && Client != null && !Client.IsConnected)
                 {
                     Log.WriteLogFile(notificationPipeName + " -> Performance Host : Thread no exited but connection closed @ ReadPipe at RPCAcessDetailsNotificationPipe");
 
