@@ -836,8 +836,9 @@ namespace GalviRio
                 {
                     PerformanceViewerSettingsJsonDetails tempSettingsObject = GetPerformanceViewerJsonObject();
                     RemoveJsonSettingAuthenticationOverride(machineID, ref tempSettingsObject);
-                    UpdateSettingsJsonFile(tempSettingsObject);
-                    // A null machineID throws here, after the file has already been written. The
+                    if (tempSettingsObject != null)
+                        UpdateSettingsJsonFile(tempSettingsObject);
+                    // A null machineID throws here, after any write of the file has happened. The
                     // exception is caught and logged.
                     Log.WriteLogFile("Performance Viewer : RemoveJsonSettingAuthentication called for : " + machineID.ToString());
                 }
