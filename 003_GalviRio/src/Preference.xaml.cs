@@ -52,7 +52,7 @@ namespace GalviRio
         #endregion Dispose-method
 
         /// <summary>
-        /// The slider value last accepted at 86 or 100. The jump logic in slInactivity_ValueChanged
+        /// The slider value last accepted. The jump logic in slInactivity_ValueChanged
         /// uses it to tell a repeat hit on 100 from a fresh arrival there.
         /// </summary>
         private int LastSliderValue = 30;
@@ -1189,6 +1189,9 @@ namespace GalviRio
                             {
                                 LastSliderValue = 100;
                             }
+                            break;
+                        default:
+                            LastSliderValue = sliderIndex;
                             break;
                     }
                     // Skipped when the thumb was just moved here. The nested ValueChanged for the
