@@ -259,7 +259,7 @@ namespace GalviRio
                 txtProxyUsername.Opacity = 0.3;
                 pwPassword.Opacity = 0.3;
                 ConfigurationIniFile.GetInstance.Write("IsProxyCredentialsEnabled", "false", "Proxy Settings");
-                ConfigurationIniFile.GetInstance.Write("proxytype", "0", "Proxy Settings");
+                ConfigurationIniFile.GetInstance.Write("proxytype", rdbtnAutoDetect.IsChecked == true ? "1" : (rdbtnManual.IsChecked == true ? "2" : "0"), "Proxy Settings");
             }
             catch (Exception ex)
             {
@@ -294,18 +294,18 @@ namespace GalviRio
                     {
                         ConfigurationIniFile.GetInstance.Write("proxytype", "2", "Proxy Settings");
                     }
+                }
 
-                    bool isProxyChanged = false;
-                    if ((sOrginalType != sType) || (sOrginalProxyIP != txtProxyServer.Text) || (sOrginalProxyPort != txtProxyPort.Text) ||
-                           (sOrginalProxyUsername != txtProxyUsername.Text) || (sOrginalProxyPassword != pwPassword.Password))
-                    {
-                        isProxyChanged = true;
-                    }
+                bool isProxyChanged = false;
+                if ((sOrginalType != sType) || (sOrginalProxyIP != txtProxyServer.Text) || (sOrginalProxyPort != txtProxyPort.Text) ||
+                       (sOrginalProxyUsername != txtProxyUsername.Text) || (sOrginalProxyPassword != pwPassword.Password))
+                {
+                    isProxyChanged = true;
+                }
 
-                    if (isProxyChanged)
-                    {
-                        EventsToService.GetInstance.NotifyProxySettingChangeToService();
-                    }
+                if (isProxyChanged)
+                {
+                    EventsToService.GetInstance.NotifyProxySettingChangeToService();
                 }
             }
             catch (Exception ex)
