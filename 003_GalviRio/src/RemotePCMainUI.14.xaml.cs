@@ -607,16 +607,15 @@ namespace GalviRio
                                                 XmlNode hostAttribute = cNode.Attributes.GetNamedItem("Hostkey");
                                                 if (hostAttribute != null)
                                                 {
-                                                    // The stored Hostkey value is run through the Base64
-                                                    // conversion and encryption again as it stands
-                                                    // before it is written back with the new
+                                                    // The stored Hostkey value is already encrypted, so it
+                                                    // is written back as it is with the new
                                                     // credentials.
                                                     string Hostkey = hostAttribute.Value;
                                                     if (!string.IsNullOrEmpty(Hostkey))
                                                     {
                                                         Hostkey = Hostkey.Trim();
                                                         bool result = false;
-                                                        encodedPK = CommonMethods.AesHostKeyEncrypt(UnicodeConversionUtility.GetInstance.ConvertToBase64ForPK(Hostkey, ref result));
+                                                        encodedPK = Hostkey;
                                                     }
                                                 }
 
