@@ -800,11 +800,12 @@ namespace GalviRio
                                 }
                             }
                             Log.WriteLogFile("ShortCutMachineProfile [" + strShortCutProfile + " ] Current profile [" + WindowsIdentity.GetCurrent().Name + "] ");
-                            // A different Windows profile is only logged. The shortcut is still
-                            // processed.
+                            // A shortcut saved under a different Windows profile is logged and
+                            // skipped.
                             if (strShortCutProfile != WindowsIdentity.GetCurrent().Name)
                             {
                                 Log.WriteLogFile("Hostdescription [" + strHd + " ] Shortcut profile [" + strShortCutProfile + "] and current profiles[" + Environment.UserName + "] are different so ignoring connection.");
+                                continue;
                             }
                             Log.WriteLogFile("resourceSchID [" + resourceSchID + "]");
                             var item = new RemoteHostModel();
@@ -840,6 +841,7 @@ namespace GalviRio
                                                 }
                                             }
                                         }
+                                        break;
                                     }
                                     else
                                     {
@@ -882,6 +884,7 @@ namespace GalviRio
                                                 }
                                             }
                                         }
+                                        break;
                                     }
                                     else
                                     {
