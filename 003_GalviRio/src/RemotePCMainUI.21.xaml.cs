@@ -864,20 +864,20 @@ namespace GalviRio
                                                 objHostLoggedInStateThread.Start();
                                             }
                                             break;
-                                        case "UPDATE_POLICY_SETTING_COMPUTERS":
+                                        case "update_policy_setting_computers":
                                         {
                                             Log.WriteLogFile("&&& Recieved RPC_UPDATE_POLICY_SETTING_COMPUTERS");
                                             EnterPrisePolicySettings.GetInstance.HandleComputerPolicySettingUpdate();
                                             break;
                                         }
-                                        case "UPDATE_POLICY_SETTINGS":
+                                        case "update_policy_settings":
                                         {
                                             Log.WriteLogFile("&&& Recieved RPC_UPDATE_POLICY_SETTINGS");
 
                                             EnterPrisePolicySettings.GetInstance.HandlePolicySettingUpdate();
                                             break;
                                         }
-                                        case "DELETE_POLICY_SETTINGS":
+                                        case "delete_policy_settings":
                                         {
                                             Log.WriteLogFile("&&& Recieved RPC_DELETE_POLICY_SETTINGS");
 
