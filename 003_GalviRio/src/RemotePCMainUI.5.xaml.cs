@@ -152,6 +152,8 @@ namespace GalviRio
                     StopWebSocketFallbackEventsfromService();
                 }
 
+                ThreadFunctions.AbortThread(ref objListOfThreads.RemovedHostEventFromServiceThread);
+
                 //Self machine removed from service
                 ThreadFunctions.AbortThread(ref objListOfThreads.SelfMachineRemovedFromServiceThread);
                 ThreadFunctions.AbortThread(ref objListOfThreads.WebDashBoardMachineRemovedFromServiceThread);
@@ -176,6 +178,7 @@ namespace GalviRio
                 ThreadFunctions.AbortThread(ref objListOfThreads.AwaitPolicySettingUpdateEventThread);
                 ThreadFunctions.AbortThread(ref objListOfThreads.AwaitPolicyDeleteEventThread);
                 ThreadFunctions.AbortThread(ref objListOfThreads.WaitForRPCVideoChatFromHostEventthread);
+                ThreadFunctions.AbortThread(ref objListOfThreads.AwaitForBackupActivateEventthread);
             }
             catch (Exception ex)
             {
