@@ -170,6 +170,8 @@ namespace GalviRio
                     case ResponseFromHostMessageTo.PerformanceConnection:
                         hostMachineName = hostMachineId;
 
+                        StopConnectionTimer(objHostConnectionTimer);
+
                         ClosePerfAuthAndSyncCredentialsForFailedCases(hostMachineName);
 
                         // The classic viewer switch runs on its own STA thread, so the timer
