@@ -960,10 +960,9 @@ namespace GalviRio
                     if (!Enum.TryParse(strCoreviewerPipeMsg, out CoreViewerPipeMsg fileMsg))
                     {
                         Log.WriteLogFile("CoreViewer Pipe Message : Invalid protocol received: " + strCoreviewerPipeMsg);
-                        // An unrecognised message type ends the loop for good, so the reader
-                        // thread exits and no further viewer messages are processed after one bad
-                        // message.
-                        break;
+                        // An unrecognised message type is skipped, and the reader goes on to
+                        // wait for the next viewer message.
+                        continue;
                     }
 
                     ProcessStatusMessageFromCoreViewer(fileMsg, _objCoreviewerMessageParam);
