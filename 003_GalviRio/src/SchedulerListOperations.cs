@@ -190,6 +190,8 @@ namespace GalviRio
                         bool isResourceNameSame = resourceItem.resource_name == resource_name;
                         resourceItem.resource_name = resource_name;
                         resourceItem.resource_settings = resourceOpItem.resource_settings;
+
+                        UpdateSchedularGroupOnResourceUpdate(resourceItem, resourceOpItem.resource_settings, isResourceNameSame, isSearchFilterApplied);
                     }
                     else
                     {
