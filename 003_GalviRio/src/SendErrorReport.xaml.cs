@@ -368,7 +368,8 @@ namespace GalviRio
         /// </summary>
         private void CheckEmailIdLength()
         {
-            _fullEmailText = txtEmailAddress.Text;
+            if (txtEmailAddress.ToolTip == null || txtEmailAddress.Text != TrimTextToFit(txtEmailAddress, _fullEmailText, 316))
+                _fullEmailText = txtEmailAddress.Text;
             txtEmailAddress.ToolTip = null; // Reset tooltip
 
             try
