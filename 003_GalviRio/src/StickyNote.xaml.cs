@@ -108,11 +108,13 @@ namespace GalviRio
                     // Save rich text format contents to  file stream.
                     TextRange range = new TextRange(rtbStickyText.Document.ContentStart, rtbStickyText.Document.ContentEnd);
                     // The foreground is forced to black only for the duration of the save, so the
-                    // RTF is written in black. The brush read here is put back afterwards.
-                    Brush? brush = range.GetPropertyValue(TextElement.ForegroundProperty) as Brush;
+                    // RTF is written in black. The content kept here is put back afterwards.
+                    using MemoryStream original = new MemoryStream();
+                    range.Save(original, DataFormats.XamlPackage);
                     range.ApplyPropertyValue(TextElement.ForegroundProperty, System.Windows.Media.Brushes.Black);
                     range.Save(fileStream, DataFormats.Rtf);
-                    range.ApplyPropertyValue(TextElement.ForegroundProperty, brush);
+                    original.Position = 0;
+                    range.Load(original, DataFormats.XamlPackage);
                 }
             }
         }
