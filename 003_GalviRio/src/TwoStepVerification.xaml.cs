@@ -154,7 +154,7 @@ namespace GalviRio
             else
             {
                 string shortMobile = string.Empty;
-                shortMobile = strUser2FAPhoneno.Substring(strUser2FAPhoneno.Length - 52);
+                shortMobile = strUser2FAPhoneno.Substring(strUser2FAPhoneno.Length - 45);
                 MaskPhonenumber.Text = " " + shortMobile;
             }
 
