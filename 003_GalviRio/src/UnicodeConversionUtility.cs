@@ -171,7 +171,7 @@ namespace GalviRio
             var isSpecialChar = false;
             try
             {
-                Regex r = new Regex("[\\/:*?\"/<>|]");
+                Regex r = new Regex("[\\\\/:*?\"/<>|]");
                 if (r.IsMatch(hostDesc))
                 {
                     isSpecialChar = true;
