@@ -485,7 +485,7 @@ namespace GalviRio
                             webAPIExecption = ParseWebException(wex, subscribeBy);
                         }
                     }
-                    return bResult;
+                    return false;
                 }
                 catch (Exception ex)
                 {
