@@ -67,6 +67,7 @@ namespace GalviRio
 
         private void btnBold_Click(object sender, RoutedEventArgs e)
         {
+            if (RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox == null) return;
             if (tgbBold.IsChecked == true)
                 RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox.FontWeight = FontWeights.Bold;
             else
@@ -75,6 +76,7 @@ namespace GalviRio
 
         private void btnItalic_Click(object sender, RoutedEventArgs e)
         {
+            if (RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox == null) return;
             if (tgbItalic.IsChecked == true)
                 RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox.FontStyle = FontStyles.Italic;
             else
@@ -83,6 +85,7 @@ namespace GalviRio
 
         private void btnUnderline_Click(object sender, RoutedEventArgs e)
         {
+            if (RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox == null) return;
             if (tgbUnderline.IsChecked == true)
                 RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox.TextDecorations = TextDecorations.Underline;
             else
@@ -137,8 +140,7 @@ namespace GalviRio
             // is applied to the text box.
             Int32.TryParse(((ComboBox)sender).SelectedItem.ToString(), out tSize);
 
-            // Size and font are applied only when a text box is selected; the bold, italic and
-            // underline handlers have no such check.
+            // Size and font are applied only when a text box is selected.
             if (RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox != null)
                 RemotePCMainUI.GetInstance.HostToastPopUPObj.selectedTextBox.FontSize = tSize;
         }
