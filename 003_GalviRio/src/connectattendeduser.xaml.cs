@@ -281,10 +281,11 @@ namespace GalviRio
                     if (ParseValidatedSessionIDResponse(validateSessionIDresponse))
                     {
                         RemotePCMainUI.GetInstance.AutoSessionRecording();
+                        hostDetails = null;
+                        sessionIDDetails = null;
                         CreateAttendedWebSocket();
-                        // hostDetails stays null when the broker never sent a matching host. It
-                        // can also still hold the host from an earlier attempt, because the field
-                        // is not reset between attempts.
+                        // hostDetails stays null when the broker never sent a matching host,
+                        // because the field is reset before each attempt.
                         if (hostDetails != null)
                         {
                             ConnectToAttendedHost();
@@ -502,8 +503,8 @@ namespace GalviRio
                             try
                             {
                                 // When deserialization throws, sessionIDDetails keeps its value
-                                // from an earlier message or an earlier attempt, because it is a
-                                // field and is not cleared first.
+                                // from an earlier message, because it is a field and is not
+                                // cleared first.
                                 sessionIDDetails = JsonConvert.DeserializeObject<AttendedSessionIDDetails>(strSessionIDResponse);
                             }
                             catch (Exception e)
@@ -516,9 +517,10 @@ namespace GalviRio
                             // connection or the thread is aborted.
                             if (sessionIDDetails != null && sessionIDDetails.host_details.Count > 0)
                             {
-                                hostDetails = sessionIDDetails.host_details[0];
-                                if (hostDetails.host_name == SessionID)
+                                AttendedAccessHostDetail candidateHost = sessionIDDetails.host_details[0];
+                                if (candidateHost.host_name == SessionID)
                                 {
+                                    hostDetails = candidateHost;
                                     isValidSessionIDResponse = true;
                                     // The socket is registered under the host machine id so it
                                     // stays reachable after the field is reused for a later
@@ -1054,9 +1056,9 @@ namespace GalviRio
         {
             try
             {
-                // Only the first entry in the list is killed, whichever session it belongs to. An
-                // empty or missing list throws and is logged.
-                Process ps = Process.GetProcessById(RemotePCMainUI.GetInstance.AttendedSessionIDList[0].Item2);
+                // Only the entry for the current session code is killed. A missing list or entry
+                // throws and is logged.
+                Process ps = Process.GetProcessById(RemotePCMainUI.GetInstance.AttendedSessionIDList.First(t => t.Item1 == SessionID).Item2);
                 ps.Kill();
                 ps.WaitForExit();
 
