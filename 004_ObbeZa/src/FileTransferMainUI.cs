@@ -370,7 +370,8 @@ namespace ObbeZa
                             Mouse.OverrideCursor = Cursors.Arrow;
                             CommonUtilityFunctions.ShowMsgBox(this, "This drive is locked by BitLocker encryption. Please unlock it before accessing.", 1, "Encrypted Drive");
                             RemoteRefresh_Click(null, null);
-                            // This return leaves _isRightFolderBusy set to true.
+                            // _isRightFolderBusy is cleared before this return.
+                            _isRightFolderBusy = false;
                             return;
                         }
                         path = (RightFolderListing.SelectedItem as FolderItem).Path;
@@ -403,7 +404,7 @@ namespace ObbeZa
                         {
                             // When not connected, reconnection is started and a background wait
                             // follows. The folder is opened only if the link is back afterwards;
-                            // if not, _isRightFolderBusy stays set.
+                            // if not, _isRightFolderBusy is cleared.
                             InitiateReconnection("RightFolderListing_MouseDoubleClick", 0, "RightFolderListing_MouseDoubleClick is not connected");
                             ThreadPool.QueueUserWorkItem(_ =>
                             {
@@ -422,6 +423,11 @@ namespace ObbeZa
                                         ThrPopulateRemoteFolders.SetApartmentState(ApartmentState.STA);
                                         ThrPopulateRemoteFolders.Start();
                                     }
+                                    else
+                                    {
+                                        Mouse.OverrideCursor = Cursors.Arrow;
+                                        _isRightFolderBusy = false;
+                                    }
                                 }));
                             });
                         }
@@ -429,9 +435,10 @@ namespace ObbeZa
                     else
                     {
                         // Double-clicking a file only logs it; files are not opened, and
-                        // _isRightFolderBusy remains true in this branch.
+                        // _isRightFolderBusy is cleared in this branch.
                         RPCFTLog.WriteLogFile(item.Path + " is a file");
                         Mouse.OverrideCursor = Cursors.Arrow;
+                        _isRightFolderBusy = false;
                     }
                 }
             }
