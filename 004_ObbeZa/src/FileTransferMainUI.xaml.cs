@@ -343,9 +343,8 @@ namespace ObbeZa
                     RightEdit = false;
                     RemoteRename(sender);
                     RightCurrentCellEditMode = false;
-                    // RemoteRename is async void and returns at its first await, so this flag is
-                    // released while the rename may still be in flight.
-                    App.IsWebSocketFreeDic[0] = true;
+                    // RemoteRename is async void and returns at its first await, so it releases
+                    // this flag itself once the rename exchange has finished.
                     var focusedElement = Keyboard.FocusedElement as UIElement;
 
                     if (focusedElement != null)
@@ -377,7 +376,6 @@ namespace ObbeZa
                     anyWhereClick = true;
                     App.IsWebSocketFreeDic[0] = false;
                     RemoteRename(sender);
-                    App.IsWebSocketFreeDic[0] = true;
                 }
             }
             catch (Exception ex)
@@ -421,6 +419,7 @@ namespace ObbeZa
             if (RightCurrentContextItem == null)
             {
                 RPCFTLog.WriteLogFile("RightCurrentContextItem is null @ RemoteRename");
+                App.IsWebSocketFreeDic[0] = true;
                 return;
             }
             if (!string.IsNullOrEmpty(RemotefolderNewName))
@@ -546,6 +545,7 @@ namespace ObbeZa
             }
 
             RPCFTLog.WriteLogFile("Refresh RemoteList for   [" + RPCConstants.RightSourcePath + "] - " + bRefreshList.ToString());
+            App.IsWebSocketFreeDic[0] = true;
             // Refresh and reselection run on an STA worker so the network listing does not block
             // the UI thread.
             Thread RemoteRefreshThread = new Thread(() => RenameFileFolderRemoteListingAsync(bRefreshList, RenameSuccess, updateMsgFlag, sourceDirectory, destinationDirectory));
