@@ -415,7 +415,7 @@ namespace ObbeZa
                         RemoteRefresh.IsHitTestVisible = false;
                         RightFolderListing.IsHitTestVisible = false;
                         LeftFolderListing.IsHitTestVisible = false;
-                        viewerToHost.IsEnabled = true;
+                        viewerToHost.IsEnabled = false;
                         hostToViewer.IsEnabled = false;
                     }
                     else
