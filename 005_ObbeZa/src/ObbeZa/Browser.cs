@@ -66,9 +66,8 @@ namespace ObbeZa
 
             Dictionary<string, long> temp_FTDict = new Dictionary<string, long>();
             long totalSize = 0;
-            // A null H2VBackupList passes the guard above, but the Count here would throw outside
-            // any try block.
-            for (int i = (H2VBackupList.Count - 1); i >= 0; i--)
+            // A null H2VBackupList passes the guard above and is treated here as an empty list.
+            for (int i = ((H2VBackupList == null ? 0 : H2VBackupList.Count) - 1); i >= 0; i--)
             {
                 string path = H2VBackupList.ElementAt(i).Key;
                 bool Override = true;
@@ -129,15 +128,15 @@ namespace ObbeZa
                 {
                     if (skipFileListH2V[path])
                     {
-                        remDlgResultForskip = false;
+                        if (!isRemAllChkdForSkip)
+                            remDlgResultForskip = false;
                         Override = false;
                         bOverrideCancelled = true;
                         UpdateProgress(Properties.strings.Text_Skipped + " : " + path);
                     }
 
-                    // When the entry is true, this condition is false, so the else branch below
-                    // also runs. That branch overwrites Override from remDlgResultForskip, which
-                    // the line above set to false, so the file stays skipped.
+                    // When the entry is true, the file is skipped above and neither branch below
+                    // runs, so a remembered answer is kept for later paths.
                     if (!isRemAllChkdForSkip && !skipFileListH2V[path])
                     {
                         this.Dispatcher.Invoke((Action)delegate
@@ -158,7 +157,7 @@ namespace ObbeZa
                             }
                         });
                     }
-                    else
+                    else if (!skipFileListH2V[path])
                     {
                         Override = remDlgResultForskip;
                         if (Override == false)
@@ -614,6 +613,7 @@ namespace ObbeZa
                                             {
                                                 RPCFTLog.WriteLogFile("Exception getting drive data " + ex.Message);
                                             }
+                                            App.H2VPartialTransferFailure = true;
                                             // This break leaves the do-while, so this file is not
                                             // downloaded. The callers' loops still go on to the
                                             // next files.
