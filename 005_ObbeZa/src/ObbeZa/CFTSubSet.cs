@@ -1910,6 +1910,11 @@ namespace ObbeZa
                     nRead = 0;
                 }
 
+                if (nRead > 0 && nRead < arrReadBuf.Length)
+                {
+                    Array.Resize(ref arrReadBuf, nRead);
+                }
+
                 if (nRead == 0)
                 {
                     sourceFileStream1.Dispose();
@@ -2006,6 +2011,7 @@ namespace ObbeZa
                     }
                     catch (Exception)
                     {
+                        nRead = 0;
                     }
 
                     if (nRead < _bufferSize && nRead > 0)
