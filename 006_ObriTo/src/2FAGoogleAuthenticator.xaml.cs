@@ -27,6 +27,7 @@ namespace ObriTo
         private string pwd = string.Empty;
         private string LProxy_Uname = string.Empty;
         private string LProxy_Upassword = string.Empty;
+        private string initialRetun2FA = null;
 
         public _2FAGoogleAuthenticator(string MacID, string userName, string password, string Proxy_Uname, string Proxy_Upassword)
         {
@@ -39,6 +40,7 @@ namespace ObriTo
             pwd = password;
             LProxy_Uname = Proxy_Uname;
             LProxy_Upassword = Proxy_Upassword;
+            initialRetun2FA = App.sRetun2FA;
             this.GoOtp.Focus();
         }
         private void helpToolStripMenuItem_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -363,7 +365,7 @@ namespace ObriTo
         } 
         private void Window_Closed(object sender, System.EventArgs e)
         {
-            if (App.sRetun2FA != "0")
+            if (App.sRetun2FA != "0" && App.sRetun2FA == initialRetun2FA)
                 App.sRetun2FA = "CLOSE_2FA_WIN";
             App.Login2FAVer = null;
         }
