@@ -366,7 +366,7 @@ namespace ObriTo
 								}
 								else if ((planname == "Y") && IsAccountStatusStatus != "S")
 								{
-									if (ini.Read("ServiceType", "General Settings") != "2" || ini.Read("ServiceType", "General Settings") != "3")
+									if (ini.Read("ServiceType", "General Settings") != "2" && ini.Read("ServiceType", "General Settings") != "3")
 									{
 										if (App.ProductName == "RemotePC" && ConfigurePromptGrid.Visibility == Visibility.Collapsed)
 										{
