@@ -916,6 +916,7 @@ namespace ObriTo
                                             // wait ends shows that message.
                                             EventWaitHandle evWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostValidation" + strhostdesc);
                                             evWaitHandle.Set();
+                                            evWaitHandle.Dispose();
                                             RPCSuiteLog.WriteLogFile(@"Global\RPCHostValidation set");
                                         }
                                         break;
