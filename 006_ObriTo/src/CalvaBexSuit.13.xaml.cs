@@ -198,6 +198,7 @@ namespace ObriTo
                                             // which.
                                             EventWaitHandle eventHide1 = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostValidation"+hostdesc);
                                             eventHide1.Set();
+                                            eventHide1.Dispose();
                                             RPCSuiteLog.WriteLogFile("Global\\RPCHostValidation set");
 
                                         }
@@ -616,7 +617,7 @@ namespace ObriTo
                 }
                 IniFile ini = new IniFile("RPCSettings.ini");
                 ini.Write("RecordingLimit", modifytext, ini.Read("Username", "DesktopIconClick"));
-                PerformanceCodecJson.Instance.UpdateJsonSettingPreferenceSettings(true, modifytext);
+                PerformanceCodecJson.Instance.UpdateJsonSettingPreferenceSettings(ini.Read("RecordingAutomatically", ini.Read("Username", "DesktopIconClick")) == "1", modifytext);
 
             }
             catch (Exception)
@@ -690,8 +691,8 @@ namespace ObriTo
 
                     DirectoryInfo directoryInfo = new DirectoryInfo(recfilepath);
                     // Two name patterns are searched. A file whose name contains both "Recording"
-                    // and "SessionRecord" is found by both searches, and its size is counted
-                    // twice.
+                    // and "SessionRecord" is found by both searches, but is listed and counted
+                    // only once.
                     var dir1 = directoryInfo.GetFileSystemInfos("*" + recordingfilenamepattern + "*");
                     var dir2 = directoryInfo.GetFileSystemInfos("*" + performancefilenamepattern + "*");
                     try
@@ -719,6 +720,8 @@ namespace ObriTo
                             if (dir2[i].GetType() == typeof(System.IO.FileInfo) && dir2[i].Extension == ".mp4")
                             {
                                 FileInfo inf = (FileInfo)dir2[i];
+                                if (filelist.Any(f => f.name == inf.Name))
+                                    continue;
                                 filelist.Add(new RecordingFilelist() { name = inf.Name, LastWrittenTime = inf.LastWriteTime, location = recfilepath + inf.Name, size = inf.Length });
                                 sizeused += inf.Length;
                             }
@@ -741,10 +744,10 @@ namespace ObriTo
                                 int count = LfilelistinOrder.Count();
                                 if (count > 0)
                                 {
-                                    // Once over quota, every file except the newest is deleted,
-                                    // not just enough to get back under the limit. A file that
-                                    // fails to delete is logged and skipped.
-                                    for (int i = 0; i < count - 1; i++)
+                                    // Once over quota, the oldest files are deleted until the total is
+                                    // back under the limit; the newest is kept. A file that fails to
+                                    // delete is logged and skipped.
+                                    for (int i = 0; i < count - 1 && sizeused > allowedlimit; i++)
                                     {
                                         try
                                         {
@@ -753,6 +756,7 @@ namespace ObriTo
                                             {
                                                 File.Delete(LfilelistinOrder[i].location);
                                             }
+                                            sizeused -= LfilelistinOrder[i].size;
                                         }
                                         catch (Exception ex)
                                         {
