@@ -209,31 +209,33 @@ namespace ObriTo
                 string RegUserName = ini.Read("Username", "RegSettings");
                 string Password = ini.Read("HostPT", RegUserName);
 
-                string OSACC = "0";
-                // HostPT must be at least four characters long. Substring throws on shorter
-                // values, and the surrounding code does not catch it.
-                string DefaultPwd = Password.Substring(0, 4);
-
-                // The first four characters of HostPT become the new access key, so IsDefaultkey
-                // is always written as 1 on this path.
-                OSACC = "1";
-                ini.Write("IsDefaultkey", OSACC, "RegSettings");
-                string LastHostKey = string.Empty;
-                LastHostKey = RPCRegitryAPIs.AesHostKeyEncrypt(DefaultPwd);
-                ini.Write("Access Password", LastHostKey, "RegSettings");
-                // The same encrypted key goes to both ini and ConfigIni so the two stay in step.
-                // The RPCChangeSelfPKey event is set only after both writes.
-                ConfigIni.Write("Access Password", LastHostKey, "RegSettings");
-                try
+                if (Password.Length >= 4)
                 {
-                    System.Threading.EventWaitHandle TrayExitEvent = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset, "Global\\RPCChangeSelfPKey");
-                    TrayExitEvent.Set();
+                    string OSACC = "0";
+                    // A HostPT shorter than four characters leaves the key as it is.
+                    string DefaultPwd = Password.Substring(0, 4);
 
-                }
-                catch (Exception ex)
-                {
+                    // The first four characters of HostPT become the new access key, so
+                    // IsDefaultkey is always written as 1 on this path.
+                    OSACC = "1";
+                    ini.Write("IsDefaultkey", OSACC, "RegSettings");
+                    string LastHostKey = string.Empty;
+                    LastHostKey = RPCRegitryAPIs.AesHostKeyEncrypt(DefaultPwd);
+                    ini.Write("Access Password", LastHostKey, "RegSettings");
+                    // The same encrypted key goes to both ini and ConfigIni so the two stay in step.
+                    // The RPCChangeSelfPKey event is set only after both writes.
+                    ConfigIni.Write("Access Password", LastHostKey, "RegSettings");
+                    try
+                    {
+                        System.Threading.EventWaitHandle TrayExitEvent = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset, "Global\\RPCChangeSelfPKey");
+                        TrayExitEvent.Set();
 
-                    RPCSuiteLog.WriteLogFile(" E @ ORDM1 [" + ex.ToString() + "]");
+                    }
+                    catch (Exception ex)
+                    {
+
+                        RPCSuiteLog.WriteLogFile(" E @ ORDM1 [" + ex.ToString() + "]");
+                    }
                 }
             }
             else
