@@ -43,6 +43,7 @@ namespace ObriTo
             bool isMsgRecieved = false;
             string websock_url = string.Empty;
             int checkConnectionCount = 0;
+            int brokerErrorCount = 0;
             var access_token = viewerToken;
         // Every reconnect jumps back to this label, so the broker address, URL and proxy settings
         // are read again on each attempt. The access token and retry counter are declared above it
@@ -175,6 +176,8 @@ namespace ObriTo
                         stringReceived);
                     webSockForInstant.CloseConnection();
                     webSockForInstant = null;
+                    brokerErrorCount++;
+                    Thread.Sleep(brokerErrorCount < 21 ? 500 : 120000);
                     goto hereWeGo;
                 }
                 try
@@ -298,13 +301,14 @@ namespace ObriTo
                                                                           OTAThread.Abort();
                                                                       }
                                                                   }));
+                                                        return Machine_ID;
                                                     }
                                                 }
                                             }
                                         }
-                                        // None of the error branches from here on stops execution.
-                                        // After queuing the UI message, the method still saves
-                                        // proxies, builds the arguments and launches the viewer.
+                                        // Each error branch from here on queues the UI message and
+                                        // then returns without saving proxies, building the
+                                        // arguments or launching the viewer.
                                         if (status == "0")
                                         {
                                             RPCSuiteLog.WriteLogFile("System is in offline state. Aborting Instant Connection");
@@ -327,6 +331,7 @@ namespace ObriTo
                                                         OTAThread.Abort();
                                                     }
                                                 }));
+                                            return Machine_ID;
                                         }
                                         if (string.IsNullOrEmpty(Machine_ID))
                                         {
@@ -350,6 +355,7 @@ namespace ObriTo
                                                     OTAThread.Abort();
                                                 }
                                             }));
+                                            return Machine_ID;
                                         }
                                         // to handle proxy for instant access
                                         if (!string.IsNullOrEmpty(allProxies))
@@ -373,10 +379,8 @@ namespace ObriTo
                                                 VersionAg = "7.5.1";
                                             }
                                         }
-                                        // hostOSVersion is trimmed without a null check. If the
-                                        // broker leaves the field out, this throws, and the outer
-                                        // catch logs it and skips the launch.
-                                        if (string.IsNullOrEmpty(hostOSVersion.Trim()))
+                                        // A missing or blank hostOSVersion falls back to "0.0".
+                                        if (string.IsNullOrEmpty(hostOSVersion) || string.IsNullOrEmpty(hostOSVersion.Trim()))
                                         {
                                             hostOSVersion = "0.0";
                                         }
