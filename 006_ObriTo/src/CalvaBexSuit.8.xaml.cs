@@ -326,7 +326,7 @@ namespace ObriTo
 								ini.Write("OTAUsername", otaUserName, "RegSettings Instant");
 							}
 							m_instUsername = username;
-							m_instPassword = username;
+							m_instPassword = password;
 							m_instMachineID = machineID;
 							m_instHostDesc = hostDescription;
 							ini.Write("ScriptHostDesc", generateMessage[1].Trim(), "RegSettings Instant");
@@ -658,8 +658,8 @@ namespace ObriTo
 		}
 
 		/// <summary>
-		/// Runs on the worker thread; the UI flag is set through Invoke, but ShowHidechkBox is
-		/// touched directly below, and any exception from that is swallowed.
+		/// Runs on the worker thread; the UI flag and ShowHidechkBox are updated through Invoke,
+		/// and any exception from that is swallowed.
 		/// </summary>
 		private void HandleClosingSession(object sender, DoWorkEventArgs e)
 		{
@@ -689,6 +689,8 @@ namespace ObriTo
 				objRPCRegitryAPIs.StoreUserData(m_instUsername, m_instPassword, m_instHostDesc, m_instHostkey, m_hostAT, false, true, "", true, false, true, m_instance_sig);
 				try
 				{
+					this.Dispatcher.Invoke((Action)(() =>
+					{
 					ShowHidechkBox.IsEnabled = true;
 					if (ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3")
 					{
@@ -708,6 +710,7 @@ namespace ObriTo
 							}
 						}
 					}
+					}));
 				}
 				catch (Exception)
 				{
