@@ -242,7 +242,7 @@ namespace ObriTo
                         Dgcwind.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                         this.Opacity = .30;
                         // ShowDialog returns null if the dialog closes without a DialogResult.
-                        // Then b.Value throws, and the catch below treats that case as confirmed.
+                        // Then b.Value throws, and the catch below treats that case as not confirmed.
                         bool? b;
                         bool bK = false;
                         try
@@ -253,9 +253,9 @@ namespace ObriTo
                         catch (Exception ex)
                         {
                             RPCSuiteLog.WriteLogFile("Exception while deleting group [" + ex.ToString() + "]");
-                            // If showing or reading the confirmation fails, the delete still goes
+                            // If showing or reading the confirmation fails, the delete does not go
                             // ahead.
-                            bK = true;
+                            bK = false;
                         }
                         //T: If group is removed then delete group and
                         try
