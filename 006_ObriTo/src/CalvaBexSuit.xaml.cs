@@ -118,9 +118,9 @@ namespace ObriTo
                                 {
                                     try
                                     {
-                                        ini.Write("policy_created_date", myDeserializedClass.message.policyInfo.created_date.ToString(), strUsername);
-                                        ini.Write("policy_modified_date", myDeserializedClass.message.policyInfo.modified_date.ToString(), strUsername);
-                                        ini.Write("policy_description", myDeserializedClass.message.policyInfo.policy_description.ToString(), strUsername);
+                                        ini.Write("policy_created_date", myDeserializedClass.message.policyInfo.created_date ?? string.Empty, strUsername);
+                                        ini.Write("policy_modified_date", myDeserializedClass.message.policyInfo.modified_date ?? string.Empty, strUsername);
+                                        ini.Write("policy_description", myDeserializedClass.message.policyInfo.policy_description ?? string.Empty, strUsername);
                                         ini.Write("policy_name", myDeserializedClass.message.policyInfo.policy_name.ToString(), strUsername);
                                         ini.Write("policy_unique_id", myDeserializedClass.message.policyInfo.policy_unique_id.ToString(), strUsername);
                                         strPolicy_unique_id = myDeserializedClass.message.policyInfo.policy_unique_id.ToString();
@@ -533,6 +533,7 @@ namespace ObriTo
                 });
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
+                t.Join();
             }
             catch (Exception ex)
             {
