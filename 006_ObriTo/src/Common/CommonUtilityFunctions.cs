@@ -118,9 +118,9 @@ namespace ObriTo.Common
             }
             catch(Exception ex)
             {
-                // If showing the box throws, the parent's opacity is restored here. The msgBox
-                // guard is not cleared on this path, so later calls skip showing any box while it
-                // stays set.
+                // If showing the box throws, the parent's opacity is restored and the msgBox
+                // guard is cleared here, so later calls can show a box again.
+                msgBox = null;
                 if (parent != null)
                 {
                     parent.Opacity = 1;
@@ -564,9 +564,10 @@ namespace ObriTo.Common
                     }
                     catch (Exception ex1)
                     {
-                        // Any other failure ends the loop. The write below still runs with
-                        // whatever entries were collected up to that point.
-                        break;
+                        // Any other failure is logged and the method returns without writing,
+                        // so a partially collected list is never saved.
+                        RPCSuiteLog.WriteLogFile("E @ AddHostDescriptions : " + ex1.ToString());
+                        return;
                     }                    
                 }
                 try
@@ -1026,6 +1027,10 @@ namespace ObriTo.Common
                                 if (SubChildNode.Attributes.Count >= 2)
                                 {
                                     hostdescription = SubChildNode.Attributes.GetNamedItem("Hostname").Value.Trim();
+                                    hostkey = string.Empty;
+                                    hostwinuser = string.Empty;
+                                    hostwinpass = string.Empty;
+                                    IsEnabled = string.Empty;
                                     if (SubChildNode.Attributes.GetNamedItem("IsEnabled") != null)
                                         IsEnabled = SubChildNode.Attributes.GetNamedItem("IsEnabled").Value.Trim();
                                     // A missing or "0" IsEnabled marks the older plain Base64
@@ -1109,7 +1114,7 @@ namespace ObriTo.Common
                 }
                 catch (Exception ex)
                 {
-
+                    RPCSuiteLog.WriteLogFile("Exception @ ReadHostDescriptionsXML: " + ex.ToString());
                 }
             }
         }
@@ -1169,6 +1174,7 @@ namespace ObriTo.Common
                                         if (!string.IsNullOrEmpty(machineid))
                                         {
                                             objsessionsegnode.machineID = machineid;
+                                            IsEnabled = string.Empty;
                                             if (SubChildNode.Attributes.GetNamedItem("IsEnabled") != null)
                                                 IsEnabled = SubChildNode.Attributes.GetNamedItem("IsEnabled").Value.Trim();
                                             if (string.IsNullOrEmpty(IsEnabled) || IsEnabled == "0")
@@ -1492,6 +1498,7 @@ namespace ObriTo.Common
 
                 IniFile _IniFile = new IniFile("RPCSettings.ini");
                 List<string> HostDescriptions = new List<string>();
+                bool removeEntry = false;
                 try
                 {
                     //Read the HostDescriptions XML doc
@@ -1555,6 +1562,7 @@ namespace ObriTo.Common
                                                     + "|" + String.Empty;
                                         }
 
+                                        removeEntry = IsDesremoved;
                                         if (IsDesremoved==false)
                                         {
                                             // Rest Encrypted Passcode, WinUser credentials
@@ -1605,10 +1613,11 @@ namespace ObriTo.Common
                 }
                 try
                 {
-                    // With deleteentty true, the writer removes the host's node and adds nothing.
+                    // When the entry was cleared, deleteentty is true and the writer removes the
+                    // host's node and adds nothing.
                     // An empty list skips the write altogether, so the node stays.
                     if (HostDescriptions != null && HostDescriptions.Count > 0)
-                        WriteHostDescriptionsXML(HostDescriptions, "modifyUser", OldHostDes,true);
+                        WriteHostDescriptionsXML(HostDescriptions, "modifyUser", OldHostDes,removeEntry);
                 }
                 catch (Exception ex)
                 {
