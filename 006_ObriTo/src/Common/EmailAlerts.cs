@@ -228,10 +228,10 @@ namespace ObriTo.Common
                 {
                     StreamReader stResponse = new StreamReader(pResponse != null ? pResponse.GetResponseStream() : null);
                     result = stResponse != null ? stResponse.ReadToEnd() : null;
+                    RPCSuiteLog.WriteLogFile("Computer rename email send status: " + pResponse.StatusCode + " ,old name: " + computerName + ",New name : " + newcomputername);
                     pResponse?.Close();
                     stResponse?.Close();
                     status = true;
-                    RPCSuiteLog.WriteLogFile("Computer rename email send status: " + pResponse.StatusCode + " ,old name: " + computerName + ",New name : " + newcomputername);
                 }
                 else
                 {
@@ -521,6 +521,10 @@ namespace ObriTo.Common
         private void PopulateLocalProxy(ref HttpWebRequest webRequest, string proxyIp, int poxyPort)
         {
             webRequest.Proxy = new WebProxy(proxyIp, poxyPort);
+            if (!string.IsNullOrEmpty(m_proxyusername))
+            {
+                webRequest.Proxy.Credentials = new NetworkCredential(m_proxyusername, m_proxypassword);
+            }
         }
 
         /// <summary>
