@@ -109,10 +109,11 @@ namespace ObriTo
 
             try
             {
-                // Background listener for the global refresh signal; it blocks forever in WaitOne,
-                // so it is not a background thread and can keep the process alive until the signal
-                // fires.
+                // Background listener for the global refresh signal; it blocks in WaitOne until the
+                // signal fires, so it runs as a background thread and does not keep the process
+                // alive.
                 Thread t = new Thread(new ThreadStart(WaitForRefreshConnectedMachineListUIEvent));
+                t.IsBackground = true;
                 //Making it STA Thread
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
@@ -250,6 +251,7 @@ namespace ObriTo
             try
             {
                 bIsWindowOpen = false;
+                Timer?.Stop();
                 this.Close();
                 instance = null;
             }
