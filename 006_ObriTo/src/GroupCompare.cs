@@ -15,8 +15,8 @@ namespace ObriTo
 
         public int GetHashCode(GroupListDataModel p)
         {
-            // The hash is taken from Groupinfonumber, not from group_name.
-            return p.Groupinfonumber;
+            // The hash is taken from group_name, matching Equals.
+            return p.group_name == null ? 0 : p.group_name.GetHashCode();
         }
     }
 }
