@@ -47,6 +47,7 @@ namespace ObriTo
             NewComputerName.Text = lastComputerName;
             this.Height = 230;
             ErrorMessage.Visibility = Visibility.Visible;
+            ErrorMessage.Text = error;
         }
 
         /// <summary>
