@@ -77,6 +77,7 @@ namespace ObriTo
 		private bool sendVieEmail = false;
 
 		private bool bSSO2FALogin = false;
+		private string initialRetun2FA = null;
 
 		private DispatcherTimer FromSeconds_timer2FA;
 
@@ -112,6 +113,7 @@ namespace ObriTo
             MaskEmail = Mask_Email;
             MaskPhoneNo = Mask_PhoneNo;
             bSSO2FALogin = bSSOLogin;
+            initialRetun2FA = App.sRetun2FA;
 			CommunicatorObj = new ServerCommunicator();
 			Change2FAPopupUI(s2FA_Type, MaskEmail, MaskPhoneNo);
 		}
@@ -1145,9 +1147,9 @@ namespace ObriTo
 
         private void Window_Closed(object sender, EventArgs e)
         {
-			// Any result other than "0" is replaced with "CLOSE_2FA_WIN" when the window closes,
-			// including values set just before Close() in the handler above.
-			if (App.sRetun2FA != "0")
+			// A result left unset by this window is replaced with "CLOSE_2FA_WIN" when the window
+			// closes; values set just before Close() in the handler above are kept.
+			if (App.sRetun2FA != "0" && App.sRetun2FA == initialRetun2FA)
 				App.sRetun2FA = "CLOSE_2FA_WIN";
 			App.Login2FAVer = null;
 		}
