@@ -235,8 +235,11 @@ namespace ObriTo
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        CRAErrorText.Text = Properties.strings.String_UnableConnectRemotePCServerTry;
+                        RPCSuiteLog.WriteLogFile("Exception while disabling host Message " + ex.Message +
+                                                   " Stack Trace " + ex.StackTrace);
                     }
                 }
                 else
