@@ -185,7 +185,7 @@ namespace ObriTo
 			catch (Exception)
 			{
 			}
-			if (groupListDataModel.IsOnline && groupListDataModel.ShowConnectButton == Visibility.Visible)
+			if (groupListDataModel != null && groupListDataModel.IsOnline && groupListDataModel.ShowConnectButton == Visibility.Visible)
 			{
 				if (groupListDataModel.BlockMessage != "1")
 				{
@@ -386,7 +386,7 @@ namespace ObriTo
 							RPCSuiteLog.WriteLogFile("^^^^^^^ nDiffFT [" + diffFT.ToString() + "]");
 							// A gap below 3 counts as the tail of a file-transfer launch on this
 							// same machine, so the direct connection is skipped.
-							if (diffFT < 3L)
+							if (diffFT >= 0L && diffFT < 3L)
 							{
 								string reason = "Unattaended FT Click, blocking direct connection";
 								RPCSuiteLog.WriteLogFile("Connect click [" + reason + "]");
