@@ -684,10 +684,10 @@ namespace ObriTo
                 }
                 catch (Exception Ex)
                 {
-                    // Any failure while parsing or filling HostMachine is swallowed here. The
-                    // notice and list update below still run with whatever state HostMachine
-                    // reached.
-                    Ex.ToString();
+                    // Any failure while parsing or filling HostMachine is logged here. The
+                    // notice and list update below are then skipped.
+                    RPCSuiteLog.WriteLogFile($"Exception @ ExecuteIncRefresh fill [{Ex.ToString()}]");
+                    return;
                 }
 
                 try
