@@ -1173,7 +1173,7 @@ namespace ObriTo
                         catch (Exception ex)
                         {
                             // Any non-web failure during login is reported as "unable to connect".
-                            Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                            Dispatcher.BeginInvoke(new Action(() => { Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow; }));
                             
                                 ini.Write("Login", "false", "DesktopIconClick");
                                 ini.Write("ShortcutConnectioneventReady", "0", "General Settings");
