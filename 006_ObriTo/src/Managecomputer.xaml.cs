@@ -572,7 +572,7 @@ namespace ObriTo
                         RPCSuiteLog.WriteLogFile("After ShareComputertoUsers ExecuteURL");
                         RPCSuiteLog.WriteLogFile("ShareComputertoUsers - Result [" + resultStr + "]");
                         var rootObject = JsonConvert.DeserializeObject<SharedComputerListJson.Root>(resultStr);
-                        if (rootObject.status == "OK")
+                        if (rootObject != null && rootObject.status == "OK")
                         {
                         }
                     }
@@ -634,7 +634,7 @@ namespace ObriTo
                             RPCSuiteLog.WriteLogFile("After UnSharedUsers ExecuteURL");
                             RPCSuiteLog.WriteLogFile("UnSharedUsers - Result [" + resultStr + "]");
                             var rootObject = JsonConvert.DeserializeObject<UnSharedComputersJson.Root>(resultStr);
-                            if (rootObject.status == "OK")
+                            if (rootObject != null && rootObject.status == "OK")
                             {
                             }
                         }
@@ -777,6 +777,7 @@ namespace ObriTo
             }
             catch (System.Net.WebException ex)
             {
+                retval = false;
                 RPCSuiteLog.WriteLogFile("Execption @ ExecuteURL " + ex.Message);
             }
             return retval;
