@@ -85,7 +85,7 @@ namespace ObriTo
             this.DataContext = this;
 
             // The placement callback also closes the popup when the mouse is not over this control
-            // at the moment WPF recomputes the popup position.
+            // and the text box does not have keyboard focus at the moment WPF recomputes the popup position.
             m_popup.CustomPopupPlacementCallback += PopupRepositioning;
 
             this.CommandBindings.Add(new CommandBinding(RemoveCommand, RemoveCommand_Execute, RemoveCommand_CanExecute));
@@ -102,7 +102,7 @@ namespace ObriTo
         {
 
             Point mousePositionRelativeToWindow = Mouse.GetPosition(this);
-            if ((this.InputHitTest(mousePositionRelativeToWindow)) == null)
+            if ((this.InputHitTest(mousePositionRelativeToWindow)) == null && !m_searchTextBox.IsKeyboardFocusWithin)
             {
                 m_popup.IsOpen = false;
             }
