@@ -48,6 +48,7 @@ namespace ObriTo
             // This thread waits on a system-wide event named by HostDes. Signalling that event
             // closes this window.
             Thread thread = new Thread(WaitForCloseEvent);
+            thread.IsBackground = true;
             thread.Start();
             MoniterMsg.Text = ObriTo.Properties.strings.String_RemoteComputerHas + " " + NoMonitor + " " + ObriTo.Properties.strings.String_SwitchMonitorPopUpMessage;
         }
