@@ -31,7 +31,7 @@ namespace Notification
         public RemoteUpdate(string title, string text, NotificationType notificationType, bool bCustomMessage = false)
             : this(title, notificationType)
         {
-
+            this.TextBoxShortDescription.Text = text;
         }
         public RemoteUpdate()
         {
@@ -208,8 +208,8 @@ namespace Notification
 
         /// <summary>
         /// Returns true only when at least one other matching window is open and the given left
-        /// edge equals the primary working-area width minus this window's Width. The other window's
-        /// own position is not compared.
+        /// edge is the first column that AdjustWindows sets. The other window's own position is
+        /// not compared.
         /// </summary>
         private bool WindowsExistToTheRight(double left)
         {
@@ -220,7 +220,7 @@ namespace Notification
                 {
                     if (w != this)
                     {
-                        if (left == System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - this.Width)
+                        if (left == System.Windows.SystemParameters.WorkArea.Width - this.ActualWidth - 30)
                         {
                             return true;
                         }
