@@ -210,7 +210,7 @@ namespace Notification
                 {
                     if (w != this)
                     {
-                        if (left == Screen.PrimaryScreen.WorkingArea.Width - this.Width)
+                        if (left == System.Windows.SystemParameters.WorkArea.Width - this.ActualWidth - 30)
                         {
                             return true;
                         }
@@ -370,8 +370,15 @@ namespace Notification
             {
                 // Process.Start on a file path shell-executes it on .NET Framework, opening the
                 // image in its associated program. A missing file or missing association throws
-                // from here, uncaught.
-                System.Diagnostics.Process.Start(ScreenshotPath.Trim());
+                // from here and is logged.
+                try
+                {
+                    System.Diagnostics.Process.Start(ScreenshotPath.Trim());
+                }
+                catch (Exception oExp)
+                {
+                    RPCSuiteLog.WriteLogFile("Exception while opening screen shot [" + oExp.ToString() + "]");
+                }
             }
         }
 
