@@ -332,7 +332,7 @@ namespace Notification
                 if (window.GetType().Name.Equals(this.name) && window != this)
                 {
                     System.Drawing.Rectangle screenDimensions = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
-                    if (left == screenDimensions.Width - this.Width)
+                    if (left == SystemParameters.WorkArea.Width - this.ActualWidth - 30)
                         return true;
                 }
             }
