@@ -159,7 +159,7 @@ namespace ObriTo
             {
                 string reguser = ini.Read("Username", "DesktopIconClick");
                 string RegPT = ini.Read(reguser, "AT");
-                string MasterPK = RegPT.Substring(0, 4);
+                string MasterPK = RegPT.Length >= 4 ? RegPT.Substring(0, 4) : null;
                 if (MasterPK == hostKey)
                 {
                     ini.Write("IsDefaultkey", "1", "RegSettings");
@@ -185,7 +185,7 @@ namespace ObriTo
             {
                 string regUsername = ini.Read("Username", "RegSettings");
                 String PT = ini.Read("HostPT", regUsername);
-                string MasterPK = PT.Substring(0, 4);
+                string MasterPK = PT.Length >= 4 ? PT.Substring(0, 4) : string.Empty;
                 if (hostKey.Trim() == MasterPK.Trim())
                 {
                     CodecJson.Instance.UpdateJsonSettingPersonalKey(string.Empty);
