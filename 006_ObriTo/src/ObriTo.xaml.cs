@@ -136,8 +136,8 @@ namespace ObriTo
 		}
 
 		/// <summary>
-		/// Compares the server's latest version with the installed one by turning each dotted
-		/// version into an integer. For example, "2.1.5" becomes "20105", which is 20105.
+		/// Compares the server's latest version with the installed one part by part, each dotted
+		/// part as an integer. For example, "2.1.15" is older than "2.2.0".
 		/// </summary>
 		private void CheckForUpdateVersion()
 		{
@@ -162,10 +162,9 @@ namespace ObriTo
 					string versionStringQuickAccessInstalled = App.CurrentInstalledSetupVersion.Substring(numberIndex + 1);
 					try
 					{
-						// If either string is not numeric after the replace, both values stay 0
-						// and no update is offered.
-						currentInstalledVer = System.Convert.ToInt32(versionString.Replace('.', '0'));
-						currentInstalledSetupVersion = System.Convert.ToInt32(versionStringQuickAccessInstalled.Replace('.', '0'));
+						// CompareVersionStrings gives 1 only when the server's version is newer; a
+						// non-numeric part gives -1, and no update is offered.
+						currentInstalledVer = CompareVersionStrings(versionString, versionStringQuickAccessInstalled);
 					}
 					catch (Exception)
 					{
