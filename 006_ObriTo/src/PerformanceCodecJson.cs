@@ -625,7 +625,7 @@ namespace ObriTo
                             newFile.userComputerSettings = new PerformanceViewerUserComputerSettingsDetails();
                             newFile.preferenceSettings = new PerformanceViewerPreferenceSettingsDetails();
                             newFile.sessionSettings = jsonObject.sessionSettings;
-                            CreateJsonPerformanceSettingFiles(jsonObject);
+                            CreateJsonPerformanceSettingFiles(newFile);
                         }
                     }
                     else
@@ -699,10 +699,10 @@ namespace ObriTo
                             }
                             else
                             {
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.remember = false;
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.personalKey = null;
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.userName = null;
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.password = null;
+                                sessionSettings.authentication.remember = false;
+                                sessionSettings.authentication.personalKey = null;
+                                sessionSettings.authentication.userName = null;
+                                sessionSettings.authentication.password = null;
 
                                 CreateJsonPerformanceSettingFiles(jsonObject);
                                 RPCSuiteLog.WriteLogFile("Session Settings 5 -> " + "remember me false, ID: " + MachineId);
@@ -725,18 +725,19 @@ namespace ObriTo
 
                             PerformanceViewerSessionSettingsDetails sessionSettings = new PerformanceViewerSessionSettingsDetails();
                             sessionSettings.machineID = MachineId;
+                            sessionSettings.authentication = new PerformanceViewerAuthenticationDetails();
 
                             if (remember == "1")
                             {
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.remember = true;
+                                sessionSettings.authentication.remember = true;
                                 RPCSuiteLog.WriteLogFile("Session Settings 6 -> " + "remember me true, ID: " + MachineId);
                             }
                             else
                             {
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.remember = false;
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.personalKey = null;
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.userName = null;
-                                jsonObject.sessionSettings.Where(a => a.machineID == MachineId).FirstOrDefault().authentication.password = null;
+                                sessionSettings.authentication.remember = false;
+                                sessionSettings.authentication.personalKey = null;
+                                sessionSettings.authentication.userName = null;
+                                sessionSettings.authentication.password = null;
                                 RPCSuiteLog.WriteLogFile("Session Settings 7 -> " + "remember me false, ID: " + MachineId);
                             }
 
