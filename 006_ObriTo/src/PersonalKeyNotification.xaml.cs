@@ -51,6 +51,7 @@ namespace ObriTo
             Closed += NotificationWindowClosed;
 
             DisplayAtRightCornerBottom();
+            AdjustWindows();
 
             if (myFocusedElement != null)
             {
@@ -98,7 +99,7 @@ namespace ObriTo
                     // This compares the argument with the right-most column position, not with the
                     // other window; it is true only if another notice exists and this one sits in
                     // that column.
-                    if (left == Screen.PrimaryScreen.WorkingArea.Width - Width)
+                    if (left == SystemParameters.WorkArea.Width - ActualWidth - 30)
                     {
                         return true;
                     }
@@ -177,7 +178,7 @@ namespace ObriTo
         {
             try
             {
-                // OverrideCursor is application-wide, so leaving restores the arrow for every
+                // OverrideCursor is application-wide, so leaving clears the override for every
                 // window.
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Hand;
             }
@@ -191,7 +192,7 @@ namespace ObriTo
         {
             try
             {
-                Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             }
             catch (Exception)
             {
