@@ -1155,6 +1155,7 @@ namespace ObriTo
             {
                 ini.Write("WOLMID", "", "RegSettings");
             }
+            ignoreUncheck = false;
         }
 
         /// <summary>
