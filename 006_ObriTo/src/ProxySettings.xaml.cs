@@ -553,9 +553,8 @@ namespace ObriTo
                     }
                 }
                 errorServer.Visibility = System.Windows.Visibility.Visible;
-                // The server box is empty at this point, so this returns the flag's current value.
-                // That value is false unless an earlier OK already saved a changed server.
-                return serverps;
+                // The server box is empty at this point, so the save chain stops here.
+                return false;
             }
             else
             {
