@@ -124,7 +124,7 @@ namespace ObriTo
                 rpcMsgSaveas.Visibility = Visibility.Visible;
                 if (rpcMsgSaveas.Content.ToString().Length > 16 || System.Threading.Thread.CurrentThread.CurrentUICulture.ToString().Contains("ja"))
                 {
-                    rpcMsgSaveas.Content = rpcMsgSaveas.Content.ToString().Substring(0, 10) + "...";
+                    rpcMsgSaveas.Content = rpcMsgSaveas.Content.ToString().Substring(0, Math.Min(10, rpcMsgSaveas.Content.ToString().Length)) + "...";
                 }
                 else
                 {
