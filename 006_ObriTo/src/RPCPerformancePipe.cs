@@ -150,6 +150,7 @@ namespace ObriTo
                 if (Client != null)
                 {
                     pipeToken.Cancel();
+                    Client.Dispose();
                     Client = null;
                 }
             }
