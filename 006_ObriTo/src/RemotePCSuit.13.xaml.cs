@@ -188,11 +188,14 @@ namespace ObriTo
                     Mouse.OverrideCursor = Cursors.Arrow;
                     return;
                 }
-                // With no network, the method returns silently. The interface stays in its reset
-                // state and loginClicked is not cleared.
+                // With no network, the method returns silently after restoring the login button
+                // and clearing loginClicked.
                 if (!IsNetWorkAvailable())
                 {
+                    SSOLoginButton.Visibility = Visibility.Visible;
+                    SSODisableLoginButton.Visibility = Visibility.Collapsed;
                     Mouse.OverrideCursor = Cursors.Arrow;
+                    loginClicked = false;
                     return;
                 }
 
@@ -334,12 +337,12 @@ namespace ObriTo
                                                     strShortCutProxyTopic = s[3].Trim();
                                                 }
                                                 RPCSuiteLog.WriteLogFile("ShortCutMachineProfile [" + strShortCutProfile + " ] Current profile [" + WindowsIdentity.GetCurrent().Name + "] ");
-                                                // This check only logs a mismatch. The connection
-                                                // method below is still acted on for a shortcut
-                                                // saved under another profile.
+                                                // A shortcut saved under another profile is logged
+                                                // and skipped.
                                                 if (strShortCutProfile != WindowsIdentity.GetCurrent().Name)
                                                 {
                                                     RPCSuiteLog.WriteLogFile("Hostdescription [" + strHostDescription + " ] Shortcut profile [" + strShortCutProfile + "] and current profiles[" + Environment.UserName + "] are different so ignoring connection.");
+                                                    continue;
                                                 }
                                                 // Only the exact value "FT" opens file transfer. Any
                                                 // other method, including an empty one, falls
