@@ -196,7 +196,8 @@ namespace ObriTo
                 if (!string.IsNullOrEmpty(HostVersion))
                 {
                     // The dots are dropped to form one integer, so "7.6.49" becomes 7649. Versions
-                    // with different part widths therefore compare only approximately. A
+                    // with different part widths therefore compare only approximately, so for OS
+                    // codes "1" and "2" the version is also compared part by part below. A
                     // non-numeric version leaves the value at 0, which selects the older key
                     // encryption.
                     iHostVersion = Convert.ToInt32(HostVersion.Replace(".", ""));
@@ -208,7 +209,7 @@ namespace ObriTo
             // The host key encryption depends on the host OS code and version. At or above these
             // thresholds the host uses the newer scheme from Utilities.EncryptHostKey. Below them,
             // or when the version is unknown, the legacy EncryptPasswords format is used.
-            if ((MachineOS == "1" && iHostVersion >= 7649) || (MachineOS == "2" && iHostVersion >= 7634) || (MachineOS == "6" && iHostVersion >= 440))
+            if ((MachineOS == "1" && (iHostVersion >= 7649 || CompareVersionStrings(HostVersion, "7.6.49") > 0)) || (MachineOS == "2" && (iHostVersion >= 7634 || CompareVersionStrings(HostVersion, "7.6.34") > 0)) || (MachineOS == "6" && iHostVersion >= 440))
             {
                 Utilities.EncryptHostKey(hostKey, ref strEncHostKey);
             }
