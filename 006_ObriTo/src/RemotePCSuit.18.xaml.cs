@@ -89,6 +89,7 @@ namespace ObriTo
                                                 {
                                                     try
                                                     {
+                                                        notifyIcon.UpdateNotifyIcon(1);
                                                         System.Windows.Application.Current?.Dispatcher.Invoke(new Action(() =>
                                                         {
                                                             if (ShowHidechkBox.IsEnabled)
@@ -250,6 +251,7 @@ namespace ObriTo
                                 // The message thread needs STA because it creates WPF UI.
                                 tNwErrorCheck.SetApartmentState(ApartmentState.STA);
                                 tNwErrorCheck.Start();
+                                App.isRefreshActive = false;
                                 return;
                             }
                         }
@@ -532,8 +534,9 @@ namespace ObriTo
                         System.Windows.Application.Current?.Dispatcher.Invoke(new Action(() =>
                        {
                            System.Windows.Input.Mouse.OverrideCursor = null;
+                           Cursor = null;
 
-                       }));
+                       }), System.Windows.Threading.DispatcherPriority.DataBind);
                     }
                     try
                     {
@@ -760,7 +763,11 @@ namespace ObriTo
                 ms.Position = 0;
                 using (GZipStream zip = new GZipStream(ms, CompressionMode.Decompress))
                 {
-                    zip.Read(buffer, 0, buffer.Length);
+                    int offset = 0, read;
+                    while (offset < buffer.Length && (read = zip.Read(buffer, offset, buffer.Length - offset)) > 0)
+                    {
+                        offset += read;
+                    }
                 }
 
                 return Encoding.UTF8.GetString(buffer);
