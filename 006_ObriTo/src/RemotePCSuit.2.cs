@@ -771,7 +771,6 @@ namespace ObriTo
                             RPCSuiteLog.WriteLogFile("RemotePCShortcut killed [" + machineId + "]");
                         }
                     }
-                    process.Kill();
                 }
             }
             catch (Exception ex)
@@ -938,7 +937,8 @@ namespace ObriTo
 
         /// <summary>
         /// Runs a background listener that accepts one pipe client at a time and reads a single
-        /// line holding a machine id. The loop never ends, and every exception is swallowed.
+        /// line holding a machine id. The loop never ends; an exception is logged, the server
+        /// instance is released, and the next pass starts after one second.
         /// </summary>
         private void StartServer()
         {
@@ -999,8 +999,15 @@ namespace ObriTo
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        RPCSuiteLog.WriteLogFile("E @ StartServer [" + ex.ToString() + "]");
+                        if (pipeServer != null)
+                        {
+                            pipeServer.Dispose();
+                            pipeServer = null;
+                        }
+                        Thread.Sleep(1000);
                     }
                 }
             });
