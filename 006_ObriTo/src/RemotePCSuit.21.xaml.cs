@@ -283,7 +283,6 @@ namespace ObriTo
 
 
                         settingsIni.Write("Username", Username, "RegSettings");
-                        Utilities.ConvertToBase64(EnterPrisehostHostDesc.Text, ref useBase64);
                         
                         if (useBase64)
                         {
