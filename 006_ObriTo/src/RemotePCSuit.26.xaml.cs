@@ -253,7 +253,7 @@ namespace ObriTo
 
         /// <summary>
         /// This method validates NewHostname and renames the clicked computer. Checks run in a
-        /// fixed order and the first failure ends the method: the current name's encoded length,
+        /// fixed order and the first failure ends the method: the new name's encoded length,
         /// the same name, a blank name, emoji, a length of 1 to 50, and duplicates.
         /// </summary>
         private void RenameHost(string NewHostname)
@@ -297,13 +297,13 @@ namespace ObriTo
 
                 ServerCommunicator communicator = new ServerCommunicator(this);
                 bool renameSpecChar = false;
-                if (Utilities.IsSpecialCharacter(ContextMenuClickedItem.MachineName, ref renameSpecChar))
+                if (Utilities.IsSpecialCharacter(value.Trim(), ref renameSpecChar))
                 {
-                    // This checks the current name, not the new one. When that name has special
+                    // This checks the new name. When that name has special
                     // characters and is longer than 50 characters once URL-encoded, the rename is
                     // refused. For example, 20 characters that each encode to 3 give 60, which is
                     // over the limit.
-                    string strForRenameEncoded = HttpUtility.UrlEncode(ContextMenuClickedItem.MachineName);
+                    string strForRenameEncoded = HttpUtility.UrlEncode(value.Trim());
                     if (strForRenameEncoded.Length < 1 || strForRenameEncoded.Length > 50)
                     {
                         this.Cursor = System.Windows.Input.Cursors.Arrow;
@@ -642,9 +642,9 @@ namespace ObriTo
                 ServerCommunicator communicator = new ServerCommunicator(this);
                 bool renameSpecChar = false;
 
-                if (Utilities.IsSpecialCharacter(ContextMenuClickedItem.MachineName, ref renameSpecChar))
+                if (Utilities.IsSpecialCharacter(value.Trim(), ref renameSpecChar))
                 {
-                    string strForRenameEncoded = HttpUtility.UrlEncode(ContextMenuClickedItem.MachineName);
+                    string strForRenameEncoded = HttpUtility.UrlEncode(value.Trim());
                     if (strForRenameEncoded.Length < 1 || strForRenameEncoded.Length > 50)
                     {
                         this.Cursor = System.Windows.Input.Cursors.Arrow;
