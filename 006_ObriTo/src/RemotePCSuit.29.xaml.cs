@@ -184,7 +184,7 @@ namespace ObriTo
                                 {
                                     sv = obj.ToString();
                                     var oError = serializer.Deserialize<Login2FAuthentication.RootObject>(sres);
-                                    sdes = oError.errors.FirstOrDefault()?.description;
+                                    sdes = oError.errors.FirstOrDefault()?.description ?? string.Empty;
                                 }
                             }
                             catch (Exception e)
@@ -266,7 +266,7 @@ namespace ObriTo
                         // Machines are matched by lowercased group_info against team_id, so this
                         // only matches if team_id is already lowercase. Machines whose group_info
                         // matches no group land in no team group.
-                        listobj = CompleteHostList.Where(a => a.group_info.ToLower() == item.team_id).ToList();
+                        listobj = CompleteHostList.Where(a => a.group_info != null && a.group_info.ToLower() == item.team_id).ToList();
                         listobj.ForEach(a =>
                         {
                             // This writes to the shared machine objects in CompleteHostList, not
