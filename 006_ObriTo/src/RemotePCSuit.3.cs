@@ -259,39 +259,41 @@ namespace ObriTo
                     string username = ini.Read("Username", "RegSettings");
                     string hostpt = ini.Read("HostPT", username);
 
-                    string isdefaultkey = "0";
                     // The key is the first four characters of HostPT. A value shorter than four
-                    // characters makes Substring throw. That exception is caught by the handler at
-                    // the end of this try block, so the listeners and UI updates after this point
-                    // are skipped.
-                    string key = hostpt.Substring(0, 4);
-                    isdefaultkey = "1";
-                    // IsDefaultkey always ends up "1"; the earlier "0" is overwritten.
-                    ini.Write("IsDefaultkey", isdefaultkey, "RegSettings");
+                    // characters leaves the key as it is, so the listeners and UI updates after
+                    // this point still run.
+                    if (hostpt != null && hostpt.Length >= 4)
+                    {
+                        string isdefaultkey = "0";
+                        string key = hostpt.Substring(0, 4);
+                        isdefaultkey = "1";
+                        // IsDefaultkey always ends up "1"; the earlier "0" is overwritten.
+                        ini.Write("IsDefaultkey", isdefaultkey, "RegSettings");
 
-                    string encWithAES = string.Empty;
-                    encWithAES = RPCRegitryAPIs.AesHostKeyEncrypt(key);
-                    // The same encrypted value goes to both ini and ConfigIni, so the two stay in
-                    // sync.
-                    ini.Write("Access Password", encWithAES, "RegSettings");
-                    ConfigIni.Write("Access Password", encWithAES, "RegSettings");
-                    // The codec personal key is cleared and turned off only when the product name
-                    // is exactly "RemotePC".
-                    if (App.ProductName == "RemotePC")
-                    {
-                        CodecJson.Instance.UpdateJsonSettingPersonalKey(string.Empty);
-                        CodecJson.Instance.UpdateJsonSettingEnablePersonalKeyAuthentication(false);
-                    }
-                    try
-                    {
-                        // Signals other processes that the local personal key changed. As with the
-                        // WOL event, a failure is only logged.
-                        EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCChangeSelfPKey");
-                        eventWaitHandle.Set();
-                    }
-                    catch (Exception ex)
-                    {
-                        RPCSuiteLog.WriteLogFile(" E @ RPCChangeSelfPKey [" + ex.ToString() + "]");
+                        string encWithAES = string.Empty;
+                        encWithAES = RPCRegitryAPIs.AesHostKeyEncrypt(key);
+                        // The same encrypted value goes to both ini and ConfigIni, so the two stay in
+                        // sync.
+                        ini.Write("Access Password", encWithAES, "RegSettings");
+                        ConfigIni.Write("Access Password", encWithAES, "RegSettings");
+                        // The codec personal key is cleared and turned off only when the product name
+                        // is exactly "RemotePC".
+                        if (App.ProductName == "RemotePC")
+                        {
+                            CodecJson.Instance.UpdateJsonSettingPersonalKey(string.Empty);
+                            CodecJson.Instance.UpdateJsonSettingEnablePersonalKeyAuthentication(false);
+                        }
+                        try
+                        {
+                            // Signals other processes that the local personal key changed. As with the
+                            // WOL event, a failure is only logged.
+                            EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCChangeSelfPKey");
+                            eventWaitHandle.Set();
+                        }
+                        catch (Exception ex)
+                        {
+                            RPCSuiteLog.WriteLogFile(" E @ RPCChangeSelfPKey [" + ex.ToString() + "]");
+                        }
                     }
                 }
                 else
@@ -432,15 +434,15 @@ namespace ObriTo
             catch (Exception)
             {
             }
-            // Here the key reset is outside any try block and runs only when HostPT is non-empty.
-            // The key is the first four characters of HostPT.
+            // Here the key reset is outside any try block and runs only when HostPT has at least
+            // four characters. The key is the first four characters of HostPT.
             if (!App.IsUser)
             {
                 string username = ini.Read("Username", "RegSettings");
                 string hostpt = string.Empty;
                 hostpt = ini.Read("HostPT", username);
 
-                if (!String.IsNullOrEmpty(hostpt))
+                if (!String.IsNullOrEmpty(hostpt) && hostpt.Length >= 4)
                 {
                     string isdefaultkey = "0";
                     string key = hostpt.Substring(0, 4);
