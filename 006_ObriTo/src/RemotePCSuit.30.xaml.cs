@@ -86,9 +86,8 @@ namespace ObriTo
                 // MaxElementCount + 1, so a group with MaxElementCount 4 gives the host index 5.
                 ClonedObsColGrpHostListData.Where(a => a.CurrentGroupName != Properties.strings.RECENTLY_ACCESSED).ToList().ForEach(x =>
                 {
-                    // When the target is "NULL", every group passes this test. The host is then
-                    // added to each group visited, not only to the "-1" bucket.
-                    if (x.IsGroup && ((NewlySelectedGroup == "-1" && x.group_info == "-1") || (NewlySelectedGroup.ToUpper() == "NULL")))
+                    // A target of "-1" or "NULL" adds the host only to the "-1" bucket.
+                    if (x.IsGroup && (NewlySelectedGroup == "-1" || NewlySelectedGroup.ToUpper() == "NULL") && x.group_info == "-1")
                     {
                         x.IsExpanded = true;
                         AddHost.index = x.MaxElementCount + 1;
@@ -118,9 +117,9 @@ namespace ObriTo
                 });
                 if (RemoveHost != null)
                 {
-                    // Removal runs over groups whose group_info equals the new group_info, not the
-                    // old one. RemoveHost is the instance found in the old group's children.
-                    ClonedObsColGrpHostListData.Where(p => p.group_info == AddHost.group_info).ToList().ForEach(x =>
+                    // Removal runs over the old group, or the "-1" bucket when the old group is
+                    // "NULL". RemoveHost is the instance found in the old group's children.
+                    ClonedObsColGrpHostListData.Where(p => p.group_info == OldGroupInfo || (!string.IsNullOrEmpty(OldGroupInfo) && OldGroupInfo.ToUpper() == "NULL" && p.group_info == "-1")).ToList().ForEach(x =>
                     {
                         x.Children.Remove(RemoveHost);
                     });
@@ -151,8 +150,8 @@ namespace ObriTo
                 else
                 {
                     // A host with a real group is appended to every node with that group_info.
-                    // This also adds to nodes already filled in the loop above.
-                    ClonedObsColGrpHostListData.Where(a => a.group_info == HostMachine.group_info).ToList().ForEach(x => { x.Children.Add(HostMachine); x.IsExpanded = true; ; });
+                    // Nodes already filled in the loop above are not added to again.
+                    ClonedObsColGrpHostListData.Where(a => a.group_info == HostMachine.group_info).ToList().ForEach(x => { if (!x.Children.Contains(HostMachine)) { x.Children.Add(HostMachine); } x.IsExpanded = true; ; });
                 }
                 // To get all the recently accessed host list hosts. 
                 List<GroupListDataModel> RASelectedList = new List<GroupListDataModel>();
@@ -534,6 +533,12 @@ namespace ObriTo
                 if (TimeLabel == null)
                 {
                     return;
+                }
+                // Any stop other than 100 becomes the last value, so a later move to 100 is taken
+                // as a fresh arrival there.
+                if (valueOfSlider != 100)
+                {
+                    lastSliderValue = valueOfSlider;
                 }
                 switch (valueOfSlider)
                 {
