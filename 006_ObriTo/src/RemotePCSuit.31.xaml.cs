@@ -499,7 +499,7 @@ namespace ObriTo
                                         continue;
                                     }
                                 }
-                                catch (Exception) { }
+                                catch (Exception) { _result = null; }
                                 // Any non-null result, or an exception, ends the retry for this
                                 // host and moves on to the next.
                                 break;
@@ -564,7 +564,7 @@ namespace ObriTo
                                             continue;
                                         }
                                     }
-                                    catch (Exception) { }
+                                    catch (Exception) { _result = null; }
                                     break;
                                 }
                                 while (!ObriTo.Common.Networking.IsUnauthorized(_result));
