@@ -134,8 +134,8 @@ namespace ObriTo
             try
             {
                 // Runs only when the signed-in name differs from the previous account. The
-                // previous name is lowercased before the compare, but Username is not.
-                if (string.Compare(this.previousAccount.ToLower(), this.Username) != 0)
+                // compare ignores case.
+                if (string.Compare(this.previousAccount.ToLower(), this.Username, true) != 0)
                 {
                     // A host service of type 2 or 3 that is still marked as started belonged to
                     // the previous account. Both flags are reset to "0" so it is not treated as
