@@ -872,9 +872,11 @@ namespace ObriTo
                                             {
                                                 BallonPopUp = new ToastPopUp_New(this);
                                             }
-                                            // Handlers are added on every signal while the popup
-                                            // instance survives. One popup can therefore end up
-                                            // with the same handler attached several times.
+                                            // Handlers are attached on every signal while the popup
+                                            // instance survives. Any earlier copy is removed first,
+                                            // so each handler stays attached only once.
+                                            BallonPopUp.CloseConnectionEvent -= new EventHandler(CloseConnection);
+                                            BallonPopUp.StartChatEvent -= new EventHandler(StartChat);
                                             BallonPopUp.CloseConnectionEvent += new EventHandler(CloseConnection);
                                             BallonPopUp.StartChatEvent += new EventHandler(StartChat);
 
@@ -910,7 +912,7 @@ namespace ObriTo
                                                         if (Viewernames != null)
                                                         {
                                                             ViewerMachine11 = Viewernames[0] ?? string.Empty;
-                                                            ViewerMachine22 = Viewernames[1] ?? string.Empty;
+                                                            ViewerMachine22 = Viewernames.Length > 1 ? (Viewernames[1] ?? string.Empty) : string.Empty;
                                                         }
                                                         if (string.IsNullOrEmpty(ViewerMachine22))
                                                         {
