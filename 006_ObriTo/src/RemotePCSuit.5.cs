@@ -116,13 +116,14 @@ namespace ObriTo
                 string sChangeListRoomsAndRequests = string.Empty;
                 string sViewerAT = iniFile.Read("ViewerAT", "AT");
                 m_viewerUsername = LoggedinUsername;
-                m_viewerPassword = password.Password;
+                string sViewerPassword = Dispatcher.Invoke(new Func<string>(() => password.Password));
+                m_viewerPassword = sViewerPassword;
                 updatingConnectionStatus = false;
                 try
                 {
                     // If fetching the host list fails, the error is logged and the three lists
                     // stay empty strings. Later steps then run with no change data.
-                    serverComm.GetHostList(sViewerAT, LoggedinUsername, password.Password, ref sHostList, ref sChangeList, ref sChangeListRoomsAndRequests);
+                    serverComm.GetHostList(sViewerAT, LoggedinUsername, sViewerPassword, ref sHostList, ref sChangeList, ref sChangeListRoomsAndRequests);
                 }
                 catch (Exception x)
                 {
