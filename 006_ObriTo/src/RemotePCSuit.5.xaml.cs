@@ -366,8 +366,11 @@ namespace ObriTo
                             {
                                 ini.Write("RememberMe", "0", "General Settings");
                                 ini.Write("ForceFullRM", "0", "General Settings");
-                                Remember_CheckBox.IsChecked = new bool?(false);
-                                SSORemember_CheckBox.IsChecked = new bool?(false);
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    Remember_CheckBox.IsChecked = new bool?(false);
+                                    SSORemember_CheckBox.IsChecked = new bool?(false);
+                                }));
                             }
                             RPCSuiteLog.WriteLogFile("Before HandleHostRemovedMsg");
                             // The removed-host message is handled on its own thread, so the e-mail
@@ -605,9 +608,17 @@ namespace ObriTo
             httpWebRequest.ContentType = "application/x-www-form-urlencoded";
             httpWebRequest.ContentLength = (long)bytes.Length;
             httpWebRequest.UserAgent = "RemotePC Windows:" + RPCVersion;
-            var requestStream = httpWebRequest.GetRequestStream();
-            requestStream.Write(bytes, 0, bytes.Length);
-            requestStream.Close();
+            try
+            {
+                var requestStream = httpWebRequest.GetRequestStream();
+                requestStream.Write(bytes, 0, bytes.Length);
+                requestStream.Close();
+            }
+            catch (Exception ex0)
+            {
+                RPCSuiteLog.WriteLogFile("exception @ Brivedor360 Rename request : [" + ex0.ToString() + "]");
+                return;
+            }
             try
             {
                 // A status outside the success range makes GetResponse throw WebException. Error
@@ -714,7 +725,7 @@ namespace ObriTo
                                 EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\Logoutforipblocked");
                                 eventWaitHandle.Set();
                                 RPCSuiteLog.WriteLogFile("Logoutforipblocked event set @ RIDrive360");
-                                this.Close();
+                                this.Dispatcher.Invoke(new Action(() => this.Close()));
                             }
                             return;
                         }
@@ -1162,20 +1173,28 @@ namespace ObriTo
                 string[] array2 = array;
                 for (int i = 0; i < array2.Length; i++)
                 {
-                    string text2 = array2[i];
-                    string[] array3 = text2.Split(new char[]
+                    try
                     {
-                        ':'
-                    });
-                    var fileNameObj = new Newtonsoft.Json.Linq.JObject();
-                    fileNameObj["url"] = array3[0];
-                    // Every entry must have a ':' followed by an integer. A missing part throws
-                    // IndexOutOfRangeException and a non-number throws FormatException, and either
-                    // one stops the rebuild.
-                    fileNameObj["latency"] = Convert.ToInt32(array3[1]);
-                    string name = "server-" + num.ToString();
-                    serverJsonObj[name] = fileNameObj;
-                    num++;
+                        string text2 = array2[i];
+                        string[] array3 = text2.Split(new char[]
+                        {
+                            ':'
+                        });
+                        var fileNameObj = new Newtonsoft.Json.Linq.JObject();
+                        fileNameObj["url"] = array3[0];
+                        // Every entry must have a ':' followed by an integer. A missing part throws
+                        // IndexOutOfRangeException and a non-number throws FormatException, and either
+                        // one stops the rebuild.
+                        fileNameObj["latency"] = Convert.ToInt32(array3[1]);
+                        string name = "server-" + num.ToString();
+                        serverJsonObj[name] = fileNameObj;
+                        num++;
+                    }
+                    catch (Exception ex)
+                    {
+                        RPCSuiteLog.WriteLogFile("Exception at PnoUpdateForCodec: " + ex.Message);
+                        return;
+                    }
                 }
                 jsonObj["nearestServers"] = serverJsonObj;
                 // preferredServer is always written as null, so any earlier preferred server is
