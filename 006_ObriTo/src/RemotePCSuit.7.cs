@@ -544,9 +544,9 @@ namespace ObriTo {
                         EmptyList.Visibility = Visibility.Visible;
                     }
                     // The group view is brought back only when no other panel covers it.
-                    if (EmptyList.Visibility == Visibility.Collapsed && EnterPriseConfigureRemoteAccess.Visibility == Visibility.Collapsed && FeedbackGrid.Visibility == Visibility.Collapsed
-                    && ConfigureRemoteAccess.Visibility == Visibility.Collapsed && PreferenceGrid.Visibility == Visibility.Collapsed
-                    && AccessRemoteComputerGrid.Visibility == Visibility.Collapsed && ProvideInstantAccessGrid.Visibility == Visibility.Collapsed)
+                    if (EmptyList.Visibility != Visibility.Visible && EnterPriseConfigureRemoteAccess.Visibility != Visibility.Visible && FeedbackGrid.Visibility != Visibility.Visible
+                    && ConfigureRemoteAccess.Visibility != Visibility.Visible && PreferenceGrid.Visibility != Visibility.Visible
+                    && AccessRemoteComputerGrid.Visibility != Visibility.Visible && ProvideInstantAccessGrid.Visibility != Visibility.Visible)
                     {
                         GroupGrid.Visibility = Visibility.Visible;
                         UpperGrid.Visibility = Visibility.Visible;
