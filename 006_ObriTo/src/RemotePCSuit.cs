@@ -604,9 +604,8 @@ namespace ObriTo
 
                 deletedGroupitems = ClonedObsColGrpHostListData.Where(x => x.CurrentGroupName == team_name).ToList();
                 GroupListDataModel OldCloneGroupItem = null;
-                // The default group is copied before the merge below, so this copy holds only its
-                // old children. The display list is therefore given the deleted group's computers
-                // through the sort and merge into the Ent copy, not through this snapshot.
+                // The default group is copied here, and copied again after the merge below, so
+                // the copy merged into the display list also holds the deleted group's computers.
                 ClonedObsColGrpHostListData.Where(x => x.CurrentGroupName == ObriTo.Properties.strings.DEFAULT && x.CurrentGroupName != null).ToList().ForEach(a =>
                 {
                     OldCloneGroupItem = a.Host_DeepCopy(a.CurrentGroupName);
@@ -629,6 +628,7 @@ namespace ObriTo
                             defaultchidren = SortMachincesList(defaultchidren);
                             z.Children = new System.Collections.ObjectModel.ObservableCollection<GroupListDataModel>(defaultchidren);
                             z.CheckSelfMachine();
+                            OldCloneGroupItem = z.Host_DeepCopy(z.CurrentGroupName);
                         });
                     }
                 });
