@@ -335,7 +335,7 @@ namespace ObriTo
                             // A team group is dropped from Ent once its last host moves out.
                             // Groups with index 0 or less, such as default (-1) and shared (-2),
                             // are kept even when empty.
-                            Ent_ObsColGrpHostListData.Where(x => x.index == Int32.Parse(RemoveHost.group_info)).ToList()
+                            Ent_ObsColGrpHostListData.Where(x => x.index == Int32.Parse(string.IsNullOrEmpty(RemoveHost.group_info) ? "-1" : RemoveHost.group_info)).ToList()
                                 .ForEach(y => { if (y.Children.Count == 0 && y.index > 0) RemoveGroup = y; });
 
                             if (RemoveGroup != null)
