@@ -71,7 +71,7 @@ namespace ObriTo
             IntPtr buffer = Marshal.AllocHGlobal(32767);
 
             uint charactersCopied = IniFileForUnicode.GetPrivateProfileSection(
-                                        strSectionName, buffer, (uint)256, strIniFileName);
+                                        strSectionName, buffer, (uint)32767, strIniFileName);
 
             long bufferElementAddress = buffer.ToInt64();
             long endAddress = bufferElementAddress + charactersCopied;
@@ -898,8 +898,9 @@ namespace ObriTo
                         if ((certificate.Subject == certificate.Issuer) &&
                            (status.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot))
                         {
-                            // Self-signed certificates with an untrusted root are valid. 
-                            RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : Suit: Self-signed certificates with an untrusted root are valid. ");
+                            // Self-signed certificates with an untrusted root are invalid. 
+                            RPCSuiteLog.WriteLogFile("RPC : Certificate Validation : Suit: Self-signed certificates with an untrusted root are invalid. ");
+                            return false;
                         }
                         else
                         {
@@ -913,8 +914,8 @@ namespace ObriTo
                     }
                 }
 
-                // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates, so return true.
+                // When processing reaches this line, no status in the certificate chain 
+                // reported an error, so return true.
                 return true;
             }
             else
