@@ -519,7 +519,8 @@ namespace ObriTo
                     }
                     catch (Exception ex)
                     {
-
+                        RPCSuiteLog.WriteLogFile(" E @ WaitForRebootEvent [" + ex.ToString() + "]");
+                        Thread.Sleep(1000);
                     }
                 }
             }
@@ -625,10 +626,21 @@ namespace ObriTo
                 InstallPrinterDriver.IsEnabled = false;
                 Refresh(InstallPrinterDriver);
 
-                // Unlike the display-driver path, creating or setting this event is not wrapped in
-                // a try, so a failure here propagates out of the click handler.
-                EventWaitHandle m_simpleEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCPrinterInstall");
-                m_simpleEvent.Set();
+                // As with the display-driver path, a failure creating or setting this event is
+                // logged; the button is then shown and enabled again.
+                try
+                {
+                    EventWaitHandle m_simpleEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCPrinterInstall");
+                    m_simpleEvent.Set();
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile(" E @ RPCPrinterInstall [" + ex.ToString() + "]");
+                    PrintScreenLabel.Visibility = Visibility.Hidden;
+                    InstallPrinterDriver.Visibility = Visibility.Visible;
+                    InstallPrinterDriver.IsEnabled = true;
+                    Refresh(InstallPrinterDriver);
+                }
             }
             else
             {
@@ -647,8 +659,19 @@ namespace ObriTo
                 PrintScreenLabel.ToolTip = Properties.strings.String_UninstallPrinterDriver;
                 InstallPrinterDriver.IsEnabled = false;
                 Refresh(InstallPrinterDriver);
-                EventWaitHandle m_simpleEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCPrinterUnInstall");
-                m_simpleEvent.Set();
+                try
+                {
+                    EventWaitHandle m_simpleEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCPrinterUnInstall");
+                    m_simpleEvent.Set();
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile(" E @ RPCPrinterUnInstall [" + ex.ToString() + "]");
+                    PrintScreenLabel.Visibility = Visibility.Hidden;
+                    InstallPrinterDriver.Visibility = Visibility.Visible;
+                    InstallPrinterDriver.IsEnabled = true;
+                    Refresh(InstallPrinterDriver);
+                }
             }
         }
         private void ConfigureForBlockAndAllowIP_MouseEnter(object sender, MouseEventArgs e)
@@ -821,8 +844,15 @@ namespace ObriTo
             catch (Exception ex)
             {
                 // Any failure, including from the first Process.Start, falls back to opening the
-                // login page; an exception here is not caught.
-                Process.Start("https://www.vendor.example/rpcnew/login");
+                // login page; a failure there is logged.
+                try
+                {
+                    Process.Start("https://www.vendor.example/rpcnew/login");
+                }
+                catch (Exception ex2)
+                {
+                    RPCSuiteLog.WriteLogFile("E @ Upgrade_Click: " + ex2.ToString());
+                }
             }
 
         }
