@@ -214,8 +214,9 @@ namespace ObriTo
             // The version string is turned into an integer by dropping its dots, so "7.6.34"
             // becomes 7634, and the thresholds below (7634, 7649, 420, 7663) are compared against
             // that concatenated form. A missing HostVersion or one with non-digit characters
-            // throws here, outside any try block.
-            int hostVersion = Convert.ToInt32(ClickedContextMenu.HostVersion.Replace(".", ""));
+            // leaves the version at 0.
+            int hostVersion = 0;
+            int.TryParse(ClickedContextMenu.HostVersion?.Replace(".", ""), out hostVersion);
             bool isMultiByteEncoded = false;
             // The URL-encoded length check repeats the one in TextChanged. A name that fits in 50
             // characters can grow past 50 once its special characters are percent-encoded, and
@@ -643,12 +644,11 @@ namespace ObriTo
             request.ContentType = "application/x-www-form-urlencoded";
             request.ContentLength = postDataBytes.Length;
             request.UserAgent = "RemotePC Windows:" + RPCVersion;
-            var stream = request.GetRequestStream();
-            stream.Write(postDataBytes, 0, postDataBytes.Length);
-            stream.Close();
-
             try
             {
+                var stream = request.GetRequestStream();
+                stream.Write(postDataBytes, 0, postDataBytes.Length);
+                stream.Close();
 
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
@@ -763,8 +763,9 @@ namespace ObriTo
                                 EventWaitHandle logoutWaitHandleipblocked = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\Logoutforipblocked");
                                 logoutWaitHandleipblocked.Set();
                                 RPCSuiteLog.WriteLogFile("Logoutforipblocked event set @ RIDrive360");
-                                // This runs on the worker thread, not the UI thread.
-                                this.Close();
+                                // This runs on the worker thread, so the window is closed on
+                                // the UI thread.
+                                this.Dispatcher.Invoke(new Action(() => this.Close()));
                             }
 
                             return;
