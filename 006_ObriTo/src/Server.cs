@@ -16,6 +16,7 @@ namespace ObriTo
 		public const uint FILE_FLAG_OVERLAPPED = (0x40000000);
 		public const uint GENERIC_WRITE = (0x40000000);
 		public const int BUFFER_SIZE = 100000;
+		private const int ERROR_PIPE_CONNECTED = 535;
 
 		[DllImport("kernel32.dll", SetLastError = true)]
 		public static extern SafeFileHandle CreateNamedPipe(
@@ -103,7 +104,7 @@ namespace ObriTo
 					return;
 
 				// Wait for the client to connect
-				if (ConnectNamedPipe(clientHandle, IntPtr.Zero) == 0)
+				if (ConnectNamedPipe(clientHandle, IntPtr.Zero) == 0 && Marshal.GetLastWin32Error() != ERROR_PIPE_CONNECTED)
 					return;
 
 				var client = new Client();
