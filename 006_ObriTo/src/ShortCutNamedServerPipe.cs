@@ -25,6 +25,7 @@ namespace ObriTo
             {                  
                 WaitForPipeConnection(pipeName);
             });
+            testThread.IsBackground = true;
 
             testThread.Start();      
         }
