@@ -136,7 +136,7 @@ namespace ObriTo
                 }
                 #endregion
                 #region WB
-                if (WhiteBoardToolThread != null)
+                if (WhiteBoardToolThread == null)
                 {
                     WhiteBoardToolEvent = "Global\\WH_RPCWhiteboardToolEvent";
                     WhiteBoardToolThread = new Thread(WaitForWhiteBoardToolEvent);
@@ -515,6 +515,7 @@ namespace ObriTo
                         {
                             Event_EndSession.Close();
                             RPCSuiteLog.WriteLogFile("Exception at WaitEndSessionEvent 1: " + ex.Message);
+                            break;
                         }
 
                     }
@@ -598,6 +599,7 @@ namespace ObriTo
                             Thread.Sleep(1000);
                             Event_Whiteboard.Close();
                             RPCSuiteLog.WriteLogFile("Exception at WaitForOpenWhiteBoardEvent 1: " + ex.Message);
+                            break;
                         }
                     }
                 }
@@ -685,10 +687,10 @@ namespace ObriTo
             }
             // Labels longer than the limit are cut, and the full localized name goes into the
             // tooltip. For a 5-character pen label, the text becomes its first 2 characters plus
-            // "..".
+            // "...".
             if (this.PenText.Text.Length > 3)
             {
-                this.PenText.Text = string.Concat(this.PenText.Text.Substring(0, 2), "..");
+                this.PenText.Text = string.Concat(this.PenText.Text.Substring(0, 2), "...");
                 this.PenText.ToolTip = ObriTo.Properties.strings.String_Pen;
             }
             else
@@ -715,7 +717,7 @@ namespace ObriTo
             }
             if (this.PenText1.Text.Length > 3)
             {
-                this.PenText1.Text = string.Concat(this.PenText1.Text.Substring(0, 2), "..");
+                this.PenText1.Text = string.Concat(this.PenText1.Text.Substring(0, 2), "...");
                 this.PenText1.ToolTip = ObriTo.Properties.strings.String_Pen;
             }
             else
@@ -756,6 +758,7 @@ namespace ObriTo
             double top = desktopWorkingArea.Top;
             double screenwidth = System.Windows.SystemParameters.PrimaryScreenWidth;
             double screenheight = System.Windows.SystemParameters.PrimaryScreenHeight;
+            System.Windows.Media.Matrix toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
             ImageFormat imageformat = ImageFormat.Jpeg;
             string currentViewer = string.Empty;
             string Viewer = ini.Read("Viewer", "ConnectedMachine");
@@ -770,7 +773,7 @@ namespace ObriTo
             string path = myPhotos + "/RemotePC Whiteboard/" + Viewer + "/IMG " + DateTime.Now.ToString("yyyy-dd-M--HH-mm-ss") + ".jpg";
             // The bitmap takes the primary screen's size but starts copying at the work area's
             // origin, so a taskbar on the top or left shifts the captured area.
-            using (Bitmap capturedBitmap = new Bitmap((int)screenwidth, (int)screenheight))
+            using (Bitmap capturedBitmap = new Bitmap((int)Math.Round(screenwidth * toDevice.M11), (int)Math.Round(screenheight * toDevice.M22)))
             {
                 //Creating a new Graphics object
                 using (Graphics g = Graphics.FromImage(capturedBitmap))
@@ -778,7 +781,7 @@ namespace ObriTo
                     // The notice is made fully transparent during CopyFromScreen so it does not
                     // appear in the image. Opacity 1 restores it afterwards.
                     this.Opacity = 0;
-                    g.CopyFromScreen((int)left, (int)top, 0, 0, capturedBitmap.Size);
+                    g.CopyFromScreen((int)Math.Round(left * toDevice.M11), (int)Math.Round(top * toDevice.M22), 0, 0, capturedBitmap.Size);
                     //4.Saving Image 
                     capturedBitmap.Save(path, imageformat);
                     this.Opacity = 1;
@@ -881,8 +884,8 @@ namespace ObriTo
                 RPCSuiteLog.WriteLogFile("E @ WaitForWhiteBoardToolEvent [" + e.ToString() + "]");
             }
 
-            // Any exception from reading or applying a command, such as a missing key, exits this
-            // loop. After that, no further remote commands are processed.
+            // Any exception from reading or applying a command, such as a missing key, skips that
+            // command. The loop then waits for the next signal.
             while (true)
             {
                 try
@@ -952,7 +955,7 @@ namespace ObriTo
 
                                 // pen_color is an index into the 15-entry palette. A negative
                                 // index falls back to entry 0, and an index of 15 or more throws
-                                // and ends the listener.
+                                // and skips the command.
                                 if (int.TryParse(WhiteBoardToolData["pen_color"], out colorstring))
                                 {
                                     if (colorstring >= 0)
@@ -1033,7 +1036,7 @@ namespace ObriTo
                 catch (Exception ex)
                 {
                     RPCSuiteLog.WriteLogFile("WhiteBoard  Viewer Toolbar: " + ex.Message);
-                    break;
+                    if (Event_WhiteboardTool == null) break;
                 }
             }
         }
@@ -1472,6 +1475,7 @@ namespace ObriTo
                 double top = desktopWorkingArea.Top;
                 double screenwidth = System.Windows.SystemParameters.PrimaryScreenWidth;
                 double screenheight = System.Windows.SystemParameters.PrimaryScreenHeight;
+                System.Windows.Media.Matrix toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
                 Microsoft.Win32.SaveFileDialog savefile = new Microsoft.Win32.SaveFileDialog();
                 savefile.FileName = "RPCWhiteboard";
                 savefile.Filter = "PNG Image|*.png|JPeg Image|*.jpg|Bitmap Image|*.bmp|Gif Image|*.gif";
@@ -1479,7 +1483,7 @@ namespace ObriTo
                 ImageFormat imageformat = ImageFormat.Png;
                 if (savefile.ShowDialog() == true)
                 {
-                    using (Bitmap capturedBitmap = new Bitmap((int)screenwidth, (int)screenheight))
+                    using (Bitmap capturedBitmap = new Bitmap((int)Math.Round(screenwidth * toDevice.M11), (int)Math.Round(screenheight * toDevice.M22)))
                     {
                         //Creating a new Graphics object
                         using (Graphics g = Graphics.FromImage(capturedBitmap))
@@ -1487,10 +1491,16 @@ namespace ObriTo
                             // The notice is hidden during the copy so it does not cover the
                             // drawing in the image.
                             this.Opacity = 0;
-                            g.CopyFromScreen((int)left, (int)top, 0, 0, capturedBitmap.Size);
-                            //4.Saving Image 
-                            capturedBitmap.Save(savefile.FileName, imageformat);
-                            this.Opacity = 1;
+                            try
+                            {
+                                g.CopyFromScreen((int)Math.Round(left * toDevice.M11), (int)Math.Round(top * toDevice.M22), 0, 0, capturedBitmap.Size);
+                                //4.Saving Image 
+                                capturedBitmap.Save(savefile.FileName, imageformat);
+                            }
+                            finally
+                            {
+                                this.Opacity = 1;
+                            }
                         }
                     }
                 }
@@ -1516,6 +1526,7 @@ namespace ObriTo
                 double top = desktopWorkingArea.Top;
                 double screenwidth = System.Windows.SystemParameters.PrimaryScreenWidth;
                 double screenheight = System.Windows.SystemParameters.PrimaryScreenHeight;
+                System.Windows.Media.Matrix toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
                 Microsoft.Win32.SaveFileDialog savefile = new Microsoft.Win32.SaveFileDialog();
                 savefile.FileName = "RPCWhiteboard";
                 savefile.Filter = "PNG Image|*.png|JPeg Image|*.jpg|Bitmap Image|*.bmp|Gif Image|*.gif";
@@ -1523,16 +1534,22 @@ namespace ObriTo
                 ImageFormat imageformat = ImageFormat.Png;
                 if (savefile.ShowDialog() == true)
                 {
-                    using (Bitmap capturedBitmap = new Bitmap((int)screenwidth, (int)screenheight))
+                    using (Bitmap capturedBitmap = new Bitmap((int)Math.Round(screenwidth * toDevice.M11), (int)Math.Round(screenheight * toDevice.M22)))
                     {
                         //Creating a new Graphics object
                         using (Graphics g = Graphics.FromImage(capturedBitmap))
                         {
                             this.Opacity = 0;
-                            g.CopyFromScreen((int)left, (int)top, 0, 0, capturedBitmap.Size);
-                            //4.Saving Image 
-                            capturedBitmap.Save(savefile.FileName, imageformat);
-                            this.Opacity = 1;
+                            try
+                            {
+                                g.CopyFromScreen((int)Math.Round(left * toDevice.M11), (int)Math.Round(top * toDevice.M22), 0, 0, capturedBitmap.Size);
+                                //4.Saving Image 
+                                capturedBitmap.Save(savefile.FileName, imageformat);
+                            }
+                            finally
+                            {
+                                this.Opacity = 1;
+                            }
                         }
                     }
                 }
@@ -1669,6 +1686,14 @@ namespace ObriTo
                 if ((WhiteBoardToolThread != null) && (WhiteBoardToolThread.IsAlive))
                 {
                     WhiteBoardToolThread.Abort();
+                }
+                if ((WhiteBoardEventThread != null) && (WhiteBoardEventThread.IsAlive))
+                {
+                    WhiteBoardEventThread.Abort();
+                }
+                if ((EndSessionEventThread != null) && (EndSessionEventThread.IsAlive))
+                {
+                    EndSessionEventThread.Abort();
                 }
                 if (objHideToastPopUp != null)
                 {
