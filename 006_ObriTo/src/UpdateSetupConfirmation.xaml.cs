@@ -92,11 +92,15 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Runs after the window has closed, so the result is already fixed and the second Close
-        /// has no window left to close.
+        /// Runs after the window has closed. A true result from Proceed is kept; any other result
+        /// becomes false, and the second Close has no window left to close.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
+            if (this.DialogResult == true)
+            {
+                return;
+            }
             this.DialogResult = false;
             this.Close();
         }
