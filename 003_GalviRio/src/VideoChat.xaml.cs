@@ -100,6 +100,10 @@ namespace ObriTo
                 // folder. Assigning it earlier would let the control create its own default
                 // environment.
                 await InitializeCoreWebView2();
+                if (ChatWebView == null || ChatWebView.CoreWebView2 == null)
+                {
+                    return;
+                }
                 ChatWebView.Source = new System.UriBuilder(url).Uri;
             }
             catch (Exception ex)
@@ -131,7 +135,7 @@ namespace ObriTo
             catch (Exception ex)
             {
                 // After this fallback runs, the exception is not rethrown. InitializeChatWebView
-                // then still sets Source on a window that is already closing.
+                // then finds no initialized core and does not set Source.
                 RPCSuiteLog.WriteLogFile("E @ InitializeCoreWebView2 [" + ex.ToString() + "]");
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url));
                 rpcSuite.RemoveideoChatobjectsFromdict(macid);
