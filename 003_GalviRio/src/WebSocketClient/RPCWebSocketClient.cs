@@ -141,6 +141,7 @@ namespace WebSocketClient
 
                
                 ws.SslConfiguration.EnabledSslProtocols = sslProtocal;
+                ws.SslConfiguration.ServerCertificateValidationCallback = RPCWebSocketClient.ValidateServerCertificate;
 
                 if ((urlProxy != null))
                 {
@@ -263,7 +264,12 @@ namespace WebSocketClient
                     this.isConnected = false;
                 }
                 else
-                    _textMessageQueue.Enqueue(e.Data);
+                {
+                    lock (_handle)
+                    {
+                        _textMessageQueue.Enqueue(e.Data);
+                    }
+                }
             }
             else if(e.IsPing)
             {
@@ -322,7 +328,10 @@ namespace WebSocketClient
 
             if (_textMessageQueue != null)
             {
-                return _textMessageQueue.Dequeue();
+                lock (_handle)
+                {
+                    return _textMessageQueue.Dequeue();
+                }
             }
             else
             {
