@@ -71,8 +71,8 @@ namespace ObriTo
 
         /// <summary>
         /// Removal runs only when AccountStatus is not "S" and the per-user FreeTrailDays value is
-        /// not "0". Every other case shows the upgrade prompt instead. Exceptions are swallowed, so
-        /// a failure leaves the dialog open.
+        /// not "0". Every other case shows the upgrade prompt instead. Exceptions are logged and
+        /// reported, and a failure leaves the dialog open.
         /// </summary>
         private void RemoveAgentButton_Click(object sender, RoutedEventArgs e)
         {
@@ -175,8 +175,12 @@ namespace ObriTo
                     }
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                Mouse.OverrideCursor = Cursors.Arrow;
+                RPCSuiteLog.WriteLogFile("Remove Backup Agent failed: " + ex.Message);
+                MessageBox.Show(this, Properties.strings.String_ErrorOccurredTry);
+            }
         }
 
         private void CallRemoveBackupAgentUrl(string PostData)
