@@ -308,17 +308,18 @@ namespace ObriTo
             double toolbartop = r.Top;
             double screenwidth = System.Windows.SystemParameters.PrimaryScreenWidth;
             double screenheight = System.Windows.SystemParameters.PrimaryScreenHeight;
+            System.Windows.Media.Matrix toDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
 
             Microsoft.Win32.SaveFileDialog saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
             saveFileDialog1.FileName = "RPCWhiteboard";
             saveFileDialog1.Filter = "PNG Image|*.png|JPeg Image|*.jpg|Bitmap Image|*.bmp|Gif Image|*.gif";
             ImageFormat format = ImageFormat.Png;
 
-            using (Bitmap bmp = new Bitmap((int)screenwidth, (int)screenheight))
+            using (Bitmap bmp = new Bitmap((int)Math.Round(screenwidth * toDevice.M11), (int)Math.Round(screenheight * toDevice.M22)))
             {
                 using (Graphics graphic = Graphics.FromImage(bmp))
                 {
-                    graphic.CopyFromScreen((int)toolbarleft, (int)toolbartop, 0, 0, bmp.Size);
+                    graphic.CopyFromScreen((int)Math.Round(toolbarleft * toDevice.M11), (int)Math.Round(toolbartop * toDevice.M22), 0, 0, bmp.Size);
                     // The screen is copied before the dialog opens, so the dialog does not appear
                     // in the image.
                     if (saveFileDialog1.ShowDialog() == true)
