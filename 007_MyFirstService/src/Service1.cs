@@ -811,7 +811,7 @@ namespace MyFirstService
                         }
                         else
                         {
-                            if (HostUser != "0" || !string.IsNullOrEmpty(HostUser))
+                            if (HostUser != "0" || string.IsNullOrEmpty(HostUser))
                             {
                                 WriteToFile("It's a regular host so launching HostUI");
                                 processOwner = GetProcessOwner("RemotePCHostUI.exe", out LaunchUI);
