@@ -987,6 +987,7 @@ namespace ObriTo
                                                     // only the waiter for that host is woken.
                                                     EventWaitHandle RPCHostValidationHandle = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostValidation" + hd_desc);
                                                     RPCHostValidationHandle.Set();
+                                                    RPCHostValidationHandle.Dispose();
                                                 }
                                                 catch (Exception ex3)
                                                 {
