@@ -202,7 +202,7 @@ namespace ObriTo
                         RPCSuiteLog.WriteLogFile("ShareComputertoUsers - Result [" + result + "]");
                         RPCSuiteLog.WriteLogFile("After ShareComputertoUsers ExecuteURL");
                         UnSharedComputersJson.Root resultJsonstring = JsonConvert.DeserializeObject<UnSharedComputersJson.Root>(result);
-                        if (resultJsonstring.status == "OK")
+                        if (resultJsonstring != null && resultJsonstring.status == "OK")
                         {
                         }
 
@@ -276,8 +276,8 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Returns false only for a non-OK response; a WebException is logged and still returns
-        /// true with result unchanged, so callers also check result for content.
+        /// Returns false for a non-OK response or a WebException (logged); result is then left
+        /// unchanged, so callers also check result for content.
         /// </summary>
         private bool ExecuteURL(string url, ref string result, string postData)
         {
@@ -325,6 +325,7 @@ namespace ObriTo
             }
             catch (WebException ex)
             {
+                resp = false;
                 RPCSuiteLog.WriteLogFile("Execption @ ExecuteURL " + ex.Message);
             }
             return resp;
