@@ -94,7 +94,7 @@ namespace ObriTo.RPC_Components
                     else
                         new Login2FAuthentication(machineId, userName, twoStepPassword, uName, uPassword, desc, (string)message["maskEmail"], (string)message["maskPhoneNum"], sso).ShowDialog();
                 }));
-                // The window's Window_Closed leaves "0" (verified) or CLOSE_2FA_WIN: anything but
+                // The window leaves "0" (verified), the answer it got, or CLOSE_2FA_WIN: anything but
                 // "0" is the closed window (-7).
                 if (App.sRetun2FA != "0" || App.oReturn2FA == null)
                     return -7;
