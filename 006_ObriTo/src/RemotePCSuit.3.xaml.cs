@@ -227,7 +227,14 @@ namespace ObriTo
                     {
                         if (RetryCounter < 10)
                         {
-                            RetryPnoUpdate();
+                            try
+                            {
+                                RetryPnoUpdate();
+                            }
+                            catch (Exception ex)
+                            {
+                                RPCSuiteLog.WriteLogFile("Exception @ RetryPnoUpdate [" + ex.ToString() + "]");
+                            }
                         }
                         else
                         {
