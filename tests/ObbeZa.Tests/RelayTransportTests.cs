@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Authentication;
@@ -67,7 +68,7 @@ namespace ObbeZa.Tests
                 SocketCommunication.GetInstance.SetWebSocketObject((RPCWebSocketClient_Con2)null);
                 webSock.CloseConnection();
                 webSock2.CloseConnection();
-                relay.Stop();
+                StopRelay(relay);
             }
         }
 
@@ -101,12 +102,34 @@ namespace ObbeZa.Tests
             {
                 SocketCommunication.GetInstance.SetWebSocketObject((RPCWebSocketClient)null);
                 webSock.CloseConnection();
-                relay.Stop();
+                StopRelay(relay);
             }
         }
 
-        /// <summary>The relay on 127.0.0.1, reached over TLS 1.2 only (wss), with Host behind it.</summary>
-        private static WebSocketServer StartRelay(out string url)
+        [Fact]
+        public void The_client_refuses_a_relay_whose_certificate_it_does_not_trust()
+        {
+            string url;
+            WebSocketServer relay = StartRelay(out url, false);
+            RPCWebSocketClient webSock = new RPCWebSocketClient(url, null, null, null, false);
+            try
+            {
+                Assert.False(webSock.isConnected);
+            }
+            finally
+            {
+                webSock.CloseConnection();
+                StopRelay(relay);
+            }
+        }
+
+        // Mono's TLS reads the user's trusted roots from this folder, one PEM file named by the subject hash.
+        private static readonly string TrustedRelayCertificate = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust", "88d0bdcb.0");
+
+        /// <summary>The relay on 127.0.0.1, reached over TLS 1.2 only (wss), with Host behind it; the client
+        /// validates its certificate, which this user trusts while the relay runs unless trusted is false.</summary>
+        private static WebSocketServer StartRelay(out string url, bool trusted = true)
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -114,6 +137,13 @@ namespace ObbeZa.Tests
             free.Stop();
             WebSocketServer relay = new WebSocketServer(IPAddress.Loopback, port, true);
             relay.SslConfiguration.ServerCertificate = SelfSignedCertificate();
+            if (trusted)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(TrustedRelayCertificate));
+                File.WriteAllText(TrustedRelayCertificate, "-----BEGIN CERTIFICATE-----\n"
+                    + Convert.ToBase64String(relay.SslConfiguration.ServerCertificate.RawData, Base64FormattingOptions.InsertLineBreaks)
+                    + "\n-----END CERTIFICATE-----\n");
+            }
             relay.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
             relay.AddWebSocketService<Host>("/proxy/remotehosts");
             relay.Start();
@@ -156,6 +186,12 @@ namespace ObbeZa.Tests
             "Xf2FE8X/7K3NdUwRvm9BgHrOnH/Kb1wX48sG88o7+0Wj3xE38cZMbKIqDuWMPCUJALY7WNQJj0PumwNjQVxvmFm5xrwDz+YbIN2f" +
             "gyhQVR6RfJXqdTJS3Yq+0CBLSBe9GOSi1O3jq+5Zb////2/mWck6VAgxJTAjBgkqhkiG9w0BCRUxFgQU6BUsAVXIyNpxS1w/tbHC" +
             "dxtF1m4wMTAhMAkGBSsOAwIaBQAEFGiTt/eQKPnH+d/E6jCM3ffvFl+4BAju98JPQ6U+7QICCAA=";
+
+        private static void StopRelay(WebSocketServer relay)
+        {
+            relay.Stop();
+            File.Delete(TrustedRelayCertificate);
+        }
 
         private static X509Certificate2 SelfSignedCertificate()
         {
