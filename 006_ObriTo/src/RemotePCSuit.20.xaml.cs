@@ -376,8 +376,9 @@ namespace ObriTo {
 									// Newer hosts take the key through EncryptHostKey and older
 									// hosts through EncryptPasswords. The version is compared as
 									// the digits left after removing the dots, so "7.6.49" becomes
-									// 7649. Each OS value has its own threshold.
-									if ((selectedGroupListItem.MachineOS.ToString() == "1" && HostVersion >= 7649) || (selectedGroupListItem.MachineOS.ToString() == "2" && HostVersion >= 7634) || (selectedGroupListItem.MachineOS.ToString() == "6" && HostVersion >= 440)) {
+									// 7649. Each OS value has its own threshold; for "1" and "2"
+									// the version is also compared part by part.
+									if ((selectedGroupListItem.MachineOS.ToString() == "1" && (HostVersion >= 7649 || CompareVersionStrings(selectedGroupListItem.HostVersion, "7.6.49") > 0)) || (selectedGroupListItem.MachineOS.ToString() == "2" && (HostVersion >= 7634 || CompareVersionStrings(selectedGroupListItem.HostVersion, "7.6.34") > 0)) || (selectedGroupListItem.MachineOS.ToString() == "6" && HostVersion >= 440)) {
 										Utilities.EncryptHostKey(selectedGroupListItem.HostKey, ref strHostKeyPasstag);
 									} else {
 										EncryptPasswords(selectedGroupListItem.HostKey, ref strHostKeyPasstag);
