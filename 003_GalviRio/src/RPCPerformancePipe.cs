@@ -42,8 +42,7 @@ namespace GalviRio
         }
 
         /// <summary>
-        /// Marks the reader to exit and drops the client reference. The stream itself is not closed
-        /// here.
+        /// Marks the reader to exit, closes the stream and drops the client reference.
         /// </summary>
         public void ClosePipe()
         {
@@ -53,6 +52,7 @@ namespace GalviRio
                 if (this.Client != null)
                 {
                     this.PipeToken.Cancel();
+                    this.Client.Dispose();
                     this.Client = null;
                 }
             }
