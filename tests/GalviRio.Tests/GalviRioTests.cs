@@ -48,6 +48,26 @@ namespace GalviRio.Tests
             }
         }
 
+        // Job: closing the Performance viewer's pipe closes the stream, not only the reference.
+        [Fact]
+        public async Task PerformanceViewerPipeCloseClosesTheStream()
+        {
+            string pipeName = "GalviRioTests_" + Guid.NewGuid().ToString("N");
+            using (NamedPipeServerStream viewer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            using (NamedPipeClientStream client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous))
+            {
+                Task connected = viewer.WaitForConnectionAsync();
+                client.Connect(5000);
+                await connected;
+                RPCPerformancePipe pipe = new RPCPerformancePipe();
+                typeof(RPCPerformancePipe).GetField("Client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pipe, client);
+
+                pipe.ClosePipe();
+
+                Assert.False(client.IsConnected);
+            }
+        }
+
         // Job: Wake-on-LAN sends the magic packet: six 0xFF bytes, then the MAC sixteen times.
         [Fact]
         public void WakeOnLanMagicPacketRepeatsTheMacSixteenTimes()
