@@ -19,8 +19,8 @@ namespace ObriTo
         public int BroadcastMagicPacket(ref CBroadCastData bcData)
         {
 
-            // Stays 1 on every path past the length check; socket errors are only logged, so 0
-            // means only a bad address length.
+            // Stays 1 on every path past the address check; socket errors are only logged, so 0
+            // means only a bad address.
             int ret = 1;
             RPCSuiteLog.WriteLogFile("rpc::WOL : mac address : " + m_sMacAddr);
             // The address must be exactly 12 hex digits with no separators; a string like
@@ -31,9 +31,17 @@ namespace ObriTo
                 return (0);
             }
 
-            // Non-hex characters that pass the length check make the hex conversion throw from
-            // inside this call.
-            prepareMagicPacket();
+            // Non-hex characters that pass the length check make the hex conversion throw, which
+            // is reported like a bad address length.
+            try
+            {
+                prepareMagicPacket();
+            }
+            catch (Exception)
+            {
+                RPCSuiteLog.WriteLogFile("rpc::WOL : Error: Invalid mac address");
+                return (0);
+            }
             Socket s = new Socket( AddressFamily.InterNetwork,
                                               SocketType.Dgram,
                                               ProtocolType.Udp);
