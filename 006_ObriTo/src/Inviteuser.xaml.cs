@@ -178,13 +178,11 @@ namespace ObriTo
                             myEmail.MouseLeave += link_MouseLeave;
 
                             par.Inlines.Add(myEmail);
-                            // The tail starts one character past ".example", so that character is
-                            // dropped: "attended.invite.example/x" adds "x". When the piece ends
-                            // right at ".example", index + 9 passes the end and Substring throws.
-                            // The link is then kept without a tail.
+                            // The tail starts right after ".example": "attended.invite.example/x"
+                            // adds "/x", and a piece ending at ".example" adds an empty tail.
                             try
                             {
-                                par.Inlines.Add(item.Substring(index + 9));
+                                par.Inlines.Add(item.Substring(index + 8));
 
                             }
                             catch (Exception e)
