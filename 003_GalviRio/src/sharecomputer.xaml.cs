@@ -478,10 +478,12 @@ namespace GalviRio
                     }
                 case Key.F5:
                     {
-                        // F5 empties the list and marks it unloaded, which makes
-                        // SelectSelectedItem open the popup instead of selecting.
+                        // F5 empties the list, marks it unloaded and loads it again, as the
+                        // window does when it opens.
                         m_availableListLoaded = false;
                         AvailableList.Clear();
+                        txtSearchUser.IsEnabled = false;
+                        Task.Factory.StartNew(() => LoadData(selectditem.MachineID));
                         return;
                     }
             }
