@@ -82,6 +82,16 @@ namespace GalviRio.Tests
             Assert.Equal(expected, BitConverter.ToString(packet).Replace("-", ""));
         }
 
+        // A twelve-character MAC with a non-hex digit is refused with the failure code, not thrown.
+        [Fact]
+        public void WakeOnLanRefusesANonHexMacWithTheFailureCode()
+        {
+            Assembly galviRio = typeof(IPSubnet).Assembly;
+            object client = Activator.CreateInstance(galviRio.GetType("GalviRio.CommonClasses.CWolClient"), "001A2B3C4D5G");
+            object[] args = { Activator.CreateInstance(galviRio.GetType("GalviRio.CommonClasses.CBroadCastData"), 9, true, "127.0.0.1") };
+            Assert.Equal((int)enumWOLRetVal.FAILURE, client.GetType().GetMethod("BroadcastMagicPacket").Invoke(client, args));
+        }
+
         // Job: an error report carries the tail of each log file, starting on a whole line.
         [Fact]
         public void ErrorReportReadsTheTailOfALogFromALineStart()

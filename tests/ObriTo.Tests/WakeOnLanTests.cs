@@ -46,5 +46,11 @@ namespace ObriTo.Tests
         {
             Assert.Equal(0, Send("00-11-22-AA-BB-CC", 9));
         }
+
+        [Fact]
+        public void MacWithANonHexDigitIsRefusedWithTheFailureCode()
+        {
+            Assert.Equal(0, Send("001122AABBCG", 9));
+        }
     }
 }
