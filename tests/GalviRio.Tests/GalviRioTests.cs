@@ -202,5 +202,30 @@ namespace GalviRio.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        // Job: removing a computer's stored credentials from the viewer's settings file; a file
+        // that cannot be parsed is left as it is, not overwritten with nothing.
+        [Fact]
+        public void PerformanceViewerCredentialRemovalLeavesAnUnreadableSettingsFileAlone()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "GalviRioTests_" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, "{\"sessionSettings\":[");
+            FieldInfo isUpdateJsonFile = typeof(PerformanceViewerJson).GetField("IsUpdateJsonFile", BindingFlags.NonPublic | BindingFlags.Static);
+            PerformanceViewerJson viewerJson = (PerformanceViewerJson)FormatterServices.GetUninitializedObject(typeof(PerformanceViewerJson));
+            typeof(PerformanceViewerJson).GetField("PerformanceViewerSettingsJsonDirectory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewerJson, Path.GetTempPath());
+            typeof(PerformanceViewerJson).GetField("PerformanceViewerSettingsJsonFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewerJson, file);
+            isUpdateJsonFile.SetValue(null, true);
+            try
+            {
+                viewerJson.RemoveJsonSettingAuthentication("machine1");
+
+                Assert.Equal("{\"sessionSettings\":[", File.ReadAllText(file));
+            }
+            finally
+            {
+                isUpdateJsonFile.SetValue(null, false);
+                File.Delete(file);
+            }
+        }
     }
 }
