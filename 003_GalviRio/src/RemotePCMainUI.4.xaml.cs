@@ -341,6 +341,7 @@ namespace GalviRio
                 // An existing mutex with this name means the app instance is running. The opened
                 // handle itself is not used.
                 result = Mutex.TryOpenExisting(machineId, out mutex);
+                if (mutex != null) mutex.Dispose();
             }
             catch
             {
