@@ -484,7 +484,7 @@ namespace GalviRio
                 String coreViewerPath = appFilePath + "\\" + moduleName + ".exe";
                 String legacyCoreViewerPath = appFilePath + "\\legacy\\" + moduleName + ".exe";
                 commandline = ExtractCommandLineFromWin32(process);
-                Log.WriteLogFile("existing coreviewer cmdline " + commandline);
+                Log.WriteLogFile("existing coreviewer cmdline length " + commandline?.Length);
                 if (!String.IsNullOrEmpty(commandline))
                 {
                     // The executable paths, both the normal one and the legacy one, are stripped
