@@ -93,7 +93,7 @@ namespace GalviRio
             {
                 string filetransferArgs = ExtractCommandLineFromWin32(process);
 
-                Log.WriteLogFile("existing FT cmdline " + filetransferArgs);
+                Log.WriteLogFile("existing FT cmdline length " + filetransferArgs?.Length);
 
                 if (!string.IsNullOrEmpty(filetransferArgs))
                 {
