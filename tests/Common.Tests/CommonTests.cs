@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using CalvaBex.Common;
 using GalviRio;
 using Xunit;
@@ -116,6 +117,16 @@ namespace Common.Tests
                 if (!chat.HasExited)
                     chat.Kill();
             }
+        }
+
+        [Fact]
+        public void ChatCountsAsRunningOnlyWhileItsMutexExists()
+        {
+            string machineId = "chat-" + Guid.NewGuid();
+            RpcAppChatConnect chat = new RpcAppChatConnect();
+            using (new Mutex(false, machineId))
+                Assert.True(chat.IsAppRunning(machineId));
+            Assert.False(chat.IsAppRunning(machineId));
         }
     }
 }
