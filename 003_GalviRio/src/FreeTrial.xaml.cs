@@ -69,8 +69,15 @@ namespace GalviRio
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.WebLoginPage));
                 Log.WriteLogFile("E @ upgradebutton click [" + ex.ToString() + "]");
+                try
+                {
+                    System.Diagnostics.Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.WebLoginPage));
+                }
+                catch (Exception ex2)
+                {
+                    Log.WriteLogFile("E @ upgradebutton click [" + ex2.ToString() + "]");
+                }
             }
         }
 
