@@ -168,8 +168,15 @@ namespace GalviRio.UserControls
             }
             catch (Exception ex)
             {
-                Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.WebLoginPage));
                 Log.WriteLogFile("E @ upgradebutton click [" + ex.ToString() + "]");
+                try
+                {
+                    Process.Start(SetupProductTypeMapping.GetInstance.GetWebUrl(WebUrlEnum.WebLoginPage));
+                }
+                catch (Exception ex2)
+                {
+                    Log.WriteLogFile("E @ upgradebutton click [" + ex2.ToString() + "]");
+                }
             }
         }
 
