@@ -117,7 +117,7 @@ namespace ObriTo
             {
                 // Matches any of \ / : * ? " < > |. An invalid pattern or a null argument is
                 // swallowed and gives false.
-                Regex hostDescChar = new Regex(@"[\/:*?""/<>|]");
+                Regex hostDescChar = new Regex(@"[\\/:*?""/<>|]");
                 if (hostDescChar.IsMatch(hostDesc))
                 {
                     result = true;
