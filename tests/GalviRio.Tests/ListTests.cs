@@ -92,6 +92,19 @@ namespace GalviRio.Tests
             Assert.Equal("Office PC", fromBase64.Invoke(utility, new object[] { "Office PC", "0" }));
         }
 
+        // Job: no desktop shortcut is offered for a computer name with a character Windows
+        // forbids in file names, the backslash among them.
+        [Fact]
+        public void ComputerNameWithBackslashHasWindowsSpecialCharacter()
+        {
+            Type utilityType = typeof(IPSubnet).Assembly.GetType("GalviRio.UnicodeConversionUtility");
+            object utility = utilityType.GetProperty("GetInstance").GetValue(null);
+            MethodInfo isSpecial = utilityType.GetMethod("IsWindowsSpecialChar");
+
+            Assert.True((bool)isSpecial.Invoke(utility, new object[] { "Office\\PC" }));
+            Assert.False((bool)isSpecial.Invoke(utility, new object[] { "Office PC" }));
+        }
+
         // Job: host-list messages from the websocket (typed) and from the other program (text)
         // wait in one queue; each wakes the listing thread once.
         [Fact]

@@ -40,5 +40,15 @@ namespace ObriTo.Tests
             Assert.Equal("Office PC", ConvertToBase64("Office PC", out isUnicode));
             Assert.False(isUnicode);
         }
+
+        // Job: no desktop shortcut is offered for a host name with a character Windows forbids
+        // in file names, the backslash among them.
+        [Fact]
+        public void NameWithBackslashHasWindowsSpecialCharacter()
+        {
+            MethodInfo isSpecial = Utilities.GetMethod("IsWindowsSpecialChar");
+            Assert.True((bool)isSpecial.Invoke(null, new object[] { "Office\\PC" }));
+            Assert.False((bool)isSpecial.Invoke(null, new object[] { "Office PC" }));
+        }
     }
 }
