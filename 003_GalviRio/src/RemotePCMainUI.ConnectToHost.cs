@@ -262,7 +262,7 @@ namespace GalviRio
                     return;
                 }
 
-                // 74013: Handle when host is deleted from LastActiveDevices box then suspended account should not get 
+                // Handle when host is deleted from LastActiveDevices box then suspended account should not get 
                 // access from mainUI. This part worked fine from Tiles and Desktop shortcut connect case.
                 if (IsAccountNeedsToUpgrade(true))
                 {
@@ -309,7 +309,7 @@ namespace GalviRio
             {
                 if (e.ClickCount == 2)
                 {
-                    // 93440 - For normal case textblock will be obj. first textblock is machine name hence increased size of row.
+                    // For normal case textblock will be obj. first textblock is machine name hence increased size of row.
                     // Restricted double click for connecting from machine name till machine name only. 
                     TextBlock textBlockObj = sender as TextBlock;
 
@@ -384,7 +384,7 @@ namespace GalviRio
                     return;
                 }
 
-                // 74013: Handle when host is deleted from LastActiveDevices box then suspended account should not get 
+                // Handle when host is deleted from LastActiveDevices box then suspended account should not get 
                 // access from mainUI. This part worked fine from Tiles and Desktop shortcut connect case.
                 if (IsAccountNeedsToUpgrade(true))
                 {
@@ -399,7 +399,7 @@ namespace GalviRio
                     {
                         if (string.IsNullOrEmpty(selectedHostItem.DisplayMessage))
                         {
-                            // 71153 - allow connection if only connect button is in clickable state.
+                            // Allow connection if only connect button is in clickable state.
                             if (IsConnectButtonVisible(selectedHostItem) == true)
                             {
                                 if (VersionCheckForPerformanceHost(selectedHostItem))
@@ -424,7 +424,6 @@ namespace GalviRio
 
         /// <summary>
         /// Launches connection to host on double click - Classic or HD
-        /// 60256 - done.
         /// </summary>
         /// <param name="hostItem"></param>
         /// <param name="isPerformanceConnect"></param>
@@ -498,7 +497,6 @@ namespace GalviRio
                         coreViewerProcesss.Exited += CoreViewerProcess_Exited;
                     }
 
-                    // 74918 : TaskBar hover issues.
                     string coreViewerPipeMessage = CoreViewerPipeMsg.Connecting + "|" + hostItem.HostName + "|" + "Connecting...";
                     CoreViewerPipeMessageQue.GetInstance.EnqueMessage(coreViewerPipeMessage);
 
@@ -528,10 +526,10 @@ namespace GalviRio
 
         private bool ProcessPerformanceConnection(RemoteHostModel hostItem, string shortcutHandle, bool isConnectionPool)
         {
-            // 60256: send the protocol even if the plugin is not installed.
-            // 60256: build the hard coded codec since the popup will be opened later.
+            // Send the protocol even if the plugin is not installed.
+            // Build the hard coded codec since the popup will be opened later.
 
-            // 68162 - Change performance connection order to stop adding in performance connection if codec starts successfully.
+            // Change performance connection order to stop adding in performance connection if codec starts successfully.
             var activeConnectionDetails = PopulateSessionDetailsForHost(hostItem, true, isConnectionPool, null);
             AddDeatilsToActiveConnectionList(activeConnectionDetails);
 
@@ -543,7 +541,7 @@ namespace GalviRio
                 ErrorDescription = "Connection",
             };
 
-            // 66190 - In InstantPlugin V11 or lower send "CONNECT" anyway.
+            // In InstantPlugin V11 or lower send "CONNECT" anyway.
             if (SendProtocolToPerformanceViewer(hostItem, RemotePCPerformanceCommand.ConnectToHost, shortcutHandle))
             {
                 Log.WriteLogFile("CoreViewer Launch : Performance Viewer Launched So Return : " + hostItem.HostName);
@@ -612,7 +610,7 @@ namespace GalviRio
                 string machineAlias = hostItem.Flag5;
                 string privateGroupEmail = hostItem.Flag8;
 
-                // 63238: Moved earlier (before calling UnicodeConversionUtility.GetInstance.IsSpecialCharacter(hostName))
+                // Moved earlier (before calling UnicodeConversionUtility.GetInstance.IsSpecialCharacter(hostName))
                 // Otherwise At is not getting wriitten in ini.
                 string RPCID = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
                 ConfigurationIniFile.GetInstance.Read(RPCID, "AT");
@@ -669,7 +667,7 @@ namespace GalviRio
                     ConfigurationIniFile.GetInstance.Write("UnicodeHD", "0", autoDetectBase64Host);
                 }
 
-                // 66909 : 'ConnectToHostFromLauncher' also uses this convention, but the heck /C/ is used in multiple places
+                // 'ConnectToHostFromLauncher' also uses this convention, but the heck /C/ is used in multiple places
                 string rdpPort = GetConnectionType(publicIPAddr);
 
                 if (!string.IsNullOrEmpty(hostItem.HostOSUser))
@@ -683,8 +681,8 @@ namespace GalviRio
 
                 try
                 {
-                    // 49245: Add unicode charecters to hostname
-                    // 75344: Encode instead of GetString.
+                    // Add unicode charecters to hostname
+                    // Encode instead of GetString.
                     byte[] unicodebytes = Encoding.Unicode.GetBytes(hostName);
 
                     ConfigurationIniFileForUnicode.GetInstance.WriteUnicode("HostDesc", Encoding.Unicode.GetString(unicodebytes), hostMachineID);
@@ -767,7 +765,7 @@ namespace GalviRio
                         }
                         else
                         {
-                            // 64424: Populate empty value.
+                            // Populate empty value.
                             ConfigurationIniFile.GetInstance.Write("ls_deployment", string.Empty, hostItem.MachineID);
                         }
 
