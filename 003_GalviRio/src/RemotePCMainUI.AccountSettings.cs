@@ -899,12 +899,12 @@ using ObriTo;
                             {
                                 // The logout runs on the UI thread, and its message includes the
                                 // IP stored by ValidatePublicIP.
-                                Application.Current?.Dispatcher.Invoke((Action)(() =>
+                                Application.Current?.Dispatcher.Invoke(() =>
                                 {
                                     // invoking logout on UI level
                                     string dispMsg = strings.String_AccessDeniedIP + " " + ConfigurationIniFile.GetInstance.Read("IP", "General Settings") + " " + strings.String_ContactAdmin;
                                     LogoutApplication(false, true, dispMsg);
-                                }));
+                                });
                             }
                             catch (Exception e)
                             {

@@ -821,12 +821,12 @@ namespace GalviRio
         {
             // Exited fires on a worker thread, so the window state is changed through the
             // Dispatcher.
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.Opacity = 1;
                 this.IsHitTestVisible = true;
                 _isMoveLocked = false;
-            }));
+            });
         }
 
         private IntPtr ApplicationHandle { get; set; }

@@ -945,7 +945,7 @@ namespace GalviRio
                                             Log.WriteLogFile("FT launching from shortcut");
                                             // Each launch runs on its own STA thread, because the
                                             // launch code creates WPF UI and WPF requires STA.
-                                            var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
+                                            var th = new Thread(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true));
                                             th.SetApartmentState(ApartmentState.STA);
                                             th.Start();
                                         }
@@ -954,7 +954,7 @@ namespace GalviRio
                                 else
                                 {
                                     Log.WriteLogFile("FT launching from shortcut");
-                                    var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true)));
+                                    var th = new Thread(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, true, true));
                                     th.SetApartmentState(ApartmentState.STA);
                                     th.Start();
                                 }
@@ -962,7 +962,7 @@ namespace GalviRio
                             else
                             {
                                 Log.WriteLogFile("Connection started from shortcut");
-                                var th = new Thread((ThreadStart)(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, false, true)));
+                                var th = new Thread(() => ShortcutFeatureMethods.GetInstance.StartNewConnection(ShortCutMachineID, string.Empty, ShortCutProxyTopic, resourceSchID, false, true));
                                 th.SetApartmentState(ApartmentState.STA);
                                 th.Start();
                             }

@@ -665,13 +665,13 @@ namespace GalviRio
                     if (rpctempSocket != null && rpctempSocket.isConnected)
                     {
                         // Empty or null entries are skipped, and the list order is kept.
-                        broadCastMsgsList.ForEach((Action<string>)(broadCastMessage =>
+                        broadCastMsgsList.ForEach(broadCastMessage =>
                         {
                             if (!string.IsNullOrEmpty(broadCastMessage))
                             {
                                 rpctempSocket.SendData(broadCastMessage);
                             }
-                        }));
+                        });
                         // The 1 s pause gives queued sends time to go out before the connection is
                         // closed.
                         System.Threading.Thread.Sleep(1000);
@@ -687,13 +687,13 @@ namespace GalviRio
                     // it merely fails to connect.
                     if (webSockForHostList != null)
                     {
-                        broadCastMsgsList.ForEach((Action<string>)(broadCastMessage =>
+                        broadCastMsgsList.ForEach(broadCastMessage =>
                         {
                             if (!string.IsNullOrEmpty(broadCastMessage))
                             {
                                 webSockForHostList.SendData(broadCastMessage);
                             }
-                        }));
+                        });
                     }
                 }
             }
@@ -714,13 +714,13 @@ namespace GalviRio
             {
                 if (webSockForHostList != null)
                 {
-                    broadCastMsgsList.ForEach((Action<string>)(broadCastMessage =>
+                    broadCastMsgsList.ForEach(broadCastMessage =>
                     {
                         if (!string.IsNullOrEmpty(broadCastMessage))
                         {
                             webSockForHostList.SendData(broadCastMessage);
                         }
-                    }));
+                    });
                     Log.WriteLogFile("Send BroadCastMessage @ WSML");
                 }
                 else

@@ -276,15 +276,15 @@ namespace GalviRio
 
             // These are separate synchronous Invoke calls, so they run on the UI thread in order.
             // Each one completes before the next starts and before this method returns.
-            Application.Current?.Dispatcher.Invoke((System.Action)(() =>
+            Application.Current?.Dispatcher.Invoke(() =>
             {
                 ClosingContextMenuCheckWithGroupInfo();
-            }));
+            });
 
-            Application.Current?.Dispatcher.Invoke((System.Action)(() =>
+            Application.Current?.Dispatcher.Invoke(() =>
             {
                 ToggleNotifyIconVisibility();
-            }));
+            });
 
             Log.WriteLogFile($"PopulateTreeView End");
 
@@ -343,10 +343,10 @@ namespace GalviRio
 
             RetainSchedulerScrollViewAndUpdateTreeViewList(mappedItems, isRemoteAccessEmptyList);
 
-            Application.Current?.Dispatcher.Invoke((System.Action)(() =>
+            Application.Current?.Dispatcher.Invoke(() =>
             {
                 ClosingContextMenuCheckWithGroupInfo();
-            }));
+            });
 
             // Running scheduler connections are checked on a separate STA thread. STA is needed
             // because the check may create WPF objects, and a separate thread keeps the tree
@@ -498,7 +498,7 @@ namespace GalviRio
         /// </summary>
         private void UpdateDescriptionIfCommentWindowOpen()
         {
-            Application.Current?.Dispatcher.Invoke((System.Action)(() =>
+            Application.Current?.Dispatcher.Invoke(() =>
             {
                 try
                 {
@@ -533,7 +533,7 @@ namespace GalviRio
                 {
                     Log.WriteLogFile($"E UpdateDescriptionIfCommentWindowOpen : {ex.ToString()}");
                 }
-            }));
+            });
         }
 
         /// <summary>
