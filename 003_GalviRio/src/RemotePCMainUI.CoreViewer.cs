@@ -766,7 +766,7 @@ namespace GalviRio
                                 {
                                     File.Delete(recordingFileListSorted[recordingFile].location);
                                 }
-                                totalRecordingSpace -= (long)recordingFileListSorted[recordingFile].size;
+                                totalRecordingSpace -= recordingFileListSorted[recordingFile].size;
                             }
                             catch (Exception eT)
                             {

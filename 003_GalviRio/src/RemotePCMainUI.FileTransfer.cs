@@ -200,7 +200,7 @@ namespace GalviRio
                 bool isSuiteMsgTo = false;
                 if (IsEnableSuiteWebsocket)
                 {
-                    isSuiteMsgTo = VersionCheckForHostGetHostStateSupport((int)hostItem.HostOS, hostItem.iHostVersion);
+                    isSuiteMsgTo = VersionCheckForHostGetHostStateSupport(hostItem.HostOS, hostItem.iHostVersion);
                 }
                 // Validation runs only for a fresh request. When this method is re-entered with a
                 // non-default operation type after the host replies, the checks are skipped and no

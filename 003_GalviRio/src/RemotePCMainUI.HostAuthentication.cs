@@ -966,7 +966,7 @@ namespace GalviRio
 
             lock (_lockRMXMLObject)
             {
-                WriteHostDescriptionsRMXML((List<string>)null, "deleteUser", (string)null, false);
+                WriteHostDescriptionsRMXML(null, "deleteUser", null, false);
             }
         }
 

@@ -604,7 +604,7 @@ namespace GalviRio
             // Both sides are in megabytes. The size counts every file under the folder,
             // recursively and of any type, and is divided by 1,000,000, so 1,500,000,000 bytes
             // gives 1500.
-            if (this.GetTotalPerformanceFileSize(dInfo) < (double)maxSize)
+            if (this.GetTotalPerformanceFileSize(dInfo) < maxSize)
             {
                 return false;
             }
@@ -638,7 +638,7 @@ namespace GalviRio
             double num = 0.0;
             foreach (FileInfo fileInfo in dInfo.GetFiles())
             {
-                num += (double)fileInfo.Length;
+                num += fileInfo.Length;
             }
             foreach (DirectoryInfo dInfo2 in dInfo.GetDirectories())
             {
