@@ -492,8 +492,7 @@ namespace GalviRio
             // is UTF-8 bytes 0x61 0x62, which is Base64 "YWI=" and becomes the element name
             // "YWI_x003D_". The same conversion must be used everywhere the user element is looked
             // up.
-            string converteduname = XmlConvert.EncodeName(System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(uname)));
-            return converteduname;
+            return XmlConvert.EncodeName(System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(uname)));
         }
 
         /// <summary>

@@ -670,8 +670,7 @@ namespace GalviRio
         {
             lock (_lockObjectSelection)
             {
-                RemoteHostModel item = SelectedItemsList?.FirstOrDefault();
-                return item;
+                return SelectedItemsList?.FirstOrDefault();
             }
         }
 
@@ -679,8 +678,7 @@ namespace GalviRio
         {
             lock (_lockObjectSelection)
             {
-                RemoteHostModel item = SelectedItemsList?.LastOrDefault();
-                return item;
+                return SelectedItemsList?.LastOrDefault();
             }
         }
 
