@@ -46,9 +46,9 @@ namespace GalviRio
                     // The whiteboard payload is sent base64-encoded inside the JSON message.
                     performanceWhiteBoardDataMessageToDetails.whiteboard_data = UnicodeConversionUtility.GetInstance.ConvertToBase64(performanceWhiteBoardViewerMsg);
                     performanceWhiteBoardDataMessageTO.message_details = performanceWhiteBoardDataMessageToDetails;
-                    string text = JsonConvert.SerializeObject(performanceWhiteBoardDataMessageTO);
-                    SendBroadCastMessage(text);
-                    Log.WriteLogFile("Performance Viewer Launch Whiteboard MsgTo Sent " + text);
+                    string whiteBoardMessage = JsonConvert.SerializeObject(performanceWhiteBoardDataMessageTO);
+                    SendBroadCastMessage(whiteBoardMessage);
+                    Log.WriteLogFile("Performance Viewer Launch Whiteboard MsgTo Sent " + whiteBoardMessage);
                 }
             }
             catch (Exception ex)
@@ -68,21 +68,21 @@ namespace GalviRio
                 string performanceRpcAppDir = GetPerformanceRpcAppDir();
                 if (!string.IsNullOrEmpty(performanceRpcAppDir))
                 {
-                    string text = Path.Combine(performanceRpcAppDir, SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.CodecEngine) + ".exe");
-                    if (File.Exists(text))
+                    string codecFilePath = Path.Combine(performanceRpcAppDir, SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.CodecEngine) + ".exe");
+                    if (File.Exists(codecFilePath))
                     {
 
                         // Support files only count as present when the codec's exit code, as text,
                         // is exactly "50". Any other code, or the empty string from a failed
                         // launch or timeout, returns false.
-                        if (!string.Equals(this.CheckCodecSupportFilesExists(text), "50"))
+                        if (!string.Equals(this.CheckCodecSupportFilesExists(codecFilePath), "50"))
                         {
                             Log.WriteLogFile("On checking supporting file the codec exit code obtained is not equal to 50");
                             return false;
                         }
                         return true;
                     }
-                    Log.WriteLogFile("RPCCodecEngine doesn't exist - IsCodecFilesExist [" + text + "]");
+                    Log.WriteLogFile("RPCCodecEngine doesn't exist - IsCodecFilesExist [" + codecFilePath + "]");
                 }
                 else
                 {
@@ -99,7 +99,7 @@ namespace GalviRio
         private string CheckCodecSupportFilesExists(string codecFilePath)
         {
             Log.WriteLogFile("CheckCodecSupportFilesExists");
-            string text = string.Empty;
+            string exitCode = string.Empty;
             using (Process process = new Process())
             {
                 try
@@ -116,32 +116,32 @@ namespace GalviRio
                     // ExitCode throws, the catch logs it, and an empty string is returned, which
                     // the caller treats as failure.
                     process.WaitForExit(5000);
-                    text = process.ExitCode.ToString();
-                    Log.WriteLogFile("CCSF result: [" + text + "]");
+                    exitCode = process.ExitCode.ToString();
+                    Log.WriteLogFile("CCSF result: [" + exitCode + "]");
                 }
                 catch (Exception ex)
                 {
                     Log.WriteLogFile("Exception occurred on RPCCodecEngine launching: " + ex.ToString());
                 }
             }
-            return text;
+            return exitCode;
         }
         private string GetPerformanceRpcAppDir()
         {
-            string text = string.Empty;
+            string basePath = string.Empty;
 
             if (IsWindowsStoreApp.GetInstance.IsWindowsStoreAppUI())
             {
-                text = IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
+                basePath = IsWindowsStoreApp.GetInstance.GetApplicationDataPath();
             }
             else
             {
-                text = GetApplicationPath();
+                basePath = GetApplicationPath();
             }
 
             // The folder names are appended directly to the base path, so the base path must
             // already end with a separator.
-            return text + SetupProductTypeMapping.GetInstance.GetFolderFileName(FolderFileNameEnum.PerformanceFolder) + "\\" + SetupProductTypeMapping.GetInstance.GetFolderFileName(FolderFileNameEnum.PerformanceRpcAppFolder);
+            return basePath + SetupProductTypeMapping.GetInstance.GetFolderFileName(FolderFileNameEnum.PerformanceFolder) + "\\" + SetupProductTypeMapping.GetInstance.GetFolderFileName(FolderFileNameEnum.PerformanceRpcAppFolder);
         }
 
         public string GetCodecEngineAssemblyVersion()
@@ -149,8 +149,8 @@ namespace GalviRio
             try
             {
                 string performanceRpcAppDir = this.GetPerformanceRpcAppDir();
-                string text = Path.Combine(performanceRpcAppDir, SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.CodecEngine) + ".exe");
-                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(text);
+                string codecFilePath = Path.Combine(performanceRpcAppDir, SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.CodecEngine) + ".exe");
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(codecFilePath);
                 if (versionInfo.FileVersion != null)
                 {
                     return versionInfo.FileVersion;
@@ -253,12 +253,12 @@ namespace GalviRio
         {
             try
             {
-                string text = PredefinedGlobalEvents.GetInstance.EVENT_EXIT_ABORT_TO_CODEC_ENGINE_VIEWER + machineId;
+                string eventName = PredefinedGlobalEvents.GetInstance.EVENT_EXIT_ABORT_TO_CODEC_ENGINE_VIEWER + machineId;
                 // The named event is created or opened by name in this process. Manual reset keeps
                 // it signaled, so a process that starts waiting after Set still sees it.
-                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, text);
+                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
                 eventWaitHandle.Set();
-                Log.WriteLogFile("Performance Viewer Exit Connection Event set : " + text);
+                Log.WriteLogFile("Performance Viewer Exit Connection Event set : " + eventName);
             }
             catch (Exception)
             {
@@ -269,10 +269,10 @@ namespace GalviRio
         {
             try
             {
-                string text = PredefinedGlobalEvents.GetInstance.EVENT_EXIT_ABNORMAL_TO_CODEC_ENGINE_VIEWER + machineId;
-                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, text);
+                string eventName = PredefinedGlobalEvents.GetInstance.EVENT_EXIT_ABNORMAL_TO_CODEC_ENGINE_VIEWER + machineId;
+                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
                 eventWaitHandle.Set();
-                Log.WriteLogFile("Performance Viewer Abnormal Exit Connection Event set : " + text);
+                Log.WriteLogFile("Performance Viewer Abnormal Exit Connection Event set : " + eventName);
             }
             catch (Exception)
             {
@@ -293,10 +293,10 @@ namespace GalviRio
         {
             try
             {
-                string text = PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_CODE_CHAT + machineId;
-                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, text);
+                string eventName = PredefinedGlobalEvents.GetInstance.EVENT_CLOSE_TO_CODE_CHAT + machineId;
+                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
                 eventWaitHandle.Set();
-                Log.WriteLogFile("Chat Exit Event is Set - " + text);
+                Log.WriteLogFile("Chat Exit Event is Set - " + eventName);
             }
             catch (Exception)
             {
@@ -307,10 +307,10 @@ namespace GalviRio
         {
             try
             {
-                string text = PredefinedGlobalEvents.GetInstance.EVENT_BRING_TO_FRONT_CHAT + machineId;
-                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, text);
+                string eventName = PredefinedGlobalEvents.GetInstance.EVENT_BRING_TO_FRONT_CHAT + machineId;
+                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
                 eventWaitHandle.Set();
-                Log.WriteLogFile("Chat Bring To front Event is Set - " + text);
+                Log.WriteLogFile("Chat Bring To front Event is Set - " + eventName);
             }
             catch (Exception)
             {
@@ -323,8 +323,8 @@ namespace GalviRio
             {
                 // The file-transfer abort event name is built inline rather than taken from
                 // PredefinedGlobalEvents.
-                string text = "RPC-FTU-Abort-" + machineId;
-                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, text);
+                string eventName = "RPC-FTU-Abort-" + machineId;
+                EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName);
                 eventWaitHandle.Set();
             }
             catch (Exception)
@@ -356,17 +356,17 @@ namespace GalviRio
 
         private void HandleUserComputerSettingChangeForPerformance()
         {
-            string text = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+            string deviceId = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
             // A missing setting counts as allowed, because anything other than "0" maps to "1".
             // hideTray and AWL work the other way and need an explicit "1".
-            string text2 = (ConfigurationIniFile.GetInstance.Read("remote_print", text) == "0") ? "0" : "1";
-            string text3 = (ConfigurationIniFile.GetInstance.Read("RemoteReboot", text) == "0") ? "0" : "1";
-            string text4 = (ConfigurationIniFile.GetInstance.Read("session_recording", text) == "0") ? "0" : "1";
-            string text5 = (ConfigurationIniFile.GetInstance.Read("hideTray", text) == "1") ? "1" : "0";
-            string text6 = (ConfigurationIniFile.GetInstance.Read(text, "AWL") == "1") ? "1" : "0";
+            string remotePrint = (ConfigurationIniFile.GetInstance.Read("remote_print", deviceId) == "0") ? "0" : "1";
+            string remoteReboot = (ConfigurationIniFile.GetInstance.Read("RemoteReboot", deviceId) == "0") ? "0" : "1";
+            string sessionRecording = (ConfigurationIniFile.GetInstance.Read("session_recording", deviceId) == "0") ? "0" : "1";
+            string trayHidden = (ConfigurationIniFile.GetInstance.Read("hideTray", deviceId) == "1") ? "1" : "0";
+            string systemAuth = (ConfigurationIniFile.GetInstance.Read(deviceId, "AWL") == "1") ? "1" : "0";
             // File transfer stays allowed unless it is set to exactly "0". The per-connection mode
             // comes from this together with the policy values.
-            bool flag = !(ConfigurationIniFile.GetInstance.Read("FTAllowed", text) == "0");
+            bool isFileTransferAllowed = !(ConfigurationIniFile.GetInstance.Read("FTAllowed", deviceId) == "0");
             List<CodeEngineConnectionDetails> allCodeEngineConnectionDetailsFromList = this.GetAllCodeEngineConnectionDetailsFromList();
             if (allCodeEngineConnectionDetailsFromList != null)
             {
@@ -377,21 +377,21 @@ namespace GalviRio
                     // below is queued for every entry, connected or not.
                     if (codeEngineConnectionDetails.IsConnected)
                     {
-                        int enableFileTransferModeValue = this.GetEnableFileTransferModeValue(codeEngineConnectionDetails.PolicyUniqueId, codeEngineConnectionDetails.EnableFT, flag);
-                        string text7 = string.Format("fTransfer:{0},hTray:{1},rPrint:{2},rReboot:{3},sAuth:{4},sRecording:{5}", new object[]
+                        int enableFileTransferModeValue = this.GetEnableFileTransferModeValue(codeEngineConnectionDetails.PolicyUniqueId, codeEngineConnectionDetails.EnableFT, isFileTransferAllowed);
+                        string webSettings = string.Format("fTransfer:{0},hTray:{1},rPrint:{2},rReboot:{3},sAuth:{4},sRecording:{5}", new object[]
                                 {
                                     enableFileTransferModeValue,
-                                    text5,
-                                    text2,
-                                    text3,
-                                    text6,
-                                    text4
+                                    trayHidden,
+                                    remotePrint,
+                                    remoteReboot,
+                                    systemAuth,
+                                    sessionRecording
                                 });
-                        this.SendPipeDataToCodecEngine(RemotePCPerformanceGeneralCommands.UserWebSettingChange, text7, codeEngineConnectionDetails.MachineID, codeEngineConnectionDetails.UserTopic);
+                        this.SendPipeDataToCodecEngine(RemotePCPerformanceGeneralCommands.UserWebSettingChange, webSettings, codeEngineConnectionDetails.MachineID, codeEngineConnectionDetails.UserTopic);
                     }
                     PerformanceViewerMsgToMessageDetailsClass performanceViewerMsgToMessageDetailsClass = new PerformanceViewerMsgToMessageDetailsClass
                     {
-                        msg = "userWebSettingChange?enableRemotePrint=" + text2
+                        msg = "userWebSettingChange?enableRemotePrint=" + remotePrint
                     };
                     this.AppendLoginUserData(ref performanceViewerMsgToMessageDetailsClass, codeEngineConnectionDetails.UserTopic);
                     string item = JsonConvert.SerializeObject(new PerformanceViewerMsgToClass
@@ -429,10 +429,10 @@ namespace GalviRio
             CodeEngineConnectionDetails codeEngineConnectionDetailsFromList = this.GetCodeEngineConnectionDetailsFromList(mId);
             if (codeEngineConnectionDetailsFromList != null && codeEngineConnectionDetailsFromList.IsConnected)
             {
-                string text = ConfigurationIniFile.GetInstance.Read("ID", "General Settings");
+                string viewerId = ConfigurationIniFile.GetInstance.Read("ID", "General Settings");
                 // The chat instance name combines the host ID and this viewer's ID. For example,
                 // host ABC and viewer ID 42 give "PH_ABC_PV_42_Chat".
-                string machineId = "PH_" + mId + "_PV_" + text + "_Chat";
+                string machineId = "PH_" + mId + "_PV_" + viewerId + "_Chat";
                 string bestProxy = perfChatMsgDetailsObj.serverUrl;
                 string connectionId = perfChatMsgDetailsObj.connectionId;
                 string remoteOS = string.Empty;
@@ -454,49 +454,49 @@ namespace GalviRio
 
         private string GetPerformanceChatCmd(string machineId, string bestProxy, string connectionId, string remoteOS, string hostName, string hostUserName, string hostVersion, bool isAttended = false)
         {
-            string text = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+            string deviceId = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
             // Attended sessions use the access token stored for the host user. Other sessions use
             // the viewer token.
-            string text2 = isAttended ? ConfigurationIniFile.GetInstance.Read("Access_token", hostUserName) : ConfigurationIniFile.GetInstance.Read("ViewerAT", "AT");
-            string text3 = ConfigurationIniFile.GetInstance.Read(text, "AT");
+            string accessToken = isAttended ? ConfigurationIniFile.GetInstance.Read("Access_token", hostUserName) : ConfigurationIniFile.GetInstance.Read("ViewerAT", "AT");
+            string tokenOwner = ConfigurationIniFile.GetInstance.Read(deviceId, "AT");
             string endPoint = hostUserName;
             // The token owner defaults to the host user name and is replaced by the current user's
             // AT entry whenever that entry is not blank.
-            if (!string.IsNullOrWhiteSpace(text3))
+            if (!string.IsNullOrWhiteSpace(tokenOwner))
             {
-                if (endPoint != text3)
+                if (endPoint != tokenOwner)
                 {
-                    endPoint = text3;
+                    endPoint = tokenOwner;
                 }
             }
-            string text4 = "action=connect_to_host_machine&serverEndpoint=wss://" + EscapeArgumentQuotes(bestProxy) + "/proxy/connect&username=" + EscapeArgumentQuotes(hostUserName) + "&machine_id=" + EscapeArgumentQuotes(machineId) + "&aesKey=" + EscapeArgumentQuotes(hostUserName) + "&token=" + EscapeArgumentQuotes(text2) + "&connection_id=" + EscapeArgumentQuotes(connectionId) + "&socketCount=1";
+            string queryString = "action=connect_to_host_machine&serverEndpoint=wss://" + EscapeArgumentQuotes(bestProxy) + "/proxy/connect&username=" + EscapeArgumentQuotes(hostUserName) + "&machine_id=" + EscapeArgumentQuotes(machineId) + "&aesKey=" + EscapeArgumentQuotes(hostUserName) + "&token=" + EscapeArgumentQuotes(accessToken) + "&connection_id=" + EscapeArgumentQuotes(connectionId) + "&socketCount=1";
             // token_owner is only sent for sessions that are not attended.
             if (!isAttended)
             {
-                text4 = text4 + "&token_owner=" + EscapeArgumentQuotes(endPoint);
+                queryString = queryString + "&token_owner=" + EscapeArgumentQuotes(endPoint);
             }
             if (!string.IsNullOrEmpty(hostName))
             {
                 // The host name sits inside escaped quotes in the argument. Its trailing
                 // backslashes are doubled first, so the closing \" stays a quote.
-                text4 = text4 + "&remote_machine_name=\\\"" + EscapeTrailingBackslashes(EscapeArgumentQuotes(hostName)) + "\\\"";
+                queryString = queryString + "&remote_machine_name=\\\"" + EscapeTrailingBackslashes(EscapeArgumentQuotes(hostName)) + "\\\"";
             }
             if (!string.IsNullOrEmpty(remoteOS))
             {
-                text4 = text4 + "&remote_os=" + EscapeArgumentQuotes(remoteOS);
+                queryString = queryString + "&remote_os=" + EscapeArgumentQuotes(remoteOS);
             }
             if (!string.IsNullOrEmpty(PredefinedGlobalEvents.PrefixForGlobalEvents))
             {
                 // The event prefix is appended without quote escaping.
-                text4 = text4 + "&eventPrefix=" + PredefinedGlobalEvents.PrefixForGlobalEvents;
+                queryString = queryString + "&eventPrefix=" + PredefinedGlobalEvents.PrefixForGlobalEvents;
             }
             if (!string.IsNullOrEmpty(hostVersion))
             {
-                text4 = this.AppendRemoteVersion(text4, hostVersion);
+                queryString = this.AppendRemoteVersion(queryString, hostVersion);
             }
             // The whole query string is passed as one quoted command-line argument. Trailing
             // backslashes are doubled for the same reason as with the host name.
-            return "\"" + EscapeTrailingBackslashes(text4) + "\"";
+            return "\"" + EscapeTrailingBackslashes(queryString) + "\"";
         }
 
         private static string EscapeArgumentQuotes(string value)
@@ -527,13 +527,13 @@ namespace GalviRio
         {
             if (!string.IsNullOrEmpty(cmdLine))
             {
-                string text = Path.Combine(GetPerformanceRpcAppDir(), "Tools", SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.CodecChat) + ".exe");
-                if (File.Exists(text))
+                string chatExePath = Path.Combine(GetPerformanceRpcAppDir(), "Tools", SetupProductTypeMapping.GetInstance.GetExeName(ExeNameEnum.CodecChat) + ".exe");
+                if (File.Exists(chatExePath))
                 {
                     // The executable path is quoted so that spaces in the install folder do not
                     // split it.
-                    text = "\"" + text + "\"";
-                    using (Process process = Process.Start(new ProcessStartInfo(text, cmdLine)))
+                    chatExePath = "\"" + chatExePath + "\"";
+                    using (Process process = Process.Start(new ProcessStartInfo(chatExePath, cmdLine)))
                     {
                         Log.WriteLogFile("RPC : Codec Chat Launched with pid : " + process.Id.ToString());
                         // The token value is masked before the command line is written to the log.
@@ -541,7 +541,7 @@ namespace GalviRio
                         return;
                     }
                 }
-                Log.WriteLogFile("Performance Viewer Chat exe doesn't exists : " + text);
+                Log.WriteLogFile("Performance Viewer Chat exe doesn't exists : " + chatExePath);
             }
         }
         private string AppendRemoteVersion(string args, string remoteVersion)
@@ -563,26 +563,26 @@ namespace GalviRio
         {
             try
             {
-                string text = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
+                string deviceId = ConfigurationIniFile.GetInstance.Read("Username", "DesktopIconClick");
                 // Cleanup only runs when automatic recording is set to exactly "1".
-                bool flag = ConfigurationIniFile.GetInstance.Read("RecordingAutomatically", text) == "1";
-                string text2 = ConfigurationIniFile.GetInstance.Read("RecordingLimit", text);
-                if (string.IsNullOrEmpty(text2))
+                bool isRecordingAutomatically = ConfigurationIniFile.GetInstance.Read("RecordingAutomatically", deviceId) == "1";
+                string recordingLimit = ConfigurationIniFile.GetInstance.Read("RecordingLimit", deviceId);
+                if (string.IsNullOrEmpty(recordingLimit))
                 {
-                    text2 = "0";
+                    recordingLimit = "0";
                 }
-                if (flag)
+                if (isRecordingAutomatically)
                 {
-                    int num = 0;
-                    int.TryParse(text2, out num);
+                    int recordingLimitInMB = 0;
+                    int.TryParse(recordingLimit, out recordingLimitInMB);
                     // The limit is in megabytes. A missing, zero, negative or non-numeric value
-                    // leaves num at 0, which turns cleanup off.
-                    if (num > 0)
+                    // leaves recordingLimitInMB at 0, which turns cleanup off.
+                    if (recordingLimitInMB > 0)
                     {
-                        string viewerRecordingPath = this.GetViewerRecordingPath(text);
-                        if (this.CanProceedPerformanceFilesCleanup(new DirectoryInfo(viewerRecordingPath), num))
+                        string viewerRecordingPath = this.GetViewerRecordingPath(deviceId);
+                        if (this.CanProceedPerformanceFilesCleanup(new DirectoryInfo(viewerRecordingPath), recordingLimitInMB))
                         {
-                            this.DeletePerformanceFiles(viewerRecordingPath, num);
+                            this.DeletePerformanceFiles(viewerRecordingPath, recordingLimitInMB);
                         }
                     }
                 }
@@ -635,16 +635,16 @@ namespace GalviRio
         }
         private double GetTotalPerformanceFileSize(DirectoryInfo dInfo)
         {
-            double num = 0.0;
+            double totalSize = 0.0;
             foreach (FileInfo fileInfo in dInfo.GetFiles())
             {
-                num += fileInfo.Length;
+                totalSize += fileInfo.Length;
             }
-            foreach (DirectoryInfo dInfo2 in dInfo.GetDirectories())
+            foreach (DirectoryInfo subDirectory in dInfo.GetDirectories())
             {
-                num += this.GetTotalPerformanceFileSize(dInfo2);
+                totalSize += this.GetTotalPerformanceFileSize(subDirectory);
             }
-            return num / 1000000.0;
+            return totalSize / 1000000.0;
         }
 
         private void DeletePerformanceFiles(string path, int maxSize)
@@ -818,7 +818,7 @@ namespace GalviRio
                 // example because the requested theme is already active, nothing is swapped and no
                 // event is raised.
                 string themeToRemove = (theme == "Dark") ? "LightTheme.xaml" : "DarkTheme.xaml";
-                string text = (theme == "Dark") ? "Styles/DarkTheme.xaml" : "Styles/LightTheme.xaml";
+                string themePath = (theme == "Dark") ? "Styles/DarkTheme.xaml" : "Styles/LightTheme.xaml";
                 Collection<ResourceDictionary> mergedDictionaries = Application.Current.Resources.MergedDictionaries;
                 // The title bar is updated on the window's dispatcher before the resources change.
                 // The setting has already been written to the ini file.
@@ -835,7 +835,7 @@ namespace GalviRio
                     mergedDictionaries.Remove(resourceDictionary);
                     ResourceDictionary item = new ResourceDictionary
                     {
-                        Source = new Uri(text, UriKind.Relative)
+                        Source = new Uri(themePath, UriKind.Relative)
                     };
                     mergedDictionaries.Add(item);
                     // This named event tells the other modules to change theme.
