@@ -496,8 +496,8 @@ namespace GalviRio
                         // size stay as they are and only the z-order and visibility change. Making
                         // the window topmost and then not topmost in the next call brings it to
                         // the front without leaving it always on top.
-                        SetWindowPos(handle, HWND_TOPMOST, 0, 0, 0, 0, 0x0001 | 0x0002 | 0x0040); // Force topmost
-                        SetWindowPos(handle, HWND_NOTOPMOST, 0, 0, 0, 0, 0x0001 | 0x0002 | 0x0040); // Then drop it
+                        SetWindowPos(handle, HWND_TOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_SHOWWINDOW); // Force topmost
+                        SetWindowPos(handle, HWND_NOTOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_SHOWWINDOW); // Then drop it
                     }
                 }
                 catch (Exception ex)
@@ -553,8 +553,8 @@ namespace GalviRio
                     }
 
                     SetForegroundWindow(handle);
-                    SetWindowPos(handle, HWND_TOPMOST, 0, 0, 0, 0, 0x0001 | 0x0002 | 0x0040);
-                    SetWindowPos(handle, HWND_NOTOPMOST, 0, 0, 0, 0, 0x0001 | 0x0002 | 0x0040);
+                    SetWindowPos(handle, HWND_TOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_SHOWWINDOW);
+                    SetWindowPos(handle, HWND_NOTOPMOST, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_SHOWWINDOW);
                 }
                 catch (Exception)
                 {
