@@ -744,7 +744,7 @@ namespace GalviRio
             {
                 if (element != null)
                 {
-                    DependencyObject dep = (DependencyObject)element;
+                    DependencyObject dep = element;
 
                     // search up the visual tree until a TreeViewItem is found
                     while (dep != null && !(dep is TreeViewItem))
