@@ -37,7 +37,7 @@ namespace GalviRio
         public static readonly object _enquelockObject = new object();
         private static object _lockObjectSelection = new object();
 
-        void sr() { ShowHostConfigurationStatusWindow(false); }
+        void ShowHostConfigurationStatusKeepingMainWindow() { ShowHostConfigurationStatusWindow(false); }
         /// <summary>
         /// When Scheduler Hosts are Connected Sequentially
         /// Preference-based Connection Logic :
