@@ -230,7 +230,6 @@ namespace ObriTo
                         {
                             heldItem = (baseObject.OriginalSource as FrameworkElement).DataContext as GroupListDataModel;
                         }
-                        //This is added for RTCOMMUNITY-3123
                         if (heldItem != null)
                         {
                             // Only reached when sender is KeyEventArgs. A plain mouse leave does
@@ -313,7 +312,6 @@ namespace ObriTo
                     // every group is collapsed. Selected hosts keep their buttons.
                     Ent_ObsColGrpHostListData.ToList().ForEach(x =>
                     {
-                        //Change made for RTCOMMUNITY-3427
                         x.Children.ToList().Where(y => y.IsSelected == false).ToList().ForEach(z =>
                         {
                             CollaspeHostGrid(z);

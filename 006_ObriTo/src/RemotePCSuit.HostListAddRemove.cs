@@ -221,7 +221,7 @@ namespace ObriTo
 
                     AddAndRemoveHostFromCompleteList(HostMachine);
 
-                    //BHS-3125 - proper display status of committed machines
+                    //proper display status of committed machines
                     var RemoveHost = GetHostToBeRemoved(ClonedObsColGrpHostListData, HostMachine.MachineID, HostMachine.UserTopic);
 
                     string Groupinfonumber = string.Empty, Groupname = string.Empty;

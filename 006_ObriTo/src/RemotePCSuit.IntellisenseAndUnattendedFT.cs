@@ -27,7 +27,7 @@ namespace ObriTo
                 {
                     e.Handled = true;
                 }
-                if (e.Key == Key.Escape)// PRAS12-89
+                if (e.Key == Key.Escape)
                 {
                     CollapseUserIntellisense();
                 }
@@ -39,7 +39,6 @@ namespace ObriTo
                     // entry. Without a selection, SelectedIndex is -1 and RemoveAt would throw.
                     if (UsernameIntellisense.HasItems && UsernameIntellisense.Visibility == Visibility.Visible && UsernameIntellisense.SelectedIndex != -1)
                     {
-                        //PRAS12-89
                         StoredUsernameCompleteList.Remove(UsernameIntellisense.SelectedItem.ToString());
                         // The two lists are changed in different ways. The complete list is
                         // matched by text, and the search list is matched by the selected index.
@@ -79,7 +78,7 @@ namespace ObriTo
 
                 #region Return key for username intellisense
 
-                //PTUM-334 taking in if condition availability of sso login
+                //taking in if condition availability of sso login
                 if (e.Key == Key.Return && UsernameIntellisense.HasItems && UsernameIntellisense.SelectedValue != null)
                 {
                     username.Text = UsernameIntellisense.SelectedValue.ToString();
@@ -88,7 +87,7 @@ namespace ObriTo
                     focusKeyDownUsername = true;
                     password.Focus();
 
-                    ///PTUM-334 fill stored username in ssousername text box
+                    ///fill stored username in ssousername text box
                     if (bSSOLogin)
                     {
                         ssousername.Text = UsernameIntellisense.SelectedValue.ToString();
@@ -107,7 +106,6 @@ namespace ObriTo
                 {
                     if (e.Key == Key.Up)
                     {
-                        //PRAS12-89
                         if (UsernameIntellisense.SelectedItem == null)
                         {
                             if (StoredUsernameSearchList.Count > 0)
@@ -131,7 +129,6 @@ namespace ObriTo
                     }
                     else if (e.Key == Key.Down)
                     {
-                        //PRAS12-89
                         if (UsernameIntellisense.SelectedItem == null)
                         {
                             // The first Down press selects the first suggestion.
@@ -153,7 +150,7 @@ namespace ObriTo
                         if (item != null) item.BringIntoView();
                     }
 
-                    //PTUM_334 check for sso login and then show the intellisense
+                    //check for sso login and then show the intellisense
                     if (bSSOLogin)
                     {
                         if (string.IsNullOrEmpty(ssousername.Text.Trim()))
@@ -180,7 +177,7 @@ namespace ObriTo
                     {
                         if (e.Key == Key.Return)
                         {
-                            e.Handled = true; //PRAS12-89
+                            e.Handled = true;
                             LoginButton_Click(null, null);
                         }
                     }
@@ -471,7 +468,7 @@ namespace ObriTo
                             UpgradeBox UnAttendedAccessBox = new UpgradeBox(this);
                             UnAttendedAccessBox.Owner = this;
                             UnAttendedAccessBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                            //No Admin - P2PU-211
+                            //No Admin
                             this.Opacity = 0.3;
                             UnAttendedAccessBox.ShowDialog();
                             UnAttendedAccessBox.Opacity = 1;
@@ -496,7 +493,7 @@ namespace ObriTo
                         UpgradeBox UnAttendedAccessBox = new UpgradeBox(this);
                         UnAttendedAccessBox.Owner = this;
                         UnAttendedAccessBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                        //No Admin - P2PU-211
+                        //No Admin
                         this.Opacity = 0.3;
                         UnAttendedAccessBox.ShowDialog();
                         UnAttendedAccessBox.Opacity = 1;
