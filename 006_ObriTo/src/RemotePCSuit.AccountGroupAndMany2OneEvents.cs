@@ -866,7 +866,7 @@ namespace ObriTo
                                         // the lock is released before the popup is drawn.
                                         // Viewernames and ViewerCount1 are captured by the
                                         // closure.
-                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, () =>
                                         {
                                             if (BallonPopUp == null)
                                             {
@@ -988,21 +988,21 @@ namespace ObriTo
                                                     notifyIcon.ShowInsessionMenuItems();
                                                 }
                                             }
-                                        }));
+                                        });
                                     }
                                     else if (ViewerCount1 == "0")
                                     {
                                         // A count of "0" means no viewers are connected. The popup
                                         // is closed and released, so the next connection creates a
                                         // new one.
-                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,(Action)(() =>
+                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,() =>
                                         {
                                             if (null != BallonPopUp)
                                             {
                                                 BallonPopUp.Close();
                                                 BallonPopUp = null;
                                             }
-                                        }));
+                                        });
                                         // EndedByHost is cleared once all viewers are gone.
                                         ini.Write("EndedByHost", "0", "ConnectedMachine");
                                     }

@@ -487,7 +487,7 @@ namespace ObriTo
             {
                 // The work runs on the UI thread because the collections are bound to the view.
                 // When Application.Current is null, nothing is removed.
-                Application.Current?.Dispatcher.Invoke((Action)delegate
+                Application.Current?.Dispatcher.Invoke(delegate
                 {
 
                     //Ent Remove

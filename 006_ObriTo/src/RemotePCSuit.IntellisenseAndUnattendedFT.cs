@@ -310,7 +310,7 @@ namespace ObriTo
                         {
                             if (pipeClient.IsPerfPipeConnected()) 
                             {
-                                if (!string.IsNullOrWhiteSpace((string)CodecHeldItem.MachineID)) 
+                                if (!string.IsNullOrWhiteSpace(CodecHeldItem.MachineID)) 
                                 {
                                     RPCSuiteLog.WriteLogFile("Codec Performance FT start before: " + CodecHeldItem.MachineName);
                                     // The file transfer is handed to the running viewer through

@@ -440,7 +440,7 @@ namespace ObriTo
                 // Sorting by LastAccessTime, not write time, means reading a file can change which
                 // one is picked. This call sits outside the try below, so a missing data folder
                 // throws into the outer catch and the whole report is abandoned.
-                List<FileInfo> list1 = (List<FileInfo>)Files.OrderByDescending(f => f.LastAccessTime).ToList();
+                List<FileInfo> list1 = Files.OrderByDescending(f => f.LastAccessTime).ToList();
 
                 try
                 {

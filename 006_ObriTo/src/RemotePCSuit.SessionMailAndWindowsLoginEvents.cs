@@ -606,7 +606,7 @@ namespace ObriTo
             }
             byte[] bytes = Encoding.ASCII.GetBytes(postData);
             httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-            httpWebRequest.ContentLength = (long)bytes.Length;
+            httpWebRequest.ContentLength = bytes.Length;
             httpWebRequest.UserAgent = "RemotePC Windows:" + RPCVersion;
             try
             {

@@ -427,7 +427,7 @@ namespace ObriTo
                 string ecomflag = ini.Read("ecomflag", username);
                 if (ecomflag == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         if (ini.Read("DeepIntegration", "General Settings") == "1" || ini.Read("DeepIntegration", "General Settings") == "2")
                         {
@@ -439,11 +439,11 @@ namespace ObriTo
                             ConnectOneTimeRPCGridDeep.Visibility = Visibility.Collapsed;
                             Grid.SetColumnSpan(AlwaysOnRPCGrid, 2);
                         }
-                    }));
+                    });
                 }
                 else if (ecomflag == "S" && account_status == "Y" && LoginGrid.Visibility == Visibility.Collapsed)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         if (ini.Read("DeepIntegration", "General Settings") == "1" || ini.Read("DeepIntegration", "General Settings") == "2")
                         {
@@ -455,7 +455,7 @@ namespace ObriTo
                             ConnectOneTimeRPCGridDeep.Visibility = Visibility.Collapsed;
                             Grid.SetColumnSpan(AlwaysOnRPCGrid, 2);
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)

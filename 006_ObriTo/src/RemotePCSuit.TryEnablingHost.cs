@@ -803,12 +803,12 @@ namespace ObriTo
 			{
 				// When the application or dispatcher is gone, the null-conditional calls skip the
 				// enable silently.
-				App.Current?.Dispatcher?.Invoke((Action)(() => 
+				App.Current?.Dispatcher?.Invoke(() => 
 				{
 					RPCSuiteLog.WriteLogFile("EnterPriseAccountEnable Start");
 					EntHostEnable();
 					RPCSuiteLog.WriteLogFile("EnterPriseAccountEnable End");
-				}));
+				});
 			}
 			catch (Exception ex)
 			{
