@@ -393,7 +393,7 @@ namespace ObriTo
                 if (bShowMsgbox)
                 {
 
-                    if (ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_RemoteSessionIsActiveMessage, 3, textToShow) == true)
+                    if (ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_RemoteSessionIsActiveMessage, ObriTo.Common.CommonUtilityFunctions.YesNoQuestion, textToShow) == true)
                 {
                         if (!string.IsNullOrEmpty(heldItem.MachineName))
                         {
@@ -605,7 +605,7 @@ namespace ObriTo
                 try
                 {
                     string textToShow = Utilities.ConvertFromBase64(heldItem.MachineName,"0");
-                    if (ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_RemoteSessionIsActiveMessage, 3, textToShow) == true)
+                    if (ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_RemoteSessionIsActiveMessage, ObriTo.Common.CommonUtilityFunctions.YesNoQuestion, textToShow) == true)
                     {
                         if (!string.IsNullOrEmpty(ContextMenuClickedItem.MachineID))
                         {
@@ -644,7 +644,7 @@ namespace ObriTo
                 catch (Exception e2)
                 {
                     RPCSuiteLog.WriteLogFile("error: " + e2.ToString());
-                    ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, "Unable to End this Session, please try later", 1);
+                    ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, "Unable to End this Session, please try later", ObriTo.Common.CommonUtilityFunctions.OkError);
                 }
                 
             }

@@ -77,10 +77,10 @@ namespace ObriTo
                         ConfigureForWOL.Content = ObriTo.Properties.strings.String_Edit;
                 }
                 else
-                    Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_ConfigureLAN, 1, "", 0, false, false);
+                    Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_ConfigureLAN, Common.CommonUtilityFunctions.OkError, "", 0, false, false);
             }
             else
-                Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_ConfigureLAN, 1, "", 0, false, false);
+                Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_ConfigureLAN, Common.CommonUtilityFunctions.OkError, "", 0, false, false);
 
         }
 

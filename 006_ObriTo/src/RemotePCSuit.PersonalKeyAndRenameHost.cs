@@ -215,7 +215,7 @@ namespace ObriTo
                     {
                         RPCSuiteLog.WriteLogFile("Context was null");
                         ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_Tey,
-                        1, "", 0, false, false);
+                        ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                     }
                 }
                 else
@@ -244,7 +244,7 @@ namespace ObriTo
             {
                 RPCSuiteLog.WriteLogFile("error: " + ex.ToString());
                 ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_Tey,
-                1, "", 0, false, false);
+                ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
             }
 
 
@@ -489,7 +489,7 @@ namespace ObriTo
 
                         RPCSuiteLog.WriteLogFile("Updating Host Info Failed");
                         ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_UnableRenameTry,
-                        1, "", 0, false, false);
+                        ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                         return;
                     }
                 }
@@ -583,7 +583,7 @@ namespace ObriTo
             {
                 RPCSuiteLog.WriteLogFile("error in rename: " + ex.ToString());
                 ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_UnableRenameTry,
-                1, "", 0, false, false);
+                ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
             }
         }
 
@@ -807,7 +807,7 @@ namespace ObriTo
                         this.Cursor = System.Windows.Input.Cursors.Arrow;
                         RPCSuiteLog.WriteLogFile("Updating Host Info Failed");
                         ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_UnableRenameTry,
-                        1, "", 0, false, false);
+                        ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                         return;
                     }
                 }
@@ -898,7 +898,7 @@ namespace ObriTo
                 ContextMenuClickedItem.GridHeight = 37;
                 RPCSuiteLog.WriteLogFile("error in rename: " + ex.ToString());
                 ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_UnableRenameTry,
-                1, "", 0, false, false);
+                ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
             }
         }
 

@@ -533,7 +533,7 @@ namespace ObriTo
             }
             else
             {
-                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_CeleMediator, 1, "", 0, false, false);
+                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_CeleMediator, CommonUtilityFunctions.OkError, "", 0, false, false);
                 return false;
             }
         }

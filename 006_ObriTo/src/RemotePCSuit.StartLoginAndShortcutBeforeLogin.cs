@@ -399,7 +399,7 @@ namespace ObriTo
                                                             if (!IsFTEnabledForHost(ShortCutHeldItem))
                                                             {
                                                                 string strMessage = "File transfer feature is disabled. Contact admin for assistance.";
-                                                                ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, strMessage, 1, "", 0, false, false);
+                                                                ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, strMessage, ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                                                             }
                                                             else
                                                             {

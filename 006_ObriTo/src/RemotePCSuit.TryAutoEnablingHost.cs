@@ -417,11 +417,11 @@ namespace ObriTo
                     }
                     else if (ret == 4)
                     {
-                        ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_DownloadOlderVersion, 1, "", 0, false, false);
+                        ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_DownloadOlderVersion, ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                     }
                     else if (ret == 5)
                     {
-                        ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_InvalidNameAllowedSpecialChar, 1, "", 0, false, false);
+                        ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_InvalidNameAllowedSpecialChar, ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                         RPCSuiteLog.WriteLogFile("RPCSuite : Setup Unattaneded Access : HD Invalid");
                         return false;
                     }
@@ -448,14 +448,14 @@ namespace ObriTo
                     else
                     {
                         
-                        ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_FailedToConfigure, 1, "", 0, false, false);
+                        ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_FailedToConfigure, ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                         RPCSuiteLog.WriteLogFile("RPCSuite : Setup Unattaneded Access : TEH : Unknown result " + ret.ToString());
                         return false;
                     }
                 }
                 catch (Exception excep)
                 {
-                    ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_FailedToConfigure, 1, "", 0, false, false);
+                    ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_FailedToConfigure, ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                     RPCSuiteLog.WriteLogFile("RPCSuite : Setup Unattaneded Access : Exception ( " + excep.ToString() + " )");
                     return false;
                 }
@@ -534,7 +534,7 @@ namespace ObriTo
             }
             else if (Program.g_uAccessStatus == Program.UACCESS_INVALID)
             {
-                ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_InValidCredTryLater, 1, "", 0, false, false);
+                ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.String_InValidCredTryLater, ObriTo.Common.CommonUtilityFunctions.OkError, "", 0, false, false);
                 RPCSuiteLog.WriteLogFile("RPCSuite : Setup Unattaneded Access : Invalid Credentials");
 
             }

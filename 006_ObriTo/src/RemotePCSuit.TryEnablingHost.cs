@@ -475,7 +475,7 @@ namespace ObriTo
 			else if (Program.g_uAccessStatus == Program.UACCESS_INVALID)
 			{
 				// User entered wrong password.
-				CommonUtilityFunctions.ShowMsgBox(this, strings.String_InValidCredTryLater, 1, "", 0, false, false);
+				CommonUtilityFunctions.ShowMsgBox(this, strings.String_InValidCredTryLater, CommonUtilityFunctions.OkError, "", 0, false, false);
 				RPCSuiteLog.WriteLogFile("RPCSuite : Setup Unattaneded Access : Invalid Credentials");
 			}
 			else if (Program.g_uAccessStatus == Program.UACCESS_ERROR)
