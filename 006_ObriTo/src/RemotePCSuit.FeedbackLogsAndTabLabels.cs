@@ -320,11 +320,9 @@ namespace ObriTo
                         // the limit is 20 * 1024 = 20480 bytes, so a 50000-byte file gives 50000 -
                         // 20480 = 29520 here.
                         lReadOffset = (int)(lLength - readLogLenInKB);
-                        // The seek distance is readLenInKB * VER_SUITE_BLADE, not readLogLenInKB,
-                        // so where reading starts depends on that constant, while lReadOffset
-                        // above was computed from readLenInKB * 1024. The value from this line is
-                        // replaced by the Seek result below.
-                        fs.Seek(-(readLenInKB * VER_SUITE_BLADE), SeekOrigin.End);
+                        // The seek distance is the same readLenInKB * 1024 bytes. The value from
+                        // the line above is replaced by the Seek result below.
+                        fs.Seek(-(readLenInKB * 1024), SeekOrigin.End);
                         char c = Convert.ToChar(fs.ReadByte());
                         // Walks backwards one byte at a time until a line break, so the text sent
                         // starts on a whole line. Each pass reads a byte, which moves forward one,
@@ -384,7 +382,7 @@ namespace ObriTo
                     if ((lLength - readLogLenInKB) > 0)
                     {
                         lReadOffset = (int)(lLength - readLogLenInKB);
-                        fs.Seek(-(readLenInKB * VER_SUITE_BLADE), SeekOrigin.End);
+                        fs.Seek(-(readLenInKB * 1024), SeekOrigin.End);
                         char c = Convert.ToChar(fs.ReadByte());
                         while (c != '\n' && c != '\r')
                         {
@@ -473,7 +471,7 @@ namespace ObriTo
                 if ((lLength - readLogLenInKB) > 0)
                 {
                     lReadOffset = (int)(lLength - readLogLenInKB);
-                    fs.Seek(-(readLenInKB * VER_SUITE_BLADE), SeekOrigin.End);
+                    fs.Seek(-(readLenInKB * 1024), SeekOrigin.End);
                     char c = Convert.ToChar(fs.ReadByte());
                     while (c != '\n' && c != '\r')
                     {
