@@ -404,7 +404,7 @@ namespace ObriTo
                         {
                             // Invoke blocks this thread until the refresh has run on the UI
                             // thread; a null Application or Dispatcher skips it silently.
-                            System.Windows.Application.Current?.Dispatcher?.Invoke((Action)(() =>
+                            System.Windows.Application.Current?.Dispatcher?.Invoke(() =>
                             {
                                 try
                                 {
@@ -414,7 +414,7 @@ namespace ObriTo
                                 {
                                     RPCSuiteLog.WriteLogFile("Exception at WaitForConnectedHostEvent @ RefreshConnectedMachineList: " + e.ToString());
                                 }
-                            }));
+                            });
                         }
                         else
                         {

@@ -168,7 +168,7 @@ namespace ObriTo
                 MyData source = m_searchDataListBox.SelectedItem as MyData;
                 if (source != null)
                 {
-                    selectedItem = source as MyData;
+                    selectedItem = source;
                 }
             }
             else

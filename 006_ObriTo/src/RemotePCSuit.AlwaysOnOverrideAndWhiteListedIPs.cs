@@ -782,10 +782,10 @@ namespace ObriTo
                         #region SSO
                         // The SSO login button is re-enabled on the UI thread after any server
                         // error response.
-                        this.Dispatcher.BeginInvoke((Delegate)(new System.Windows.Forms.MethodInvoker(delegate ()
+                        this.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(delegate ()
                         {
                             EnableSSOLoginButton();
-                        })));
+                        }));
                         #endregion
                     }
                 }

@@ -847,13 +847,13 @@ namespace ObriTo
         {
             try
             {
-                this.BalloonDown = new HelpWindow(this as Window, ObriTo.Properties.strings.String_Configure);
-                this.BalloonUp = new HelpWindow(this as Window, ObriTo.Properties.strings.String_SetupOTA);
+                this.BalloonDown = new HelpWindow(this, ObriTo.Properties.strings.String_Configure);
+                this.BalloonUp = new HelpWindow(this, ObriTo.Properties.strings.String_SetupOTA);
 
                 // The balloons are owned by this window, so they minimise and close with it and
                 // stay on top of it.
-                this.BalloonDown.Owner = this as Window;
-                this.BalloonUp.Owner = this as Window;
+                this.BalloonDown.Owner = this;
+                this.BalloonUp.Owner = this;
                 this.VersionText = ObriTo.Properties.strings.String_Version + "7.4.7";
 
                 CreateCoreviewerPipe();

@@ -244,7 +244,7 @@ namespace ObriTo
                                         {
                                             RPCSuiteLog.WriteLogFile(host_username + "- Recived as offline");
                                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                                      (Delegate)new MethodInvoker(delegate
+                                                      new MethodInvoker(delegate
                                                       {
                                                           ErrorText.Text = "The session code is invalid.";
                                                           ErrorText.Visibility = Visibility.Visible;
@@ -280,7 +280,7 @@ namespace ObriTo
                                                         RPCSuiteLog.WriteLogFile("System is in In" +
                                                                                       "-Session state. Aborting Instant Connection");
                                                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                                                  (Delegate)new MethodInvoker(delegate
+                                                                  new MethodInvoker(delegate
                                                                   {
                                                                       ErrorText.Visibility = Visibility.Collapsed;
                                                                       ErrorText.Text = ObriTo.Properties.strings.Strings_ConnAlreadyRun;
@@ -313,7 +313,7 @@ namespace ObriTo
                                         {
                                             RPCSuiteLog.WriteLogFile("System is in offline state. Aborting Instant Connection");
                                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                                (Delegate)new MethodInvoker(delegate
+                                                new MethodInvoker(delegate
                                                 {
                                                     ErrorText.Visibility = Visibility.Collapsed;
                                                     ErrorText.Text = "The remote computer is offline at the moment";
@@ -336,7 +336,7 @@ namespace ObriTo
                                         if (string.IsNullOrEmpty(Machine_ID))
                                         {
                                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                            (Delegate)new MethodInvoker(delegate
+                                            new MethodInvoker(delegate
                                             {
                                                 ErrorText.Visibility = Visibility.Collapsed;
                                                 ErrorText.Text = "Unable to get Attended Access Host Details";
@@ -476,7 +476,7 @@ namespace ObriTo
                                         // characters, or Substring throws there and on the next
                                         // line.
                                         Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                                               (Delegate)new MethodInvoker(delegate
+                                                               new MethodInvoker(delegate
                                                                {
                                                                    HostKeyForInstant.Password = storedSessionIDText.Trim().Substring(0, 4);
                                                                }));
@@ -715,7 +715,7 @@ namespace ObriTo
                                         {
                                             RPCSuiteLog.WriteLogFile("Received empty host details");
                                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                            (Delegate)new MethodInvoker(delegate
+                                            new MethodInvoker(delegate
                                             {
                                                 ErrorText.Visibility = Visibility.Collapsed;
                                                 ErrorText.Text = "Unable to get Attended Access Host Details";
@@ -755,7 +755,7 @@ namespace ObriTo
                                                     // whiteboard toolbar for Pipe_HostDesc is closed
                                                     // before the UI reset is queued. Any exception here
                                                     // is swallowed.
-                                                    this.Dispatcher.Invoke((Action)(() =>
+                                                    this.Dispatcher.Invoke(() =>
                                                     {
                                                         WhiteBoardToolbar toolbarIns;
 
@@ -773,14 +773,14 @@ namespace ObriTo
                                                             RPCSuiteLog.WriteLogFile("Did not find ViewerWhiteboardToolbar");
                                                         }
 
-                                                    }));
+                                                    });
                                                 }
                                                 catch (Exception ex)
                                                 { }
 
 
                                                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                                                                  (Delegate)new MethodInvoker(delegate
+                                                                  new MethodInvoker(delegate
                                                                   {
                                                                       try
                                                                       {
@@ -852,7 +852,7 @@ namespace ObriTo
             // Runs the tray logout synchronously on the UI thread, so it can be called from
             // background threads.
             this.Dispatcher.Invoke(DispatcherPriority.Normal,
-        (Delegate)new MethodInvoker(delegate
+        new MethodInvoker(delegate
         {
             logoutFromTray(null, null);
         }));
@@ -863,7 +863,7 @@ namespace ObriTo
             // Clears the password-changed flag before the logout handler runs, so the logout is
             // treated as a token failure and not a password change.
             this.Dispatcher.Invoke(DispatcherPriority.Normal,
-                  (Delegate)new MethodInvoker(delegate
+                  new MethodInvoker(delegate
                   {
                       App.HasPasswordChanged = false;
                       logoutToolStripMenuItem_Click(null, null);
@@ -898,7 +898,7 @@ namespace ObriTo
                 // The prompt is shown synchronously on the UI thread. The flag is cleared first,
                 // and the user is logged out only when the message box returns true.
                 this.Dispatcher.Invoke(DispatcherPriority.Normal,
-                    (Delegate)new MethodInvoker(delegate
+                    new MethodInvoker(delegate
                     {
                         App.HasPasswordChanged = false;
                         bool msgBoxInput = CommonUtilityFunctions.ShowMsgBox(this, passwordChangeMessage, 1, "", 0, false, false);
@@ -921,7 +921,7 @@ namespace ObriTo
             {
                 string msgText = ObriTo.Properties.strings.TokenError;
                 this.Dispatcher.Invoke(DispatcherPriority.Normal,
-                    (Delegate)new MethodInvoker(delegate
+                    new MethodInvoker(delegate
                     {
                         App.HasPasswordChanged = false;
                         bool msgBoxInput = CommonUtilityFunctions.ShowMsgBox(this, msgText, 1, "", 0, false, false);

@@ -469,7 +469,7 @@ namespace ObriTo
 		/// </summary>
 		public void ErrorInstantAccess(string strMsg)
 		{
-			this.Dispatcher.Invoke((Action)(() =>
+			this.Dispatcher.Invoke(() =>
 			{
 				m_onError = true;
 				// The strMsg parameter is not used; the fixed setup-failure text is always shown.
@@ -485,7 +485,7 @@ namespace ObriTo
 					BallonPopUp.Close();
 					BallonPopUp = null;
 				}
-			}));
+			});
 		}
 
 		/// <summary>
@@ -639,7 +639,7 @@ namespace ObriTo
 		/// </summary>
 		private void bWkr_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			this.Dispatcher.Invoke((Action)(() =>
+			this.Dispatcher.Invoke(() =>
 			{
 				sessionIDBox.Text = "";
 				sessionHostKeyBox.Text = "";
@@ -654,7 +654,7 @@ namespace ObriTo
 					BallonPopUp.Close();
 					BallonPopUp = null;
 				}
-			}));
+			});
 		}
 
 		/// <summary>
@@ -663,10 +663,10 @@ namespace ObriTo
 		/// </summary>
 		private void HandleClosingSession(object sender, DoWorkEventArgs e)
 		{
-			this.Dispatcher.Invoke((Action)(() =>
+			this.Dispatcher.Invoke(() =>
 			{
 				SetupUAccessEnabled = false;
-			}));
+			});
 			// Closing from the tray keeps the host key so the same key is used next time; other
 			// closes clear it in both ini files and in memory.
 			if (!exitFromTray)
@@ -689,7 +689,7 @@ namespace ObriTo
 				objRPCRegitryAPIs.StoreUserData(m_instUsername, m_instPassword, m_instHostDesc, m_instHostkey, m_hostAT, false, true, "", true, false, true, m_instance_sig);
 				try
 				{
-					this.Dispatcher.Invoke((Action)(() =>
+					this.Dispatcher.Invoke(() =>
 					{
 					ShowHidechkBox.IsEnabled = true;
 					if (ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3")
@@ -710,7 +710,7 @@ namespace ObriTo
 							}
 						}
 					}
-					}));
+					});
 				}
 				catch (Exception)
 				{

@@ -40,7 +40,7 @@ namespace ObriTo
                 // Every property change on bk and every dictionary change below runs on the UI
                 // thread. This keeps the bound grid and the shared dictionaries from being touched
                 // by several pipe threads at once.
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Delegate)new System.Windows.Forms.MethodInvoker(delegate ()
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(delegate ()
                 {
                     try
                     {
@@ -412,13 +412,13 @@ namespace ObriTo
 
                                 // This code already runs on the UI thread, so this Invoke runs at
                                 // once, before the lines that follow it.
-                                this.Dispatcher.Invoke((System.Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     if (!string.IsNullOrEmpty(BlockTimeStr))
                                     {
                                         ShowErrorMessage(bk, bShowConnectionBlockMsg, BlockTimeStr);
                                     }
-                                }));
+                                });
 
                                 // Stored Windows credentials are cleared only when the SaveWinCred
                                 // setting is "1", and the clearing runs off the UI thread.

@@ -1087,7 +1087,7 @@ namespace ObriTo
 
                                         // Only hosts with host_status "1" are offered as
                                         // mediators.
-                                        if (((String)(status.ToString().Trim())).Equals("1"))
+                                        if ((status.ToString().Trim()).Equals("1"))
                                         {
                                             // A host is left out only when all of these hold:
                                             // ServiceType is "2" or "3", the service has started,
