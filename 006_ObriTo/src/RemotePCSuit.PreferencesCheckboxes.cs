@@ -683,7 +683,7 @@ namespace ObriTo
 
             // MinimizeTray may have been rewritten above, so this reads the value as it stands
             // after loading.
-            if (!string.IsNullOrEmpty(getStatus.ToString().ToString()))
+            if (!string.IsNullOrEmpty(getStatus))
             {
                 if (getStatus.ToString().ToLower() == "1")
                 {
