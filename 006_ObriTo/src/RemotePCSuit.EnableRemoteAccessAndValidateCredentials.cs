@@ -439,23 +439,23 @@ namespace ObriTo
             }
             if (string.IsNullOrEmpty(hostHostKey.Password))
             {
-                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_EnterValidKey, 1);
+                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_EnterValidKey, CommonUtilityFunctions.OkError);
                 return false;
             }
             if (hostHostKey.Password.StartsWith(" ") || hostHostKey.Password.EndsWith(" "))
             {
-                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_EnterNewCompName, 1);
+                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_EnterNewCompName, CommonUtilityFunctions.OkError);
                 return false;
             }
             if (hostHostKey.Password.Length < 4 || hostHostKey.Password.Length > 25)
             {
-                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_HostKeyConatin4to15Char, 1);
+                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_HostKeyConatin4to15Char, CommonUtilityFunctions.OkError);
                 return false;
             }
             if (!hostHostKey.Password.Equals(hostHostKeyConfirm.Password))
             {
                 hostHostKeyConfirm.Focus();
-                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_TheConfirmError, 1);
+                CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.String_TheConfirmError, CommonUtilityFunctions.OkError);
                 return false;
             }
             return isValid;
