@@ -56,7 +56,7 @@ namespace ObriTo
                         // Hosts whose version falls below the threshold for their MachineOS (1 or
                         // 2) get no backup action and no message. A MachineOS with any other value
                         // passes this check.
-                        if ((oldHeldItem.MachineOS == 1 && (num2 < 7653)) || ((oldHeldItem.MachineOS == 2 && (num2 < 7635))))
+                        if ((oldHeldItem.MachineOS == Constants.WindowsOS && (num2 < 7653)) || ((oldHeldItem.MachineOS == 2 && (num2 < 7635))))
                         {
                             Mouse.OverrideCursor = Cursors.Arrow;
                             return;
@@ -596,7 +596,7 @@ namespace ObriTo
                     string str2 = string.Empty;
                     // Because of how the operators group, MachineOS 2 passes whatever the group.
                     // MachineOS 1 passes only outside the shared-computer group.
-                    if (((Item.CurrentGroupName != ObriTo.Properties.strings.ShareComputer) && (Item.MachineOS == 1)) || (Item.MachineOS == 2))
+                    if (((Item.CurrentGroupName != ObriTo.Properties.strings.ShareComputer) && (Item.MachineOS == Constants.WindowsOS)) || (Item.MachineOS == 2))
                     {
                         // Only rows with no connection status, or the local machine's own status
                         // text, qualify.

@@ -167,7 +167,7 @@ namespace ObriTo
 		{
 			string HC = String.Empty;
 			bool flag = false;
-			if (MachineOS != 1)
+			if (MachineOS != Constants.WindowsOS)
 			{
 				if (Utilities.IsSpecialCharacter(HD, ref flag))
 				{

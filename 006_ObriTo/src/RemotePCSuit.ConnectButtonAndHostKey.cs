@@ -480,7 +480,7 @@ namespace ObriTo
                                             // which form was used.
                                             if (string.IsNullOrEmpty(oldHeldItem.Flag5) || oldHeldItem.Flag5 == "0")
                                             {
-                                                if (oldHeldItem.MachineOS == 1)
+                                                if (oldHeldItem.MachineOS == Constants.WindowsOS)
                                                 {
                                                     if (Utilities.IsSpecialCharacter(oldHeldItem.MachineName, ref UnicodeHost))
                                                     {

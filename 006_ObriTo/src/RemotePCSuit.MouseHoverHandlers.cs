@@ -414,7 +414,7 @@ namespace ObriTo
 						// becomes 7663. The minimum version depends on MachineOS (1, 2 or 6). Only
 						// hosts at or above it get the check for a running viewer and the forced
 						// connect.
-						if ((groupListDataModel.MachineOS == 1 && hostVersion >= 7663) || (groupListDataModel.MachineOS == 2 && hostVersion >= 7710) || (groupListDataModel.MachineOS == 6 && hostVersion >= 460))
+						if ((groupListDataModel.MachineOS == Constants.WindowsOS && hostVersion >= 7663) || (groupListDataModel.MachineOS == 2 && hostVersion >= 7710) || (groupListDataModel.MachineOS == Constants.LinuxOS && hostVersion >= 460))
 						{
 							try
 							{

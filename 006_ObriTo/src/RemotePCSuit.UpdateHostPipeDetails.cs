@@ -64,7 +64,7 @@ namespace ObriTo
                         // Only hosts at or above these per-OS version numbers count as newer
                         // hosts. For these, the status is applied even when MachineStatus is not
                         // 1. OS values other than 1, 2 and 6 never qualify here.
-                        if ((bk.MachineOS == 1 && val >= 7663) || (bk.MachineOS == 2 && val >= 7710) || (bk.MachineOS == 6 && val >= 460))
+                        if ((bk.MachineOS == Constants.WindowsOS && val >= 7663) || (bk.MachineOS == 2 && val >= 7710) || (bk.MachineOS == Constants.LinuxOS && val >= 460))
                         {
                             bIsWss = true;
                         }
@@ -134,7 +134,7 @@ namespace ObriTo
                                     HideHostGridItems(bk);
                                     bk.ShowErrorHostKey = Visibility.Collapsed;
 
-                                    if (bk.MachineOS == 6)
+                                    if (bk.MachineOS == Constants.LinuxOS)
                                     {
                                         int val2 = 0;
 

@@ -274,13 +274,13 @@ namespace ObriTo
                 ResultDes.Text = ObriTo.Properties.strings.String_LatestVersion;
                 return;
             }
-            else if (isMultiByteEncoded && ClickedContextMenu.MachineOS == 1 && hostVersion < 7649)
+            else if (isMultiByteEncoded && ClickedContextMenu.MachineOS == Constants.WindowsOS && hostVersion < 7649)
             {
                 ResultDes.Visibility = Visibility.Visible;
                 ResultDes.Text = ObriTo.Properties.strings.String_LatestVersion;
                 return;
             }
-           else if (isMultiByteEncoded && ClickedContextMenu.MachineOS == 6  && hostVersion < 420)
+           else if (isMultiByteEncoded && ClickedContextMenu.MachineOS == Constants.LinuxOS  && hostVersion < 420)
             {
                 ResultDes.Visibility = Visibility.Visible;
                 ResultDes.Text = ObriTo.Properties.strings.String_LatestVersion;
@@ -480,7 +480,7 @@ namespace ObriTo
                     // Hosts older than 7663 whose MachineOS is 1 receive both the old and the new
                     // name in Base64, with flag5 "1". Every other older host receives plain text
                     // with flag5 "0".
-                    if (isMultiByteEncoded && ClickedContextMenu.MachineOS == 1)
+                    if (isMultiByteEncoded && ClickedContextMenu.MachineOS == Constants.WindowsOS)
                     {
                         rawContentToSent =
                             "{\"message_type\":\"MESSAGE_TO\",\"to_machine_id\":\"" + ClickedContextMenu.MachineID +
@@ -504,7 +504,7 @@ namespace ObriTo
                 // A MachineOS of 1 is handled locally. The broadcast text and both the old and new
                 // names are written to the ini files, and then the named global event is
                 // signalled. Every other MachineOS sends the message over a temporary websocket.
-                if (ClickedContextMenu.MachineOS == 1)
+                if (ClickedContextMenu.MachineOS == Constants.WindowsOS)
                 {
                     IniFileForUnicode infileUnicode = new IniFileForUnicode("HostDesc.ini");
                     infileUnicode.WriteUnicode(ini.Read("Username", "DesktopIconClick"), rawContentToSent, "Rename Broadcast");
