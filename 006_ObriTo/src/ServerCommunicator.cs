@@ -443,7 +443,7 @@ namespace ObriTo
             string encryptedUser;
             string result = string.Empty, httpError = string.Empty;
             bool found;
-            using (WEBAPI webApi = new WEBAPI(30000))
+            using (WEBAPI webApi = new WEBAPI(HTTPTIMEOUT))
             {
                 encryptedUser = new CryptLib().encrypt(userName, AESKey256, webApi.GetAESIV256(machineId));
                 string query = HttpUtility.UrlEncode(encryptedUser) + "&" + Field("id", machineId) + "&" + Field("os", "1") + "&" + Field("device_name", Environment.MachineName) + urls.AppendProductCode();
