@@ -22,7 +22,7 @@ using System.Security.AccessControl;
 namespace ObriTo
 {
     /// <summary>
-    /// Interaction logic for RemotePCSuite.xaml
+    /// Interaction logic for RemotePCSuit.xaml
     /// </summary>
     public partial class RemotePCSuit : Window, INotifyPropertyChanged
     {
