@@ -72,8 +72,7 @@ namespace ObriTo
                 // every read. Any other combination returns the stored text as is.
                 if (flag5 == "1" && host_status != "2")
                 {
-                    string descConverted = Utilities.ConvertFromBase64(_host_name, "0");
-                    return descConverted;
+                    return Utilities.ConvertFromBase64(_host_name, "0");
                 }
                 return _host_name;
             }

@@ -208,8 +208,7 @@ namespace ObriTo
         /// </summary>
         object m_multiselect_m_createObjectDelegate(string displayName)
         {
-            var obj = new MyData(displayName);
-            return obj;
+            return new MyData(displayName);
         }
 
         public MyData RemoveComputer { get; set; }

@@ -772,8 +772,7 @@ namespace ObriTo
             Point relativeLocation = myControl.PointToScreen(new Point(0, 0));
             PresentationSource source = PresentationSource.FromVisual(myControl);
 
-            Point dev = source.CompositionTarget.TransformFromDevice.Transform(relativeLocation);
-            return dev;
+            return source.CompositionTarget.TransformFromDevice.Transform(relativeLocation);
         }
         #endregion
 

@@ -157,8 +157,7 @@ namespace ObriTo
         public bool isEmojiCharacter(string strToCheck)
         {
             var regex = new Regex(@"\p{Cs}");
-            var hasEmojiOrNot = strToCheck.Contains("|") || strToCheck.Contains(":") || regex.IsMatch(strToCheck);
-            return hasEmojiOrNot;
+            return strToCheck.Contains("|") || strToCheck.Contains(":") || regex.IsMatch(strToCheck);
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
