@@ -354,21 +354,21 @@ namespace ObriTo
         private string GetDCFlag()
         {
             string str = string.Empty;
-            string iteratingDCListPropertyName = this.ini.Read("Username", "DesktopIconClick");
-            string str3 = this.ini.Read("dc_string", iteratingDCListPropertyName);
-            if (!string.IsNullOrEmpty(str3))
+            string userName = this.ini.Read("Username", "DesktopIconClick");
+            string dcString = this.ini.Read("dc_string", userName);
+            if (!string.IsNullOrEmpty(dcString))
             {
-                List<Dictionary<string, string>> source = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(str3);
+                List<Dictionary<string, string>> source = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(dcString);
                 Dictionary<string, double> RoundTripDic = new Dictionary<string, double>();
-                string iteratingDCListCountry = this.ini.Read("Country", iteratingDCListPropertyName);
-                bool bIrelandPingable = false;
-                List<string> list2 = new List<string> { "United States", "Canada", "Mexico", "Puerto Rico" };
+                string country = this.ini.Read("Country", userName);
+                bool bSkipIreland = false;
+                List<string> northAmericanCountries = new List<string> { "United States", "Canada", "Mexico", "Puerto Rico" };
                 // For the four listed countries, entries whose code is "i" are not probed at all.
-                bIrelandPingable = list2.Contains(iteratingDCListCountry);
+                bSkipIreland = northAmericanCountries.Contains(country);
                 source.ForEach(delegate (Dictionary<string, string> x) {
                     foreach (KeyValuePair<string, string> pair in x)
                     {
-                        if (bIrelandPingable && (pair.Value.ToLower() == "i"))
+                        if (bSkipIreland && (pair.Value.ToLower() == "i"))
                         {
                             continue;
                         }
