@@ -418,11 +418,11 @@ namespace ObriTo
                 // The default system proxy is kept, and only its credentials are replaced with the
                 // stored proxy user and password.
                 IWebProxy proxy = request.Proxy;
-                string str6 = string.Empty;
-                string str7 = string.Empty;
-                this.GetProxyCredentials(ref str6, ref str7);
-                RPCSuiteLog.WriteLogFile("Proxy : GetBackupDeployementToken : UserName = " + str6);
-                proxy.Credentials = new NetworkCredential(str6, str7);
+                string proxyUserName = string.Empty;
+                string proxyPassword = string.Empty;
+                this.GetProxyCredentials(ref proxyUserName, ref proxyPassword);
+                RPCSuiteLog.WriteLogFile("Proxy : GetBackupDeployementToken : UserName = " + proxyUserName);
+                proxy.Credentials = new NetworkCredential(proxyUserName, proxyPassword);
                 request.Proxy = proxy;
                 // ASCII is enough because the body is already URL-encoded. ContentLength must
                 // match the byte count written below.
@@ -787,34 +787,34 @@ namespace ObriTo
         {
             try
             {
-                bool flag = false;
+                bool isSerialNumberChanged = false;
                 string serialNumber = string.Empty;
                 string localMACID = this.GetLocalMACID();
                 RPCSuiteLog.WriteLogFile("INI localMACID: " + localMACID);
                 string localMACIDWithoutSerialNumber = this.GetLocalMACIDWithoutSerialNumber(localMACID);
-                string str3 = HardDiskSerialNumber();
-                RPCSuiteLog.WriteLogFile("API SerialNumber: " + str3);
+                string apiSerialNumber = HardDiskSerialNumber();
+                RPCSuiteLog.WriteLogFile("API SerialNumber: " + apiSerialNumber);
                 if (IsDuringLogin)
                 {
                     // Service types "2" and "3" with ServiceStarted "1" mean the machine runs as a
                     // configured host, and then its ID is left alone.
-                    bool flag2 = (this.ini.Read("ServiceType", "General Settings").Trim() == "2") || (this.ini.Read("ServiceType", "General Settings").Trim() == "3");
-                    flag2 = flag2 && (this.ini.Read("ServiceStarted", "General Settings").Trim() == "1");
-                    RPCSuiteLog.WriteLogFile("IsSelfMachineConfigured : " + flag2.ToString());
-                    if (!flag2)
+                    bool isSelfMachineConfigured = (this.ini.Read("ServiceType", "General Settings").Trim() == "2") || (this.ini.Read("ServiceType", "General Settings").Trim() == "3");
+                    isSelfMachineConfigured = isSelfMachineConfigured && (this.ini.Read("ServiceStarted", "General Settings").Trim() == "1");
+                    RPCSuiteLog.WriteLogFile("IsSelfMachineConfigured : " + isSelfMachineConfigured.ToString());
+                    if (!isSelfMachineConfigured)
                     {
-                        if (!string.IsNullOrEmpty(str3) && !(str3 == "0"))
+                        if (!string.IsNullOrEmpty(apiSerialNumber) && !(apiSerialNumber == "0"))
                         {
-                            string str5 = this.ini.Read("SerialNumber", "General Settings").Trim();
-                            RPCSuiteLog.WriteLogFile("INI SerialNumber : " + str5);
+                            string iniSerialNumber = this.ini.Read("SerialNumber", "General Settings").Trim();
+                            RPCSuiteLog.WriteLogFile("INI SerialNumber : " + iniSerialNumber);
                             // With no serial stored yet, there is nothing to compare, so the ID is
                             // kept and only the serial is saved below.
-                            if (!string.IsNullOrEmpty(str5) && !string.IsNullOrEmpty(str3))
+                            if (!string.IsNullOrEmpty(iniSerialNumber) && !string.IsNullOrEmpty(apiSerialNumber))
                             {
-                                if (!this.MatchFound(str5, str3))
+                                if (!this.MatchFound(iniSerialNumber, apiSerialNumber))
                                 {
-                                    flag = true;
-                                    serialNumber = this.GetFirstSerialNumber(str3);
+                                    isSerialNumberChanged = true;
+                                    serialNumber = this.GetFirstSerialNumber(apiSerialNumber);
                                     // At most 10 characters are used, for example "ABCDEFGHIJKL"
                                     // becomes "ABCDEFGHIJ".
                                     if (serialNumber.Length > 10)
@@ -830,14 +830,14 @@ namespace ObriTo
                         }
                     }
                 }
-                if (flag)
+                if (isSerialNumberChanged)
                 {
                     this.AppendSerialNumberToMacid(localMACIDWithoutSerialNumber, serialNumber);
                     this.UpdateHostDesc();
                 }
                 // The serial is written even when the ID was not changed, so the next login
                 // compares against the latest value.
-                this.ini.Write("SerialNumber", str3, "General Settings");
+                this.ini.Write("SerialNumber", apiSerialNumber, "General Settings");
                 try
                 {
                     GC.Collect();
