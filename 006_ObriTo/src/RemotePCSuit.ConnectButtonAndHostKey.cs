@@ -263,7 +263,7 @@ namespace ObriTo
                                 {
                                     RPCSuiteLog.WriteLogFile("Connecting machine flag5 value [" + oldHeldItem.Flag5 + "]");
 
-                                    #region 17014 coreviewer already running
+                                    #region coreviewer already running
                                     // The check for an already-open viewer applies only when
                                     // MachineStatus is 2 and SelfComputer is nonzero.
                                     if (oldHeldItem.MachineStatus == 2 && oldHeldItem.SelfComputer != 0)
@@ -338,7 +338,7 @@ namespace ObriTo
                                         // the row instead of connecting.
                                         if (oldHeldItem.BlockMessage != "1")
                                         {
-                                            #region 8739 custome_t
+                                            #region custome_t
                                             try
                                             {
                                                 // The audio device check runs on a separate STA
@@ -523,7 +523,7 @@ namespace ObriTo
 
                                             ini.Write("FTHostIPAddress", oldHeldItem.HostIPAddress, oldHeldItem.MachineID);
 
-                                            #region Writing host public ip 9788
+                                            #region Writing host public ip
                                             try
                                             {
                                                 if (!string.IsNullOrEmpty(oldHeldItem.HostPublicIP))
