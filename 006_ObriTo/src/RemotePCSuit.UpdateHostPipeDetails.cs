@@ -40,7 +40,7 @@ namespace ObriTo
                 // Every property change on bk and every dictionary change below runs on the UI
                 // thread. This keeps the bound grid and the shared dictionaries from being touched
                 // by several pipe threads at once.
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Delegate)new System.Windows.Forms.MethodInvoker(delegate ()
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(delegate ()
                 {
                     try
                     {
@@ -64,7 +64,7 @@ namespace ObriTo
                         // Only hosts at or above these per-OS version numbers count as newer
                         // hosts. For these, the status is applied even when MachineStatus is not
                         // 1. OS values other than 1, 2 and 6 never qualify here.
-                        if ((bk.MachineOS == 1 && val >= 7663) || (bk.MachineOS == 2 && val >= 7710) || (bk.MachineOS == 6 && val >= 460))
+                        if ((bk.MachineOS == Constants.WindowsOS && val >= 7663) || (bk.MachineOS == 2 && val >= 7710) || (bk.MachineOS == Constants.LinuxOS && val >= 460))
                         {
                             bIsWss = true;
                         }
@@ -134,7 +134,7 @@ namespace ObriTo
                                     HideHostGridItems(bk);
                                     bk.ShowErrorHostKey = Visibility.Collapsed;
 
-                                    if (bk.MachineOS == 6)
+                                    if (bk.MachineOS == Constants.LinuxOS)
                                     {
                                         int val2 = 0;
 
@@ -412,13 +412,13 @@ namespace ObriTo
 
                                 // This code already runs on the UI thread, so this Invoke runs at
                                 // once, before the lines that follow it.
-                                this.Dispatcher.Invoke((System.Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     if (!string.IsNullOrEmpty(BlockTimeStr))
                                     {
                                         ShowErrorMessage(bk, bShowConnectionBlockMsg, BlockTimeStr);
                                     }
-                                }));
+                                });
 
                                 // Stored Windows credentials are cleared only when the SaveWinCred
                                 // setting is "1", and the clearing runs off the UI thread.

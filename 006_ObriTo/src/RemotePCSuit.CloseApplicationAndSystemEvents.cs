@@ -772,8 +772,7 @@ namespace ObriTo
             Point relativeLocation = myControl.PointToScreen(new Point(0, 0));
             PresentationSource source = PresentationSource.FromVisual(myControl);
 
-            Point dev = source.CompositionTarget.TransformFromDevice.Transform(relativeLocation);
-            return dev;
+            return source.CompositionTarget.TransformFromDevice.Transform(relativeLocation);
         }
         #endregion
 
@@ -847,13 +846,13 @@ namespace ObriTo
         {
             try
             {
-                this.BalloonDown = new HelpWindow(this as Window, ObriTo.Properties.strings.String_Configure);
-                this.BalloonUp = new HelpWindow(this as Window, ObriTo.Properties.strings.String_SetupOTA);
+                this.BalloonDown = new HelpWindow(this, ObriTo.Properties.strings.String_Configure);
+                this.BalloonUp = new HelpWindow(this, ObriTo.Properties.strings.String_SetupOTA);
 
                 // The balloons are owned by this window, so they minimise and close with it and
                 // stay on top of it.
-                this.BalloonDown.Owner = this as Window;
-                this.BalloonUp.Owner = this as Window;
+                this.BalloonDown.Owner = this;
+                this.BalloonUp.Owner = this;
                 this.VersionText = ObriTo.Properties.strings.String_Version + "7.4.7";
 
                 CreateCoreviewerPipe();
