@@ -265,7 +265,7 @@ namespace GalviRio
                 // log line.
                 if (isSuiteMsgTo)
                 {
-                    FilleTransferMessageTo fileTransferMessageTo = new FilleTransferMessageTo();
+                    FileTransferMessageTo fileTransferMessageTo = new FileTransferMessageTo();
                     fileTransferMessageTo.SendMessageToHost(hostItem, isLanConnection);
                     Log.WriteLogFile("FT N Flow : " + hostItem.HostName);
                 }

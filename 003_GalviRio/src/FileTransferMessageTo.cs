@@ -4,7 +4,7 @@ namespace GalviRio
     /// Tells the host that a file transfer to it is being launched (a MESSAGE_TO on the suite's
     /// websocket, the form the host answers for file transfer).
     /// </summary>
-    public class FilleTransferMessageTo
+    public class FileTransferMessageTo
     {
         public void SendMessageToHost(RemoteHostModel hostItem, bool isLanConnection)
         {
