@@ -126,12 +126,10 @@ namespace GalviRio
                     {
                         strUsername = _fullEmailText;
                     }
-                    object U = strUsername;
-                    object co = txtContactNumber.Text;
                     string errmsg = txtFBMessage.Text;
                     // The report is sent on a separate thread so the UI stays responsive; the
                     // thread is kept in the shared thread list.
-                    ThreadFunctions.CreateMultipleParametersThread(SendErrorReportInBackground, ref RemotePCMainUI.GetInstance.objListOfThreads.SendErrorReportThread, U, co, errmsg);
+                    ThreadFunctions.CreateMultipleParametersThread(SendErrorReportInBackground, ref RemotePCMainUI.GetInstance.objListOfThreads.SendErrorReportThread, strUsername, txtContactNumber.Text, errmsg);
                 }
             }
             catch (Exception E)
