@@ -578,8 +578,8 @@ namespace GalviRio
             {
                 try
                 {
-                    string aesdcStr = TESTSEACED(encPwd);
-                    value = Base64DataToPlain(aesdcStr);
+                    string aesDecrypted = AesDecrypt(encPwd);
+                    value = Base64DataToPlain(aesDecrypted);
                 }
                 catch (Exception ex)
                 {
@@ -588,7 +588,7 @@ namespace GalviRio
             }
             return value;
         }
-        private string TESTSEACED(string value)
+        private string AesDecrypt(string value)
         {
             string returnStr = string.Empty;
             if (!string.IsNullOrEmpty(value))

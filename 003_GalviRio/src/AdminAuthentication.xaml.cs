@@ -201,7 +201,7 @@ namespace GalviRio
 
 
             string TunnelTurnServer = ConfigurationIniFile.GetInstance.Read("AttendedBroker", HostconnectionID);
-            string ScrtyToken = ConfigurationIniFile.GetInstance.Read("Access_token", HostconnectionID);
+            string accessToken = ConfigurationIniFile.GetInstance.Read("Access_token", HostconnectionID);
             string Hostdesc = ConfigurationIniFile.GetInstance.Read("Script_hostdesc", HostconnectionID);
 
             if (string.IsNullOrEmpty(TunnelTurnServer))
@@ -209,7 +209,7 @@ namespace GalviRio
                 TunnelTurnServer = "broker1.connectbroker.example";
             }
 
-            webSocketServerURL = string.Format("wss://{0}/proxy/remotehosts?username={1}&action=connect&token={2}&machine_id={3}_T", TunnelTurnServer, HostconnectionID, ScrtyToken, ConfigurationIniFile.GetInstance.Read("ID", "General Settings").Trim());
+            webSocketServerURL = string.Format("wss://{0}/proxy/remotehosts?username={1}&action=connect&token={2}&machine_id={3}_T", TunnelTurnServer, HostconnectionID, accessToken, ConfigurationIniFile.GetInstance.Read("ID", "General Settings").Trim());
 
             if (CommonMethods.GetInstance.IsLocalProxyConfigured())
             {

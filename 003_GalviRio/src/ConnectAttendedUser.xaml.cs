@@ -724,7 +724,7 @@ namespace GalviRio
                 string _Username = SessionID.Trim();
                 string _instantAccessValidator = SessionID.Trim();
 
-                string bumMID = string.Empty;
+                string userMachineIDEnc = string.Empty;
                 string strUsername = string.Empty;
                 string viewerInfoKey = string.Empty;
                 string sessSaltKey = string.Empty;
@@ -738,7 +738,7 @@ namespace GalviRio
                 string hostOS = string.Empty;
                 string isStandaredHost = string.Empty;
 
-                EncryptString(_userMachineID, ref bumMID);
+                EncryptString(_userMachineID, ref userMachineIDEnc);
                 EncryptString(_Username, ref strUsername);
                 // Substring(0, 4) throws when the code is shorter than four characters. The catch
                 // below then returns the partly built or empty string, and the launch step rejects
@@ -762,7 +762,7 @@ namespace GalviRio
                 // order below is part of its contract. Every value except the access token and the
                 // LAN/TCP flag is Base64, which never contains a space, so each argument stays one
                 // token.
-                cmdLine = string.Copy(bumMID);
+                cmdLine = string.Copy(userMachineIDEnc);
                 cmdLine += " ";
                 cmdLine += hostMAcId;
                 cmdLine += " ";
@@ -1124,8 +1124,8 @@ namespace GalviRio
                 // A named system event tells the service that the session ended. It is
                 // manual-reset and set without a reset here, so it stays signalled until something
                 // else resets it.
-                EventWaitHandle objBCICCM = new EventWaitHandle(false, EventResetMode.ManualReset, PredefinedGlobalEvents.GetInstance.EVENT_INSTANT_END_INSESSION_TO_SERVICE);
-                objBCICCM.Set();
+                EventWaitHandle endInSessionEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PredefinedGlobalEvents.GetInstance.EVENT_INSTANT_END_INSESSION_TO_SERVICE);
+                endInSessionEvent.Set();
                 Log.WriteLogFile($"BCICCM event set : {PredefinedGlobalEvents.GetInstance.EVENT_INSTANT_END_INSESSION_TO_SERVICE}");
             }
             catch (Exception ex)

@@ -305,8 +305,8 @@ namespace GalviRio
                 Log.WriteLogFile("GetSharedUnSharedUsersList - Result [" + strResult + "]");
                 if (!string.IsNullOrWhiteSpace(strResult))
                 {
-                    var ObjSips = JsonConvert.DeserializeObject<SharedUnsharedUserList>(strResult);
-                    unSharedUserList = ObjSips.message.unSharedUserList
+                    var sharedUnsharedUsers = JsonConvert.DeserializeObject<SharedUnsharedUserList>(strResult);
+                    unSharedUserList = sharedUnsharedUsers.message.unSharedUserList
                   .Where(x => x.username != sUserName)
                   .Select(x => new ShareComputerUserDetails
                   {

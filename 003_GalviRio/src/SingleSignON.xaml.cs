@@ -72,17 +72,17 @@ namespace GalviRio
             }
         }
 
-        System.Windows.Visibility eai = System.Windows.Visibility.Collapsed;
+        System.Windows.Visibility emailAddressIntellisenseVisibility = System.Windows.Visibility.Collapsed;
         /// <summary>
         /// Bound by the suggestion ListBox. Setting it raises PropertyChanged, which is how the
         /// list is shown or hidden.
         /// </summary>
         public System.Windows.Visibility EmailAddressIntellisenseVisibility
         {
-            get { return eai; }
+            get { return emailAddressIntellisenseVisibility; }
             set
             {
-                eai = value;
+                emailAddressIntellisenseVisibility = value;
                 OnPropertyChanged("EmailAddressIntellisenseVisibility");
             }
         }

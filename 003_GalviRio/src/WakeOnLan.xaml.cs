@@ -956,8 +956,8 @@ namespace GalviRio
             {
                 // A plain integer such as "3232235777" is accepted here without further checks,
                 // and so is the single string ".". Anything else must pass ValidateIPv4.
-                int xx;
-                bool isIntype = Int32.TryParse(ipAddress, out xx);
+                int ipAsNumber;
+                bool isIntype = Int32.TryParse(ipAddress, out ipAsNumber);
 
                 if (!isIntype)
                 {
