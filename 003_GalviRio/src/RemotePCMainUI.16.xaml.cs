@@ -121,7 +121,7 @@ namespace GalviRio
                 // Shortcut executables are killed here only when this is not a regular host.
                 if (!IsRegularHost())
                 {
-                    CommonMethods.GetInstance.KllShortcutExecutables();
+                    CommonMethods.GetInstance.KillShortcutExecutables();
                 }
 
                 // The SSO flag is stored under a section named after the current user, so the
@@ -197,7 +197,7 @@ namespace GalviRio
             ThreadFunctions.AbortThread(ref objListOfThreads.SuiteWebsocketForRefreshThread);
 
             CQJson.GetInstance.ClearJson();
-            CommonMethods.GetInstance.KllShortcutExecutables();
+            CommonMethods.GetInstance.KillShortcutExecutables();
 
             // The username must be read before the RegSettings username is cleared below, because
             // the per-user sections are keyed by this value.

@@ -229,7 +229,7 @@ namespace GalviRio
                     string Resource_Scheduler_Id = string.Empty, HostMachineName = string.Empty, HostMachineId = string.Empty, SchedulerEndTime = string.Empty;
                     // Reads the chat's schedule id, host and end time into the locals. If the id
                     // stays empty, the chat is not scheduled and is kept open.
-                    objVC.GeSchedulerDetails(ref Resource_Scheduler_Id, ref HostMachineName, ref HostMachineId, ref SchedulerEndTime);
+                    objVC.GetSchedulerDetails(ref Resource_Scheduler_Id, ref HostMachineName, ref HostMachineId, ref SchedulerEndTime);
                     if (!string.IsNullOrEmpty(Resource_Scheduler_Id))
                     {
                         if (CompleteHostListScheduler == null || !CompleteHostListScheduler.Any(x => x.MachineID == HostMachineId && x.ResourceSchedulerUid == Resource_Scheduler_Id))

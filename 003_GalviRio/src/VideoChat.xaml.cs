@@ -227,7 +227,7 @@ namespace ObriTo
         /// <summary>
         /// Gives the chat's schedule id, host name, machine id and schedule end.
         /// </summary>
-        public void GeSchedulerDetails(ref string resourceSchedulerId, ref string hostMachineName, ref string hostMachineId, ref string schedulerEndTime)
+        public void GetSchedulerDetails(ref string resourceSchedulerId, ref string hostMachineName, ref string hostMachineId, ref string schedulerEndTime)
         {
             resourceSchedulerId = Resource_Scheduler_Id;
             hostMachineName = hostname;

@@ -254,7 +254,7 @@ namespace GalviRio
         }
 
         /// <summary>Ends the desktop-shortcut helpers that wait for a connection.</summary>
-        public void KllShortcutExecutables()
+        public void KillShortcutExecutables()
         {
             try
             {
