@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Web;
-using es = GalviRio.Properties.Resources;
 using GalviRio.Properties;
 using strings = GalviRio.Properties.strings;
 

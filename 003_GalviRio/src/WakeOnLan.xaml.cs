@@ -17,7 +17,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
-using BrowseFile = System.Windows.Forms.OpenFileDialog;
 using ColorDialog = System.Windows.Forms.ColorDialog;
 using Point = System.Drawing.Point;
 
