@@ -1762,7 +1762,7 @@ namespace GalviRio
         {
             // Shape codes 0, 1, 3 and 5 have their own classes. The others are drawn from a fixed
             // path, and any unknown code draws nothing.
-            if (shape == 0)
+            if (shape == ShapeType.Ellipse)
             {
                 var xellipse = new XEllipse(this);
                 Objects.Add(xellipse.Id, xellipse);
@@ -1772,7 +1772,7 @@ namespace GalviRio
                 var _this = Objects.Last();
                 _this.Value.ToType<XEllipse>().Create(e);
             }
-            else if (shape == 1)
+            else if (shape == ShapeType.Rectangle)
             {
                 var xrectangle = new XRectangle(this);
                 Objects.Add(xrectangle.Id, xrectangle);
@@ -1780,7 +1780,7 @@ namespace GalviRio
                 var _this = Objects.Last();
                 _this.Value.ToType<XRectangle>().Create(e);
             }
-            else if (shape == 3)
+            else if (shape == ShapeType.Arrow)
             {
                 var xarrow = new XArrow(this);
                 Objects.Add(xarrow.Id, xarrow);
@@ -1788,7 +1788,7 @@ namespace GalviRio
                 var _this = Objects.Last();
                 _this.Value.ToType<XArrow>().Create(e);
             }
-            else if (shape == 5)
+            else if (shape == ShapeType.Line)
             {
                 var xline = new XLine(this);
                 Objects.Add(xline.Id, xline);
@@ -1800,37 +1800,37 @@ namespace GalviRio
             {
                 string svgPath = string.Empty;
 
-                if (shape == 2)
+                if (shape == ShapeType.Triangle)
                 {
                     svgPath = "M 0 0 L -4 7 L 4 7 Z";
                 }
-                else if (shape == 4)
+                else if (shape == ShapeType.SolidArrow)
                 {
                     // This path differs from the one in the picker list for the same index, so the
                     // drawn arrow and its preview icon do not match.
                     svgPath = "M 56 15 L 41 15 A 1 1 0 0 0 40 16 V 21 A 1 1 0 0 0 41 22 H 56 V 26 A 1 1 0 0 0 57 27 L 71 19 A 1 1 0 0 0 71 18 L 57 10 A 1 1 0 0 0 56 11 Z";
                 }
-                else if (shape == 6)
+                else if (shape == ShapeType.ArrowHead)
                 {
                     svgPath = "M 0 0 L -18 38 L 0 29 L 18 38 Z";
                 }
-                else if (shape == 7)
+                else if (shape == ShapeType.Pentagon)
                 {
                     svgPath = "M 0 0 L 16 0 L 22 -15 L 8 -26 L -6 -15 Z";
                 }
-                else if (shape == 8)
+                else if (shape == ShapeType.Hexagon)
                 {
                     svgPath = "M 0 0 L 14 24 L 0 48 H -28 L -42 24 L -28 0 Z";
                 }
-                else if (shape == 9)
+                else if (shape == ShapeType.Star)
                 {
                     svgPath = "M 0 0 L 2.5 7 L 9 7 L 4 11 L 6.5 18 L 0 13 L -6.5 18 L -4 11 L -9 7 L -2.5 7 Z";
                 }
-                else if (shape == 10)
+                else if (shape == ShapeType.Rhombus)
                 {
                     svgPath = "M 0 0 L 19 24 L 0 48 L -19 24 Z";
                 }
-                else if (shape == 11)
+                else if (shape == ShapeType.BigO)
                 {
                     svgPath = "M 0 9 V 21 C 0 30 17 30 17 21 V 9 C 17 0 0 0 0 9";
                 }
@@ -1854,13 +1854,13 @@ namespace GalviRio
             if (!IsObjectCreating)
                 return;
 
-            if (shape == 0)
+            if (shape == ShapeType.Ellipse)
                 Objects.Last().Value.ToType<XEllipse>().Update(e);
-            else if (shape == 1)
+            else if (shape == ShapeType.Rectangle)
                 Objects.Last().Value.ToType<XRectangle>().Update(e);
-            else if (shape == 3)
+            else if (shape == ShapeType.Arrow)
                 Objects.Last().Value.ToType<XArrow>().Update(e);
-            else if (shape == 5)
+            else if (shape == ShapeType.Line)
                 Objects.Last().Value.ToType<XLine>().Update(e);
             else if (new HashSet<int>() { 2, 4, 6, 7, 8, 9, 10, 11 }.Contains(shape))
                 Objects.Last().Value.ToType<XCustom>().Update(e);
@@ -1871,13 +1871,13 @@ namespace GalviRio
             if (!IsObjectCreating)
                 return;
 
-            if (shape == 0)
+            if (shape == ShapeType.Ellipse)
                 Objects.Last().Value.Finish();
-            else if (shape == 1)
+            else if (shape == ShapeType.Rectangle)
                 Objects.Last().Value.Finish();
-            else if (shape == 3)
+            else if (shape == ShapeType.Arrow)
                 Objects.Last().Value.ToType<XArrow>().Finish();
-            else if (shape == 5)
+            else if (shape == ShapeType.Line)
                 Objects.Last().Value.ToType<XLine>().Finish();
             else if (new HashSet<int>() { 2, 4, 6, 7, 8, 9, 10, 11 }.Contains(shape))
                 Objects.Last().Value.Finish();
