@@ -409,8 +409,7 @@ namespace GalviRio.CommonClasses
                 // Creates the Windows Script Host shell by COM class ID and uses its
                 // CreateShortcut to write the .lnk file.
                 Type t = Marshal.GetTypeFromCLSID(new Guid("F935DC22-1CF0-11D0-ADB9-00C04FD58A0B"));
-                object o = Activator.CreateInstance(t);
-                IWshRuntimeLibrary.IWshShell_Class wsh = o as IWshRuntimeLibrary.IWshShell_Class;
+                IWshRuntimeLibrary.IWshShell_Class wsh = Activator.CreateInstance(t) as IWshRuntimeLibrary.IWshShell_Class;
                 var shortcut = wsh.CreateShortcut(shortCutLinkFilePath) as IWshRuntimeLibrary.IWshShortcut;
                 string AssemblyLocation = Assembly.GetExecutingAssembly().Location.ToString();
                 // The target is the shortcut executable in this assembly's folder. GetShortcutInfo
@@ -420,8 +419,7 @@ namespace GalviRio.CommonClasses
                 shortcut.WindowStyle = 1;
                 shortcut.Arguments = PrepareDesktopShortCutArguments(Macid, Hostname, proxy_topic, host_proxy_topic, bFT, isUnicode);
                 // To add icon
-                string temp = Assembly.GetExecutingAssembly().Location.ToString();
-                string TempLocation = temp.Substring(0, AssemblyLocation.LastIndexOf('\\') + 1);
+                string TempLocation = AssemblyLocation.Substring(0, AssemblyLocation.LastIndexOf('\\') + 1);
                 // The keys are HostOS codes. Key holds the file-transfer icon and Value holds the
                 // remote-session icon. An OS code that is not in the map falls back to the default
                 // icon below.
