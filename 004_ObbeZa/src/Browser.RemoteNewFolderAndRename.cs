@@ -180,7 +180,7 @@ namespace ObbeZa
             string receivedFolderName = string.Empty;
             // Connection types 2 and 4 go over the websocket, so they are checked for a live link
             // and network first; other types go straight to the send.
-            if (App.connType == 2 || App.connType == 4)
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
             {
                 bool isWebsocketConnected = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                 if (!isWebsocketConnected || !NetworkMonitor.GetInstance.IsInternetAvailable)
@@ -645,7 +645,7 @@ namespace ObbeZa
         /// </summary>
         bool RemoteRenameFolderAsync(string oldName, string newName)
         {
-            if (App.connType == 2 || App.connType == 4)
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
             {
                 bool isWebsocketConnected = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                 if (!isWebsocketConnected || !NetworkMonitor.GetInstance.IsInternetAvailable)
@@ -773,7 +773,7 @@ namespace ObbeZa
         /// </summary>
         bool RemoteRenameFileAsync(string oldName, string newName)
         {
-            if (App.connType == 2 || App.connType == 4)
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
             {
                 bool isWebsocketConnected = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                 if (!isWebsocketConnected || !NetworkMonitor.GetInstance.IsInternetAvailable)

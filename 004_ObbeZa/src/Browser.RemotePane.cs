@@ -30,7 +30,7 @@ namespace ObbeZa
             {
                 // For connection types 2 and 4, listing needs the first websocket and internet
                 // access. Without either, a 10-second notice is shown and nothing is requested.
-                if (App.connType == 2 || App.connType == 4)
+                if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                 {
                     bool value = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                     if (value == false || !NetworkMonitor.GetInstance.IsInternetAvailable)
@@ -214,7 +214,7 @@ namespace ObbeZa
             App.IsWebSocketFreeDic[0] = false;
             try
             {
-                if (App.connType == 2 || App.connType == 4)
+                if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                 {
                     bool value = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                     if (value == false || !NetworkMonitor.GetInstance.IsInternetAvailable)

@@ -591,7 +591,7 @@ namespace ObbeZa
                 }
                 IsLanConnSuccess = false;
                 RPCFTLog.WriteLogFile("App.connType :" + App.connType.ToString());
-                if (App.connType != 4)
+                if (App.connType != Constants.HTTPS_HTML5_WEBSOCKET)
                 {
                     LANFailed = false;
                     this.Dispatcher.BeginInvoke((System.Windows.Threading.DispatcherPriority.Normal), (MethodInvoker)delegate
@@ -613,7 +613,7 @@ namespace ObbeZa
                     {
                         if (IsLanConnSuccess)
                         {
-                            App.connType = 3;
+                            App.connType = Constants.OLD_CLIENT_HTTPS;
                             RPCFTLog.WriteLogFile("SuiteReconnect: false");
                             App.SuiteReconnect = false;
                             UpdateConnectionStatus("");
@@ -626,7 +626,7 @@ namespace ObbeZa
                     }
                     if (LANFailed)
                     {
-                        App.connType = 4;
+                        App.connType = Constants.HTTPS_HTML5_WEBSOCKET;
                     }
                     else
                     {

@@ -199,7 +199,7 @@ namespace ObbeZa
                 {
 
                 }
-                if(App.connType == 2)
+                if(App.connType == Constants.HTML5_WEBSOCKET)
                 {
                     IsFirstConnectionShiftToSuiteFT = true;
 

@@ -107,7 +107,7 @@ namespace ObbeZa
                     if (HostToViewer)
                     {
                         // connType 1 and 3 use the second LAN socket; 2 and 4 use the web socket.
-                        if (App.connType == 1 || App.connType == 3)
+                        if (App.connType == Constants.OLD_CLIENT || App.connType == Constants.OLD_CLIENT_HTTPS)
                         {
                             if (LANSecondSocket != null)
                             {
@@ -137,7 +137,7 @@ namespace ObbeZa
                                 }
                             }
                         }
-                        else if (App.connType == 2 || App.connType == 4)
+                        else if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                         {
                             if (webSock != null)
                             {
@@ -174,7 +174,7 @@ namespace ObbeZa
                     {
                         RPCFTLog.WriteLogFile("V2H FileTransfer aborted by user");
                         App.stopFT = true;
-                        if (App.connType == 1 || App.connType == 3)
+                        if (App.connType == Constants.OLD_CLIENT || App.connType == Constants.OLD_CLIENT_HTTPS)
                         {
                             if (LANSecondSocket != null && LANSecondSocket.Connected)
                             {
@@ -184,7 +184,7 @@ namespace ObbeZa
                                 RPCFTLog.WriteLogFile("LAN: V2H FileTransfer aborted by user");
                             }
                         }
-                        else if (App.connType == 2 || App.connType == 4)
+                        else if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                         {
                             if (webSock != null && webSock.isConnected)
                             {
@@ -793,7 +793,7 @@ namespace ObbeZa
         void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             InitializeSocketThread();
-            if (App.connType == 2 || App.connType == 4)
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
             {
                 App.IsWebSocket1Free = true;
 

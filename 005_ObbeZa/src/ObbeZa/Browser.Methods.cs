@@ -67,7 +67,7 @@ namespace ObbeZa
                     // The same exchange initializeGeneralFlow makes after a reconnection.
                     SendViewerVer_GetHostVer();
                     SendViewer_OSType();
-                    if (App.connType == 2 || App.connType == 4)
+                    if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                     {
                         // The websocket link's keep-alive, as worker_DoWork starts it.
                         WebSockDummyThread = new Thread(DummyThreadForWebsocket1);

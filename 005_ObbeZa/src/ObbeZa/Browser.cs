@@ -208,7 +208,7 @@ namespace ObbeZa
                     // For connection types 2 and 4, a second TCP connection is negotiated with a
                     // 231 command before the parallel thread starts. This happens only when
                     // neither a second UDP link nor a connected webSock2 already exists.
-                    if ((App.connType == 2) || (App.connType == 4))
+                    if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
                     {
                         if (!App.IsUdpConnection2 && (webSock2 == null || (webSock2 != null && !webSock2.isConnected_Con2)))
                         {

@@ -48,9 +48,9 @@ namespace ObbeZa
             }
             // A connType of 2 is switched to 4 before StartConnection runs. A later call in this
             // state therefore skips this branch.
-            if (App.connType == 2)
+            if (App.connType == Constants.HTML5_WEBSOCKET)
             {
-                App.connType = 4;
+                App.connType = Constants.HTTPS_HTML5_WEBSOCKET;
                 RPCFTLog.WriteLogFile("StartConnection 1");
                 await System.Threading.Tasks.Task.Run(() => StartConnection(true));
             }
@@ -542,7 +542,7 @@ namespace ObbeZa
         {
             // For websocket connections, the request is refused up front if the websocket is down.
             // It returns before IsWebSocket1Free is cleared, so that flag is left as it was.
-            if ((App.connType == 2) || (App.connType == 4))
+            if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
             {
                 bool wsCheck = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                 if (!wsCheck)
@@ -790,7 +790,7 @@ namespace ObbeZa
                         // connType 1 and 3 use the raw socket; 2 and 4 use the websocket. The
                         // matching transport is closed so the next attempt does not reuse a broken
                         // one.
-                        if ((App.connType == 1) || (App.connType == 3))
+                        if ((App.connType == Constants.OLD_CLIENT) || (App.connType == Constants.OLD_CLIENT_HTTPS))
                         {
                             if (handler != null)
                             {
@@ -798,7 +798,7 @@ namespace ObbeZa
                                 handler.Close();
                             }
                         }
-                        else if ((App.connType == 2) || (App.connType == 4))
+                        else if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
                         {
                             if (webSock != null)
                             {
@@ -864,7 +864,7 @@ namespace ObbeZa
                             RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
                         }
 
-                        if ((App.connType == 1) || (App.connType == 3))
+                        if ((App.connType == Constants.OLD_CLIENT) || (App.connType == Constants.OLD_CLIENT_HTTPS))
                         {
                             if (handler != null)
                             {
@@ -872,7 +872,7 @@ namespace ObbeZa
                                 handler.Close();
                             }
                         }
-                        else if ((App.connType == 2) || (App.connType == 4))
+                        else if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
                         {
                             if (webSock != null)
                             {

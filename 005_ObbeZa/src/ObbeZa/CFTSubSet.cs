@@ -1423,7 +1423,7 @@ namespace ObbeZa
             IniFile rpciniGetCredentialsFT = new IniFile("RPCSettings.ini");
             string strValHostDesc = rpciniGetCredentialsFT.Read("Host Description", "RegSettings");
             string strconnectmodelocalcons = rpciniGetCredentialsFT.Read("ServiceType", "General Settings");
-            if (App.connType == 1 || App.connType == 3)
+            if (App.connType == Constants.OLD_CLIENT || App.connType == Constants.OLD_CLIENT_HTTPS)
             {
                 objPayload.viewer_ip = App.ViewerLocalIP;
             }
@@ -1866,7 +1866,7 @@ namespace ObbeZa
             string strValHostDesc = rpciniGetCredentialsFT.Read("Host Description", "RegSettings");
             string strconnectmodelocalcons = rpciniGetCredentialsFT.Read("ServiceType", "General Settings");
 
-            if (App.connType == 1 || App.connType == 3)
+            if (App.connType == Constants.OLD_CLIENT || App.connType == Constants.OLD_CLIENT_HTTPS)
             {
                 objPayload.viewer_ip = App.ViewerLocalIP;
             }
@@ -2507,7 +2507,7 @@ namespace ObbeZa
             SocketCommunication.GetInstance.Send(arrChunkWCompressState, 4, con,true);
             var checkversionbeforeremoveenc = Browser.VersionCheckForRemoveEncryption();
 
-            if (App.connType == 2 || App.connType == 4 || (App.hostOsType == "2" && checkversionbeforeremoveenc >= 0))
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET || (App.hostOsType == "2" && checkversionbeforeremoveenc >= 0))
             {
                 SocketCommunication.GetInstance.Send(fileContents, fileContents.Length, con,true);
             }
@@ -2535,7 +2535,7 @@ namespace ObbeZa
 
             var checkversionbeforeremoveenc = Browser.VersionCheckForRemoveEncryption();
 
-            if (App.connType == 2 || App.connType == 4 || (App.hostOsType == "2" && checkversionbeforeremoveenc >= 0))
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET || (App.hostOsType == "2" && checkversionbeforeremoveenc >= 0))
             {
                 byte[] arrChunkLen = System.BitConverter.GetBytes(compressedChunkLength);
                 SocketCommunication.GetInstance.Send(arrChunkLen, 4, con,true);
