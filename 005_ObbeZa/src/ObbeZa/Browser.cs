@@ -214,7 +214,7 @@ namespace ObbeZa
                         {
                             //Send Negotiation commands
                             byte[] byteSendNego = new byte[1];
-                            byteSendNego[0] = 231;
+                            byteSendNego[0] = NegAckResponse.RPC_FT_CMD_Parallel_Connection;
                             SocketCommunication.GetInstance.Send(byteSendNego, 1, 0, false);
                             StartParallel_SecTCPConnection();
                         }
@@ -475,7 +475,7 @@ namespace ObbeZa
             if(App.IsUdpConnection2)
             {
                 byte[] byteSend = new byte[1];
-                byteSend[0] = 172;
+                byteSend[0] = (byte)PDU.PDU_Ready_To_Close_Socket_Con2;
                 SocketCommunication.GetInstance.Send(byteSend, 1, 1, true);
                 byte[] receivedData = new byte[4];                
                 RPCFTLog.WriteLogFile("Waiting for ack 2 from host");
@@ -701,7 +701,7 @@ namespace ObbeZa
                                 RPCFTLog.WriteLogFile("Switch to UDP 2 download file 2 : " + con);
                             }
                             byte[] byteSend = new byte[1];
-                            byteSend[0] = 172;
+                            byteSend[0] = (byte)PDU.PDU_Ready_To_Close_Socket_Con2;
                             SocketCommunication.GetInstance.Send(byteSend, 1, con, false);
                             byte[] receivedData = new byte[4];                           
                             RPCFTLog.WriteLogFile("Waiting for ack from host (H2V) switch to udp : " + con);
