@@ -43,7 +43,7 @@ namespace ObbeZa
             {
                 return show();
             }
-            return (bool)Application.Current.Dispatcher.Invoke(show);
+            return Application.Current.Dispatcher.Invoke(show);
         }
 
         private static bool ShowDialog(Window box, Window parent)

@@ -117,7 +117,7 @@ namespace ObbeZa
                                     // A single byte 45 is the abort request sent to the host over
                                     // the LAN socket.
                                     byte[] abort = new byte[1];
-                                    abort[0] = (byte)45;
+                                    abort[0] = 45;
                                     LANSecondSocket.Send(abort, 1, SocketFlags.None);
                                     RPCFTLog.WriteLogFile("LAN: H2V FileTransfer aborted by user");
                                 }
@@ -179,7 +179,7 @@ namespace ObbeZa
                             if (LANSecondSocket != null && LANSecondSocket.Connected)
                             {
                                 byte[] abort = new byte[1];
-                                abort[0] = (byte)45;
+                                abort[0] = 45;
                                 LANSecondSocket.Send(abort, 1, SocketFlags.None);
                                 RPCFTLog.WriteLogFile("LAN: V2H FileTransfer aborted by user");
                             }

@@ -110,7 +110,7 @@ namespace ObbeZa
                     excludedFileList.Clear();
                     //! Prepare Viewer to send backup file list. 
                     byte[] arrNegAck = new byte[1];
-                    arrNegAck[0] = (byte)NegAckResponse.RPC_FT_CMD_UPLOAD;
+                    arrNegAck[0] = NegAckResponse.RPC_FT_CMD_UPLOAD;
                     SocketCommunication.GetInstance.Send(arrNegAck, 1, 0);
 
                     //! 1. Send upload_list_info.
@@ -467,7 +467,7 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Ack type : [" + nChoice + "]");
                 switch (nChoice)
                 {
-                    case (int)NegAckResponse.RPC_FT_CMD_UPLOAD_ACK:
+                    case NegAckResponse.RPC_FT_CMD_UPLOAD_ACK:
                             //! data transfered is list of source file which should not be upload.
 
                             excludedFileList.Clear();
@@ -481,7 +481,7 @@ namespace ObbeZa
                                 byte[] arrLen = new byte[4];
                                 SocketCommunication.GetInstance.Receive(ref arrLen, 4, 0);
                                 strLen = BitConverter.ToInt32(arrLen, 0);
-                                if(strLen == (int)NegAckResponse.RPC_FT_CMD_V2H_COMPRESSION_ABORTED)
+                                if(strLen == NegAckResponse.RPC_FT_CMD_V2H_COMPRESSION_ABORTED)
                                 {
                                     App.H2VStop = true;
                                     nState = 0;
@@ -547,18 +547,18 @@ namespace ObbeZa
                             } while (strLen > 0);
                             break;
                     
-                    case (int)NegAckResponse.RPC_FT_CMD_SKIPITEM:
+                    case NegAckResponse.RPC_FT_CMD_SKIPITEM:
                         if (App.TestingLogEnable)
                         {
                             RPCFTLog.WriteLogFile("Received RPC_FT_CMD_SKIPITEM!!");
                         }
                         break;
-                    case (int)NegAckResponse.RPC_FT_CMD_UPLOAD_ACK_END:
+                    case NegAckResponse.RPC_FT_CMD_UPLOAD_ACK_END:
                         RPCFTLog.WriteLogFile("Received RPC_FT_CMD_UPLOAD_ACK_END!!");
                         break;
                 }
 
-            } while (nChoice != (int)NegAckResponse.RPC_FT_CMD_UPLOAD_ACK_END);
+            } while (nChoice != NegAckResponse.RPC_FT_CMD_UPLOAD_ACK_END);
             if (App.CheckForInsufficientSpace && !App.V2HDestPerIssue)
             {
                 byte[] arrV2HPayload = new byte[1];
@@ -843,7 +843,7 @@ namespace ObbeZa
                                     (BInstance.webSock2 != null && !BInstance.webSock2.isConnected_Con2)))
                             {
                                 byte[] arrNegAck = new byte[1];
-                                arrNegAck[0] = (byte)NegAckResponse.RPC_FT_CMD_Parallel_Connection;
+                                arrNegAck[0] = NegAckResponse.RPC_FT_CMD_Parallel_Connection;
 
                                 SocketCommunication.GetInstance.Send(arrNegAck, 1, 0);
                                 BInstance.StartParallel_SecTCPConnection();
@@ -1000,7 +1000,7 @@ namespace ObbeZa
                 {
                     //send loop complete
                     byte[] arrNegAck = new byte[1];
-                    arrNegAck[0] = (byte)NegAckResponse.RPC_FT_CMD_LOOP_COMPLETE_V2H;
+                    arrNegAck[0] = NegAckResponse.RPC_FT_CMD_LOOP_COMPLETE_V2H;
 
                     SocketCommunication.GetInstance.Send(arrNegAck, 1, 0);
                    
@@ -1192,7 +1192,7 @@ namespace ObbeZa
 
                                         //Sending the resume file command to the host
                                         byte[] arrNegAck = new byte[1];
-                                        arrNegAck[0] = (byte)NegAckResponse.RPC_FT_CMD_V2H_RESUME_FILE;
+                                        arrNegAck[0] = NegAckResponse.RPC_FT_CMD_V2H_RESUME_FILE;
 
                                         RPCFTLog.WriteLogFile("sending 35 command from resume with : " + con);
                                         SocketCommunication.GetInstance.Send(arrNegAck, 1, con, true);
@@ -1505,7 +1505,7 @@ namespace ObbeZa
                         if (Browser.SwichToUdpCheck(con))
                         {
                             //Indicating MB to switch to udp;
-                            byte[] ArrLen = System.BitConverter.GetBytes((int)NegAckResponse.RPC_FT_CMD_PATH_SEND_UPLOAD_DATA);
+                            byte[] ArrLen = System.BitConverter.GetBytes(NegAckResponse.RPC_FT_CMD_PATH_SEND_UPLOAD_DATA);
                             SocketCommunication.GetInstance.Send(ArrLen, 4, con, true);
 
                             RPCFTLog.WriteLogFile("V2H StartFileTransfer -50 Len Sent : " + con);
@@ -1524,10 +1524,10 @@ namespace ObbeZa
                         }
                         
                         nChunkCount++;
-                        nSum += (int)nRead;
+                        nSum += nRead;
                         if (BInstance != null)
                         {
-                            BInstance.UpdateComment(strSourceFilePath, (long)arrReadBuf.Length, fileSize, stopwatch.Elapsed,con, ProgressBarStatusChangedcallback);
+                            BInstance.UpdateComment(strSourceFilePath, arrReadBuf.Length, fileSize, stopwatch.Elapsed,con, ProgressBarStatusChangedcallback);
                            
                         }
                         else
@@ -1611,13 +1611,13 @@ namespace ObbeZa
                             }
 
                             nChunkCount++;
-                            nSum += (int)nRead;
+                            nSum += nRead;
 
                             Array.Clear(arrReadBuf, 0, arrReadBuf.Length);
                             Array.Clear(arrReadBuf1, 0, arrReadBuf1.Length);
                             if (BInstance != null)
                             {
-                                BInstance.UpdateComment(strSourceFilePath, (long)arrReadBuf1.Length,fileSize,stopwatch.Elapsed,con);
+                                BInstance.UpdateComment(strSourceFilePath, arrReadBuf1.Length,fileSize,stopwatch.Elapsed,con);
                             }
 
                             if (versioncheckfix < 0)
@@ -1668,7 +1668,7 @@ namespace ObbeZa
                             {
                                 RPCFTLog.WriteLogFile("Upload Stopped by host");
                                 streamSrc.Dispose();
-                                byte[] strTransferStateLen = System.BitConverter.GetBytes((int)NegAckResponse.RPC_FT_CMD_V2H_SENDING_STOPPED);
+                                byte[] strTransferStateLen = System.BitConverter.GetBytes(NegAckResponse.RPC_FT_CMD_V2H_SENDING_STOPPED);
                                  
                                 SocketCommunication.GetInstance.Send(strTransferStateLen, 4, con, true);
                                 RPCFTLog.WriteLogFile("Stop next chunk of data");
@@ -1903,7 +1903,7 @@ namespace ObbeZa
                 int nRead = 0;
                 try
                 {
-                    nRead = sourceFileStream1.Read(arrReadBuf, 0, (int)(Convert.ToInt32(bytesRead1)));
+                    nRead = sourceFileStream1.Read(arrReadBuf, 0, Convert.ToInt32(bytesRead1));
                 }
                 catch (Exception)
                 {
@@ -1946,7 +1946,7 @@ namespace ObbeZa
                     if (Browser.SwichToUdpCheck(con))
                     {
                         //Indicating MB to switch to udp;
-                        byte[] ArrLen = System.BitConverter.GetBytes((int)NegAckResponse.RPC_FT_CMD_PATH_SEND_UPLOAD_DATA);
+                        byte[] ArrLen = System.BitConverter.GetBytes(NegAckResponse.RPC_FT_CMD_PATH_SEND_UPLOAD_DATA);
                         SocketCommunication.GetInstance.Send(ArrLen, 4, con, true);
 
                         RPCFTLog.WriteLogFile("V2H InitiateResumeBackupV2H -50 Len Sent : " + con);
@@ -1972,7 +1972,7 @@ namespace ObbeZa
                     if (BInstance != null)
 
                     {
-                        BInstance.UpdateComment(strResumeFilePath, (long)arrReadBuf.Length, (long)filesize, stopwatch.Elapsed,con,ProgressBarStatusChangedcallback);
+                        BInstance.UpdateComment(strResumeFilePath, arrReadBuf.Length, filesize, stopwatch.Elapsed,con,ProgressBarStatusChangedcallback);
                       
                     }
 
@@ -2059,7 +2059,7 @@ namespace ObbeZa
 
                         if (BInstance != null)
                         {
-                            BInstance.UpdateComment(strResumeFilePath, (long)arrReadBuf1.Length, (long)remote_len, stopwatch.Elapsed,con);
+                            BInstance.UpdateComment(strResumeFilePath, arrReadBuf1.Length, remote_len, stopwatch.Elapsed,con);
                         }
 
                         if (versioncheckfix < 0)
@@ -2112,7 +2112,7 @@ namespace ObbeZa
                         {
                             RPCFTLog.WriteLogFile("Upload Stopped by host");
                             sourceFileStream1.Dispose();
-                            byte[] strTransferStateLen = System.BitConverter.GetBytes((int)NegAckResponse.RPC_FT_CMD_V2H_SENDING_STOPPED);
+                            byte[] strTransferStateLen = System.BitConverter.GetBytes(NegAckResponse.RPC_FT_CMD_V2H_SENDING_STOPPED);
 
                             SocketCommunication.GetInstance.Send(strTransferStateLen, 4, con,true);
                             RPCFTLog.WriteLogFile("Stop next chunk of data");
