@@ -36,11 +36,11 @@ namespace ObbeZa
                     if (value == false || !NetworkMonitor.GetInstance.IsInternetAvailable)
                     {
                         RPCFTLog.WriteLogFile("PopulateRemoteFolders Websockcheck : " + value.ToString() + " and IsInternet Available: " + NetworkMonitor.GetInstance.IsInternetAvailable.ToString());
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             ShowNoInternetGridForDuration(10000);
                             Mouse.OverrideCursor = Cursors.Arrow;
-                        }));
+                        });
                         App.IsWebSocketFreeDic[0] = true;
                         return;
                     }
@@ -62,7 +62,7 @@ namespace ObbeZa
                     // top-level folders and drives. The dictionaries are keyed by display name and
                     // by path, and the containment checks skip duplicates, keeping the first
                     // entry.
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         RemoteDropDownDict.Clear();
                         RemoteDropDownList.Clear();
@@ -100,8 +100,8 @@ namespace ObbeZa
                         RightTopPanelDeleteBtn.Opacity = 0.5;
                         RightTopPanelCreateNewFolderBtn.IsEnabled = false;
                         RightTopPanelDeleteBtn.IsEnabled = false;
-                    }));
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    });
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
                         if (bUpdateHeader)
@@ -123,7 +123,7 @@ namespace ObbeZa
                         {
                             RPCConstants.RightSourcePath = path.Trim();
                         }
-                    }));
+                    });
                 }
                 else
                 {
@@ -139,7 +139,7 @@ namespace ObbeZa
                     // failed listing leaves the previous location shown.
                     if (bListSucess)
                     {
-                        Application.Current.Dispatcher.Invoke((Action)(() =>
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
                             Mouse.OverrideCursor = Cursors.Wait;
                             if (bUpdateHeader)
@@ -150,10 +150,10 @@ namespace ObbeZa
                                 bRemoteHeaderChangeFromListing = false;
                             }
                             RPCConstants.RightSourcePath = path.Trim();
-                        }));
+                        });
                     }
 
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         RemoteHome.IsEnabled = true;
                         RemoteHome.Opacity = 1d;
@@ -166,7 +166,7 @@ namespace ObbeZa
                         RightTopPanelDeleteBtn.Opacity = 0.5;
                         RightTopPanelCreateNewFolderBtn.IsEnabled = true;
                         RightTopPanelDeleteBtn.IsEnabled = false;
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
@@ -180,7 +180,7 @@ namespace ObbeZa
             {
                 UpdatePreviousPathToRemoteQueue(path);
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (bUpdateFocus)
                 {
@@ -201,7 +201,7 @@ namespace ObbeZa
                     }
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
-            }));
+            });
             App.IsWebSocketFreeDic[0] = true;
         }
 
@@ -220,11 +220,11 @@ namespace ObbeZa
                     if (value == false || !NetworkMonitor.GetInstance.IsInternetAvailable)
                     {
                         RPCFTLog.WriteLogFile("RefreshRemoteFolderListing Websockcheck : " + value.ToString() + " and IsInternet Available: " + NetworkMonitor.GetInstance.IsInternetAvailable.ToString());
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             ShowNoInternetGridForDuration(10000);
                             Mouse.OverrideCursor = Cursors.Arrow;
-                        }));
+                        });
                         App.IsWebSocketFreeDic[0] = true;
                         return;
                     }
@@ -548,7 +548,7 @@ namespace ObbeZa
             try
             {
                 PopulateRemoteFolders("Computer", true, true);
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     // Repeats the root button state after listing, so the buttons end up disabled
                     // even when PopulateRemoteFolders failed before setting them.
@@ -561,7 +561,7 @@ namespace ObbeZa
                     RightTopPanelCreateNewFolderBtn.IsEnabled = false;
                     RightTopPanelDeleteBtn.IsEnabled = false;
                     UpdateProgress("", 0);
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -756,7 +756,7 @@ namespace ObbeZa
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (PreviousRemoteFolderPaths.Count > 0)
                     {
@@ -774,7 +774,7 @@ namespace ObbeZa
                             RemoteFoldePrevious.Opacity = 0.5;
                         }
                     }
-                }));
+                });
             }
             catch (Exception ex)
             {

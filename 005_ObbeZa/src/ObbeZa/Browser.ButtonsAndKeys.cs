@@ -137,7 +137,7 @@ namespace ObbeZa
                     // "acquiring file details" text instead of a percentage.
                     if (rate <= 0.05)
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             TransferredFilename.Text = "";
                             TransferredFilename2.Text = "";
@@ -147,7 +147,7 @@ namespace ObbeZa
                             TransferredRate.Text = global::ObbeZa.Properties.strings.Text_Acquiringfiledetails + "...";
                             Refresh(TransferredRate);
                             return;
-                        }));
+                        });
                     }
                     else
                     {
@@ -165,19 +165,19 @@ namespace ObbeZa
                             {
                                 showtext = showtext.Substring(0, 60);
                                 showtext += "...";
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     TransferredFilename.ToolTip = currentpath;
                                     return;
-                                }));
+                                });
 
                             }
-                            this.Dispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 TransferredFilename.Text = showtext;
                                 Refresh(TransferredFilename);
                                 return;
-                            }));
+                            });
                         }
                         else
                         {
@@ -186,21 +186,21 @@ namespace ObbeZa
                             {
                                 showtext = showtext.Substring(0, 60);
                                 showtext += "...";
-                                this.Dispatcher.Invoke((Action)(() =>
+                                this.Dispatcher.Invoke(() =>
                                 {
                                     TransferredFilename2.ToolTip = currentpath;
                                     return;
-                                }));
+                                });
                             }
-                            this.Dispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 TransferredFilename2.Text = showtext;
                                 Refresh(TransferredFilename2);
                                 return;
-                            }));
+                            });
                         }
 
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             // Convert.ToInt32 throws OverflowException for an Int64 outside the
                             // int range. That exception is caught by the inner handler and logged,
@@ -210,7 +210,7 @@ namespace ObbeZa
                             TransferredRate.Text = strPercentage;
                             Refresh(TransferredRate);
                             return;
-                        }));
+                        });
                     }
                 }
                 catch (Exception ex)

@@ -83,7 +83,7 @@ namespace ObbeZa
                     {
                         // Invoke is synchronous, so Override is set before the check further down.
                         // The dialog also writes isRemAllChkdForOvrride through the ref.
-                        this.Dispatcher.Invoke((Action)delegate
+                        this.Dispatcher.Invoke(delegate
                         {
 
                             if (!CommonUtilityFunctions.ShowMsgBoxWithRemAll(
@@ -139,7 +139,7 @@ namespace ObbeZa
                     // runs, so a remembered answer is kept for later paths.
                     if (!isRemAllChkdForSkip && !skipFileListH2V[path])
                     {
-                        this.Dispatcher.Invoke((Action)delegate
+                        this.Dispatcher.Invoke(delegate
                         {
                             if (!CommonUtilityFunctions.ShowMsgBoxWithRemAll(
                                     null, path + " " + Properties.strings.Message_existsinthisComputerDoyouwanttoreplacetheexistingfile, ref isRemAllChkdForSkip, 3
@@ -315,7 +315,7 @@ namespace ObbeZa
             // The "remember for all" choices are reset so the next transfer prompts again.
             isRemAllChkdForOvrride = false;
             isRemAllChkdForSkip = false;
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 RefreshFolderListing(RPCConstants.LeftSourcePath);
@@ -396,7 +396,7 @@ namespace ObbeZa
         /// </summary>
         public void CheckFTProgressBar()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 if (FTProgress.Visibility == Visibility.Visible && FTGrid.Opacity != 0.3)
                 {
@@ -407,7 +407,7 @@ namespace ObbeZa
 
         public void FTP_Show()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 FTGrid.Opacity = 0.3;
                 FTProgress.Visibility = Visibility.Visible;
@@ -594,7 +594,7 @@ namespace ObbeZa
                                         {
                                             try
                                             {
-                                                this.Dispatcher.Invoke((Action)delegate
+                                                this.Dispatcher.Invoke(delegate
                                                 {
                                                     CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Message_LowdiskspaceindestinationmachineFreeupspaceandtryagain, 1, "RemotePC");
 
@@ -916,7 +916,7 @@ namespace ObbeZa
         /// </summary>
         public void CloseFTforStuckState()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 try
                 {
