@@ -114,7 +114,7 @@ namespace MyFirstService
                 try
                 {
                     ramCounter.InstanceName = "RemotePCUIU";
-                    int memory = (Convert.ToInt32(ramCounter.NextValue()) / (int)(1048576));
+                    int memory = (Convert.ToInt32(ramCounter.NextValue()) / 1048576);
                     WriteToFile("used memory [" + memory.ToString() + "]");
                     ramCounter.Close();
                     ramCounter.Dispose();
@@ -160,7 +160,7 @@ namespace MyFirstService
                 try
                 {
                     ramCounter.InstanceName = "RemotePCUIU";
-                    int memory = (Convert.ToInt32(ramCounter.NextValue()) / (int)(1048576));
+                    int memory = (Convert.ToInt32(ramCounter.NextValue()) / 1048576);
                     WriteToFile("used memory - RemotePCUIU [" + memory.ToString() + "]");
                     ramCounter.Close();
                     ramCounter.Dispose();
@@ -192,7 +192,7 @@ namespace MyFirstService
                 try
                 {
                     ramCounter.InstanceName = "RemotePCHostUI";
-                    int memory = (Convert.ToInt32(ramCounter.NextValue()) / (int)(1048576));
+                    int memory = (Convert.ToInt32(ramCounter.NextValue()) / 1048576);
                     WriteToFile("used memory RemotePCHostUI[" + memory.ToString() + "]");
                     ramCounter.Close();
                     ramCounter.Dispose();
@@ -229,7 +229,7 @@ namespace MyFirstService
                 try
                 {
                     ramCounter.InstanceName = "RPCViewerUIU";
-                      int memory = (Convert.ToInt32(ramCounter.NextValue()) / (int)(1048576));
+                      int memory = (Convert.ToInt32(ramCounter.NextValue()) / 1048576);
                     WriteToFile("used memory [" + memory.ToString() + "]");
                     ramCounter.Close();
                     ramCounter.Dispose();
