@@ -528,11 +528,11 @@ namespace MyFirstService
 
                     WriteToFile("Unlocked [" + GetUsername() + "] Reason [" + changeDescription.Reason.ToString() + "]");
                     string processOwner = string.Empty;
-                    string processOwner1 = string.Empty;
-                    string processOwner2 = string.Empty;
-                    string processOwner3 = string.Empty;
-                    string processOwner4 = string.Empty;
-                    string processOwner5 = string.Empty;
+                    string perfViewerOwner = string.Empty;
+                    string coreViewerOwner = string.Empty;
+                    string fileTransferOwner = string.Empty;
+                    string dndConsoleOwner = string.Empty;
+                    string utilityViewerOwner = string.Empty;
                     bool LaunchUI = false;
                     bool LaunchPerfUIU = false;
                     bool LaunchCoreUIU = false;
@@ -557,18 +557,18 @@ namespace MyFirstService
                         WriteToFile("ProcessOwner for UI [" + processOwner + "]");
 
                         //Getting processowner for Perf
-                        processOwner1 = GetProcessOwner("RPCPerfViewer.exe", out LaunchPerfUIU);
-                        WriteToFile("ProcessOwner for Perf [" + processOwner1 + "]");
+                        perfViewerOwner = GetProcessOwner("RPCPerfViewer.exe", out LaunchPerfUIU);
+                        WriteToFile("ProcessOwner for Perf [" + perfViewerOwner + "]");
 
                         //Getting processowner for the other viewer modules
-                        processOwner2 = GetProcessOwner("RPCCoreViewer.exe", out LaunchCoreUIU);
-                        WriteToFile("ProcessOwner for RPCCoreViewer [" + processOwner2 + "]");
-                        processOwner3 = GetProcessOwner("ObbeZa.exe", out LaunchFileUIU);
-                        WriteToFile("ProcessOwner for ObbeZa [" + processOwner3 + "]");
-                        processOwner4 = GetProcessOwner("RpcDND_Console.exe", out LaunchDNDUIU);
-                        WriteToFile("ProcessOwner for RpcDND_Console.exe [" + processOwner4 + "]");
-                        processOwner5 = GetProcessOwner("RPCUtilityViewer.exe", out LaunchUtilityUIU);
-                        WriteToFile("ProcessOwner for RPCUtilityViewer.exe [" + processOwner5 + "]");
+                        coreViewerOwner = GetProcessOwner("RPCCoreViewer.exe", out LaunchCoreUIU);
+                        WriteToFile("ProcessOwner for RPCCoreViewer [" + coreViewerOwner + "]");
+                        fileTransferOwner = GetProcessOwner("ObbeZa.exe", out LaunchFileUIU);
+                        WriteToFile("ProcessOwner for ObbeZa [" + fileTransferOwner + "]");
+                        dndConsoleOwner = GetProcessOwner("RpcDND_Console.exe", out LaunchDNDUIU);
+                        WriteToFile("ProcessOwner for RpcDND_Console.exe [" + dndConsoleOwner + "]");
+                        utilityViewerOwner = GetProcessOwner("RPCUtilityViewer.exe", out LaunchUtilityUIU);
+                        WriteToFile("ProcessOwner for RPCUtilityViewer.exe [" + utilityViewerOwner + "]");
 
                         string mypath = System.AppDomain.CurrentDomain.BaseDirectory;
                         try
@@ -638,10 +638,10 @@ namespace MyFirstService
                                 GrantFileAccessToAllUsers(PerfViewerFileOwner);
                             }
 
-                            string PerfViewerFileOwner1 = progFilePath + @"\RemotePC Performance Viewer\proxySettings.json";
-                            if (System.IO.File.Exists(PerfViewerFileOwner1))
+                            string PerfViewerProxyFileOwner = progFilePath + @"\RemotePC Performance Viewer\proxySettings.json";
+                            if (System.IO.File.Exists(PerfViewerProxyFileOwner))
                             {
-                                GrantFileAccessToAllUsers(PerfViewerFileOwner1);
+                                GrantFileAccessToAllUsers(PerfViewerProxyFileOwner);
                             }
 
 
@@ -653,45 +653,45 @@ namespace MyFirstService
 
                             }
 
-                            string SettingsFileOwner1 = progFilePath + @"\RemotePC\HostDescriptions.xml";
-                            if (System.IO.File.Exists(SettingsFileOwner1))
+                            string HostDescriptionsFileOwner = progFilePath + @"\RemotePC\HostDescriptions.xml";
+                            if (System.IO.File.Exists(HostDescriptionsFileOwner))
                             {
-                                GrantFileAccessToAllUsers(SettingsFileOwner1);
+                                GrantFileAccessToAllUsers(HostDescriptionsFileOwner);
 
                             }
 
-                            string SettingsFileOwner2 = progFilePath + @"\RemotePC\StoredValues.xml";
-                            if (System.IO.File.Exists(SettingsFileOwner2))
+                            string StoredValuesFileOwner = progFilePath + @"\RemotePC\StoredValues.xml";
+                            if (System.IO.File.Exists(StoredValuesFileOwner))
                             {
-                                GrantFileAccessToAllUsers(SettingsFileOwner2);
+                                GrantFileAccessToAllUsers(StoredValuesFileOwner);
 
                             }
 
-                            string SettingsFileOwner3 = progFilePath + @"\RemotePC\RPCDNDSettings.xml";
-                            if (System.IO.File.Exists(SettingsFileOwner3))
+                            string DNDSettingsFileOwner = progFilePath + @"\RemotePC\RPCDNDSettings.xml";
+                            if (System.IO.File.Exists(DNDSettingsFileOwner))
                             {
-                                GrantFileAccessToAllUsers(SettingsFileOwner3);
+                                GrantFileAccessToAllUsers(DNDSettingsFileOwner);
 
                             }
 
-                            string SettingsFileOwner4 = progFilePath + @"\RemotePC\RPCSettings.ini";
-                            if (System.IO.File.Exists(SettingsFileOwner4))
+                            string RPCSettingsFileOwner = progFilePath + @"\RemotePC\RPCSettings.ini";
+                            if (System.IO.File.Exists(RPCSettingsFileOwner))
                             {
-                                GrantFileAccessToAllUsers(SettingsFileOwner4);
+                                GrantFileAccessToAllUsers(RPCSettingsFileOwner);
 
                             }
 
-                            string SettingsFileOwner5 = progFilePath + @"\RemotePC\HostDesc.ini";
-                            if (System.IO.File.Exists(SettingsFileOwner5))
+                            string HostDescFileOwner = progFilePath + @"\RemotePC\HostDesc.ini";
+                            if (System.IO.File.Exists(HostDescFileOwner))
                             {
-                                GrantFileAccessToAllUsers(SettingsFileOwner5);
+                                GrantFileAccessToAllUsers(HostDescFileOwner);
 
                             }
 
-                            string SettingsFileOwner6 = progFilePath + @"\RemotePC\RPCConfig.ini";
-                            if (System.IO.File.Exists(SettingsFileOwner6))
+                            string RPCConfigFileOwner = progFilePath + @"\RemotePC\RPCConfig.ini";
+                            if (System.IO.File.Exists(RPCConfigFileOwner))
                             {
-                                GrantFileAccessToAllUsers(SettingsFileOwner6);
+                                GrantFileAccessToAllUsers(RPCConfigFileOwner);
 
                             }
 
@@ -738,10 +738,10 @@ namespace MyFirstService
                             GrantFileAccessToAllUsers(PerfViewerFileOwner);
                         }
 
-                        string PerfViewerFileOwner1 = progFilePath + @"\RemotePC Performance Viewer\proxySettings.json";
-                        if (System.IO.File.Exists(PerfViewerFileOwner1))
+                        string PerfViewerProxyFileOwner = progFilePath + @"\RemotePC Performance Viewer\proxySettings.json";
+                        if (System.IO.File.Exists(PerfViewerProxyFileOwner))
                         {
-                            GrantFileAccessToAllUsers(PerfViewerFileOwner1);
+                            GrantFileAccessToAllUsers(PerfViewerProxyFileOwner);
                         }
 
 
@@ -753,45 +753,45 @@ namespace MyFirstService
 
                         }
 
-                        string SettingsFileOwner1 = progFilePath + @"\RemotePC Host\HostDescriptions.xml";
-                        if (System.IO.File.Exists(SettingsFileOwner1))
+                        string HostDescriptionsFileOwner = progFilePath + @"\RemotePC Host\HostDescriptions.xml";
+                        if (System.IO.File.Exists(HostDescriptionsFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner1);
+                            GrantFileAccessToAllUsers(HostDescriptionsFileOwner);
 
                         }
 
-                        string SettingsFileOwner2 = progFilePath + @"\RemotePC Host\StoredValues.xml";
-                        if (System.IO.File.Exists(SettingsFileOwner2))
+                        string StoredValuesFileOwner = progFilePath + @"\RemotePC Host\StoredValues.xml";
+                        if (System.IO.File.Exists(StoredValuesFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner2);
+                            GrantFileAccessToAllUsers(StoredValuesFileOwner);
 
                         }
 
-                        string SettingsFileOwner3 = progFilePath + @"\RemotePC Host\RPCDNDSettings.xml";
-                        if (System.IO.File.Exists(SettingsFileOwner3))
+                        string DNDSettingsFileOwner = progFilePath + @"\RemotePC Host\RPCDNDSettings.xml";
+                        if (System.IO.File.Exists(DNDSettingsFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner3);
+                            GrantFileAccessToAllUsers(DNDSettingsFileOwner);
 
                         }
 
-                        string SettingsFileOwner4 = progFilePath + @"\RemotePC Host\RPCSettings.ini";
-                        if (System.IO.File.Exists(SettingsFileOwner4))
+                        string RPCSettingsFileOwner = progFilePath + @"\RemotePC Host\RPCSettings.ini";
+                        if (System.IO.File.Exists(RPCSettingsFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner4);
+                            GrantFileAccessToAllUsers(RPCSettingsFileOwner);
 
                         }
 
-                        string SettingsFileOwner5 = progFilePath + @"\RemotePC Host\HostDesc.ini";
-                        if (System.IO.File.Exists(SettingsFileOwner5))
+                        string HostDescFileOwner = progFilePath + @"\RemotePC Host\HostDesc.ini";
+                        if (System.IO.File.Exists(HostDescFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner5);
+                            GrantFileAccessToAllUsers(HostDescFileOwner);
 
                         }
 
-                        string SettingsFileOwner6 = progFilePath + @"\RemotePC Host\RPCConfig.ini";
-                        if (System.IO.File.Exists(SettingsFileOwner6))
+                        string RPCConfigFileOwner = progFilePath + @"\RemotePC Host\RPCConfig.ini";
+                        if (System.IO.File.Exists(RPCConfigFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner6);
+                            GrantFileAccessToAllUsers(RPCConfigFileOwner);
 
                         }
 
@@ -831,18 +831,18 @@ namespace MyFirstService
                         WriteToFile("ProcessOwner [" + processOwner + "]");
 
                         //Getting processowner for Perf
-                        processOwner1 = GetProcessOwner("RPCPerfViewer.exe", out LaunchPerfUIU);
-                        WriteToFile("ProcessOwner for Perf [" + processOwner1 + "]");
+                        perfViewerOwner = GetProcessOwner("RPCPerfViewer.exe", out LaunchPerfUIU);
+                        WriteToFile("ProcessOwner for Perf [" + perfViewerOwner + "]");
 
                         //Getting processowner for the other viewer modules
-                        processOwner2 = GetProcessOwner("RPCCoreViewer.exe", out LaunchCoreUIU);
-                        WriteToFile("ProcessOwner for RPCCoreViewer [" + processOwner2 + "]");
-                        processOwner3 = GetProcessOwner("ObbeZa.exe", out LaunchFileUIU);
-                        WriteToFile("ProcessOwner for ObbeZa [" + processOwner3 + "]");
-                        processOwner4 = GetProcessOwner("RpcDND_Console.exe", out LaunchDNDUIU);
-                        WriteToFile("ProcessOwner for RpcDND_Console.exe [" + processOwner4 + "]");
-                        processOwner5 = GetProcessOwner("RPCUtilityViewer.exe", out LaunchUtilityUIU);
-                        WriteToFile("ProcessOwner for RPCUtilityViewer.exe [" + processOwner5 + "]");
+                        coreViewerOwner = GetProcessOwner("RPCCoreViewer.exe", out LaunchCoreUIU);
+                        WriteToFile("ProcessOwner for RPCCoreViewer [" + coreViewerOwner + "]");
+                        fileTransferOwner = GetProcessOwner("ObbeZa.exe", out LaunchFileUIU);
+                        WriteToFile("ProcessOwner for ObbeZa [" + fileTransferOwner + "]");
+                        dndConsoleOwner = GetProcessOwner("RpcDND_Console.exe", out LaunchDNDUIU);
+                        WriteToFile("ProcessOwner for RpcDND_Console.exe [" + dndConsoleOwner + "]");
+                        utilityViewerOwner = GetProcessOwner("RPCUtilityViewer.exe", out LaunchUtilityUIU);
+                        WriteToFile("ProcessOwner for RPCUtilityViewer.exe [" + utilityViewerOwner + "]");
 
                         string mypath = System.AppDomain.CurrentDomain.BaseDirectory;
                         try
@@ -905,10 +905,10 @@ namespace MyFirstService
                             GrantFileAccessToAllUsers(PerfViewerFileOwner);
                         }
 
-                        string PerfViewerFileOwner1 = progFilePath + @"\RemotePC Performance Viewer\proxySettings.json";
-                        if (System.IO.File.Exists(PerfViewerFileOwner1))
+                        string PerfViewerProxyFileOwner = progFilePath + @"\RemotePC Performance Viewer\proxySettings.json";
+                        if (System.IO.File.Exists(PerfViewerProxyFileOwner))
                         {
-                            GrantFileAccessToAllUsers(PerfViewerFileOwner1);
+                            GrantFileAccessToAllUsers(PerfViewerProxyFileOwner);
                         }
 
 
@@ -920,45 +920,45 @@ namespace MyFirstService
 
                         }
 
-                        string SettingsFileOwner1 = progFilePath + @"\RemotePC Viewer\HostDescriptions.xml";
-                        if (System.IO.File.Exists(SettingsFileOwner1))
+                        string HostDescriptionsFileOwner = progFilePath + @"\RemotePC Viewer\HostDescriptions.xml";
+                        if (System.IO.File.Exists(HostDescriptionsFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner1);
+                            GrantFileAccessToAllUsers(HostDescriptionsFileOwner);
 
                         }
 
-                        string SettingsFileOwner2 = progFilePath + @"\RemotePC Viewer\StoredValues.xml";
-                        if (System.IO.File.Exists(SettingsFileOwner2))
+                        string StoredValuesFileOwner = progFilePath + @"\RemotePC Viewer\StoredValues.xml";
+                        if (System.IO.File.Exists(StoredValuesFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner2);
+                            GrantFileAccessToAllUsers(StoredValuesFileOwner);
 
                         }
 
-                        string SettingsFileOwner3 = progFilePath + @"\RemotePC Viewer\RPCDNDSettings.xml";
-                        if (System.IO.File.Exists(SettingsFileOwner3))
+                        string DNDSettingsFileOwner = progFilePath + @"\RemotePC Viewer\RPCDNDSettings.xml";
+                        if (System.IO.File.Exists(DNDSettingsFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner3);
+                            GrantFileAccessToAllUsers(DNDSettingsFileOwner);
 
                         }
 
-                        string SettingsFileOwner4 = progFilePath + @"\RemotePC Viewer\RPCSettings.ini";
-                        if (System.IO.File.Exists(SettingsFileOwner4))
+                        string RPCSettingsFileOwner = progFilePath + @"\RemotePC Viewer\RPCSettings.ini";
+                        if (System.IO.File.Exists(RPCSettingsFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner4);
+                            GrantFileAccessToAllUsers(RPCSettingsFileOwner);
 
                         }
 
-                        string SettingsFileOwner5 = progFilePath + @"\RemotePC Viewer\HostDesc.ini";
-                        if (System.IO.File.Exists(SettingsFileOwner5))
+                        string HostDescFileOwner = progFilePath + @"\RemotePC Viewer\HostDesc.ini";
+                        if (System.IO.File.Exists(HostDescFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner5);
+                            GrantFileAccessToAllUsers(HostDescFileOwner);
 
                         }
 
-                        string SettingsFileOwner6 = progFilePath + @"\RemotePC Viewer\RPCConfig.ini";
-                        if (System.IO.File.Exists(SettingsFileOwner6))
+                        string RPCConfigFileOwner = progFilePath + @"\RemotePC Viewer\RPCConfig.ini";
+                        if (System.IO.File.Exists(RPCConfigFileOwner))
                         {
-                            GrantFileAccessToAllUsers(SettingsFileOwner6);
+                            GrantFileAccessToAllUsers(RPCConfigFileOwner);
 
                         }
                     }
