@@ -789,7 +789,7 @@ namespace ObbeZa
             }
         }
 
-        #region WebSock for DummyThreadForWebsocket1
+        #region WebSock for KeepWebSocket1Alive
         void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             InitializeSocketThread();
@@ -798,22 +798,22 @@ namespace ObbeZa
                 App.IsWebSocket1Free = true;
 
                 // Only one keep-alive thread should run; an older one is aborted first.
-                if (WebSockDummyThread != null)
+                if (WebSockKeepAliveThread != null)
                 {
-                    if (WebSockDummyThread.IsAlive)
+                    if (WebSockKeepAliveThread.IsAlive)
                     {
-                        WebSockDummyThread.Abort();
+                        WebSockKeepAliveThread.Abort();
                     }
 
                 }
 
-                WebSockDummyThread = new Thread(DummyThreadForWebsocket1);
-                WebSockDummyThread.SetApartmentState(ApartmentState.STA);
-                WebSockDummyThread.Start();
+                WebSockKeepAliveThread = new Thread(KeepWebSocket1Alive);
+                WebSockKeepAliveThread.SetApartmentState(ApartmentState.STA);
+                WebSockKeepAliveThread.Start();
             }
         }
 
-        public void DummyThreadForWebsocket1()
+        public void KeepWebSocket1Alive()
         {
             try
             {
@@ -833,7 +833,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
-                        RPCFTLog.WriteLogFile("E @ DummyThreadForWebsocket1 : " + ex.ToString());
+                        RPCFTLog.WriteLogFile("E @ KeepWebSocket1Alive : " + ex.ToString());
                     }
                     RPCFTLog.WriteLogFile("IsWebSocket1Free : " + App.IsWebSocket1Free);
                     Thread.Sleep(1000 * 60);
@@ -846,12 +846,12 @@ namespace ObbeZa
         }
         #endregion 
 
-        #region UDP dummy thread
+        #region UDP keep-alive thread
         /// <summary>
         /// con 0 keeps UDP socket 1 alive and con 1 keeps UDP socket 2 alive, using the same byte
         /// 171 once a minute; other values send nothing.
         /// </summary>
-        public void DummyThreadForUdpsocket(int con =0)
+        public void KeepUdpSocketAlive(int con =0)
         {
             try
             {
@@ -885,7 +885,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
-                        RPCFTLog.WriteLogFile("E @ DummyThreadForUdpsocket : " + ex.ToString());
+                        RPCFTLog.WriteLogFile("E @ KeepUdpSocketAlive : " + ex.ToString());
                     }
                     Thread.Sleep(1000 * 60);
                 }

@@ -57,7 +57,7 @@ namespace ObbeZa
 
         // Threads.
         public Thread SuiteReconnectionThread;
-        private Thread HostToViewerThread, ViewerTohostThread, SecondConnForLan, SendUDPLocalPairInfoThread, WebSockDummyThread, m_threadHandle;
+        private Thread HostToViewerThread, ViewerTohostThread, SecondConnForLan, SendUDPLocalPairInfoThread, WebSockKeepAliveThread, m_threadHandle;
 
         // Transfer state.
         private CFileTransfer ft;

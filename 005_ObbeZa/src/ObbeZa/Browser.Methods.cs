@@ -70,9 +70,9 @@ namespace ObbeZa
                     if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                     {
                         // The websocket link's keep-alive, as worker_DoWork starts it.
-                        WebSockDummyThread = new Thread(DummyThreadForWebsocket1);
-                        WebSockDummyThread.IsBackground = true;
-                        WebSockDummyThread.Start();
+                        WebSockKeepAliveThread = new Thread(KeepWebSocket1Alive);
+                        WebSockKeepAliveThread.IsBackground = true;
+                        WebSockKeepAliveThread.Start();
                     }
                     Dispatcher.Invoke(new Action(() =>
                     {
