@@ -357,7 +357,7 @@ internal class CFileTransfer : CFTBase
 
         ObbeZa.Browser.ViewerToHost = false;
 
-        BInstance.UpdateButtonVisibilityv();
+        BInstance.UpdateButtonVisibilityAfterUpload();
 
 
         BInstance.UpdateRemoteList(true);

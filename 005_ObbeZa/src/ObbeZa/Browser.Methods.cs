@@ -456,7 +456,7 @@ namespace ObbeZa
         }
 
         /// <summary>After an upload: the same as UpdateButtonVisibility.</summary>
-        public void UpdateButtonVisibilityv()
+        public void UpdateButtonVisibilityAfterUpload()
         {
             UpdateButtonVisibility();
         }
