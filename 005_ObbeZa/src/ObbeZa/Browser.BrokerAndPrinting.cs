@@ -150,8 +150,8 @@ namespace ObbeZa
                                                 else if(data.Key.ToLower() == "bestproxy")
                                                 {
                                                     getbestproxy = data.Value.ToString();
-                                                    IniFile iniPath = new IniFile("RPCSettings.ini");
-                                                    iniPath.Write("Connected Best Proxy", getbestproxy, "General Settings");
+                                                    IniFile settingsIni = new IniFile("RPCSettings.ini");
+                                                    settingsIni.Write("Connected Best Proxy", getbestproxy, "General Settings");
                                                 }
                                             }
                                             RPCFTLog.WriteLogFile("HD: " + topicname + " BP: " + getbestproxy);
@@ -196,21 +196,21 @@ namespace ObbeZa
             try
             {
                 string finalurl = string.Empty;
-                IniFile iniPath = new IniFile("RPCSettings.ini");
-                string hostAT = iniPath.Read(App.username, "AT");
+                IniFile settingsIni = new IniFile("RPCSettings.ini");
+                string hostAT = settingsIni.Read(App.username, "AT");
                 string proxyIP = string.Empty;
                 string httpPort = string.Empty;
                 string proxyUserName = string.Empty;
                 string proxyPassword = string.Empty;
                 string proxyUri = string.Empty;
-                string proxytype = iniPath.Read("proxytype", "Proxy Settings");
+                string proxytype = settingsIni.Read("proxytype", "Proxy Settings");
 
                 if (proxytype == "1" || proxytype == "2")
                 {
-                    proxyIP = iniPath.Read("proxyip", "Proxy Settings");
-                    httpPort = iniPath.Read("proxyport", "Proxy Settings");
-                    proxyUserName = iniPath.Read("username", "Proxy Settings");
-                    proxyPassword = iniPath.Read("password", "Proxy Settings");
+                    proxyIP = settingsIni.Read("proxyip", "Proxy Settings");
+                    httpPort = settingsIni.Read("proxyport", "Proxy Settings");
+                    proxyUserName = settingsIni.Read("username", "Proxy Settings");
+                    proxyPassword = settingsIni.Read("password", "Proxy Settings");
                     if (!string.IsNullOrEmpty(proxyIP))
                     {
                         proxyUri = "http://" + proxyIP + ":" + httpPort;
@@ -750,11 +750,11 @@ namespace ObbeZa
                                     string hostName = string.Empty;
                                     if (App.strProductname == "Helpdesk")
                                     {
-                                        hostName = iniPath.Read("Assignme", App.hostdesc);
+                                        hostName = settingsIni.Read("Assignme", App.hostdesc);
                                     }
                                     else
                                     {
-                                        hostName = iniPath.Read("Host Description", "RegSettings");
+                                        hostName = settingsIni.Read("Host Description", "RegSettings");
                                     }
                                     if (App.m_iFTHostVersion >= 1)
                                     {
@@ -764,7 +764,7 @@ namespace ObbeZa
                                         }
                                         byte[] sendName = new byte[1];
                                         sendName[0] = 0x5A;
-                                        string flag5 = iniPath.Read("flag5", "RegSettings");
+                                        string flag5 = settingsIni.Read("flag5", "RegSettings");
                                         string hostDesc = Convert.ToString(hostName);
                                         if (flag5 == "1")
                                         {

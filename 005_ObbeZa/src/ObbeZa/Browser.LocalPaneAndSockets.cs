@@ -638,7 +638,7 @@ namespace ObbeZa
                 ObriTo.IniFileForUnicode IniUnicode = new ObriTo.IniFileForUnicode("HostDesc.ini");
                 // For a host flagged as a server machine, the remote path is cleared and the local
                 // path is not saved.
-                if (iniPath.Read("IsHostServerMachine", App.hostMacID) == "1")
+                if (settingsIni.Read("IsHostServerMachine", App.hostMacID) == "1")
                     IniUnicode.WriteUnicode("FTRemotePath", "", App.hostMacID);
                 else
                 {

@@ -75,7 +75,7 @@ namespace ObbeZa
         public bool isRemAllChkdForOvrride_VTH, isRemAllChkdForSkip_VTH, remDlgResultForOvrride_VTH, remDlgResultForskip_VTH;
         private bool Isprogressbaropen, waitBeforeClose;
         private DispatcherTimer backupTimer, printTimer;
-        private IniFile iniPath = new IniFile("RPCSettings.ini");
+        private IniFile settingsIni = new IniFile("RPCSettings.ini");
 
         // Printing.
         private System.Drawing.Image objPrintImage;

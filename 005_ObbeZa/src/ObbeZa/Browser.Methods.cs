@@ -143,7 +143,7 @@ namespace ObbeZa
         {
             try
             {
-                string hostAT = iniPath.Read(App.username, "AT");
+                string hostAT = settingsIni.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token;
                 webSock = new RPCWebSocketClient(url, webSockProxy[0], webSockProxy[1], webSockProxy[2], false);
@@ -181,7 +181,7 @@ namespace ObbeZa
                 {
                     return;
                 }
-                string hostAT = iniPath.Read(App.username, "AT");
+                string hostAT = settingsIni.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token + "&con=2";
                 webSock2 = new RPCWebSocketClient_Con2(url, webSockProxy[0], webSockProxy[1], webSockProxy[2]);
