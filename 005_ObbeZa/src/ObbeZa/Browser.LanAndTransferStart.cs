@@ -304,15 +304,15 @@ namespace ObbeZa
             {
                 RPCFTLog.WriteLogFile("LAN Connection Accept");
                 tempServerSocket = (Socket)ar.AsyncState;
-                handler = tempServerSocket.EndAccept(ar);
+                LANAcceptedSocket = tempServerSocket.EndAccept(ar);
 
                 IsLanConnSuccess = true;
                 RPCFTLog.WriteLogFile("LAN Connection Success");
-                RPCFTLog.WriteLogFile("Connection Status: " + handler.Connected.ToString());
+                RPCFTLog.WriteLogFile("Connection Status: " + LANAcceptedSocket.Connected.ToString());
 
-                handler.NoDelay = false;
-                SetTimeoutForSocket(handler);
-                SocketCommunication.GetInstance.SetSocketObject(handler);
+                LANAcceptedSocket.NoDelay = false;
+                SetTimeoutForSocket(LANAcceptedSocket);
+                SocketCommunication.GetInstance.SetSocketObject(LANAcceptedSocket);
                 tempServerSocket.Listen(5);
                 LANSecondSocket = tempServerSocket.Accept();
                 RPCFTLog.WriteLogFile("Second Connection Status: " + LANSecondSocket.Connected.ToString());
@@ -464,7 +464,7 @@ namespace ObbeZa
             try
             {
                 ft = new CFileTransfer(this);
-                ft.DoUpload(m_InputList, handler, webSock, true);
+                ft.DoUpload(m_InputList, LANAcceptedSocket, webSock, true);
                 isRemAllChkdForOvrride_VTH = false;
                 isRemAllChkdForSkip_VTH = false;
             }
@@ -480,9 +480,9 @@ namespace ObbeZa
         {
             if (ft != null)
             {
-                if (handler != null || webSock != null || webSock2 != null)
+                if (LANAcceptedSocket != null || webSock != null || webSock2 != null)
                 {
-                    ft.ResumeV2h(handler, webSock, webSock2);
+                    ft.ResumeV2h(LANAcceptedSocket, webSock, webSock2);
                 }
             }
         }

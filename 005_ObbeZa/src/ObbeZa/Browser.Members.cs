@@ -31,7 +31,7 @@ namespace ObbeZa
         public static int RPC_FT_H_OSTYPE;
 
         // Connections to the host.
-        public Socket handler;
+        public Socket LANAcceptedSocket;
         public Socket LANServerSocket;
         public Socket LANSecondSocket;
         public RPCWebSocketClient webSock;

@@ -279,7 +279,7 @@ namespace ObbeZa
             App.IsFTUIOpen = false;
             try
             {
-                if (handler != null) handler.Close();
+                if (LANAcceptedSocket != null) LANAcceptedSocket.Close();
                 if (LANSecondSocket != null) LANSecondSocket.Close();
                 if (webSock != null) webSock.CloseConnection();
                 if (webSock2 != null) webSock2.CloseConnection();

@@ -792,10 +792,10 @@ namespace ObbeZa
                         // one.
                         if ((App.connType == Constants.OLD_CLIENT) || (App.connType == Constants.OLD_CLIENT_HTTPS))
                         {
-                            if (handler != null)
+                            if (LANAcceptedSocket != null)
                             {
-                                handler.Shutdown(SocketShutdown.Both);
-                                handler.Close();
+                                LANAcceptedSocket.Shutdown(SocketShutdown.Both);
+                                LANAcceptedSocket.Close();
                             }
                         }
                         else if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
@@ -866,10 +866,10 @@ namespace ObbeZa
 
                         if ((App.connType == Constants.OLD_CLIENT) || (App.connType == Constants.OLD_CLIENT_HTTPS))
                         {
-                            if (handler != null)
+                            if (LANAcceptedSocket != null)
                             {
-                                handler.Shutdown(SocketShutdown.Both);
-                                handler.Close();
+                                LANAcceptedSocket.Shutdown(SocketShutdown.Both);
+                                LANAcceptedSocket.Close();
                             }
                         }
                         else if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
