@@ -465,7 +465,7 @@ namespace ObbeZa
             if (((LeftFolderListing.SelectedItems != null) && (LeftFolderListing.SelectedItems.Count > 0)) && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, (int)AlertbuttonType.Yes_No, "RemotePC"))
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                int itmPrecaution = 0;
+                int failedCount = 0;
 
                 // Each item is deleted on its own; folders are deleted with all their contents. A
                 // failure is counted and the loop goes on with the next item. Paths already gone
@@ -496,14 +496,14 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
-                        itmPrecaution = itmPrecaution + 1;
+                        failedCount = failedCount + 1;
                         RPCFTLog.WriteLogFile("Exeception in LeftDelete_Click  " + ex.ToString());
                     }
                 }
 
-                if (itmPrecaution > 0)
+                if (failedCount > 0)
                 {
-                    if (itmPrecaution == 1)
+                    if (failedCount == 1)
                     {
                         UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
                     }
@@ -565,9 +565,9 @@ namespace ObbeZa
                         Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                     }, System.Windows.Threading.DispatcherPriority.ContextIdle);
 
-                    int itmPrecaution = 0;
+                    int failedCount = 0;
 
-                    // itmPrecaution counts failed requests, not failed items. A failed batch
+                    // failedCount counts failed requests, not failed items. A failed batch
                     // counts once, however many files it held. Exceptions caught in the loop below
                     // are logged but not counted.
                     bool optimizedDeleteSupport = false;
@@ -598,7 +598,7 @@ namespace ObbeZa
                                 int remoteDeleteFolder = RemoteDeleteFolderAsync(RightCurrentContextItem.Path);
                                 if (remoteDeleteFolder != 1)
                                 {
-                                    itmPrecaution = itmPrecaution + 1;
+                                    failedCount = failedCount + 1;
                                 }
                             }
                             else
@@ -631,7 +631,7 @@ namespace ObbeZa
 
                                         if (remoteDelete != 1)
                                         {
-                                            itmPrecaution = itmPrecaution + 1;
+                                            failedCount = failedCount + 1;
                                         }
                                     }
                                     else
@@ -644,7 +644,7 @@ namespace ObbeZa
                                     int remoteDelete = RemoteDeleteFileAsync(RightCurrentContextItem.Path);
                                     if (remoteDelete != 1)
                                     {
-                                        itmPrecaution = itmPrecaution + 1;
+                                        failedCount = failedCount + 1;
 
                                     }
                                 }
@@ -666,7 +666,7 @@ namespace ObbeZa
                         toDeleteFiles = string.Empty;
                         if (remoteDelete != 1)
                         {
-                            itmPrecaution = itmPrecaution + 1;
+                            failedCount = failedCount + 1;
                         }
                     }
 
@@ -675,9 +675,9 @@ namespace ObbeZa
                         Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     }, System.Windows.Threading.DispatcherPriority.ContextIdle);
 
-                    if (itmPrecaution > 0)
+                    if (failedCount > 0)
                     {
-                        if (itmPrecaution == 1)
+                        if (failedCount == 1)
                         {
                             UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
                         }
