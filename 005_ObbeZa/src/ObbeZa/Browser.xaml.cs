@@ -760,7 +760,7 @@ namespace ObbeZa
                         var result2 = BitConverter.ToInt32(resultBytes, 0);
 
 
-                        if (result2 == 9)
+                        if (result2 == DELETE_SUCCESS)
                         {
                             waitBeforeClose = false;
                             result = 1;
