@@ -695,7 +695,7 @@ namespace ObbeZa
                             string Json_FilePath = filePath + Jso_fileName;
                             File.WriteAllText(Json_FilePath, jsonarray);
 
-                            Thread ftarchived = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                            Thread ftarchived = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                             ftarchived.SetApartmentState(ApartmentState.STA);
                             ftarchived.Start(Json_FilePath);
                             App.JsonArray.Clear();

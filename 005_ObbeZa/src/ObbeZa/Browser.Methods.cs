@@ -1039,10 +1039,10 @@ namespace ObbeZa
             PrintImage(localPath);
         }
 
-        /// <summary>The transfer log is posted as the engine does it (CFTSubSet.StartFTLOgAPI).</summary>
-        private void StartFTLOgAPI(object jsonFilePath)
+        /// <summary>The transfer log is posted as the engine does it (CFTSubSet.StartFTLogAPI).</summary>
+        private void StartFTLogAPI(object jsonFilePath)
         {
-            new CFTSubSet(this, ref stopwatch, RPCConstants.RightSourcePath, RPCConstants.LeftSourcePath, ft_type.ft_upload, ref emptyList).StartFTLOgAPI(jsonFilePath);
+            new CFTSubSet(this, ref stopwatch, RPCConstants.RightSourcePath, RPCConstants.LeftSourcePath, ft_type.ft_upload, ref emptyList).StartFTLogAPI(jsonFilePath);
         }
 
         private List<string> emptyList = new List<string>();

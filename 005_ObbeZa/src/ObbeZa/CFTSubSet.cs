@@ -907,7 +907,7 @@ namespace ObbeZa
                         var jsonfilename = RPCConstants.RandomString(4) + "_ft.json";
                         var jsonfilefullpath = logfullpath + jsonfilename;
                         System.IO.File.WriteAllText(jsonfilefullpath, jsonstr);
-                        Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                        Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                         thread1.SetApartmentState(ApartmentState.STA);
                         thread1.Start(jsonfilefullpath);
                         App.JsonArray.Clear();
@@ -979,7 +979,7 @@ namespace ObbeZa
                         var jsonfilename = RPCConstants.RandomString(4) + "_ft.json";
                         var jsonfilefullpath = logfullpath + jsonfilename;
                         System.IO.File.WriteAllText(jsonfilefullpath, jsonstr);
-                        Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                        Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                         thread1.SetApartmentState(ApartmentState.STA);
                         thread1.Start(jsonfilefullpath);
                         App.JsonArray.Clear();
@@ -1076,7 +1076,7 @@ namespace ObbeZa
                 var jsonfilename = RPCConstants.RandomString(4) + "_ft.json";
                 var jsonfilefullpath = logfullpath + jsonfilename;
                 System.IO.File.WriteAllText(jsonfilefullpath, jsonstr);
-                Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                 thread1.SetApartmentState(ApartmentState.STA);
                 thread1.Start(jsonfilefullpath);
                 App.JsonArray.Clear();
@@ -1679,7 +1679,7 @@ namespace ObbeZa
                                 {
                                     App.JsonArray.Add(abortedjson);
                                 }
-                                UploadTRansferLOgsToWeb();
+                                UploadTransferLogsToWeb();
                                 return bStatusV2HBackup;
                             }
                         }
@@ -1738,7 +1738,7 @@ namespace ObbeZa
                         App.JsonArray.Add(jsonn);
                     }
 
-                    UploadLTransferLogsToweb();
+                    UploadTransferLogsWhenFull();
 
                     RPCFTLog.WriteLogFile("Upload Finished : " + con);
                 }
@@ -2124,7 +2124,7 @@ namespace ObbeZa
                             {
                                 App.JsonArray.Add(abortedjson);
                             }
-                            UploadTRansferLOgsToWeb();
+                            UploadTransferLogsToWeb();
                             return bStatusV2HBackup;
                         }
                     }
@@ -2176,7 +2176,7 @@ namespace ObbeZa
                 {
                     App.JsonArray.Add(json);
                 }
-                UploadLTransferLogsToweb();
+                UploadTransferLogsWhenFull();
 
                 RPCFTLog.WriteLogFile("InitiateResumeBackupV2H End");
             }
@@ -2203,7 +2203,7 @@ namespace ObbeZa
         }
 
 
-        private void UploadLTransferLogsToweb()
+        private void UploadTransferLogsWhenFull()
         {
             try
             {
@@ -2223,7 +2223,7 @@ namespace ObbeZa
                     var jsonfilename = RPCConstants.RandomString(4) + "_ft.json";
                     var jsonfilefullpath = logfullpath + jsonfilename;
                     System.IO.File.WriteAllText(jsonfilefullpath, jsonstr);
-                    Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                    Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                     thread1.SetApartmentState(ApartmentState.STA);
                     thread1.Start(jsonfilefullpath);
                     App.JsonArray.Clear();
@@ -2251,11 +2251,11 @@ namespace ObbeZa
             }
             catch (Exception e)
             {
-                RPCFTLog.WriteLogFile("E @ UploadLTransferLogsToweb : " + e.ToString());
+                RPCFTLog.WriteLogFile("E @ UploadTransferLogsWhenFull : " + e.ToString());
             }
         }
 
-        private void UploadTRansferLOgsToWeb()
+        private void UploadTransferLogsToWeb()
         {
             try
             {
@@ -2273,7 +2273,7 @@ namespace ObbeZa
                 var jsonfilename = RPCConstants.RandomString(4) + "_ft.json";
                 var jsonfilefullpath = logfullpath + jsonfilename;
                 System.IO.File.WriteAllText(jsonfilefullpath, jsonstr);
-                Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                Thread thread1 = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                 thread1.SetApartmentState(ApartmentState.STA);
                 thread1.Start(jsonfilefullpath);
                 App.JsonArray.Clear();
@@ -2281,10 +2281,10 @@ namespace ObbeZa
             }
             catch (Exception e)
             {
-                RPCFTLog.WriteLogFile("E @ UploadTRansferLOgsToWeb : " + e.ToString());
+                RPCFTLog.WriteLogFile("E @ UploadTransferLogsToWeb : " + e.ToString());
             }
         }
-        public void StartFTLOgAPI(object obj)
+        public void StartFTLogAPI(object obj)
         {
             if (Browser.VersionCheckForSessionId() >= 0 && App.strProductname != "Helpdesk")
             {
