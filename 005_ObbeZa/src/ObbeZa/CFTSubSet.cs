@@ -2292,12 +2292,12 @@ namespace ObbeZa
                 var _jsonfilepath = obj.ToString();
                 RPCFTLog.WriteLogFile("Json Filename - [" + _jsonfilepath + "]");
 
-                IniFile rpciniFilePath = new IniFile("RPCSettings.ini");
-                string ftsessionid = rpciniFilePath.Read("FTSessionID", App.hostMacID);
-                string rpciniFilePathname = rpciniFilePath.Read("Username", "DesktopIconClick");
-                string email = rpciniFilePath.Read(rpciniFilePathname, "AT");
-                string viewerATID = rpciniFilePath.Read("ViewerAT", "AT");
-                string productVersion = rpciniFilePath.Read("ProductVersion", "General Settings");
+                IniFile settingsIni = new IniFile("RPCSettings.ini");
+                string ftsessionid = settingsIni.Read("FTSessionID", App.hostMacID);
+                string username = settingsIni.Read("Username", "DesktopIconClick");
+                string email = settingsIni.Read(username, "AT");
+                string viewerATID = settingsIni.Read("ViewerAT", "AT");
+                string productVersion = settingsIni.Read("ProductVersion", "General Settings");
                 string sPostData = HttpUtility.UrlEncode("session_id") + "=" + HttpUtility.UrlEncode(ftsessionid)
                                                                                + "&" + HttpUtility.UrlEncode("token") + "=" + HttpUtility.UrlEncode(viewerATID)
                                                                                + "&" + HttpUtility.UrlEncode("token_owner") + "=" + HttpUtility.UrlEncode(BInstance.OwnerTopicID)
