@@ -691,8 +691,8 @@ namespace ObbeZa
                             IniFile pathfile = new IniFile("Path.INI");
                             string filePath = pathfile.Read("path", "Path");
 
-                            string Jso_fileName = RPCConstants.RandomString(4) + "_ft.json";
-                            string Json_FilePath = filePath + Jso_fileName;
+                            string Json_FileName = RPCConstants.RandomString(4) + "_ft.json";
+                            string Json_FilePath = filePath + Json_FileName;
                             File.WriteAllText(Json_FilePath, jsonarray);
 
                             Thread ftarchived = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
