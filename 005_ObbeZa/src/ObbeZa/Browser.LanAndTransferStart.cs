@@ -142,13 +142,13 @@ namespace ObbeZa
                     discoverySocket.SendTo(discoveryBytes, broadcast);
                     App.port = specificPort;
 
-                    m_threadHandle = new Thread(LanConnectionListenerThread);
-                    m_threadHandle.SetApartmentState(ApartmentState.STA);
-                    if(m_threadHandle != null)
+                    LanListenerThread = new Thread(LanConnectionListenerThread);
+                    LanListenerThread.SetApartmentState(ApartmentState.STA);
+                    if(LanListenerThread != null)
                     {
-                        m_threadHandle.Start();
+                        LanListenerThread.Start();
                     }
-                    timelan = new System.Threading.Timer((e) =>
+                    LanTimeoutTimer = new System.Threading.Timer((e) =>
                     {
                         TimeOut(null);   
                     }, null, 2000, -1);
@@ -164,13 +164,13 @@ namespace ObbeZa
         {
             if (!IsLanConnSuccess)
             {
-                if ((m_threadHandle != null) && (!IsLanSecondConnSucess))
+                if ((LanListenerThread != null) && (!IsLanSecondConnSucess))
                 {
                     RPCFTLog.WriteLogFile("LAN Timeout");
                     LANFailed = true;
-                    if (m_threadHandle.IsAlive == true)
+                    if (LanListenerThread.IsAlive == true)
                     {
-                        m_threadHandle.Abort();
+                        LanListenerThread.Abort();
                     }
                     try
                     {

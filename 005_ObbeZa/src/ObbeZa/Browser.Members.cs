@@ -40,7 +40,7 @@ namespace ObbeZa
         public PipeClient ClientPipe = new PipeClient();
         private AsyncCallback aCallback1;
         private int LanPort;
-        private System.Threading.Timer timelan;
+        private System.Threading.Timer LanTimeoutTimer;
         private readonly object _lockWebsockStringSendObject = new object();
         public string OwnerTopicID = string.Empty;
         // The proxy (URI, user, password) WebsockBrokerForRemotePrinting reads for the broker; the data
@@ -57,7 +57,7 @@ namespace ObbeZa
 
         // Threads.
         public Thread SuiteReconnectionThread;
-        private Thread HostToViewerThread, ViewerTohostThread, SecondConnForLan, SendUDPLocalPairInfoThread, WebSockKeepAliveThread, m_threadHandle;
+        private Thread HostToViewerThread, ViewerTohostThread, SecondConnForLan, SendUDPLocalPairInfoThread, WebSockKeepAliveThread, LanListenerThread;
 
         // Transfer state.
         private CFileTransfer ft;
