@@ -31,7 +31,7 @@ namespace ObbeZa
         public static int RPC_FT_H_OSTYPE;
 
         // Connections to the host.
-        public Socket handler;
+        public Socket LANAcceptedSocket;
         public Socket LANServerSocket;
         public Socket LANSecondSocket;
         public RPCWebSocketClient webSock;
@@ -40,7 +40,7 @@ namespace ObbeZa
         public PipeClient ClientPipe = new PipeClient();
         private AsyncCallback aCallback1;
         private int LanPort;
-        private System.Threading.Timer timelan;
+        private System.Threading.Timer LanTimeoutTimer;
         private readonly object _lockWebsockStringSendObject = new object();
         public string OwnerTopicID = string.Empty;
         // The proxy (URI, user, password) WebsockBrokerForRemotePrinting reads for the broker; the data
@@ -57,7 +57,7 @@ namespace ObbeZa
 
         // Threads.
         public Thread SuiteReconnectionThread;
-        private Thread HostToViewerThread, ViewerTohostThread, SecondConnForLan, SendUDPLocalPairInfoThread, WebSockDummyThread, m_threadHandle;
+        private Thread HostToViewerThread, ViewerTohostThread, SecondConnForLan, SendUDPLocalPairInfoThread, WebSockKeepAliveThread, LanListenerThread;
 
         // Transfer state.
         private CFileTransfer ft;
@@ -75,7 +75,7 @@ namespace ObbeZa
         public bool isRemAllChkdForOvrride_VTH, isRemAllChkdForSkip_VTH, remDlgResultForOvrride_VTH, remDlgResultForskip_VTH;
         private bool Isprogressbaropen, waitBeforeClose;
         private DispatcherTimer backupTimer, printTimer;
-        private IniFile iniPath = new IniFile("RPCSettings.ini");
+        private IniFile settingsIni = new IniFile("RPCSettings.ini");
 
         // Printing.
         private System.Drawing.Image objPrintImage;

@@ -67,12 +67,12 @@ namespace ObbeZa
                     // The same exchange initializeGeneralFlow makes after a reconnection.
                     SendViewerVer_GetHostVer();
                     SendViewer_OSType();
-                    if (App.connType == 2 || App.connType == 4)
+                    if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                     {
                         // The websocket link's keep-alive, as worker_DoWork starts it.
-                        WebSockDummyThread = new Thread(DummyThreadForWebsocket1);
-                        WebSockDummyThread.IsBackground = true;
-                        WebSockDummyThread.Start();
+                        WebSockKeepAliveThread = new Thread(KeepWebSocket1Alive);
+                        WebSockKeepAliveThread.IsBackground = true;
+                        WebSockKeepAliveThread.Start();
                     }
                     Dispatcher.Invoke(new Action(() =>
                     {
@@ -143,7 +143,7 @@ namespace ObbeZa
         {
             try
             {
-                string hostAT = iniPath.Read(App.username, "AT");
+                string hostAT = settingsIni.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token;
                 webSock = new RPCWebSocketClient(url, webSockProxy[0], webSockProxy[1], webSockProxy[2], false);
@@ -181,7 +181,7 @@ namespace ObbeZa
                 {
                     return;
                 }
-                string hostAT = iniPath.Read(App.username, "AT");
+                string hostAT = settingsIni.Read(App.username, "AT");
                 string proxyHost = string.IsNullOrEmpty(App.proxy) ? App.WebSocketBroker : App.proxy;
                 string url = "wss://" + proxyHost + "/proxy/remotehosts?username=" + hostAT + "&machine_id=" + App.MACID + "&action=connect&token=" + App.token + "&con=2";
                 webSock2 = new RPCWebSocketClient_Con2(url, webSockProxy[0], webSockProxy[1], webSockProxy[2]);
@@ -279,7 +279,7 @@ namespace ObbeZa
             App.IsFTUIOpen = false;
             try
             {
-                if (handler != null) handler.Close();
+                if (LANAcceptedSocket != null) LANAcceptedSocket.Close();
                 if (LANSecondSocket != null) LANSecondSocket.Close();
                 if (webSock != null) webSock.CloseConnection();
                 if (webSock2 != null) webSock2.CloseConnection();
@@ -456,7 +456,7 @@ namespace ObbeZa
         }
 
         /// <summary>After an upload: the same as UpdateButtonVisibility.</summary>
-        public void UpdateButtonVisibilityv()
+        public void UpdateButtonVisibilityAfterUpload()
         {
             UpdateButtonVisibility();
         }
@@ -1039,10 +1039,10 @@ namespace ObbeZa
             PrintImage(localPath);
         }
 
-        /// <summary>The transfer log is posted as the engine does it (CFTSubSet.StartFTLOgAPI).</summary>
-        private void StartFTLOgAPI(object jsonFilePath)
+        /// <summary>The transfer log is posted as the engine does it (CFTSubSet.StartFTLogAPI).</summary>
+        private void StartFTLogAPI(object jsonFilePath)
         {
-            new CFTSubSet(this, ref stopwatch, RPCConstants.RightSourcePath, RPCConstants.LeftSourcePath, ft_type.ft_upload, ref emptyList).StartFTLOgAPI(jsonFilePath);
+            new CFTSubSet(this, ref stopwatch, RPCConstants.RightSourcePath, RPCConstants.LeftSourcePath, ft_type.ft_upload, ref emptyList).StartFTLogAPI(jsonFilePath);
         }
 
         private List<string> emptyList = new List<string>();

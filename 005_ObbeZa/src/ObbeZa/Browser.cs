@@ -83,7 +83,7 @@ namespace ObbeZa
                     {
                         // Invoke is synchronous, so Override is set before the check further down.
                         // The dialog also writes isRemAllChkdForOvrride through the ref.
-                        this.Dispatcher.Invoke((Action)delegate
+                        this.Dispatcher.Invoke(delegate
                         {
 
                             if (!CommonUtilityFunctions.ShowMsgBoxWithRemAll(
@@ -139,7 +139,7 @@ namespace ObbeZa
                     // runs, so a remembered answer is kept for later paths.
                     if (!isRemAllChkdForSkip && !skipFileListH2V[path])
                     {
-                        this.Dispatcher.Invoke((Action)delegate
+                        this.Dispatcher.Invoke(delegate
                         {
                             if (!CommonUtilityFunctions.ShowMsgBoxWithRemAll(
                                     null, path + " " + Properties.strings.Message_existsinthisComputerDoyouwanttoreplacetheexistingfile, ref isRemAllChkdForSkip, 3
@@ -208,13 +208,13 @@ namespace ObbeZa
                     // For connection types 2 and 4, a second TCP connection is negotiated with a
                     // 231 command before the parallel thread starts. This happens only when
                     // neither a second UDP link nor a connected webSock2 already exists.
-                    if ((App.connType == 2) || (App.connType == 4))
+                    if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
                     {
                         if (!App.IsUdpConnection2 && (webSock2 == null || (webSock2 != null && !webSock2.isConnected_Con2)))
                         {
                             //Send Negotiation commands
                             byte[] byteSendNego = new byte[1];
-                            byteSendNego[0] = 231;
+                            byteSendNego[0] = NegAckResponse.RPC_FT_CMD_Parallel_Connection;
                             SocketCommunication.GetInstance.Send(byteSendNego, 1, 0, false);
                             StartParallel_SecTCPConnection();
                         }
@@ -315,7 +315,7 @@ namespace ObbeZa
             // The "remember for all" choices are reset so the next transfer prompts again.
             isRemAllChkdForOvrride = false;
             isRemAllChkdForSkip = false;
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 RefreshFolderListing(RPCConstants.LeftSourcePath);
@@ -396,7 +396,7 @@ namespace ObbeZa
         /// </summary>
         public void CheckFTProgressBar()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 if (FTProgress.Visibility == Visibility.Visible && FTGrid.Opacity != 0.3)
                 {
@@ -407,7 +407,7 @@ namespace ObbeZa
 
         public void FTP_Show()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 FTGrid.Opacity = 0.3;
                 FTProgress.Visibility = Visibility.Visible;
@@ -475,7 +475,7 @@ namespace ObbeZa
             if(App.IsUdpConnection2)
             {
                 byte[] byteSend = new byte[1];
-                byteSend[0] = 172;
+                byteSend[0] = (byte)PDU.PDU_Ready_To_Close_Socket_Con2;
                 SocketCommunication.GetInstance.Send(byteSend, 1, 1, true);
                 byte[] receivedData = new byte[4];                
                 RPCFTLog.WriteLogFile("Waiting for ack 2 from host");
@@ -594,7 +594,7 @@ namespace ObbeZa
                                         {
                                             try
                                             {
-                                                this.Dispatcher.Invoke((Action)delegate
+                                                this.Dispatcher.Invoke(delegate
                                                 {
                                                     CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Message_LowdiskspaceindestinationmachineFreeupspaceandtryagain, 1, "RemotePC");
 
@@ -701,7 +701,7 @@ namespace ObbeZa
                                 RPCFTLog.WriteLogFile("Switch to UDP 2 download file 2 : " + con);
                             }
                             byte[] byteSend = new byte[1];
-                            byteSend[0] = 172;
+                            byteSend[0] = (byte)PDU.PDU_Ready_To_Close_Socket_Con2;
                             SocketCommunication.GetInstance.Send(byteSend, 1, con, false);
                             byte[] receivedData = new byte[4];                           
                             RPCFTLog.WriteLogFile("Waiting for ack from host (H2V) switch to udp : " + con);
@@ -916,7 +916,7 @@ namespace ObbeZa
         /// </summary>
         public void CloseFTforStuckState()
         {
-            this.Dispatcher.Invoke((Action)delegate
+            this.Dispatcher.Invoke(delegate
             {
                 try
                 {

@@ -48,9 +48,9 @@ namespace ObbeZa
             }
             // A connType of 2 is switched to 4 before StartConnection runs. A later call in this
             // state therefore skips this branch.
-            if (App.connType == 2)
+            if (App.connType == Constants.HTML5_WEBSOCKET)
             {
-                App.connType = 4;
+                App.connType = Constants.HTTPS_HTML5_WEBSOCKET;
                 RPCFTLog.WriteLogFile("StartConnection 1");
                 await System.Threading.Tasks.Task.Run(() => StartConnection(true));
             }
@@ -465,7 +465,7 @@ namespace ObbeZa
             if (((LeftFolderListing.SelectedItems != null) && (LeftFolderListing.SelectedItems.Count > 0)) && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, (int)AlertbuttonType.Yes_No, "RemotePC"))
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                int itmPrecaution = 0;
+                int failedCount = 0;
 
                 // Each item is deleted on its own; folders are deleted with all their contents. A
                 // failure is counted and the loop goes on with the next item. Paths already gone
@@ -496,14 +496,14 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
-                        itmPrecaution = itmPrecaution + 1;
+                        failedCount = failedCount + 1;
                         RPCFTLog.WriteLogFile("Exeception in LeftDelete_Click  " + ex.ToString());
                     }
                 }
 
-                if (itmPrecaution > 0)
+                if (failedCount > 0)
                 {
-                    if (itmPrecaution == 1)
+                    if (failedCount == 1)
                     {
                         UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
                     }
@@ -542,7 +542,7 @@ namespace ObbeZa
         {
             // For websocket connections, the request is refused up front if the websocket is down.
             // It returns before IsWebSocket1Free is cleared, so that flag is left as it was.
-            if ((App.connType == 2) || (App.connType == 4))
+            if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
             {
                 bool wsCheck = SocketCommunication.GetInstance.CheckIfWebSock1Connected();
                 if (!wsCheck)
@@ -565,9 +565,9 @@ namespace ObbeZa
                         Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                     }, System.Windows.Threading.DispatcherPriority.ContextIdle);
 
-                    int itmPrecaution = 0;
+                    int failedCount = 0;
 
-                    // itmPrecaution counts failed requests, not failed items. A failed batch
+                    // failedCount counts failed requests, not failed items. A failed batch
                     // counts once, however many files it held. Exceptions caught in the loop below
                     // are logged but not counted.
                     bool optimizedDeleteSupport = false;
@@ -598,7 +598,7 @@ namespace ObbeZa
                                 int remoteDeleteFolder = RemoteDeleteFolderAsync(RightCurrentContextItem.Path);
                                 if (remoteDeleteFolder != 1)
                                 {
-                                    itmPrecaution = itmPrecaution + 1;
+                                    failedCount = failedCount + 1;
                                 }
                             }
                             else
@@ -631,7 +631,7 @@ namespace ObbeZa
 
                                         if (remoteDelete != 1)
                                         {
-                                            itmPrecaution = itmPrecaution + 1;
+                                            failedCount = failedCount + 1;
                                         }
                                     }
                                     else
@@ -644,7 +644,7 @@ namespace ObbeZa
                                     int remoteDelete = RemoteDeleteFileAsync(RightCurrentContextItem.Path);
                                     if (remoteDelete != 1)
                                     {
-                                        itmPrecaution = itmPrecaution + 1;
+                                        failedCount = failedCount + 1;
 
                                     }
                                 }
@@ -666,7 +666,7 @@ namespace ObbeZa
                         toDeleteFiles = string.Empty;
                         if (remoteDelete != 1)
                         {
-                            itmPrecaution = itmPrecaution + 1;
+                            failedCount = failedCount + 1;
                         }
                     }
 
@@ -675,9 +675,9 @@ namespace ObbeZa
                         Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     }, System.Windows.Threading.DispatcherPriority.ContextIdle);
 
-                    if (itmPrecaution > 0)
+                    if (failedCount > 0)
                     {
-                        if (itmPrecaution == 1)
+                        if (failedCount == 1)
                         {
                             UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
                         }
@@ -760,7 +760,7 @@ namespace ObbeZa
                         var result2 = BitConverter.ToInt32(resultBytes, 0);
 
 
-                        if (result2 == 9)
+                        if (result2 == DELETE_SUCCESS)
                         {
                             waitBeforeClose = false;
                             result = 1;
@@ -790,15 +790,15 @@ namespace ObbeZa
                         // connType 1 and 3 use the raw socket; 2 and 4 use the websocket. The
                         // matching transport is closed so the next attempt does not reuse a broken
                         // one.
-                        if ((App.connType == 1) || (App.connType == 3))
+                        if ((App.connType == Constants.OLD_CLIENT) || (App.connType == Constants.OLD_CLIENT_HTTPS))
                         {
-                            if (handler != null)
+                            if (LANAcceptedSocket != null)
                             {
-                                handler.Shutdown(SocketShutdown.Both);
-                                handler.Close();
+                                LANAcceptedSocket.Shutdown(SocketShutdown.Both);
+                                LANAcceptedSocket.Close();
                             }
                         }
-                        else if ((App.connType == 2) || (App.connType == 4))
+                        else if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
                         {
                             if (webSock != null)
                             {
@@ -864,15 +864,15 @@ namespace ObbeZa
                             RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
                         }
 
-                        if ((App.connType == 1) || (App.connType == 3))
+                        if ((App.connType == Constants.OLD_CLIENT) || (App.connType == Constants.OLD_CLIENT_HTTPS))
                         {
-                            if (handler != null)
+                            if (LANAcceptedSocket != null)
                             {
-                                handler.Shutdown(SocketShutdown.Both);
-                                handler.Close();
+                                LANAcceptedSocket.Shutdown(SocketShutdown.Both);
+                                LANAcceptedSocket.Close();
                             }
                         }
-                        else if ((App.connType == 2) || (App.connType == 4))
+                        else if ((App.connType == Constants.HTML5_WEBSOCKET) || (App.connType == Constants.HTTPS_HTML5_WEBSOCKET))
                         {
                             if (webSock != null)
                             {

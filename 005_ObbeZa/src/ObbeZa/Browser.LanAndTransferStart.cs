@@ -142,13 +142,13 @@ namespace ObbeZa
                     discoverySocket.SendTo(discoveryBytes, broadcast);
                     App.port = specificPort;
 
-                    m_threadHandle = new Thread(LanConnectionListenerThread);
-                    m_threadHandle.SetApartmentState(ApartmentState.STA);
-                    if(m_threadHandle != null)
+                    LanListenerThread = new Thread(LanConnectionListenerThread);
+                    LanListenerThread.SetApartmentState(ApartmentState.STA);
+                    if(LanListenerThread != null)
                     {
-                        m_threadHandle.Start();
+                        LanListenerThread.Start();
                     }
-                    timelan = new System.Threading.Timer((e) =>
+                    LanTimeoutTimer = new System.Threading.Timer((e) =>
                     {
                         TimeOut(null);   
                     }, null, 2000, -1);
@@ -164,13 +164,13 @@ namespace ObbeZa
         {
             if (!IsLanConnSuccess)
             {
-                if ((m_threadHandle != null) && (!IsLanSecondConnSucess))
+                if ((LanListenerThread != null) && (!IsLanSecondConnSucess))
                 {
                     RPCFTLog.WriteLogFile("LAN Timeout");
                     LANFailed = true;
-                    if (m_threadHandle.IsAlive == true)
+                    if (LanListenerThread.IsAlive == true)
                     {
-                        m_threadHandle.Abort();
+                        LanListenerThread.Abort();
                     }
                     try
                     {
@@ -199,7 +199,7 @@ namespace ObbeZa
                 {
 
                 }
-                if(App.connType == 2)
+                if(App.connType == Constants.HTML5_WEBSOCKET)
                 {
                     IsFirstConnectionShiftToSuiteFT = true;
 
@@ -304,15 +304,15 @@ namespace ObbeZa
             {
                 RPCFTLog.WriteLogFile("LAN Connection Accept");
                 tempServerSocket = (Socket)ar.AsyncState;
-                handler = tempServerSocket.EndAccept(ar);
+                LANAcceptedSocket = tempServerSocket.EndAccept(ar);
 
                 IsLanConnSuccess = true;
                 RPCFTLog.WriteLogFile("LAN Connection Success");
-                RPCFTLog.WriteLogFile("Connection Status: " + handler.Connected.ToString());
+                RPCFTLog.WriteLogFile("Connection Status: " + LANAcceptedSocket.Connected.ToString());
 
-                handler.NoDelay = false;
-                SetTimeoutForSocket(handler);
-                SocketCommunication.GetInstance.SetSocketObject(handler);
+                LANAcceptedSocket.NoDelay = false;
+                SetTimeoutForSocket(LANAcceptedSocket);
+                SocketCommunication.GetInstance.SetSocketObject(LANAcceptedSocket);
                 tempServerSocket.Listen(5);
                 LANSecondSocket = tempServerSocket.Accept();
                 RPCFTLog.WriteLogFile("Second Connection Status: " + LANSecondSocket.Connected.ToString());
@@ -464,7 +464,7 @@ namespace ObbeZa
             try
             {
                 ft = new CFileTransfer(this);
-                ft.DoUpload(m_InputList, handler, webSock, true);
+                ft.DoUpload(m_InputList, LANAcceptedSocket, webSock, true);
                 isRemAllChkdForOvrride_VTH = false;
                 isRemAllChkdForSkip_VTH = false;
             }
@@ -480,9 +480,9 @@ namespace ObbeZa
         {
             if (ft != null)
             {
-                if (handler != null || webSock != null || webSock2 != null)
+                if (LANAcceptedSocket != null || webSock != null || webSock2 != null)
                 {
-                    ft.ResumeV2h(handler, webSock, webSock2);
+                    ft.ResumeV2h(LANAcceptedSocket, webSock, webSock2);
                 }
             }
         }
@@ -691,11 +691,11 @@ namespace ObbeZa
                             IniFile pathfile = new IniFile("Path.INI");
                             string filePath = pathfile.Read("path", "Path");
 
-                            string Jso_fileName = RPCConstants.RandomString(4) + "_ft.json";
-                            string Json_FilePath = filePath + Jso_fileName;
+                            string Json_FileName = RPCConstants.RandomString(4) + "_ft.json";
+                            string Json_FilePath = filePath + Json_FileName;
                             File.WriteAllText(Json_FilePath, jsonarray);
 
-                            Thread ftarchived = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
+                            Thread ftarchived = new Thread(new ParameterizedThreadStart(StartFTLogAPI));
                             ftarchived.SetApartmentState(ApartmentState.STA);
                             ftarchived.Start(Json_FilePath);
                             App.JsonArray.Clear();

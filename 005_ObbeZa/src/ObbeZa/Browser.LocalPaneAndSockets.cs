@@ -107,7 +107,7 @@ namespace ObbeZa
                     if (HostToViewer)
                     {
                         // connType 1 and 3 use the second LAN socket; 2 and 4 use the web socket.
-                        if (App.connType == 1 || App.connType == 3)
+                        if (App.connType == Constants.OLD_CLIENT || App.connType == Constants.OLD_CLIENT_HTTPS)
                         {
                             if (LANSecondSocket != null)
                             {
@@ -117,7 +117,7 @@ namespace ObbeZa
                                     // A single byte 45 is the abort request sent to the host over
                                     // the LAN socket.
                                     byte[] abort = new byte[1];
-                                    abort[0] = (byte)45;
+                                    abort[0] = 45;
                                     LANSecondSocket.Send(abort, 1, SocketFlags.None);
                                     RPCFTLog.WriteLogFile("LAN: H2V FileTransfer aborted by user");
                                 }
@@ -137,7 +137,7 @@ namespace ObbeZa
                                 }
                             }
                         }
-                        else if (App.connType == 2 || App.connType == 4)
+                        else if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                         {
                             if (webSock != null)
                             {
@@ -174,17 +174,17 @@ namespace ObbeZa
                     {
                         RPCFTLog.WriteLogFile("V2H FileTransfer aborted by user");
                         App.stopFT = true;
-                        if (App.connType == 1 || App.connType == 3)
+                        if (App.connType == Constants.OLD_CLIENT || App.connType == Constants.OLD_CLIENT_HTTPS)
                         {
                             if (LANSecondSocket != null && LANSecondSocket.Connected)
                             {
                                 byte[] abort = new byte[1];
-                                abort[0] = (byte)45;
+                                abort[0] = 45;
                                 LANSecondSocket.Send(abort, 1, SocketFlags.None);
                                 RPCFTLog.WriteLogFile("LAN: V2H FileTransfer aborted by user");
                             }
                         }
-                        else if (App.connType == 2 || App.connType == 4)
+                        else if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
                         {
                             if (webSock != null && webSock.isConnected)
                             {
@@ -638,7 +638,7 @@ namespace ObbeZa
                 ObriTo.IniFileForUnicode IniUnicode = new ObriTo.IniFileForUnicode("HostDesc.ini");
                 // For a host flagged as a server machine, the remote path is cleared and the local
                 // path is not saved.
-                if (iniPath.Read("IsHostServerMachine", App.hostMacID) == "1")
+                if (settingsIni.Read("IsHostServerMachine", App.hostMacID) == "1")
                     IniUnicode.WriteUnicode("FTRemotePath", "", App.hostMacID);
                 else
                 {
@@ -789,31 +789,31 @@ namespace ObbeZa
             }
         }
 
-        #region WebSock for DummyThreadForWebsocket1
+        #region WebSock for KeepWebSocket1Alive
         void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             InitializeSocketThread();
-            if (App.connType == 2 || App.connType == 4)
+            if (App.connType == Constants.HTML5_WEBSOCKET || App.connType == Constants.HTTPS_HTML5_WEBSOCKET)
             {
                 App.IsWebSocket1Free = true;
 
                 // Only one keep-alive thread should run; an older one is aborted first.
-                if (WebSockDummyThread != null)
+                if (WebSockKeepAliveThread != null)
                 {
-                    if (WebSockDummyThread.IsAlive)
+                    if (WebSockKeepAliveThread.IsAlive)
                     {
-                        WebSockDummyThread.Abort();
+                        WebSockKeepAliveThread.Abort();
                     }
 
                 }
 
-                WebSockDummyThread = new Thread(DummyThreadForWebsocket1);
-                WebSockDummyThread.SetApartmentState(ApartmentState.STA);
-                WebSockDummyThread.Start();
+                WebSockKeepAliveThread = new Thread(KeepWebSocket1Alive);
+                WebSockKeepAliveThread.SetApartmentState(ApartmentState.STA);
+                WebSockKeepAliveThread.Start();
             }
         }
 
-        public void DummyThreadForWebsocket1()
+        public void KeepWebSocket1Alive()
         {
             try
             {
@@ -833,7 +833,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
-                        RPCFTLog.WriteLogFile("E @ DummyThreadForWebsocket1 : " + ex.ToString());
+                        RPCFTLog.WriteLogFile("E @ KeepWebSocket1Alive : " + ex.ToString());
                     }
                     RPCFTLog.WriteLogFile("IsWebSocket1Free : " + App.IsWebSocket1Free);
                     Thread.Sleep(1000 * 60);
@@ -846,12 +846,12 @@ namespace ObbeZa
         }
         #endregion 
 
-        #region UDP dummy thread
+        #region UDP keep-alive thread
         /// <summary>
         /// con 0 keeps UDP socket 1 alive and con 1 keeps UDP socket 2 alive, using the same byte
         /// 171 once a minute; other values send nothing.
         /// </summary>
-        public void DummyThreadForUdpsocket(int con =0)
+        public void KeepUdpSocketAlive(int con =0)
         {
             try
             {
@@ -885,7 +885,7 @@ namespace ObbeZa
                     }
                     catch (Exception ex)
                     {
-                        RPCFTLog.WriteLogFile("E @ DummyThreadForUdpsocket : " + ex.ToString());
+                        RPCFTLog.WriteLogFile("E @ KeepUdpSocketAlive : " + ex.ToString());
                     }
                     Thread.Sleep(1000 * 60);
                 }
