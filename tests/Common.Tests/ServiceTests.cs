@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Common.Tests
 {
-    // 007: MyFirstService.exe run as mono runs a service (mono-service: Program.Main -> ServiceBase.Run -> Service1).
+    // MyFirstService.exe run as mono runs a service (mono-service: Program.Main -> ServiceBase.Run -> Service1).
     // Its log is %ProgramData%\<exe folder>\ViewerServiceLog.txt; under Mono the folder name split on '\' is empty.
     public class ServiceTests
     {

@@ -11,7 +11,7 @@ namespace ObbeZa.Tests
     {
         private static string Enc(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
 
-        // The argument list as 003's GetFTCommandLineParameters builds it for a non-LAN classic transfer.
+        // The argument list as GalviRio's GetFTCommandLineParameters builds it for a non-LAN classic transfer.
         private static string[] SuiteArgs(params string[] extra)
         {
             return new[] { Enc("10.1.2.3"), Enc("0"), Enc("0"), Enc("4"), Enc("user@example.com"), Enc("MID-42"),

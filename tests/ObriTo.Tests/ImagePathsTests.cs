@@ -21,21 +21,20 @@ namespace ObriTo.Tests
             Regex packPath = new Regex("\"(?:pack://application:,,,)?(/(?:Resources|Images)/[^\"]+\\.(?:png|gif|ico|cur))\"");
             Regex besideProgram = new Regex("\"([\\w@.-]+\\.ico)\"");
             List<string> missing = new List<string>();
-            // ObbeZa is one program in two folders, built (with its images) by 004_ObbeZa.
-            foreach (string[] part in new[] { new[] { "003_GalviRio", "003_GalviRio" }, new[] { "004_ObbeZa", "004_ObbeZa" }, new[] { "005_ObbeZa", "004_ObbeZa" }, new[] { "006_ObriTo", "006_ObriTo" } })
+            foreach (string part in new[] { "GalviRio", "ObbeZa", "ObriTo" })
             {
-                string src = Path.Combine(root, part[1], "src");
-                foreach (string file in Directory.GetFiles(Path.Combine(root, part[0], "src"), "*.*", SearchOption.AllDirectories))
+                string src = Path.Combine(root, part, "src");
+                foreach (string file in Directory.GetFiles(Path.Combine(root, part, "src"), "*.*", SearchOption.AllDirectories))
                 {
                     if (!file.EndsWith(".xaml") && !file.EndsWith(".cs"))
                         continue;
                     string text = File.ReadAllText(file);
                     foreach (Match m in packPath.Matches(text))
                         if (!File.Exists(src + m.Groups[1].Value))
-                            missing.Add(part[0] + ": " + m.Groups[1].Value);
+                            missing.Add(part + ": " + m.Groups[1].Value);
                     foreach (Match m in besideProgram.Matches(text))
                         if (!File.Exists(Path.Combine(src, "Icons", m.Groups[1].Value)))
-                            missing.Add(part[0] + ": " + m.Groups[1].Value);
+                            missing.Add(part + ": " + m.Groups[1].Value);
                 }
             }
             Assert.Empty(missing);

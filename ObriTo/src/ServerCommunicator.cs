@@ -11,7 +11,7 @@ namespace ObriTo
     /// <summary>
     /// Client of the account/host web API: each method posts a form body to the service and
     /// hands back what the server answered. Addresses: the login/2FA address the 2FA windows use,
-    /// and the host paths the sibling client (part 003) calls, on this part's web1 host.
+    /// and the host paths the sibling client (GalviRio) calls, on this part's web1 host.
     /// </summary>
     public class ServerCommunicator
     {
@@ -332,7 +332,7 @@ namespace ObriTo
 
         /// <summary>
         /// 1 when the account may not bring another computer online (its host limit is reached),
-        /// else 0. It asks what the first commit's own checks ask, and enables nothing: the allowed
+        /// else 0. It asks what the suite's own checks ask, and enables nothing: the allowed
         /// count comes from the authenticate address (action 4, as GetAllowedHostCout asks it), the
         /// computers counted are the account's others online or in session in the last host list
         /// (GetHostList), and only a "Free User" with account type "1" is limited

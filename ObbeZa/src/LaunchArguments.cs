@@ -4,8 +4,8 @@ using System.Text;
 namespace ObbeZa
 {
     /// <summary>
-    /// The positional launch arguments that the suite's file-transfer launches pass (003
-    /// GetFTCommandLineParameters, 006 classic FT launch): space-separated, each Base64 of its UTF-8
+    /// The positional launch arguments that the suite's file-transfer launches pass (GalviRio
+    /// GetFTCommandLineParameters, ObriTo's classic FT launch): space-separated, each Base64 of its UTF-8
     /// text except the host key and the access token. The host key (8th) is the host's to check and is
     /// not read here; the LAN flag (3rd) is implied by the connection type.
     /// Order: host IP, "0", LAN flag, connection type, user, host machine id, host description, host

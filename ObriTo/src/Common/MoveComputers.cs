@@ -10,7 +10,7 @@ namespace ObriTo.Common
 {
     /// <summary>
     /// Moves a computer into another group through the service's move call (the address the
-    /// sibling client, part 003, uses, on this part's web1 host).
+    /// sibling client, GalviRio, uses, on this part's web1 host).
     /// </summary>
     public class MoveComputers
     {

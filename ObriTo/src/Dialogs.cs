@@ -468,7 +468,7 @@ namespace ObriTo
 
     /// <summary>
     /// The comments of a computer: shows them and saves an edited text through the service's
-    /// comment call (the address the sibling client, part 003, uses, on this part's web1 host).
+    /// comment call (the address the sibling client, GalviRio, uses, on this part's web1 host).
     /// </summary>
     public class Comments : SimpleDialog
     {
