@@ -209,8 +209,8 @@ namespace ObriTo
 
 		/// <summary>
 		/// Worker loop for the service's full-list refresh signal. The named event is manual-reset
-		/// and global, so another process can set it; the finally block resets it so that each
-		/// signal is handled once.
+		/// and global, so another process can set it; it is reset as soon as it wakes, so a signal
+		/// set while a pass runs wakes the next one.
 		/// </summary>
 		private void AutoRefresh()
 		{
@@ -223,6 +223,7 @@ namespace ObriTo
 					try
 					{
 						AutoRefreshEvent.WaitOne();
+						AutoRefreshEvent.Reset();
 						RPCSuiteLog.WriteLogFile("######Recived Refresh from service######");
 						string username = string.Empty;
 						if (ini.Read("Login", "DesktopIconClick") == "true")
@@ -347,10 +348,6 @@ namespace ObriTo
 					{
 						RPCSuiteLog.WriteLogFile("Error at waitone() for AutoRefreshEvent: " + ex.Message);
 					}
-					finally
-					{
-						AutoRefreshEvent.Reset();
-					}
 				}
 			}
 			catch (Exception Ex)
@@ -374,6 +371,7 @@ namespace ObriTo
 					try
 					{
 						AutoRefreshEvent.WaitOne();
+						AutoRefreshEvent.Reset();
 
 						int fail_count = 0;
 						if (ini.Read("Login", "DesktopIconClick") == "true")
@@ -463,10 +461,6 @@ namespace ObriTo
 					{
 						RPCSuiteLog.WriteLogFile("Error at waitone() for AutoRefreshEvent for incremental: " + ex.Message);
 					}
-					finally
-					{
-						AutoRefreshEvent.Reset();
-					}
 				}
 			}
 			catch (Exception Ex)
@@ -490,6 +484,7 @@ namespace ObriTo
 					try
 					{
 						AutoRefreshEvent.WaitOne();
+						AutoRefreshEvent.Reset();
 						string username = string.Empty;
 						if (ini.Read("Login", "DesktopIconClick") == "true")
 						{
@@ -548,10 +543,6 @@ namespace ObriTo
 					catch (Exception ex)
 					{
 						RPCSuiteLog.WriteLogFile("Error at waitone() for AutoRefreshEvent: " + ex.Message);
-					}
-					finally
-					{
-						AutoRefreshEvent.Reset();
 					}
 				}
 			}
