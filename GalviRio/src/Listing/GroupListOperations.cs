@@ -170,9 +170,9 @@ namespace GalviRio.Listing
             {
                 group.Index += 1;
             }
-            // The minus one places the group before the last pinned entry, not after it. With no
-            // pinned entries topIndex is -1, so the group is appended at the end instead.
-            int topIndex = RemotePCMainUI.GetInstance.GroupsList.Where(x => x.Index < 0).Count() - 1;
+            // The count of pinned entries is the first slot after them; with none the group goes
+            // first.
+            int topIndex = RemotePCMainUI.GetInstance.GroupsList.Where(x => x.Index < 0).Count();
             if (topIndex >= 0 && topIndex <= RemotePCMainUI.GetInstance.GroupsList.Count)
             {
                 RemotePCMainUI.GetInstance.GroupsList.Insert(topIndex, groupToUpdate);
