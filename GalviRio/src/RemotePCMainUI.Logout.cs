@@ -916,9 +916,9 @@ namespace GalviRio
                 {
                     bool bFoundAlreadyLogin = false;
 
-                    // A response that is not user type JSON is read again as an error object; if
-                    // it holds no error description, this line throws.
-                    string errorHeader = JsonConvert.DeserializeObject<ErrorJson>(response).errors.FirstOrDefault()?.description;
+                    // A response that is not user type JSON is read again as an error object; one
+                    // with no error description gives an empty header.
+                    string errorHeader = JsonConvert.DeserializeObject<ErrorJson>(response)?.errors?.FirstOrDefault()?.description ?? string.Empty;
                     if (errorHeader.Contains("Error: No such Active Token Found") || errorHeader.Contains(GalviRio.Properties.strings.Strings_NoTokenFound))
                     {
                         bFoundAlreadyLogin = true;
