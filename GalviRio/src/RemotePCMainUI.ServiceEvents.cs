@@ -595,9 +595,11 @@ namespace GalviRio
                     try
                     {
                         Event.WaitOne();
+                        // Reset before the file is read, so a signal set while it is read wakes
+                        // the next pass.
+                        Event.Reset();
 
-                        // Signals that arrive while nobody is logged in are ignored, and the
-                        // finally block still resets the event.
+                        // Signals that arrive while nobody is logged in are ignored.
                         if (ConfigurationIniFile.GetInstance.Read("Login", "DesktopIconClick") == "true")
                         {
                             try
@@ -693,13 +695,6 @@ namespace GalviRio
                     catch (Exception ex)
                     {
                         Log.WriteLogFile("Error at waitone() for FullRefreshFromService: " + ex.ToString());
-                    }
-                    finally
-                    {
-                        // Reset in finally, so the event is cleared after every pass, whether it
-                        // was handled, skipped or failed. Signals set while the file was being
-                        // read are cleared too.
-                        Event.Reset();
                     }
                 }
             }
