@@ -726,6 +726,9 @@ namespace GalviRio
                     try
                     {
                         Event.WaitOne();
+                        // Reset before the file is read, so a change signalled while it is read
+                        // wakes the next pass.
+                        Event.Reset();
                         // Retry counter for reading the file. Two attempts are made back to back
                         // with no delay.
                         int counter = 0;
@@ -776,8 +779,7 @@ namespace GalviRio
                                                     Log.WriteIncLogFile("Auto Refresh will be executed for Incremental");
                                                     // This marker means the account was cancelled. The
                                                     // cancel handler runs on its own thread, and the
-                                                    // return ends this listener for good; the finally
-                                                    // block still resets the event.
+                                                    // return ends this listener for good.
                                                     if (hostList.Trim() == "cancelled user")
                                                     {
                                                         ThreadFunctions.CreateThread(HandleAccountCancelNotification, ref GetInstance.objListOfThreads.CancelledAccountThread);
@@ -841,12 +843,6 @@ namespace GalviRio
                     catch (Exception ex)
                     {
                         Log.WriteLogFile("Error at waitone() for IncrementalRefreshFromService : " + ex.ToString());
-                    }
-                    finally
-                    {
-                        // Reset on every pass, matching the full refresh, so one wake-up handles
-                        // all signals sent before this point.
-                        Event.Reset();
                     }
                 }
             }
