@@ -547,11 +547,11 @@ namespace GalviRio
                 }
                 else
                 {
-                    // The lookup is the same for every group, so the same host can be added once
-                    // per group in the result.
+                    // Each group's own hosts are searched, so a host is found only where the new
+                    // result shows it.
                     foreach (var item in result)
                     {
-                        RemoteHostModel child = RemotePCMainUI.GetInstance.CompleteHostListScheduler?.FirstOrDefault(
+                        RemoteHostModel child = item.Children?.FirstOrDefault(
                                 x => x.MachineID == selectedItem.MachineID &&
                                 ((!RemotePCMainUI.GetInstance.ObjUt.User) || x.UserName == selectedItem.UserTopic) &&
                                 x.ResourceUid == selectedItem.resource_uid && x.SchedulerUid == selectedItem.scheduler_uid);
