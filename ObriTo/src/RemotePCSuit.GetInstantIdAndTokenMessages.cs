@@ -138,8 +138,8 @@ namespace ObriTo
             checkConnectionCount = 0;
 
             string stringReceived;
-            // isMsgRecieved is never set to true in the shown code, so the loop keeps reading
-            // messages. Each message is handled independently.
+            // isMsgRecieved is set once a host_details reply has been handled (viewer launched or
+            // empty-details error shown), which ends the loop. Each message is handled independently.
             while (!isMsgRecieved)
             {
                 stringReceived = webSockForInstant.RecieveDataAsString();
@@ -708,6 +708,7 @@ namespace ObriTo
                                         {
                                             RPCSuiteLog.WriteLogFile("error reading \"StoredValues.xml\".");
                                         }
+                                        isMsgRecieved = true;
                                     }
                                     else
                                     {
@@ -734,6 +735,7 @@ namespace ObriTo
                                                     OTAThread.Abort();
                                                 }
                                             }));
+                                            isMsgRecieved = true;
                                         }
                                     }
                                 }
