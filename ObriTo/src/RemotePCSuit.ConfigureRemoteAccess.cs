@@ -344,6 +344,7 @@ namespace ObriTo
                                 EnterPrisehostHostDesc.Focus();
                                 EntConfigErrorMessage.Visibility = Visibility.Visible;
                                 EntConfigErrorMessage.Text = Properties.strings.String_ComputerNameExists;
+                                IgnoreAutoRefresh = false;
 
                                 return;
                             }
@@ -412,6 +413,7 @@ namespace ObriTo
                                 EnterPrisehostHostDesc.Focus();
                                 EntConfigErrorMessage.Visibility = Visibility.Visible;
                                 EntConfigErrorMessage.Text = Properties.strings.String_ComputerNameExists;
+                                IgnoreAutoRefresh = false;
                                 return;
                             }
 
