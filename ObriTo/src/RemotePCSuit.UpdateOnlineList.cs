@@ -171,7 +171,7 @@ namespace ObriTo
                 }
 
                 // Only hosts with a nonzero MachineStatus count. The first match's MachineID is
-                // the suffix for every global event name below.
+                // the suffix for the global event names of the switch below.
                 var templstHost = this.CompleteHostList.Where(a => a.MachineName == hostDesc.Trim() && a.MachineStatus != 0).ToList();
                 string machineID = string.Empty;
 
@@ -233,6 +233,8 @@ namespace ObriTo
                     try
                     {
                         // this event will be set in case of shortcut connections. m/c will not be in the list in this case.
+                        // The machine ID then comes from the host's entry whatever its status.
+                        machineID = this.CompleteHostList.Where(a => a.MachineName == hostDesc.Trim()).Select(a => a.MachineID).FirstOrDefault() ?? string.Empty;
                         GlobalEvents.GetInstance.SetGlobalEvent("Global\\OfflineShortcut" + machineID.Trim());
                         RPCSuiteLog.WriteLogFile("Setting offline event to shortcut [" + machineID + "]");
                     }
