@@ -725,14 +725,14 @@ namespace ObriTo
             hrw.ContentType = "application/x-www-form-urlencoded";
             hrw.ContentLength = buffer.Length;
 
-            // The request stream is opened outside the try, so connection failures at this point
-            // reach the caller instead of the WebException handler.
-            System.IO.Stream stream = hrw.GetRequestStream();
-            stream.Write(buffer, 0, buffer.Length);
-            stream.Close();
-
+            // The request stream is opened inside the try, so connection failures at this point
+            // reach the WebException handler instead of the caller.
             try
             {
+                System.IO.Stream stream = hrw.GetRequestStream();
+                stream.Write(buffer, 0, buffer.Length);
+                stream.Close();
+
                 HttpWebResponse response = (HttpWebResponse)hrw.GetResponse();
                 System.IO.Stream resStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(resStream, Encoding.Default);
@@ -931,12 +931,12 @@ namespace ObriTo
             hrw.ContentType = "application/x-www-form-urlencoded";
             hrw.ContentLength = buffer.Length;
 
-            System.IO.Stream stream = hrw.GetRequestStream();
-            stream.Write(buffer, 0, buffer.Length);
-            stream.Close();
-
             try
             {
+                System.IO.Stream stream = hrw.GetRequestStream();
+                stream.Write(buffer, 0, buffer.Length);
+                stream.Close();
+
                 HttpWebResponse response = (HttpWebResponse)hrw.GetResponse();
                 System.IO.Stream resStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(resStream, Encoding.Default);
@@ -1176,12 +1176,12 @@ namespace ObriTo
             hrw.ContentType = "application/x-www-form-urlencoded";
             hrw.ContentLength = buffer.Length;
 
-            System.IO.Stream stream = hrw.GetRequestStream();
-            stream.Write(buffer, 0, buffer.Length);
-            stream.Close();
-
             try
             {
+                System.IO.Stream stream = hrw.GetRequestStream();
+                stream.Write(buffer, 0, buffer.Length);
+                stream.Close();
+
                 HttpWebResponse response = (HttpWebResponse)hrw.GetResponse();
                 System.IO.Stream resStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(resStream, Encoding.Default);
