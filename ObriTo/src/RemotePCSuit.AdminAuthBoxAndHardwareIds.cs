@@ -826,7 +826,8 @@ namespace ObriTo
                 } while (true);
 
                 // The wait for validation starts even when the send failed. In that case it blocks
-                // until some other source sets the event.
+                // until some other source sets the event, or for 30 seconds, after which the box
+                // opens again.
                 AuthboxBackgroundWorker(userTopic,machineID,connectionID,hostIP);
                 
                 RPCSuiteLog.WriteLogFile("MessageTo sent event set: Admin Authorization");
@@ -977,7 +978,7 @@ namespace ObriTo
         {
             EventWaitHandle _Evh = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCHostValidation" + (e.Argument as authVariables).machineName);
             RPCSuiteLog.WriteLogFile("Waiting for Host Validation");
-            _Evh.WaitOne();
+            _Evh.WaitOne(30000);
             RPCSuiteLog.WriteLogFile("Host Validation event received");
             _Evh.Close();
             _Evh.Dispose();
