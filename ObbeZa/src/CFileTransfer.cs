@@ -13,6 +13,7 @@ internal class CFTEventLog
 {
     private bool m_bevent_flag;
     private List<string> m_strList;
+    private readonly object m_lock = new object();
 
     public CFTEventLog()
     {
@@ -34,8 +35,11 @@ internal class CFTEventLog
 
     public void Add(string strItem)
     {
-        m_strList.Add(strItem);
-        m_bevent_flag = true;
+        lock (m_lock)
+        {
+            m_strList.Add(strItem);
+            m_bevent_flag = true;
+        }
     }
 
     /// <summary>
@@ -56,22 +60,25 @@ internal class CFTEventLog
     {
         int rstat = 1;
         evtOutLst.Clear();
-        if (m_strList != null)
+        lock (m_lock)
         {
-            if (m_strList.Count() > 0)
+            if (m_strList != null)
             {
-                foreach (string tempName in m_strList)
+                if (m_strList.Count() > 0)
                 {
-                    evtOutLst.Add(tempName);
+                    foreach (string tempName in m_strList)
+                    {
+                        evtOutLst.Add(tempName);
+                    }
+                    m_strList.Clear();
                 }
-                m_strList.Clear();
+                else
+                    rstat = -1;
             }
             else
                 rstat = -1;
+            m_bevent_flag = false;
         }
-        else
-            rstat = -1;
-        m_bevent_flag = false;
         return rstat;
     }
 };

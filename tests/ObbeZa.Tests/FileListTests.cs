@@ -74,5 +74,53 @@ namespace ObbeZa.Tests
             Assert.Equal(5, progress.get_total_files());
             Assert.Equal(35, progress.get_total_size());
         }
+
+        [Fact]
+        public void Transfer_events_added_by_another_thread_while_they_are_taken_all_come_out_once()
+        {
+            // CFTEventLog is internal to the program: it is reached by reflection.
+            System.Type logType = typeof(CArchiveList).Assembly.GetType("CFTEventLog");
+            object log = System.Activator.CreateInstance(logType);
+            System.Reflection.MethodInfo add = logType.GetMethod("Add");
+            System.Reflection.MethodInfo getEventList = logType.GetMethod("GetEventList");
+            const int total = 1000000;
+            // Half is queued first, so the first take is long enough for the writer to add during it.
+            for (int i = 0; i < total / 2; i++)
+                add.Invoke(log, new object[] { i.ToString() });
+            System.Exception writerFault = null;
+            System.Threading.Thread writer = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    for (int i = total / 2; i < total; i++)
+                        add.Invoke(log, new object[] { i.ToString() });
+                }
+                catch (System.Exception ex)
+                {
+                    writerFault = ex;
+                }
+            });
+            object[] args = { new List<string>() };
+            List<string> taken = new List<string>();
+            writer.Start();
+            try
+            {
+                while (writer.IsAlive)
+                {
+                    if ((int)getEventList.Invoke(log, args) > 0)
+                        taken.AddRange((List<string>)args[0]);
+                }
+            }
+            finally
+            {
+                writer.Join();
+            }
+            if ((int)getEventList.Invoke(log, args) > 0)
+                taken.AddRange((List<string>)args[0]);
+
+            Assert.Null(writerFault);
+            Assert.Equal(total, taken.Count);
+            Assert.Equal(total, taken.Distinct().Count());
+        }
     }
 }
