@@ -5,6 +5,10 @@ using CalvaBex.Common;
 using GalviRio;
 using Xunit;
 
+// The test classes run one after another: run side by side while a test starts helper processes,
+// Mono now and then crashes in its class loader and the whole run is lost.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Common.Tests
 {
     public class CommandLineTests
