@@ -203,6 +203,7 @@ namespace GalviRio
                         if (ProductInfo.ProductType == ProductTypeEnum.Host && RemotePCMainUI.GetInstance.IsWindows10orAbove && Environment.Is64BitOperatingSystem && !SystemArch.IsArmSystem() && !RemotePCMainUI.GetInstance.IsMachineConfigured())
                         {
                             ConfigurationIniFile.GetInstance.Read("DriverInstallState", "Virtual Monitor");
+                            objOptions.VirtualDisplay = true;
                         }
                     }
                 }
