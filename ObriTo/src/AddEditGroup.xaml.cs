@@ -1224,26 +1224,24 @@ namespace ObriTo
                                 eventSignalMsgReceived.Set();
 
                                 AddGroupGrid.Opacity = 1;
-                            }
-                            // Runs for any reply carrying a status, so the created message and
-                            // edit-mode switch also follow a non-OK status.
-                            descriptionduplicate = "Group " + groupname + " has been created";
-                            ResultDes.Text = descriptionduplicate;
-                            ResultDes.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 113, 188));
+                                descriptionduplicate = "Group " + groupname + " has been created";
+                                ResultDes.Text = descriptionduplicate;
+                                ResultDes.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 113, 188));
 
-                            ResultDes.Visibility = Visibility.Visible;
-                            AddButton.Visibility = Visibility.Collapsed;
-                            EditGroupImage.Visibility = Visibility.Visible;
-                            DeleteGroupImage.Visibility = Visibility.Visible;
-                            EditGroupImage.IsEnabled = true;
-                            EditGroupImage.IsDefault = true;
-                            EditGroupNameBox.IsEnabled = false;
-                            editGroupName = groupname;
-                            rpcSuite.GroupNamesList.Add(groupname);
-                            OperationType.Text = Properties.strings.String_EditGroup;
-                            EditAddInformation.Text = Properties.strings.String_AddRemoveComputersFromGroup;
-                            // False enables the host panes now that the group exists.
-                            DisableEnableGrid(false);
+                                ResultDes.Visibility = Visibility.Visible;
+                                AddButton.Visibility = Visibility.Collapsed;
+                                EditGroupImage.Visibility = Visibility.Visible;
+                                DeleteGroupImage.Visibility = Visibility.Visible;
+                                EditGroupImage.IsEnabled = true;
+                                EditGroupImage.IsDefault = true;
+                                EditGroupNameBox.IsEnabled = false;
+                                editGroupName = groupname;
+                                rpcSuite.GroupNamesList.Add(groupname);
+                                OperationType.Text = Properties.strings.String_EditGroup;
+                                EditAddInformation.Text = Properties.strings.String_AddRemoveComputersFromGroup;
+                                // False enables the host panes now that the group exists.
+                                DisableEnableGrid(false);
+                            }
                         }
                     }
                     catch (Exception ex)
