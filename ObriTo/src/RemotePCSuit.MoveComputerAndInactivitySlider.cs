@@ -129,9 +129,8 @@ namespace ObriTo
                 {
                     if (ClonedObsColGrpHostListData.Count > 0)
                     {
-                        // This adds HostMachine again, on top of any add made in the loop above. A
-                        // group visited there can hold the host twice.
-                        ClonedObsColGrpHostListData.Where(x => (x.index == -1 && x.CurrentGroupName != Properties.strings.RECENTLY_ACCESSED)).ToList().ForEach(x => { x.Children.Add(HostMachine); x.IsExpanded = true; });
+                        // Nodes already filled in the loop above are not added to again.
+                        ClonedObsColGrpHostListData.Where(x => (x.index == -1 && x.CurrentGroupName != Properties.strings.RECENTLY_ACCESSED)).ToList().ForEach(x => { if (!x.Children.Contains(HostMachine)) { x.Children.Add(HostMachine); } x.IsExpanded = true; });
                     }
                     else
                     {
