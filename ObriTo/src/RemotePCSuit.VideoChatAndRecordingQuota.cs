@@ -673,8 +673,8 @@ namespace ObriTo
                     if (!String.IsNullOrEmpty(limit))
                     {
                         // The limit is in megabytes, for example 500 becomes 500 × 1,048,576 =
-                        // 524,288,000 bytes. An empty or unreadable limit leaves this at 0, so any
-                        // recording goes over the quota.
+                        // 524,288,000 bytes. An empty or unreadable limit leaves this at 0, which
+                        // means no limit, as in the callers' "0" check.
                         allowedlimit = Convert.ToDouble(limit) * (1048576);
                     }
                 }
@@ -735,7 +735,7 @@ namespace ObriTo
                     {
                         // Files are sorted oldest first by last write time.
                         var LfilelistinOrder = filelist.OrderBy(o => o.LastWrittenTime).ToList();
-                        if (sizeused > allowedlimit)
+                        if (allowedlimit > 0 && sizeused > allowedlimit)
                         {
                             if (filelist.Count() > 0)
                             {
